@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class UIListItem : MonoBehaviour
+{
+    private int _id;
+
+    public UIListItem()
+    {
+
+    }
+}

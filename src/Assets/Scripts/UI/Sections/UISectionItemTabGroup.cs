@@ -1,0 +1,21 @@
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+
+using UnityEngine;
+
+using MF;
+using arcology.gd;
+
+public class UISectionItemTabGroup : UISectionItem
+{
+    public GameObject TabButtonGroup;
+    public GameObject TabButtonPrefab;
+    public GameObject TabContentContainer;
+
+    private void AddTabGroup(Sprite Icon, string TooltipText, string groupId) 
+    {
+    }
+
+
+}

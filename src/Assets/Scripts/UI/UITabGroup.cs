@@ -1,0 +1,20 @@
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+
+using UnityEngine;
+
+using MF;
+using arcology.gd;
+
+public class SectionItemTabGroupData
+{
+    public string Id;
+    public UIHUDButton Button;
+    public GameObject ContentContainer;
+
+    public SectionItemTabGroupData(string groupId)
+    {
+        Id = groupId;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ESeatEntity : EStructure
+{
+    public ESeatEntity()
+    {
+    }
+}

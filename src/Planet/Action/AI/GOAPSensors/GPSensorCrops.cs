@@ -1,0 +1,4 @@
+public class GPSensorCrops : GDGOAPSensor
+{
+    public GPSensorCrops() : base() { }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using Enums = GameEnums;
+
+public class ESurfaceFacility : ESurfaceOutpost
+{
+    public ESurfaceFacility() : base()
+    {
+    }
+
+    public override string DisplayName
+    {
+        get { return Singleton<GameManager>.Instance.WorldMgr.GetFacility().FacilityName; }
+    }
+
+}

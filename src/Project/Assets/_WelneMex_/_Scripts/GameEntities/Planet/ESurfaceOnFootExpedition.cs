@@ -1,0 +1,13 @@
+using UnityEngine;
+using Enums = GameEnums;
+
+/// <summary>
+/// Expeditions that are walking.
+/// </summary>
+public class ESurfaceOnFootExpedition : ESurfaceVehicle
+{
+    public ESurfaceOnFootExpedition() : base()
+    {
+        _hoverIconFade = false;
+    }
+}

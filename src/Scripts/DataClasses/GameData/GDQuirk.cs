@@ -1,0 +1,15 @@
+public class GDQuirk : GDAttributeEffect
+{
+    public GDQuirk()
+    {
+
+    }
+
+    public override string TooltipText
+    {
+        get
+        {
+            return ExtString.Translate("gdquirk.tt", DisplayName, TargetToString(), ValueString);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+using CALRIRO.Core;
+
+
+public class GDTag : GameData
+{
+    public GDTag() : base()
+    {
+    }
+}

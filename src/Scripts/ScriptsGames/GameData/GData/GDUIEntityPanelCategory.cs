@@ -1,0 +1,10 @@
+using UnityEngine;
+
+using CALRIRO.Core;
+
+public class GDUIEntityPanelCategory : GameData
+{
+    public GDUIEntityPanelCategory() : base()
+    {
+    }
+}

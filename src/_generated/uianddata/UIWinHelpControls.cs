@@ -1,0 +1,7 @@
+public class UIWinHelpControls : UIWindowPanel
+{
+    public void OnCloseBtnClicked()
+    {
+        Destroy();
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using B83.CodeText;
+using MF.Core.CodeScripts.Scripts.Framework;
+
+public class GPSensorPosition : GDGOAPSensor
+{
+    public override void Update(float deltaTime)
+    {
+        base.Update(deltaTime);
+        Agent.Memory.State.Set("IsAt", Agent.ParentAsEntity.Transform.Position);
+        Agent.Memory.State.Set("IsInCell", Agent.ParentAsEntity.PrimaryCell);
+    }
+}

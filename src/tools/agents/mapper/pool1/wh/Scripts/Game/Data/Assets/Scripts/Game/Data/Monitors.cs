@@ -1,0 +1,11 @@
+using Core.Localization;
+
+namespace Assets.Scripts.Game.Data
+{
+    /// <summary>
+    /// notices
+    /// </summary>
+    internal class Monitors
+    {
+    }
+}
