@@ -1,0 +1,7 @@
+public enum ETimeOfDayType
+{
+    Night,
+    Sunrise,
+    Day,
+    Sunset
+}

@@ -1,0 +1,5 @@
+public enum GameModSource
+{
+    LocalFolder,
+    SteamWorkshop
+}

@@ -1,0 +1,5 @@
+public enum ESaveGameType
+{
+    ManualSave,
+    AutoSave
+}

@@ -1,0 +1,9 @@
+public enum GameMode
+{
+    Init,
+    MainMenu,
+    Menu,
+    LoadingMod,
+    LoadingWorld,
+    GameWorld
+}
