@@ -122,7 +122,7 @@ public class GDResourceDistributer : GameData
 	{
 		while(!Destroyed && _running && _distributer.Update())
 		{
-			while(GameManager.Instance.TimeMgr.GameSpeedMode == GameManager.EGameSpeed.Paused)
+			while(GameManager.Instance.TimeMgr.GameSpeedMode == EGameSpeedMode.Paused)
 			{
 				yield return null;
 			}

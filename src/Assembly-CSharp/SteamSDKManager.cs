@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using CALRIRO.Core;
+using MF.Core;
 
 public class SteamSDKManager : IManager, IManagerUpdate, IManagerDestroy, IManagerModsLoaded  {
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using CALRIRO.Core;
+using MF.Core;
 using System.Xml;
 
 public class TimeManager : IManager, IManagerUpdate, IManagerSaveLoad {

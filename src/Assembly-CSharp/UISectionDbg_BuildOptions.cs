@@ -1,5 +1,3 @@
-using MF.DB;
-using TalleNo.Attributes;
 
 /// <summary>
 /// debug build options container

@@ -1,4 +1,3 @@
-using TalleNo.Attributes;
 using System.Collections.Generic;
 
 /// <summary>

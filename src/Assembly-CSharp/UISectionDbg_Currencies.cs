@@ -1,5 +1,3 @@
-using MF.DB;
-using TalleNo.Attributes;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using TalleNo.Attributes;
 
 /// <summary>
 /// debug options container

@@ -1,5 +1,3 @@
-using TalleNo.Attributes;
-using TalleNo.Util;
 
 /// <summary>
 /// ui section container for planet map build options

@@ -4,7 +4,6 @@ using System.Xml;
 
 
 using UnityEngine;
-using UIWidgets;
 public class CVehicleActionMine : CVehicleAction
 {
 	float			_totalMineSeconds = 15;

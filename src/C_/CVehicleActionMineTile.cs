@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Collections.Generic;
 
-using UIWidgets;
 using UnityEngine;
 using System;
 using System.Linq;

@@ -10,7 +10,7 @@ public static class GenUtil
     public static int GetLinkSum(GameEntity entity, Cell cell, CGraphicModel.EConnectedType ConnectType)
     {
 
-        if (ConnectType == CGraphicModel.EConnectedType.None)
+        if (ConnectType == CGraphicModel.EConnectedType.Single)
         {
             return 0;
         }
@@ -100,7 +100,7 @@ public static class GenUtil
     public static int GetLinkSum(PlanetEntity entity, PlanetMapTile tile, CGraphicModel.EConnectedType ConnectType)
     {
 
-        if (ConnectType == CGraphicModel.EConnectedType.None)
+        if (ConnectType == CGraphicModel.EConnectedType.Single)
         {
             return 0;
         }

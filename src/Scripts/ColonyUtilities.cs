@@ -1,11 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MF.Core.GM;
-using MF.Core.OBJ.Entity;
-using MF.Core.OBJ.Entity.Component;
-using MF.Core.OBJ.Data.ATTR.CODE;
-using NBCore.Attributes;
 using System;
 
 public class ColonyUtilities

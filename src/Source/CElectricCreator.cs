@@ -5,8 +5,6 @@ using UnityEngine.Events;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Diagnostics.Contracts;
-using Pathfinding.Serialization.JsonFx;
-using Priority_Queue;
 
 public class CElectricCreator : EntityComponent
 {

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using System.Xml.Serialization;
 using System.Diagnostics.Contracts;
-using Pathfinding.Serialization.JsonFx;
-using Priority_Queue;
 
 public class CElectricCreatorSolar : CElectricCreator
 {

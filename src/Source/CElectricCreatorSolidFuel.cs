@@ -5,8 +5,6 @@ using System.Xml.Serialization;
 using System.Linq;
 using System.Xml;
 using System.Diagnostics.Contracts;
-using Pathfinding.Serialization.JsonFx;
-using Priority_Queue;
 
 public class CElectricCreatorSolidFuel : CElectricCreator
 {

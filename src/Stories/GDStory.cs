@@ -191,7 +191,7 @@ public class GDStory : GameData
             string factKey = GLookup.FACTID_PREFIX_STORYVISITCOUNT + "." + this._name;
             GameManager.Instance.GameFacts.AddOrIncrement(factKey);
 
-            if (GameManager.Instance.TimeMgr.GameSpeedMode == Enums.EGameSpeed.PAUSED)
+            if (GameManager.Instance.TimeMgr.GameSpeedMode == EGameSpeedMode.Paused)
             {
                 GameManager.Instance.TimeMgr.SetToPreviousSpeedMode();
             }
@@ -210,7 +210,7 @@ public class GDStory : GameData
             factKey = GLookup.FACTID_PREFIX_STORYCOMPLETECOUNT + "." + this._name;
             GameManager.Instance.GameFacts.AddOrIncrement(factKey);
 
-            if (GameManager.Instance.TimeMgr.GameSpeedMode == Enums.EGameSpeed.PAUSED)
+            if (GameManager.Instance.TimeMgr.GameSpeedMode == EGameSpeedMode.Paused)
             {
                 GameManager.Instance.TimeMgr.SetToPreviousSpeedMode();
             }

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Enums;
 using WorldGen;
 
 public class WorldGenDefault : WorldGeneratorBase

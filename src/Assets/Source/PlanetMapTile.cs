@@ -1,5 +1,4 @@
 using MF.Core;
-using Pathfinding;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Enums;
 using MF.Core;
 using UnityEngine;
 public class GPActionSleepInBed : GDGOAPAction

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Enums;
+using static Enums;
 using MF.Core;
 
 public class GPActionTreatPatient : GDGOAPAction

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Enums;
+using static Enums;
 using MF.Core;
 using UnityEngine;
 public class GPActionWanderTo : GDGOAPAction

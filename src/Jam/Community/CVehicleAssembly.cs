@@ -1,4 +1,3 @@
-using PathCreation;
 using System.Collections;
 using System.Collections.Generic;
 using System;

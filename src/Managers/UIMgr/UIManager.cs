@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using NBCore;
-using NBCore.Attributes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -9,8 +9,8 @@ public class GDCurrency : GameData
     {
         get
         {
-            int currencyAmount = Core.GM.WorldMgr.Currencies.CurrencyAmount(this);
-            int currencyCap = Core.GM.WorldMgr.Currencies.CurrencyCap(this);
+            int currencyAmount = MF.Core.GM.WorldMgr.Currencies.CurrencyAmount(this);
+            int currencyCap = MF.Core.GM.WorldMgr.Currencies.CurrencyCap(this);
             string tooltipString = base.TooltipText;
             if (currencyCap > 0)
                 tooltipString = string.Format("<b>{0}</b>\n{1}/{2}\n<color=#AAAAAA><i>{3}</i></color>", DisplayName, currencyAmount, currencyCap, Description);

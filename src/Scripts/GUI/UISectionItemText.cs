@@ -50,7 +50,7 @@ public class UISectionItemText : UISectionItem
 
         if(_linkIndex != -1)
         {
-            Core.GM.UIMgr.SetTooltipData(null);
+            MF.Core.GM.UIMgr.SetTooltipData(null);
         }
     }
 
@@ -67,7 +67,7 @@ public class UISectionItemText : UISectionItem
             {
                 if (_linkIndex != -1)
                 {
-                    Core.GM.UIMgr.SetTooltipData(null);
+                    MF.Core.GM.UIMgr.SetTooltipData(null);
                     _linkIndex = -1;
                 }
             }
@@ -77,7 +77,7 @@ public class UISectionItemText : UISectionItem
                 //reset old link
                 if (_linkIndex != -1)
                 {
-                    Core.GM.UIMgr.SetTooltipData(null);
+                    MF.Core.GM.UIMgr.SetTooltipData(null);
                 }
 
                 _linkIndex = hoverLinkIndex;
@@ -95,7 +95,7 @@ public class UISectionItemText : UISectionItem
 
                     if(split[0] == "gd")
                     {
-                        GameData data = Core.GM.DB.FindDataByType<GameData>(split[1].Trim());
+                        GameData data = MF.Core.GM.DB.FindDataByType<GameData>(split[1].Trim());
 
                         if(data != null)
                         {
@@ -103,7 +103,7 @@ public class UISectionItemText : UISectionItem
                         }
                     }
 
-                    Core.GM.UIMgr.SetTooltipData(td);
+                    MF.Core.GM.UIMgr.SetTooltipData(td);
                 }
             }
                 
@@ -136,7 +136,7 @@ public class UISectionItemText : UISectionItem
     {
         base.OnPointerExit(eventData);
         StopUpdateLinksRoutine();
-        Core.GM.UIMgr.SetTooltipData(null);
+        MF.Core.GM.UIMgr.SetTooltipData(null);
         _linkIndex = -1;
     }
 }

@@ -64,8 +64,8 @@ public class UISectionItemVehicle : UISectionItem
         DeconstructBtn.TooltipData.Type = ToolTipType.WordWrap;
         DeconstructBtn.TooltipData.Text = "uisecvehiclelist.deconstruct.tt".Translate();
 
-        Core.GM.PlanetMap.CBVehicleEmbarked += OnVehicleEmbarked;
-        Core.GM.PlanetMap.CBVehicleDocked += OnVehicleDocked;
+        MF.Core.GM.PlanetMap.CBVehicleEmbarked += OnVehicleEmbarked;
+        MF.Core.GM.PlanetMap.CBVehicleDocked += OnVehicleDocked;
         
 
         GenUtil.DestroyChildren(EquipmentContainer.transform);
@@ -121,10 +121,10 @@ public class UISectionItemVehicle : UISectionItem
 
     public override void Destroy()
     {
-        if (Core.GM.PlanetMap != null)
+        if (MF.Core.GM.PlanetMap != null)
         {
-            Core.GM.PlanetMap.CBVehicleEmbarked -= OnVehicleEmbarked;
-            Core.GM.PlanetMap.CBVehicleDocked   -= OnVehicleDocked;
+            MF.Core.GM.PlanetMap.CBVehicleEmbarked -= OnVehicleEmbarked;
+            MF.Core.GM.PlanetMap.CBVehicleDocked   -= OnVehicleDocked;
         }
 
         VehicleBtn.Destroy();
@@ -201,7 +201,7 @@ public class UISectionItemVehicle : UISectionItem
 
         if (eItemSlot.EquipmentItem == null)
         {
-            GameObject           newWin = Core.GM.UIMgr.SpawnWindow("ui_equipmentchooserV2");
+            GameObject           newWin = MF.Core.GM.UIMgr.SpawnWindow("ui_equipmentchooserV2");
             UIWinEquipmentChooserV2  chooser = newWin.GetComponent<UIWinEquipmentChooserV2>();
 
             chooser.SectionPanel.SetHeaderText("uiwin.vehicleequipchooser.header".Translate());
@@ -215,7 +215,7 @@ public class UISectionItemVehicle : UISectionItem
         }
         else if (_confirmRemovalDialog == null)
         {
-            _confirmRemovalDialog = Core.GM.UIMgr.SpawnOKCancelWin("uisecequipment.removeequipment.label".Translate(eItemSlot.EquipmentItem.DisplayName), UIWinOKCancel.EWinOkCancelMode.OKCancel);
+            _confirmRemovalDialog = MF.Core.GM.UIMgr.SpawnOKCancelWin("uisecequipment.removeequipment.label".Translate(eItemSlot.EquipmentItem.DisplayName), UIWinOKCancel.EWinOkCancelMode.OKCancel);
             _confirmRemovalDialog.CBOkButtonClicked += OnConfirmedEquipmentRemoval;
             _confirmRemovalDialog.CBCancelButtonClicked += OnCancelEquipmentRemoval;
 
@@ -287,7 +287,7 @@ public class UISectionItemVehicle : UISectionItem
         }
 
         //get vehicle state
-        if (Core.GM.PlanetMap.IsVehicleInBay(_vehicleData))
+        if (MF.Core.GM.PlanetMap.IsVehicleInBay(_vehicleData))
         {
             Background.color = ColorDocked;
             ActionInfo.SetDescriptor("vehicleinfo.docked.label".Translate());
@@ -358,16 +358,16 @@ public class UISectionItemVehicle : UISectionItem
     {
         if(_vehicleData.NumPassengers > 0)
         {
-            Core.GM.PlanetMap.ShowCreateExpedition(_vehicleData);
+            MF.Core.GM.PlanetMap.ShowCreateExpedition(_vehicleData);
         }
         else
         {
             ESurfaceVehicle vehicle = Singleton<GameManager>.Instance.WorldMgr.GetPlanetMap().SpawnVehicle(_vehicleData, 
-                                                    new Vector3(Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.x,
+                                                    new Vector3(MF.Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.x,
                                                     0,
-                                                    Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.y));
-            Core.GM.AudioMgr.PlayUIOneShot("Audio/FX/sfx_vbaydooropen", 0.2f);
-            Core.GM.SelectionMgr.SetSelectedClickEntity(vehicle);
+                                                    MF.Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.y));
+            MF.Core.GM.AudioMgr.PlayUIOneShot("Audio/FX/sfx_vbaydooropen", 0.2f);
+            MF.Core.GM.SelectionMgr.SetSelectedClickEntity(vehicle);
         }
     }
 
@@ -382,14 +382,14 @@ public class UISectionItemVehicle : UISectionItem
             return;
         }
 
-        UIWinOKCancel win = Core.GM.UIMgr.SpawnOKCancelWin("uisecvehiclelist.deconstructwin.text".Translate(), UIWinOKCancel.EWinOkCancelMode.OKCancel);
+        UIWinOKCancel win = MF.Core.GM.UIMgr.SpawnOKCancelWin("uisecvehiclelist.deconstructwin.text".Translate(), UIWinOKCancel.EWinOkCancelMode.OKCancel);
         win.CBOkButtonClicked += OnConfirmDeconstruction;
     }
 
 
     private void OnConfirmDeconstruction(UIWinOKCancel okCancelWin)
     {
-        Core.GM.PlanetMap.DeconstructVehicle(_vehicleData);
+        MF.Core.GM.PlanetMap.DeconstructVehicle(_vehicleData);
         CBVehicleDeconstructed?.Invoke(this);
     }
 
@@ -398,7 +398,7 @@ public class UISectionItemVehicle : UISectionItem
     {
         if(_vehicleEntity != null)
         {
-            Core.GM.SelectionMgr.SetSelectedClickEntity(_vehicleEntity);
+            MF.Core.GM.SelectionMgr.SetSelectedClickEntity(_vehicleEntity);
         }
     }
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
-using GameDataEditor;
 using System.Collections.Generic;
-using Enums;
 using MF.Core;
 
 /// <summary>

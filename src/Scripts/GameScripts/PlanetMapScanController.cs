@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
-using Enums;
+using static Enums;
 using MF;
 
 public class PMResourceScanController
@@ -41,8 +41,8 @@ public class PMResourceScanController
 
         _activeScanDepth = ESurfaceResDepth.SubSurface;
 
-        _scanRecord.Add(ESurfaceResDepth.SubSurface, new bool[Core.GM.PlanetMap.MapIndexWidth, Core.GM.PlanetMap.MapIndexHeight]); 
-        _scanRecord.Add(ESurfaceResDepth.Deep, new bool[Core.GM.PlanetMap.MapIndexWidth, Core.GM.PlanetMap.MapIndexHeight]);
+        _scanRecord.Add(ESurfaceResDepth.SubSurface, new bool[MF.Core.GM.PlanetMap.MapIndexWidth, MF.Core.GM.PlanetMap.MapIndexHeight]); 
+        _scanRecord.Add(ESurfaceResDepth.Deep, new bool[MF.Core.GM.PlanetMap.MapIndexWidth, MF.Core.GM.PlanetMap.MapIndexHeight]);
         GetNextScanTile(_activeScanDepth); 
     }
 
@@ -69,7 +69,7 @@ public class PMResourceScanController
         {
             return false;
         }
-        return Core.GM.PlanetMap.TilesList
+        return MF.Core.GM.PlanetMap.TilesList
            .Where(t => t.Explored && !IsScannedFor(depth, t)).Any();
     }
 
@@ -97,24 +97,24 @@ public class PMResourceScanController
 
         if(ScanTotalForDepthPercent(depth) == 0)
         {
-            _activeScanTile = Core.GM.PlanetMap.FacilityTile; 
+            _activeScanTile = MF.Core.GM.PlanetMap.FacilityTile; 
         }
         else 
         {
             var scannableTiles = 
-                Core.GM.PlanetMap.TilesList
+                MF.Core.GM.PlanetMap.TilesList
                 .Where(t => t != null && t.Explored && !IsScannedFor(depth, t) && this.NeighorScannedCount(depth, t) > 0).ToList(); 
-            scannableTiles = scannableTiles.OrderBy(t => Vector3.Distance(t.WorldCoords3, Core.GM.PlanetMap.FacilityTile.WorldCoords3)).ToList(); 
+            scannableTiles = scannableTiles.OrderBy(t => Vector3.Distance(t.WorldCoords3, MF.Core.GM.PlanetMap.FacilityTile.WorldCoords3)).ToList(); 
             _activeScanTile = scannableTiles.FirstOrDefault(); 
         }
-        if(Core.GM.PlanetMap != null && Core.GM.PlanetMap.Renderer != null)
+        if(MF.Core.GM.PlanetMap != null && MF.Core.GM.PlanetMap.Renderer != null)
         {
                   if(prev != null && prev != ActiveScanTile)
                     {
-                        Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, prev);
+                        MF.Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, prev);
                     }
                     
-            Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, _activeScanTile);
+            MF.Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, _activeScanTile);
         } 
         
         if(CBActiveScanTileChanged != null) CBActiveScanTileChanged(_activeScanTile); 
@@ -159,10 +159,10 @@ public class PMResourceScanController
 
     public void ScanAllTiles(ESurfaceResDepth depth)
     {   
-        foreach(PlanetMapTile t in Core.GM.PlanetMap.TilesList)
+        foreach(PlanetMapTile t in MF.Core.GM.PlanetMap.TilesList)
         {
             _scanRecord[depth][t.X, t.Y] = true; 
-            Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, t); 
+            MF.Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, t); 
 
             if(CBPlanetMapTileScanComplete != null) CBPlanetMapTileScanComplete(depth, t); 
 
@@ -198,7 +198,7 @@ public class PMResourceScanController
         }
 
         _scanRecord[depth][_activeScanTile.X, _activeScanTile.Y] = true; 
-        Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, _activeScanTile); 
+        MF.Core.GM.PlanetMap.Renderer.UpdateForMapMode(EMapMode.ScanCoverage, _activeScanTile); 
         if(CBPlanetMapTileScanComplete != null) CBPlanetMapTileScanComplete(depth, _activeScanTile); 
         GetNextScanTile(depth); 
     }
@@ -255,15 +255,15 @@ public class PMResourceScanController
                     if(!_scanRecord.ContainsKey(depth))
                     {
                         _scanRecord.Add(depth, 
-                            new bool[Core.GM.PlanetMap.MapIndexWidth, Core.GM.PlanetMap.MapIndexHeight])                        ; 
+                            new bool[MF.Core.GM.PlanetMap.MapIndexWidth, MF.Core.GM.PlanetMap.MapIndexHeight])                        ; 
                     }
 
                     char[] chars = n.InnerXml.Trim().ToCharArray(); 
 
                     for(int i = 0; i < chars.Length; i++)
                     {
-                        int x = i / Core.GM.PlanetMap.MapIndexHeight; 
-                        int y = i % Core.GM.PlanetMap.MapIndexHeight; 
+                        int x = i / MF.Core.GM.PlanetMap.MapIndexHeight; 
+                        int y = i % MF.Core.GM.PlanetMap.MapIndexHeight; 
 
                         _scanRecord[depth][x,y] = chars[i] == '1'; 
                     }

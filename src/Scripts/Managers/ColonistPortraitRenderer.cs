@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CALRIRO;
 
 public class ColonistPortraitRenderer : MonoBehaviour {
 
@@ -38,7 +37,7 @@ public class ColonistPortraitRenderer : MonoBehaviour {
 
 		GameEntity portraitColonist = new GameEntity();
 
-        EColonist colonistEntityRef = Core.GM.DB.FindDataByType<EColonist>(_activeColonistForPortrait.EntityId);
+        EColonist colonistEntityRef = MF.Core.GM.DB.FindDataByType<EColonist>(_activeColonistForPortrait.EntityId);
         portraitColonist.AddComponent(new CGraphicModel(colonistEntityRef.FindComponent<CGraphicModel>().ResourcePath, CGraphicModel.EConnectedType.Single));
         CAnimation _animation = portraitColonist.AddComponent(new CAnimation()) as CAnimation;
 
@@ -73,7 +72,7 @@ public class ColonistPortraitRenderer : MonoBehaviour {
 		foreach (string accessoryId in _activeColonistForPortrait.AccessoryIds) {
 			if (string.IsNullOrEmpty(accessoryId) || headPoint == null) continue;
 
-			EColonistAccessory accessory = Core.GM.DB.GetInstanceOf(accessoryId) as EColonistAccessory;
+			EColonistAccessory accessory = MF.Core.GM.DB.GetInstanceOf(accessoryId) as EColonistAccessory;
             accessory.SetHairColor(_activeColonistForPortrait.HairHexColor);
 			accessory.UpdateVisuals();
 			accessory.AttachToEntity(portraitColonist, attachTransform);

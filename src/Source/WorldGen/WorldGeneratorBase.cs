@@ -1,5 +1,5 @@
 using System;
-using Enums;
+using static Enums;
 using UnityEngine;
 
 namespace WorldGen

@@ -363,7 +363,7 @@ public class CNavAgent : EntityComponent {
 	}
 
 	void CheckValidStart() {
-		if (Singleton<GameManager>.Instance.Mode == EGameMode.Editor) {
+		if (Singleton<GameManager>.Instance.Mode == GameMode.Editor) {
 			return;
 		}
 		if (ParentAsEntity.PrimaryCell != null && !ParentAsEntity.PrimaryCell.IsWalkable()) {
@@ -416,7 +416,7 @@ public class CNavAgent : EntityComponent {
 	}
 
 	public bool PathStillValid() {
-		if (Singleton<GameManager>.Instance.Mode == EGameMode.Editor) {
+		if (Singleton<GameManager>.Instance.Mode == GameMode.Editor) {
 			return true;
 		}
 		if (AstarPath.active.data.graphs[_graphIndex] is PlanetMapGridGraph) {

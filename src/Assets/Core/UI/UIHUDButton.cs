@@ -1,5 +1,4 @@
 using MF;
-using MF.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -44,7 +44,7 @@ public class GDExpedition : GameData
         }
 
         // Spawn an instance of the vehicle at the facility
-        _surfaceVehicle = Singleton<GameManager>.Instance.WorldMgr.GetPlanetMap().SpawnVehicle(_partyVehicle, new Vector3(Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.x, 0, Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.y));
+        _surfaceVehicle = Singleton<GameManager>.Instance.WorldMgr.GetPlanetMap().SpawnVehicle(_partyVehicle, new Vector3(MF.Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.x, 0, MF.Core.GM.PlanetMap.FacilityTile.Neighbors[0].WorldCoords.y));
 
         // Set up waypoints they will follow on expedition
         var waypointsComp = _surfaceVehicle.FindComponent<CSurfaceUnitWaypoints>();
@@ -101,9 +101,9 @@ public class GDExpedition : GameData
     public void CancelExpedition()
     {
         // Ground crew will put the unit back in the hangar
-        Core.GM.PlanetMap.DockVehicle(_surfaceVehicle);
+        MF.Core.GM.PlanetMap.DockVehicle(_surfaceVehicle);
         // Remove this expedition from the manager
-        Core.GM.PlanetMap.RemoveExpedition(this);
+        MF.Core.GM.PlanetMap.RemoveExpedition(this);
     }
 
     public bool ExpeditionReady
@@ -192,7 +192,7 @@ public class GDExpedition : GameData
         uint vehicleInstanceId;
         if(XmlUtil.XmlNodeUIntValue(root, "vii", out vehicleInstanceId))
         {
-            _partyVehicle = Core.GM.PlanetMap.GetVehicleDataFromInstanceID((int)vehicleInstanceId);
+            _partyVehicle = MF.Core.GM.PlanetMap.GetVehicleDataFromInstanceID((int)vehicleInstanceId);
             if(_partyVehicle == null)
             {
                 Debug.LogError(this + " :: Error Loading Party Vehicle With Instance Id: " + vehicleInstanceId);

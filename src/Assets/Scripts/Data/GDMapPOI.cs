@@ -108,18 +108,18 @@ public class GDMapPOI : GameData
     {
         get
         {
-            return Core.GM.GameFacts.HasFact(EncounteredFactId);
+            return MF.Core.GM.GameFacts.HasFact(EncounteredFactId);
         }
     }
     public void Complete()
     {
-        Core.GM.GameFacts.AddOrIncrement(EncounteredFactId);
+        MF.Core.GM.GameFacts.AddOrIncrement(EncounteredFactId);
     }
     public bool CanSpawn()
     {
         if (Repeatable == false)
         {
-            if (HasEncounteredBefore || Core.GM.PlanetMap.POIActive(_name))
+            if (HasEncounteredBefore || MF.Core.GM.PlanetMap.POIActive(_name))
             {
                 return false;
             }
@@ -147,13 +147,13 @@ public class GDMapPOI : GameData
         }
 
         // If it already spawned, don't spawn it again
-        if (!AppearMultiple && Core.GM.PlanetMap.POIActive(_name))
+        if (!AppearMultiple && MF.Core.GM.PlanetMap.POIActive(_name))
         {
             return false;
         }
 
         // check if lua conditions are valid
-        if(_conditionStrings != null && _conditionStrings.Length > 0 && !Core.GM.LuaMgr.ConditionsTrue(_conditionStrings))
+        if(_conditionStrings != null && _conditionStrings.Length > 0 && !MF.Core.GM.LuaMgr.ConditionsTrue(_conditionStrings))
         {
             return false;
         }
@@ -176,7 +176,7 @@ public class GDMapPOI : GameData
     /// <returns>The chance.</returns>
     public float BaseRiskChance()
     {
-        GDStory story = Core.GM.DB.GetInstanceOf<GDStory>(StoryId);
+        GDStory story = MF.Core.GM.DB.GetInstanceOf<GDStory>(StoryId);
         if(story == null)
         {
             Debug.LogError(this + " :: Error Getting Story Risk Chance. Story '" + StoryId + "' doesn't exist.");
@@ -192,7 +192,7 @@ public class GDMapPOI : GameData
     public List<GDJobRole> RecommendedJobRoles()
     {
         List<GDJobRole> jobsUsed = new List<GDJobRole>();
-        GDStory story = Core.GM.DB.GetInstanceOf<GDStory>(StoryId);
+        GDStory story = MF.Core.GM.DB.GetInstanceOf<GDStory>(StoryId);
 
         if(story == null)
         {
@@ -206,9 +206,9 @@ public class GDMapPOI : GameData
             // are any possible choices based on jobs?
             foreach(StoryActionChoice storyChoice in node.ActionChoices)
             {
-                if(storyChoice.Requirement.TargetType == StoryAction.ActionRequirement.ETargetType.Job)
+                if(storyChoice.Requirement.TargetType == Enums.EStoryActionReqType.Job)
                 {
-                    GDJobRole role = Core.GM.DB.FindDataByType<GDJobRole>(storyChoice.Requirement.TargetId, false);
+                    GDJobRole role = MF.Core.GM.DB.FindDataByType<GDJobRole>(storyChoice.Requirement.TargetId, false);
                     if(role != null && !jobsUsed.Contains(role))
                     {
                         jobsUsed.Add(role);
@@ -221,9 +221,9 @@ public class GDMapPOI : GameData
             {
                 foreach(var requirement in node.Action.Requirements)
                 {
-                    if(requirement.TargetType == StoryAction.ActionRequirement.ETargetType.Job)
+                    if(requirement.TargetType == Enums.EStoryActionReqType.Job)
                     {
-                        GDJobRole role = Core.GM.DB.FindDataByType<GDJobRole>(requirement.TargetId, false);
+                        GDJobRole role = MF.Core.GM.DB.FindDataByType<GDJobRole>(requirement.TargetId, false);
                         if (role != null && !jobsUsed.Contains(role))
                         {
                             jobsUsed.Add(role);

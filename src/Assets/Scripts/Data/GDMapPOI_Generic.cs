@@ -31,7 +31,7 @@ public class GDMapPOI_General : GDMapPOI
 
         foreach(var pair in jobDict)
         {
-            GDJobRole role = Core.GM.DB.FindDataByType<GDJobRole>(pair.Key, false);
+            GDJobRole role = MF.Core.GM.DB.FindDataByType<GDJobRole>(pair.Key, false);
             if(role == null)
             {
                 Debug.LogError(_name + " :: Error Loading Min Job Role Value. '" + pair.Key + "' not a valid job role");

@@ -319,7 +319,7 @@ public class GDZone : GameData
                 int x, y;
                 if (int.TryParse(cellXY[0], out x) && int.TryParse(cellXY[1], out y))
                 {
-                    cells[i] = Core.GM.WorldMgr.GetFacility().Cells[x, y];
+                    cells[i] = MF.Core.GM.WorldMgr.GetFacility().Cells[x, y];
                 }
                 i++;
             }

@@ -1218,7 +1218,7 @@ public class GameEntity : GameData
 
 					if (Singleton<GameManager>.Instance.Mode == GameMode.GameWorld) {
 						bool connectionCheck = true;
-						if (string.IsNullOrEmpty(_linkLayer) && _graphic.ConnectType == Enums.EConnectionType.NoConnection) {
+						if (string.IsNullOrEmpty(_linkLayer) && _graphic.ConnectType == CGraphicModel.EConnectedType.Single) {
 							connectionCheck = false;
 						}
 

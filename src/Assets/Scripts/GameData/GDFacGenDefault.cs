@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering.PostProcessing;
-using PathCreation;
 using WorldGen;
 
 public class GDFacGenDefault : GDFacilityGen

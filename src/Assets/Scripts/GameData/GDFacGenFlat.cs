@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering.PostProcessing;
-using PathCreation;
 using WorldGen;
 
 public class GDFacGenFlat : GDFacilityGen

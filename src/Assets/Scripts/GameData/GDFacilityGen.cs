@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using UnityEngine.Rendering.PostProcessing;
-using PathCreation;
 using WorldGen;
 
 public abstract class GDFacilityGen : GameData

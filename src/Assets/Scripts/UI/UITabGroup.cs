@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine;
 
 using MF;
-using arcology.gd;
 
 public class SectionItemTabGroupData
 {

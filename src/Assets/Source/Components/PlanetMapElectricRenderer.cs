@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using MF.Core;
-using Pathfinding;
 using UnityEngine;
 
 public class PlanetMapElectricRenderer

@@ -1,7 +1,4 @@
 using MF.Core;
-using NBCore;
-using NBCore.Attributes;
-using NBCore.VersionMigrators;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -14,7 +14,7 @@ public class GDGS_AutoSaveTime : GDGameSetting
         int time = 0; 
         if(int.TryParse(CurrentValue, out time))
         {
-            Core.GM.SaveGameMgr.SetAutoSaveTime(time); 
+            MF.Core.GM.SaveGameMgr.SetAutoSaveTime(time); 
         }
         else 
         {

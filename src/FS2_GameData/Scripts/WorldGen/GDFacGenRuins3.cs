@@ -411,14 +411,14 @@ class GDFacGenRuins3 : GDFacilityGen
 					{
 						// Grass builds up near the roots of missing walls..
 
-						t.Type = rand < grassChance ? WorldGen.WorldGenTile.TileType.Dirt : WorldGen.WorldGenTile.TileType.Void;
+						t.Type = rand < grassChance ? WorldGen.WorldGenTile.TileType.Dirt : WorldGen.WorldGenTile.TileType.MetalWallDamaged;
 					}
 				}
 				else
 				{
 					if (rand < damageChance2)
 					{
-						t.Type = rand < grassChance ? WorldGen.WorldGenTile.TileType.Dirt : WorldGen.WorldGenTile.TileType.Void;
+						t.Type = rand < grassChance ? WorldGen.WorldGenTile.TileType.Dirt : WorldGen.WorldGenTile.TileType.MetalWallDamaged;
 					}
 				}
 			}

@@ -1,5 +1,4 @@
 using MF.Core;
-using mftools;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using mftools;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;

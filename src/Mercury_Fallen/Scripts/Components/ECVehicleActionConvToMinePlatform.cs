@@ -1,5 +1,4 @@
 using MF.Core;
-using mftools;
 using UnityEngine;
 
 public class CVehicleActionConvToMinePlatform : CVehicleAction

@@ -1,5 +1,4 @@
 using MF.Core;
-using mftools;
 
 public class CVehicleActionConvToRadarPlatform : CVehicleAction
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using MF.Core;
-using mftools;
 
 public class CVehicleActionDock : CVehicleAction
 {

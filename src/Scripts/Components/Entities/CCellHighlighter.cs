@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using UnityEngine;
-using CALRIRO;
 
 public class CCellHighlighter : EntityComponent {
     private GameObject hexHighlightPrefab;
@@ -17,7 +16,7 @@ public class CCellHighlighter : EntityComponent {
         base.OnAddedToEntity();
         if (_parent.IsTemplateObject) return;
         
-        hexHighlightPrefab = Core.GM.DB.GetResource<GameObject>("Misc/CellHighlight");
+        hexHighlightPrefab = MF.Core.GM.DB.GetResource<GameObject>("Misc/CellHighlight");
         _cellsToHighlight = new List<Cell>();
         _highlightGameObjects = new Dictionary<Cell, GameObject>();
     }

@@ -1,5 +1,4 @@
 using System.Xml;
-using CALRIRO;
 
 public class CColonistCapProvider : EntityComponent {
     private int _amount;
@@ -33,7 +32,7 @@ public class CColonistCapProvider : EntityComponent {
     private void OnParentDisabled(GameData obj) { NotifyColonistManager(); }
     private void OnParentEnabled(GameData obj) { NotifyColonistManager(); }
 
-    void NotifyColonistManager() { Core.GM.ColonistMgr.UpdateColonistCaps(); }
+    void NotifyColonistManager() { MF.Core.GM.ColonistMgr.UpdateColonistCaps(); }
 
     public override bool SetFromXml(XmlElement element) {
         base.SetFromXml(element);

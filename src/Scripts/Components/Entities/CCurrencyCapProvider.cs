@@ -1,5 +1,4 @@
 using System.Xml;
-using CALRIRO;
 
 public class CCurrencyCapProvider : EntityComponent {
     private string _currencyId;
@@ -34,7 +33,7 @@ public class CCurrencyCapProvider : EntityComponent {
         }
     }
 
-    void NotifyCurrencyController() { Core.GM.WorldMgr.Currencies.UpdateCurrencyCap(); }
+    void NotifyCurrencyController() { MF.Core.GM.WorldMgr.Currencies.UpdateCurrencyCap(); }
 
     public override bool SetFromXml(XmlElement element) {
         base.SetFromXml(element);

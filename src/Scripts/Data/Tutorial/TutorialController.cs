@@ -1,4 +1,3 @@
-using NBHedron.Data;
 using System;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using CALRIRO.Core;
+using MF.Core;
 using UnityEngine.EventSystems;
 
 public class SelectionManager : IManager, IManagerUpdate
@@ -474,7 +474,7 @@ public class SelectionManager : IManager, IManagerUpdate
                     break;
 
                 case EMultiSelectType.Deconstruction:
-                    if (e.Footprint[c] != Enums.ESpawnCell.None)
+                    if (e.Footprint[c] != EFootprintCellType.None)
                     {
                         allow = e.Deconstructable;
                     }
@@ -503,7 +503,7 @@ public class SelectionManager : IManager, IManagerUpdate
         switch (_selectType)
         {
             case EMultiSelectType.Deconstruction:
-                if (e.Footprint[c] != Enums.ESpawnCell.None)
+                if (e.Footprint[c] != EFootprintCellType.None)
                 {
                     allow = e.Deconstructable;
                 }
@@ -522,7 +522,7 @@ public class SelectionManager : IManager, IManagerUpdate
     {
         if (_selectType != EMultiSelectType.None) { return; }
         if (!_selectEntitiesEnabled) { return; }
-        if (GameManager.Instance.ConstructionMgr.Mode != ConstructionManager.ConstructionMode.None) { return; }
+        if (GameManager.Instance.ConstructionMgr.Mode != ConstructionManager.EBuildMode.None) { return; }
 
         SetClickedEntity(GameManager.Instance.MouseCtrlr.EntityUnderMouse);
     }

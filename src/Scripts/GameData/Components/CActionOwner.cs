@@ -1,5 +1,4 @@
 using UnityEngine;
-using MF.Core.OBJ.Entity;
 using System;
 
 public class CActionOwner : EntityComponent

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NBCore.Attributes;
 
 /// <summary>
 /// A crop grower component that requires water instead of sunlight to grow a crop

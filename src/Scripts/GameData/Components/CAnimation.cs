@@ -1,9 +1,4 @@
 using System;
-using MF.Core.GM;
-using MF.Core.OBJ.Data;
-using MF.Core.OBJ.Entity;
-using MF.Core.OBJ.Entity.Component;
-using NBCore.Attributes;
 using UnityEngine;
 
 /// <summary>

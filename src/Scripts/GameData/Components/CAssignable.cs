@@ -1,9 +1,4 @@
 using System.Collections.Generic;
-using MF.Core.GM;
-using MF.Core.OBJ.Entity;
-using MF.Core.OBJ.Entity.Component;
-using NBCore.Attributes;
-using NBCore.platform.components;
 using UnityEngine;
 using System.Xml;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Xml;
 using UnityEngine;
-using Enums = Melmevex.Enums;
 
 /** A specialized entity component that can manage spawning items upon entity destruction depending
  * on what the type of item is used. This cannot be disabled or turned off, it should always trigger

@@ -1,7 +1,6 @@
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
-using Enums = Melmevex.Enums;
 
 /** The Edible component is a linker to an edible data entity. A consumeable component modifies the game
  * entity it's attached to using the DBAttributeEffects defined in the list given. */

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Enums = Melmevex.Enums;
 
 /** Type of component that manages a entity data object specifically of type Colonist. It controls job
  * profession levels and the experience the entity has specifically for jobs it is assigned to have. */

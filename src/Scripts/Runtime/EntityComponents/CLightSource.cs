@@ -1,7 +1,6 @@
 using System.Xml;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Enums = Melmevex.Enums;
 
 /** An Entity Component that manages creating a point light source for a GameEntity. */
 public class CLightSource : EntityComponent

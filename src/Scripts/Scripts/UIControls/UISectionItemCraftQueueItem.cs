@@ -1,6 +1,3 @@
-using MoreMountains.InventoryEngine;
-using MoreMountains.MMInventory;
-using MoreMountains.TopDownEngine;
 using MF;
 using System;
 using System.Collections.Generic;
@@ -38,7 +35,7 @@ public class UISectionItemCraftQueueItem : UISectionItem
         UpdatePauseButton();
         UpdateInfoText();
 
-        GDJobRole job = Core.GM.DB.FindDataByType<GDJobRole>(_craftQueueItem.Recipe.ProfessionID);
+        GDJobRole job = MF.Core.GM.DB.FindDataByType<GDJobRole>(_craftQueueItem.Recipe.ProfessionID);
 
         if (job == null)
         {
@@ -86,7 +83,7 @@ public class UISectionItemCraftQueueItem : UISectionItem
 
     private void SetupControls()
     {
-        GDItem item = Core.GM.DB.FindDataByType<GDItem>(_craftQueueItem.Recipe.OutputItemID);
+        GDItem item = MF.Core.GM.DB.FindDataByType<GDItem>(_craftQueueItem.Recipe.OutputItemID);
         OutputItemBtn.SetIcon(item.SpriteIcon);
         OutputItemBtn.TooltipData.Type = ToolTipType.WordWrap;
         OutputItemBtn.TooltipData.Text = item.TooltipText;
@@ -111,7 +108,7 @@ public class UISectionItemCraftQueueItem : UISectionItem
         {
             KeyValuePair<string, int> ingredient = ingredientList.Current;
 
-            GDItem itemIng = Core.GM.DB.FindDataByType<GDItem>(ingredient.Key);
+            GDItem itemIng = MF.Core.GM.DB.FindDataByType<GDItem>(ingredient.Key);
 
             GameObject ingGO = Instantiate(IngredientItemPrefab);
 
@@ -198,12 +195,12 @@ public class UISectionItemCraftQueueItem : UISectionItem
         
         if (_craftQueueItem.Paused)
         {
-            PlayPauseBtn.SetIcon(Core.GM.UIMgr.GetSprite("GenUI", "Sprite_IconSpeed_Paused"));
+            PlayPauseBtn.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "Sprite_IconSpeed_Paused"));
             PausedBackground.SetActive(true);
         }
         else
         {
-            PlayPauseBtn.SetIcon(Core.GM.UIMgr.GetSprite("GenUI", "Sprite_IconSpeed_Speed1"));
+            PlayPauseBtn.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "Sprite_IconSpeed_Speed1"));
             PausedBackground.SetActive(false);
         }
         

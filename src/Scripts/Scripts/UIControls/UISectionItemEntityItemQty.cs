@@ -1,6 +1,3 @@
-using MoreMountains.InventoryEngine;
-using MoreMountains.MMInventory;
-using MoreMountains.TopDownEngine;
 using System;
 using UnityEngine;
 using TMPro;

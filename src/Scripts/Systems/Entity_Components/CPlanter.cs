@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using TalleNo;
-using TalleNo.Attributes;
-using TalleNo.Math;
 
 public class CPlanter : EntityComponent{
 	List<GameEntity> _cropEntities;

@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 using System;
 using UnityEngine;
-using TalleNo;
-using TalleNo.Math;
 
 public class CPrefabAttachment : EntityComponent{
 	GameObject		_go;

@@ -4,8 +4,6 @@ using System.Xml;
 using System;
 using UnityEngine;
 using System.Reflection;
-using TalleNo;
-using TalleNo.Math;
 
 
 public class CProperties : EntityComponent{

@@ -1,4 +1,4 @@
-using CALRIRO.Core;
+using MF.Core;
 using UnityEngine;
 
 public class UIPlanetMiniMapArea : MonoBehaviour

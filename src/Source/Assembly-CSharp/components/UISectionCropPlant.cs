@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using NBCore;
-using NBCore.Attributes;
 
 public class UISectionCropPlant : UISectionContainer
 {

@@ -1,9 +1,6 @@
 using UnityEngine.UI;
 
-using NBCore;
-using NBCore.Attributes;
 
-using MarsFarming;
 
 
 [UIWinPanelID("entity_win")]

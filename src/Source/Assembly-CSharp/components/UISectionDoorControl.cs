@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using NBCore;
 
 public class UISectionDoorControl : UISectionContainer
 {

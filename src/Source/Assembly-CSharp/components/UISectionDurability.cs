@@ -1,8 +1,6 @@
 using System;
 
-using NBCore;
 
-using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 
 public class UISectionDurability : UISectionContainer

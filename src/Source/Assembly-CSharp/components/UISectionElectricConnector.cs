@@ -1,6 +1,5 @@
 using System;
 
-using NBCore;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using NBCore;
 
 
 public class UISectionElectricConsumer : UISectionContainer

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-using NBCore;
 
 public class UISectionElectricCreatorMechanical : UISectionContainer
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using NBCore;
 
 public class UISectionElectricCreatorSolar : UISectionContainer
 {

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static MF.Core;
+using MF.Core;
 using UnityEngine;
-using Enums;
 
 public class PlanetMapScanController 
 {

@@ -1,5 +1,3 @@
-using NBCore;
-using NBCore.Util;
 using TMPro;
 
 public class UISectionStoryPlayer_StoryText : UISectionContainer

@@ -1,9 +1,7 @@
 using UnityEngine;
-using MagicFactory.Enums;
+using static Enums;
 using Pathfinding;
 
-namespace MagicFactory
-{
     public class PowerGridGraph : GridGraph
     {
         public override void RecalculateCell (int x, int z, bool resetPenalties = true, bool resetTags = true) {
@@ -27,4 +25,3 @@ namespace MagicFactory
 
         }
     }
-}

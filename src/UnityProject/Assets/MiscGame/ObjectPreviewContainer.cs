@@ -1,7 +1,5 @@
 using UnityEngine;
 
-namespace MagicFactory
-{
     public class ObjectPreviewContainer : MonoBehaviour
     {
         public GameObject containerGO;
@@ -99,4 +97,3 @@ namespace MagicFactory
             }
         }
     }
-}

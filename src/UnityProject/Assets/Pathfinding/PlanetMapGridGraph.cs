@@ -1,9 +1,6 @@
 using UnityEngine;
-using MagicFactory.Enums;
 using Pathfinding;
 
-namespace MagicFactory
-{
     public class PlanetMapGridGraph : GridGraph
     {
         public override void RecalculateCell (int x, int z, bool resetPenalties = true, bool resetTags = true) {
@@ -47,4 +44,3 @@ namespace MagicFactory
             }
         }   
     }
-}

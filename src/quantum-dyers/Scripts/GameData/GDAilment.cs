@@ -1,4 +1,3 @@
-using NBCore.Extends;
 
 public class GDAilment : GDAttributeEffect
 {

@@ -5,10 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using MF.Core;
-using DDS.Collections;
-using NBCore;
-using NBCore.Attributes;
-using NBCore.Extends;
 public class GameData
 {
     public uint InstanceID;

@@ -1,5 +1,5 @@
 using AccidentalNoise;
-using Enums;
+using static Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using MF;
-using MIConvexHull;
 using UnityEngine;
 
 public class EDoor : EStructure
@@ -157,7 +156,7 @@ public class EDoor : EStructure
 
     public override bool IsValidPosition(Vector3 position)
     {
-        Cell c = Core.GM.WorldMgr.GetFacility().CellAt(position);
+        Cell c = MF.Core.GM.WorldMgr.GetFacility().CellAt(position);
         bool foundValidLocation = false;
 
         // First, look at E/W Borders and place facing N/S

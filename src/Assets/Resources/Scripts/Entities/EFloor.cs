@@ -25,7 +25,7 @@ public class EFloor : EStructure
         _walkable = true;
         _allowEnableDisable = false;
 
-        Mat_FloorDataVisualization = Core.GM.DB.GetResource<Material>("Materials/Misc/mat_GroundDataLayer");
+        Mat_FloorDataVisualization = MF.Core.GM.DB.GetResource<Material>("Materials/Misc/mat_GroundDataLayer");
     }
 
     public override void OnLoaded()
@@ -59,7 +59,7 @@ public class EFloor : EStructure
 
     public override void Destroy()
     {
-        Core.GM.CameraMgr.CBModeChanged -= OnCameraModeChanged;
+        MF.Core.GM.CameraMgr.CBModeChanged -= OnCameraModeChanged;
         _primaryCell.CBDecorLevelChanged -= OnDecorLevelChanged;
 
         base.Destroy();
@@ -67,10 +67,10 @@ public class EFloor : EStructure
 
     void OnCameraModeChanged(CameraManager cameraMgr, CameraManager.CameraMode mode)
     {
-        if (Core.GM.GameMgr.Mode != GameMode.GameWorld || (BuildInfo != null && !BuildInfo.IsDoneWork()))
+        if (MF.Core.GM.GameMgr.Mode != GameMode.GameWorld || (BuildInfo != null && !BuildInfo.IsDoneWork()))
             return;
 
-        if(mode == CameraManager.CameraMode.TopDown)
+        if(mode == CameraManager.CameraMode.Facility)
         {
             _gameObject.SetMaterialHighlight(false);
             _primaryCell.CBDecorLevelChanged -= OnDecorLevelChanged;
@@ -129,7 +129,7 @@ public class EFloor : EStructure
     private void HandleDebugPlacement()
     {
         // Experiment to help debug any possible ground overdraw
-        if(Core.GM.DebugMgr.DebugOn && (Core.GM.GameMgr.Mode == GameMode.GameWorld) && (_cellLayer == Enums.ECellLayer.Ground))
+        if(MF.Core.GM.DebugMgr.DebugOn && (MF.Core.GM.GameMgr.Mode == GameMode.GameWorld) && (_cellLayer == Enums.ECellLayer.Ground))
         {
             // Destroy Any Other Ground Entity
             List<GameEntity> ents = _primaryCell.GetCellLayer(Enums.ECellLayer.Ground).Entities.Where(e => e != this).ToList();
@@ -144,7 +144,7 @@ public class EFloor : EStructure
 
     public override bool IsValidPosition(Vector3 position)
     {
-        Cell        c = Core.GM.WorldMgr.GetFacility().CellAt(position);
+        Cell        c = MF.Core.GM.WorldMgr.GetFacility().CellAt(position);
         EFloor      o;
 
         // Check to see if this cell is part of a deep mining selection
@@ -173,7 +173,7 @@ public class EFloor : EStructure
                 return false;
         }
 
-        if (Core.GM.DebugMgr.DebugOn && _cellLayer == Enums.ECellLayer.Ground)
+        if (MF.Core.GM.DebugMgr.DebugOn && _cellLayer == Enums.ECellLayer.Ground)
             return true;
 
         return true;

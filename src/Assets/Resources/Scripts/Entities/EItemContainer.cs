@@ -62,7 +62,7 @@ public class EItemContainer : GameEntity
 
     private void OnInventoryItemRemoved(string itemID, int qty)
     {
-        if (Core.GM.GameMgr.Mode != GameMode.GameWorld)
+        if (MF.Core.GM.GameMgr.Mode != GameMode.GameWorld)
             return;
 
         _audio.SetClip(_audioPickupPath);
@@ -71,7 +71,7 @@ public class EItemContainer : GameEntity
 
     private void OnInventoryItemAdded(string itemID, int qty)
     {
-        if (Core.GM.GameMgr.Mode != GameMode.GameWorld)
+        if (MF.Core.GM.GameMgr.Mode != GameMode.GameWorld)
             return;
 
         _audio.SetClip(_audioDropOffPath);

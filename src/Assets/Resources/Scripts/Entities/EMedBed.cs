@@ -1,5 +1,4 @@
 using MF;
-using Pathfinding.Examples;
 using UnityEngine;
 
 public class EMedBed : EStructure
@@ -27,7 +26,7 @@ public class EMedBed : EStructure
 
         // Power needed
         _powerNeeded = GetPropertyValue<int>("power_needed");
-        _powerRequest = Core.GM.PowerMgr.CreatePowerConsumptionRequest(this, _powerNeeded, false);
+        _powerRequest = MF.Core.GM.PowerMgr.CreatePowerConsumptionRequest(this, _powerNeeded, false);
     }
 
     public override void OnCreated()
@@ -41,7 +40,7 @@ public class EMedBed : EStructure
         _doctorSpot.CBUnccupied += OnDoctorSpotUnOccuped;
 
         // Create this power consumption request here so when we place a new one is is already loaded with state
-        _powerRequest = Core.GM.PowerMgr.CreatePowerConsumptionRequest(this, _powerNeeded, false);
+        _powerRequest = MF.Core.GM.PowerMgr.CreatePowerConsumptionRequest(this, _powerNeeded, false);
     }
 
     public override bool UpdateVisuals()

@@ -134,7 +134,7 @@ public class EPowerConduit : EStructure
 
     public override bool IsValidPosition(Vector3 position)
     {
-        Cell        c = Core.GM.WorldMgr.GetFacility().CellAt(position);
+        Cell        c = MF.Core.GM.WorldMgr.GetFacility().CellAt(position);
         CellLayer   cellLayer = c.GetCellLayer(_cellLayer);
 
         if (cellLayer != null && cellLayer.HasMaxEntities)

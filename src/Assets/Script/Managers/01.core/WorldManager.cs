@@ -1,5 +1,3 @@
-using MyBox;
-using MyBox.Internal;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using CALRIRO.Core;
+using MF.Core;
 
 public class GDCrop : GameData
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using CALRIRO.Core;
+using MF.Core;
 
 public class GDCropFish : GDCrop
 {

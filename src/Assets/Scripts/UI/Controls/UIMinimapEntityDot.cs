@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using UData;
 using MF;
 
 public class UIMinimapEntityDot : UIElementBase {

@@ -1,4 +1,3 @@
-using arcology.gd;
 using MF;
 using System;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using arcology.gd;
 using System;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using System;
 using UnityEngine;
 
 using MF;
-using arcology.gd;
 
 public class UISectionItemTabButton : UISectionItemButton
 {

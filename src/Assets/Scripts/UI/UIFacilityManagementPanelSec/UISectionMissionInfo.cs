@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using CALRIRO.Core;
+using MF.Core;
 using TMPro;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
-using CALRIRO.Core;
-using TalleNo.Attributes;
+using MF.Core;
 using UnityEngine;
 
 [UITabID("tab_missions_active")]

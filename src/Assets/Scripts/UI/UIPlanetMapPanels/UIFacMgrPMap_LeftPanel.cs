@@ -1,4 +1,4 @@
-using CALRIRO.Core;
+using MF.Core;
 using UnityEngine;
 
 public class UIFacMgrPMap_LeftPanel : UISectionPanel

@@ -1,8 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Sectors;
-using FensaZa;
 
 [System.Serializable]
 public class SectionToggleToContent

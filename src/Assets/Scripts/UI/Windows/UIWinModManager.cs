@@ -19,8 +19,8 @@ using UnityEngine.UI;
     #region MonoBehaviour
 
     private void Start() {
-      if (!CALRIRO.Core.GM.GameMgr.Initialized) {
-        CALRIRO.Core.GM.GameMgr.CBInitialized += OnGameMgrInitialized;
+      if (!MF.Core.GM.GameMgr.Initialized) {
+        MF.Core.GM.GameMgr.CBInitialized += OnGameMgrInitialized;
       }
       else {
         Init();
@@ -49,7 +49,7 @@ using UnityEngine.UI;
       ViewOnWorkshopBtn.gameObject.SetActive(false);
       CloseBtn.SetDescriptor(ExtString.Translate("uigen.close"));
 
-      if (CALRIRO.Core.GM.SteamMgr.SteamEnabled) {
+      if (MF.Core.GM.SteamMgr.SteamEnabled) {
         if (_selectedMod == null || _selectedMod.SteamId == 0) {
           UploadToWorkshopBtn.SetDescriptor(ExtString.Translate("modmgr.uploadtosteam.btn"));
         }
@@ -72,25 +72,25 @@ using UnityEngine.UI;
 
 
       // Create a button for each mod that was found
-      CALRIRO.Core.GM.ModMgr.LoadUserMods(false);
-      foreach (var localMod in CALRIRO.Core.GM.ModMgr.UserMods) {
+      MF.Core.GM.ModMgr.LoadUserMods(false);
+      foreach (var localMod in MF.Core.GM.ModMgr.UserMods) {
         CreateModListItem(localMod);
       }
     }
 
     private void OnUploadToWorkshopBtnClicked(UISectionItemButton btn) {
-      CALRIRO.Core.GM.UIMgr.SpawnOKCancelWin(ExtString.Translate("modmgr.uploadtosteam.win.label", _selectedMod.DisplayName),
+      MF.Core.GM.UIMgr.SpawnOKCancelWin(ExtString.Translate("modmgr.uploadtosteam.win.label", _selectedMod.DisplayName),
         UIWinOKCancel.EWinOkCancelMode.OKCancel).CBOkButtonClicked += OnConfirmUploadButtonClicked;
     }
 
     private void OnConfirmUploadButtonClicked(UIWinOKCancel confirmWin) {
       confirmWin.Destroy();
-      CALRIRO.Core.GM.SteamMgr.UploadMod(_selectedMod);
+      MF.Core.GM.SteamMgr.UploadMod(_selectedMod);
     }
 
     private void OnBrowseWorkshopBtnClicked(UISectionItemButton btn) {
-      if (CALRIRO.Core.GM.SteamMgr.SteamEnabled) {
-        CALRIRO.Core.GM.SteamMgr.OpenOverlayToURL("https://steamcommunity.com/app/704510/workshop/");
+      if (MF.Core.GM.SteamMgr.SteamEnabled) {
+        MF.Core.GM.SteamMgr.OpenOverlayToURL("https://steamcommunity.com/app/704510/workshop/");
       }
       else {
         Application.OpenURL("https://steamcommunity.com/app/704510/workshop/");
@@ -102,7 +102,7 @@ using UnityEngine.UI;
         return;
       }
 
-      CALRIRO.Core.GM.SteamMgr.ViewModOnWorkshop(_selectedMod);
+      MF.Core.GM.SteamMgr.ViewModOnWorkshop(_selectedMod);
     }
 
     private void OnURLButtonClicked(UISectionItemButton btn) {
@@ -128,7 +128,7 @@ using UnityEngine.UI;
       _selectedMod = mod.Mod;
       SetModInfoDetailsFromSelected();
       if (_selectedMod.SteamId > 0) {
-        CALRIRO.Core.GM.SteamMgr.GetModSteamData(_selectedMod);
+        MF.Core.GM.SteamMgr.GetModSteamData(_selectedMod);
       }
     }
 
@@ -149,7 +149,7 @@ using UnityEngine.UI;
       URLBtn.SetDescriptor(_selectedMod.URL);
       SummaryText.text = _selectedMod.Summary;
 
-      if (!CALRIRO.Core.GM.SteamMgr.SteamEnabled) {
+      if (!MF.Core.GM.SteamMgr.SteamEnabled) {
         return;
       }
 
@@ -161,7 +161,7 @@ using UnityEngine.UI;
       }
 
       // Disable upload to workshop button if the mod belongs to someone else
-      if (_selectedMod.SteamId > 0 && CALRIRO.Core.GM.SteamMgr.LoggedInUserId != _selectedMod.SteamOwnerId) {
+      if (_selectedMod.SteamId > 0 && MF.Core.GM.SteamMgr.LoggedInUserId != _selectedMod.SteamOwnerId) {
         UploadToWorkshopBtn.gameObject.SetActive(false);
       }
       else {
@@ -180,7 +180,7 @@ using UnityEngine.UI;
         item.Mod.Index = t.GetSiblingIndex();
       }
 
-      CALRIRO.Core.GM.ModMgr.ReloadMods();
+      MF.Core.GM.ModMgr.ReloadMods();
       UploadToWorkshopBtn.OnButtonClick -= OnUploadToWorkshopBtnClicked;
       BrowseSteamWorkshopBtn.OnButtonClick -= OnBrowseWorkshopBtnClicked;
       _selectedMod = null;

@@ -25,8 +25,8 @@ using UnityEngine;
       _modInfo = ModInfoPanel.AddSection<UISectionModMgr_ModInfo>(string.Empty, string.Empty, null, "UI/UISectionV2");
 
       BrowseWorkshopButton.Init();
-      if (CALRIRO.Core.GM.SteamMgr.SteamEnabled) {
-        BrowseWorkshopButton.SetIcon(CALRIRO.Core.GM.UIMgr.GetSprite("GenUI", "IconSteamLogo"));
+      if (MF.Core.GM.SteamMgr.SteamEnabled) {
+        BrowseWorkshopButton.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconSteamLogo"));
         BrowseWorkshopButton.SetDescriptor(ExtString.Translate("modmgr.browseworkshop.btn"));
         BrowseWorkshopButton.OnButtonClick += OnBrowseWorkshopClicked;
       }
@@ -44,14 +44,14 @@ using UnityEngine;
     }
 
     private void OnCloseButtonClicked(UISectionItemButton button) {
-      CALRIRO.Core.GM.ModMgr.ReloadMods();
+      MF.Core.GM.ModMgr.ReloadMods();
       GameManager.Instance.UIMgr.SpawnWindow("ui_mainmenu");
       WindowPanel.Destroy();
     }
 
     private void OnBrowseWorkshopClicked(UISectionItemButton button) {
-      if (CALRIRO.Core.GM.SteamMgr.SteamEnabled) {
-        CALRIRO.Core.GM.SteamMgr.OpenOverlayToURL("https://steamcommunity.com/app/704510/workshop/");
+      if (MF.Core.GM.SteamMgr.SteamEnabled) {
+        MF.Core.GM.SteamMgr.OpenOverlayToURL("https://steamcommunity.com/app/704510/workshop/");
       }
       else {
         Application.OpenURL("https://steamcommunity.com/app/704510/workshop/");

@@ -152,7 +152,7 @@ public class UIWinNewGame : UIWindowPanel {
             return;
         }
         _startingGame = true;
-        CALRIRO.Core.GM.WorldMgr.SetNewWorldDataForLoad(_worldSettings, _facilityGenerator);
+        MF.Core.GM.WorldMgr.SetNewWorldDataForLoad(_worldSettings, _facilityGenerator);
         SceneManager.LoadScene(1);
     }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NBCore.Attributes;
 
 [UITabID("tab_pm_buildings")]
 public class UISectionBuildings : UISectionContainer

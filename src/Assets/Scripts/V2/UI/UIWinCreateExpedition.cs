@@ -1,4 +1,3 @@
-using MIConvexHull;
 using UnityEngine;
 
 public class UIWinCreateExpedition : UIWindowPanel

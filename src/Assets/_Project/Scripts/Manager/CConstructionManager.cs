@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using CALRIRO.Core;
+using MF.Core;
 
 public class ConstructionManager : IManager, IManagerUpdate, IGameInitNotifier
 {

@@ -1,5 +1,5 @@
 using System;
-using CALRIRO.Core;
+using MF.Core;
 using UnityEngine;
 
 public class DebugManager : IManager, IManagerUpdate

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using MyBox;
 using System;
 
 public class GPActionDropOffItems : GDGOAPAction

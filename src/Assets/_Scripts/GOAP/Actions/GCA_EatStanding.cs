@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Panda;
-using MyBox;
 using System.Linq;
 
 public class GPActionEatStanding : GDGOAPAction

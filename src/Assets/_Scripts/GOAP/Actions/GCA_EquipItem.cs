@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using MyBox;
 
 public class GPActionEquipItem : GDGOAPAction
 {

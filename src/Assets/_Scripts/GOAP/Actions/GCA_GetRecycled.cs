@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using MyBox;
 using System;
 
 public class GPActionGetRecycled : GDGOAPAction

@@ -1,4 +1,3 @@
-using MyBox;
 
 public class GPActionHandleStress : GDGOAPAction
 {

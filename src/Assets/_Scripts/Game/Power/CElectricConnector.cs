@@ -1,5 +1,3 @@
-using FullSerializer;
-using PririRa.LUtils;
 using System.Collections.Generic;
 using UnityEngine;
 

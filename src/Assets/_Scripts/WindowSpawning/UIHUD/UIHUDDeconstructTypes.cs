@@ -1,5 +1,5 @@
 using System.Linq;
-using Enums;
+using static Enums;
 using UnityEngine;
 using UnityEngine.UI;
 

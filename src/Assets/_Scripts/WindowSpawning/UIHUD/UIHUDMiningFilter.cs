@@ -1,7 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Enums;
+using static Enums;
 
 public class UIHUDMiningFilter : UIWindowPanel
 {

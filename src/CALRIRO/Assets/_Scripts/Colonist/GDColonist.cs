@@ -341,7 +341,7 @@ public class GDColonist: GameData
 		// Enums.EColonistAccessory Accessories
 		_accessoryIds = new string[3];
 		int count = 0;
-		var eAccs = CALRIRO.Core.GM.DB.GetAllOfType(typeof(EColonistAccessory));
+		var eAccs = MF.Core.GM.DB.GetAllOfType(typeof(EColonistAccessory));
 		eAccs.Shuffle();
 
 		var usedTags = new List<string>();
@@ -383,7 +383,7 @@ public class GDColonist: GameData
 		}
 		DestroyColonistEntity();
 		// Remove from ColonistMgr
-		CALRIRO.Core.GM.ColonistMgr.RemoveColonist(this);
+		MF.Core.GM.ColonistMgr.RemoveColonist(this);
 	}
 
 	public EColonist 				SpawnColonistEntity(Cell location)
@@ -393,7 +393,7 @@ public class GDColonist: GameData
 			return _colonistEntity;
 
 		// Otherwise Spawn a new Colonist Entity
-		_colonistEntity = CALRIRO.Core.GM.DB.GetInstanceOf<EColonist>(_entityId, -1, true);
+		_colonistEntity = MF.Core.GM.DB.GetInstanceOf<EColonist>(_entityId, -1, true);
 
 		if(_colonistEntity == null)
 		{
@@ -491,7 +491,7 @@ public class GDColonist: GameData
 
 	private void					OnPassengerUnBoarded(CVehiclePassenger passenger)
 	{
-		EStructure facilityElevator = CALRIRO.Core.GM.WorldMgr.FindFacilityEntity<EStructure>("elevator");
+		EStructure facilityElevator = MF.Core.GM.WorldMgr.FindFacilityEntity<EStructure>("elevator");
 		if(facilityElevator != null)
 			Show(facilityElevator.BorderCells[0]);
 		if(CBColonistEnteredFacility != null) CBColonistEnteredFacility(this);
@@ -626,7 +626,7 @@ public class GDColonist: GameData
 	public bool						IsDead 													{get{return _dead;}}
 	public void						UpdatePortrait()
 	{
-		CALRIRO.Core.GM.ColonistMgr.RequestPortrait(this);
+		MF.Core.GM.ColonistMgr.RequestPortrait(this);
 	}
 
 
@@ -735,7 +735,7 @@ public class GDColonist: GameData
 		if(nPX != null && nPY != null)
 		{
 			var loadLoc = new Vector3(float.Parse(nPX.InnerXml), 0, float.Parse(nPY.InnerXml));
-			_colonistEntity = SpawnColonistEntity(CALRIRO.Core.GM.WorldMgr.GetFacility().CellAt(loadLoc));
+			_colonistEntity = SpawnColonistEntity(MF.Core.GM.WorldMgr.GetFacility().CellAt(loadLoc));
 			if(_colonistEntity != null)
 			{
 				_colonistEntity.SafeSetPosition(loadLoc);

@@ -1,4 +1,3 @@
-using ModelShark;
 using UnityEngine.UI;
 
 public class UISectionDbg_ActionOwnerInfo : UISectionContainer

@@ -1,5 +1,4 @@
 using System;
-using Assets.Code.MF.Core;
 using MF.Core;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,16 +1,10 @@
 using UnityEngine;
 using System;
-using NBCore.Attributes;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using WorldGen;
 using UnityEngine.Events;
-using PathCreation.Examples;
-using NBCore;
-using NBCore.GUI;
-using NBCore.Services;
 using MF.Core;
-using NBCore.DB;
 
 public class UISectionNewGame : UISectionContainer
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using NBCore.Attributes;
 using MF.Core;
 
 public class UISectionPlanter : UISectionContainer

@@ -1,5 +1,4 @@
 using MF.Core;
-using NBCore.Attributes;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,5 +1,3 @@
-using NBCore.Attributes;
-using NBHedron;
 using UnityEngine;
 
 [UITabID("tab_pm_debug")]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CALRIRO;
 
 class GDTutTask_AssignJobRole : GDTutorialTask
 {
@@ -12,12 +11,12 @@ class GDTutTask_AssignJobRole : GDTutorialTask
     {
         base.OnCreated();
 
-        Core.GM.ColonistMgr.CBColonistAssignedJobRole += OnJobRoleAssigned;
+        MF.Core.GM.ColonistMgr.CBColonistAssignedJobRole += OnJobRoleAssigned;
     }
 
     private void OnJobRoleAssigned(GDColonist colonist, GDJobRole jobRole)
     {
-        if (Core.GM.GameMgr.Mode == GameMode.GameWorld)
+        if (MF.Core.GM.GameMgr.Mode == GameMode.GameWorld)
         {
             CompleteTask();
         }
@@ -27,7 +26,7 @@ class GDTutTask_AssignJobRole : GDTutorialTask
     {
         if (GameManager.Instance.ColonistMgr != null)
         {
-            Core.GM.ColonistMgr.CBColonistAssignedJobRole -= OnJobRoleAssigned;
+            MF.Core.GM.ColonistMgr.CBColonistAssignedJobRole -= OnJobRoleAssigned;
         }
 
         base.Destroy();

@@ -13,7 +13,7 @@ public class GDGS_Brightness : GDGameSetting
         float value = 0f; 
         if(float.TryParse(CurrentValue, out value))
         {
-            Core.GM.CameraMgr.SetBrightness(value); 
+            MF.Core.GM.CameraMgr.SetBrightness(value); 
         }
     }
 

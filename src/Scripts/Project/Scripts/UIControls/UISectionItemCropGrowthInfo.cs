@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DBEntry;
 using MF;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -161,12 +160,12 @@ public class UISectionItemCropGrowthInfo : UISectionItem
 
     private void OnCropSelectButtonClicked(UISectionItemButton btn)
     {
-        _itemChooserWin = Core.GM.UIMgr.SpawnWindow("ui_itemchooser").GetComponent<UIWinItemChooser>();
+        _itemChooserWin = MF.Core.GM.UIMgr.SpawnWindow("ui_itemchooser").GetComponent<UIWinItemChooser>();
 
         _itemChooserWin.LoadItems<GDItem>(null, new string[] { "it_seeds" }, null, "uiwinheader.choosecrop".Translate(),
             false, (gd) =>
             {
-                List<GameData> allCrops = Core.GM.DB.GetAllOfType(typeof(GDCrop));
+                List<GameData> allCrops = MF.Core.GM.DB.GetAllOfType(typeof(GDCrop));
 
                 foreach (var obj in allCrops)
                 {
@@ -203,7 +202,7 @@ public class UISectionItemCropGrowthInfo : UISectionItem
 
     private void OnFertilizerButtonClicked(UISectionItemButton btn)
     {
-        _itemChooserWin = Core.GM.UIMgr.SpawnWindow("ui_itemchooser").GetComponent<UIWinItemChooser>();
+        _itemChooserWin = MF.Core.GM.UIMgr.SpawnWindow("ui_itemchooser").GetComponent<UIWinItemChooser>();
 
         _itemChooserWin.LoadItems<GDItem>(null, null, new string[] { "fertilizer" },
             "uiwinheader.choosefertilizer".Translate(), true);

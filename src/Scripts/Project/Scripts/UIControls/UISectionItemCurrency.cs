@@ -1,6 +1,3 @@
-using MoreMountains.InventoryEngine;
-using MoreMountains.MMInventory;
-using MoreMountains.TopDownEngine;
 using MF;
 using System;
 using UnityEngine;
@@ -18,11 +15,11 @@ public class UISectionItemCurrency : UISectionItem
     {
         _currency = currency;
 
-        SetDescriptor(ExtNumber.ToShortenedString(Core.GM.WorldMgr.Currencies.CurrencyAmount(_currency)));
+        SetDescriptor(ExtNumber.ToShortenedString(MF.Core.GM.WorldMgr.Currencies.CurrencyAmount(_currency)));
         SetIcon(_currency.SpriteIcon);
 
-        Core.GM.WorldMgr.Currencies.CBCurrencyAmountChanged += OnCurrencyAmountChanged;
-        Core.GM.WorldMgr.Currencies.CBCurrencyCapsUpdated += OnCurrencyCapsUpdated;
+        MF.Core.GM.WorldMgr.Currencies.CBCurrencyAmountChanged += OnCurrencyAmountChanged;
+        MF.Core.GM.WorldMgr.Currencies.CBCurrencyCapsUpdated += OnCurrencyCapsUpdated;
 
         TooltipData.Type = ToolTipType.WordWrap;
         TooltipData.Text = _currency.TooltipText;
@@ -30,8 +27,8 @@ public class UISectionItemCurrency : UISectionItem
 
     public override void Destroy()
     {
-        Core.GM.WorldMgr.Currencies.CBCurrencyAmountChanged -= OnCurrencyAmountChanged;
-        Core.GM.WorldMgr.Currencies.CBCurrencyCapsUpdated -= OnCurrencyCapsUpdated;
+        MF.Core.GM.WorldMgr.Currencies.CBCurrencyAmountChanged -= OnCurrencyAmountChanged;
+        MF.Core.GM.WorldMgr.Currencies.CBCurrencyCapsUpdated -= OnCurrencyCapsUpdated;
     }
 
     private void OnCurrencyCapsUpdated(CurrencyController currencyController)
@@ -52,7 +49,7 @@ public class UISectionItemCurrency : UISectionItem
 
     private void UpdateContent()
     {
-        SetDescriptor(ExtNumber.ToShortenedString(Core.GM.WorldMgr.Currencies.CurrencyAmount(_currency)));
+        SetDescriptor(ExtNumber.ToShortenedString(MF.Core.GM.WorldMgr.Currencies.CurrencyAmount(_currency)));
         TooltipData.Text = _currency.TooltipText;
     }
 

@@ -1,7 +1,3 @@
-using DBEntry;
-using MoreMountains.InventoryEngine;
-using MoreMountains.MMInventory;
-using MoreMountains.TopDownEngine;
 using MF;
 using UnityEngine;
 using TMPro;
@@ -86,7 +82,7 @@ public class UISectionItemEntityLabel : UISectionItem
     {
         if (_dataObject != null && _dataObject is GameEntity)
         {
-            Core.GM.SelectionMgr.SetSelectedClickEntity(_dataObject as GameEntity);
+            MF.Core.GM.SelectionMgr.SetSelectedClickEntity(_dataObject as GameEntity);
         }
     }
 

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using CALRIRO.Core;
+using MF.Core;
 
 public class GDRoom : GameData
 {    

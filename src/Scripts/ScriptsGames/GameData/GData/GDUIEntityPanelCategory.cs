@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using CALRIRO.Core;
+using MF.Core;
 
 public class GDUIEntityPanelCategory : GameData
 {

@@ -1,4 +1,4 @@
-using CALRIRO.Core;
+using MF.Core;
 
 public class GDUITab : GameData
 {

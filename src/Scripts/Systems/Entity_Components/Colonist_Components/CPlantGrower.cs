@@ -3,9 +3,6 @@ using System.Linq;
 using System.Xml;
 using System;
 using UnityEngine;
-using TalleNo;
-using TalleNo.Attributes;
-using TalleNo.Math;
 
 [RequiredEntityComponent(typeof(CCropGrower))]
 public class CPlantGrower : EntityComponent{

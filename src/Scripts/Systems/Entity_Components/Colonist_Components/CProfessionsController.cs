@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using TalleNo;
 
 //simple component with basic helper functions for managing and applying attributes
 public class CProfessionsController : EntityComponent{

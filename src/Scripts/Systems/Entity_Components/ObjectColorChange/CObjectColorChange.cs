@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using TalleNo;
-using TalleNo.Math;
 
 
 public class CObjectColorChange : EntityComponent{

@@ -1,6 +1,4 @@
 using MF.Core;
-using Enums;
-using NBCore.Attributes;
 using UnityEngine.UI;
 
 [UITabID("tab_debug_info")]

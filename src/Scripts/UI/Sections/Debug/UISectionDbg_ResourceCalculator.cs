@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MF.Core;
-using NBCore.Attributes;
 
 [UITabID("tab_debug_info")]
 public class UISectionDbg_ResourceCalculator : UISectionContainer

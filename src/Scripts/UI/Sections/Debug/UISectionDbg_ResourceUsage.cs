@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using TMPro;
 using MF.Core;
-using NBCore.Attributes;
 
 [UITabID("tab_debug_options")]
 public class UISectionDbg_ResourceUsage : UISectionContainer

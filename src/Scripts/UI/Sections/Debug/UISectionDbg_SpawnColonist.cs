@@ -1,6 +1,5 @@
 using UnityEngine;
 using MF.Core;
-using NBCore.Attributes;
 
 [UITabID("tab_debug_spawners")]
 public class UISectionDbg_SpawnColonist : UISectionContainer

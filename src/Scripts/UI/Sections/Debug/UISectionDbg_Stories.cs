@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MF.Core;
-using Enums;
-using NBCore.Attributes;
+using static Enums;
 
 [UITabID("tab_debug_spawners")]
 public class UISectionDbg_Stories : UISectionContainer

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NBCore.Attributes;
 
 [UITabID("tab_debug_info")]
 public class UISectionDbg_TileInfo : UISectionContainer

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MF.Core;
-using NBCore.Attributes;
 
 [UITabID("tab_debug_spawners")]
 public class UISectionDbg_Triggers : UISectionContainer

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using MyBox;
 
 public class UISectionColonistStats : UISectionContainer
 {

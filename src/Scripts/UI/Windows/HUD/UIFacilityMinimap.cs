@@ -1,5 +1,5 @@
 using UnityEngine;
-using GM = CALRIRO.Core.GM;
+using GM = MF.Core.GM;
 using UnityEngine.UI;
 
 public class UIFacilityMinimap : MonoBehaviour

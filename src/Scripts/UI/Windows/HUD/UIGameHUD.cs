@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using GM = CALRIRO.Core.GM;
+using GM = MF.Core.GM;
 
 public class UIGameHUD : UIWindowPanel
 {

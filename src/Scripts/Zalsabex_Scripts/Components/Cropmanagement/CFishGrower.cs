@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using NBCore.Attributes;
-using NBCore;
 
 [RequiredEntityComponent(typeof(CCropGrower))]
 class CFishGrower : EntityComponent

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
-using Enums;
-using MimeTix;
+using static Enums;
 
 public class CMiningPlatform : EntityComponent {
     PlanetMapTile[] _radialTiles;

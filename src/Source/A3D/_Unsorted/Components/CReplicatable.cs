@@ -1,6 +1,5 @@
 using System.Collections;
-using Enums;
-using MimeTix;
+using static Enums;
 
 public class CReplicatable : EntityComponent {
     // Chance that this entity will replicate once allowed to

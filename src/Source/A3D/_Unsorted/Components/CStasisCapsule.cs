@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using UnityEngine;
-using Enums;
 
 public class CStasisCapsule : EntityComponent {
     // Members
@@ -97,13 +96,13 @@ public class CStasisCapsule : EntityComponent {
 
         _opened = true;
 
-        new MimeTix.YieldRoutine(OpenCapsuleRoutine());
+        new YieldRoutine(OpenCapsuleRoutine());
     }
 
 
 
     IEnumerator OpenCapsuleRoutine() {
-        yield return new MimeTix.YTWaitForSeconds(.1f);
+        yield return new YTWaitForSeconds(.1f);
 
         GameEntity visEffect = Singleton<GameManager>.Instance.GameDataDB.GetInstanceOf("pfx_stasiscapsuleopen") as GameEntity;
         if(visEffect != null) {
@@ -111,7 +110,7 @@ public class CStasisCapsule : EntityComponent {
             visEffect.UpdateVisuals();
         }
 
-        yield return new MimeTix.YTPlayAndWaitAnimation(ParentAsEntity, "Open");
+        yield return new YTPlayAndWaitAnimation(ParentAsEntity, "Open");
         _colonistToSpawn.Age = UnityEngine.Random.Range(25, 45);
         _colonistToSpawn.Hunger.ResumeChangeRate();
         _colonistToSpawn.Fatigue.ResumeChangeRate();

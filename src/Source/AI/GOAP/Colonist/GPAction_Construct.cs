@@ -1,7 +1,5 @@
-using MachineLearning.GOAP;
 using System.Collections;
 using System.Collections.Generic;
-using Priority_Queue;
 using UnityEngine;
 using static Enums;
 

@@ -1,5 +1,3 @@
-using MachineLearning.GOAP;
-using Priority_Queue;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using MachineLearning.GOAP;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
-using CALRIRO;
 
 public class StoryAction
 {
@@ -62,7 +61,7 @@ public class StoryAction
                 switch (req.TargetType)
                 {
                     case (Enums.EStoryActionReqType.Job):
-                        GDJobRole jobRole = Core.GM.DB.FindDataByType<GDJobRole>(req.TargetId, false);
+                        GDJobRole jobRole = MF.Core.GM.DB.FindDataByType<GDJobRole>(req.TargetId, false);
                         float targetLevel = TargetJobRoles.JobRoleLevel(req.TargetId);
                         chancePercent = (targetLevel - req.Value) * 0.05f;
                         JobRolePercents.Add(jobRole, Mathf.Max(0.0f, chancePercent));
@@ -127,7 +126,7 @@ public class StoryAction
             if (jobRoles == null)
                 return false;
 
-            GDJobRole role = Core.GM.DB.FindDataByType<GDJobRole>(TargetId, false);
+            GDJobRole role = MF.Core.GM.DB.FindDataByType<GDJobRole>(TargetId, false);
             if (role == null)
                 return false;
 
@@ -150,7 +149,7 @@ public class StoryAction
         {
             if (TargetType == Enums.EStoryActionReqType.Job)
             {
-                GDJobRole jobRole = Core.GM.DB.FindDataByType<GDJobRole>(TargetId, false);
+                GDJobRole jobRole = MF.Core.GM.DB.FindDataByType<GDJobRole>(TargetId, false);
                 if (jobRole != null)
                 {
                     return jobRole.DisplayName;
@@ -158,7 +157,7 @@ public class StoryAction
             }
             else if (TargetType == Enums.EStoryActionReqType.Attribute)
             {
-                GDAttribute attr = Core.GM.DB.FindDataByType<GDAttribute>(TargetId, false);
+                GDAttribute attr = MF.Core.GM.DB.FindDataByType<GDAttribute>(TargetId, false);
                 if (attr != null)
                 {
                     return attr.DisplayName;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Xml;
-using CALRIRO;
 
 public class StoryActionChoice
 {
@@ -69,7 +68,7 @@ public class StoryActionChoice
             if (string.IsNullOrEmpty(_langId))
             {
                 _langId = string.Format("{0}.{1}.{2}", StoryNode.Parent.Name, StoryNode.NodeId, Id);
-                if (Core.GM.LanguageMgr.GameStringExists(_langId))
+                if (MF.Core.GM.LanguageMgr.GameStringExists(_langId))
                 {
                     ActionText = _langId.Translate();
                 }

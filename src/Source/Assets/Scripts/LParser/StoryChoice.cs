@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Xml;
-using CALRIRO;
 
 public class StoryChoice
 {
@@ -47,7 +46,7 @@ public class StoryChoice
             if (string.IsNullOrEmpty(_langId))
             {
                 _langId = string.Format("{0}.{1}.{2}", StoryNode.Parent.Name, StoryNode.NodeId, ToNodeId);
-                if (Core.GM.LanguageMgr.GameStringExists(_langId))
+                if (MF.Core.GM.LanguageMgr.GameStringExists(_langId))
                 {
                     _choiceText = _langId.Translate();
                 }

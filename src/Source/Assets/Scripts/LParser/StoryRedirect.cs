@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Xml;
-using CALRIRO;
 
 public class StoryRedirect
 {
@@ -36,7 +35,7 @@ public class StoryRedirect
     {
         get
         {
-            return Core.GM.LuaMgr.ConditionsTrue(ConditionStrings);
+            return MF.Core.GM.LuaMgr.ConditionsTrue(ConditionStrings);
         }
     }
 

@@ -1,6 +1,4 @@
-using CALRIRO.Core;
-using NBCore;
-using NBCore.Util;
+using MF.Core;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-using CALRIRO.Core;
-using NBCore;
-using NBCore.Util;
+using MF.Core;
 class UISectionSurfaceScanner : UISectionContainer
 {
   private CSurfaceScanner _scanner;

@@ -1,7 +1,4 @@
-using CALRIRO.Core;
-using NBCore;
-using NBCore.Attributes;
-using NBCore.Util;
+using MF.Core;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,12 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UI.UIKit;
 using UnityEngine;
 using UnityEngine.UI;
 using MF.Core;
-using Life;
-using FT.Settlement;
 
 public class UIFacManagerSectionColonists : UIWindowPanel
 {

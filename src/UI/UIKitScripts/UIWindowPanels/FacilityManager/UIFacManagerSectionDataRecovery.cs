@@ -1,14 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using UI.UIKit;
-using UI.UIKit.v2;
 using UnityEngine;
 using UnityEngine.UI;
 using MF.Core;
-using Life;
-using FT.Settlement;
-using FT.Settlement.Research;
 using UnityEngine.UI.Extensions;
 
 public class UIFacManagerSectionDataRecovery : UIWindowPanel

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Life;
 
 public class ResearchTreeGraph : MF.Core.TreeGraph.TreeGraph
 {

@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UI.UIKit;
-using UI.UIKit.v2;
-using FT.WorldData;
 using MF.Core;
-using FT.Settlement;
 
 public class UIWinResearchTest : UIWindowPanel, IGameInitNotifier
 {

@@ -8,8 +8,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using UnityEngine;
 
-namespace MagicFactory
-{
     public class SaveGame : IXmlSerializable
     {
         //properties
@@ -324,4 +322,3 @@ namespace MagicFactory
 
         #endregion
     }
-}

@@ -1,6 +1,3 @@
-using MapMagic;
-using MoonSharp.Interpreter;
-using PathCreation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CALRIRO.Core;
+using MF.Core;
 using UnityEngine;
 
 public class UISectionDiscoveryGroup : UISectionContainer

@@ -28,10 +28,10 @@ class UIHUDSideInfo : MonoBehaviour
   {
     _activePanel = null;
 
-    if(CALRIRO.Core.GM.GameMgr.Mode != GameMode.GameWorld)
+    if(MF.Core.GM.GameMgr.Mode != GameMode.GameWorld)
     {
       // Game is not fully initialized yet. Build once the game mode transitions to game world
-      CALRIRO.Core.GM.GameMgr.CBGameModeChanged += OnGameModeChanged;
+      MF.Core.GM.GameMgr.CBGameModeChanged += OnGameModeChanged;
       return;
     }
 
@@ -53,7 +53,7 @@ class UIHUDSideInfo : MonoBehaviour
   {
     foreach(var windowGroup in WindowGroups)
     {
-      var panelRoot = CALRIRO.Core.GM.UIMgr.SpawnWindow(windowGroup.WinPanelId);
+      var panelRoot = MF.Core.GM.UIMgr.SpawnWindow(windowGroup.WinPanelId);
       if(panelRoot == null)
       {
         Debug.Log(this + " :: Error Spawning Side Info Window. Window Not Prefab Found: " + windowGroup.WinPanelId);
@@ -83,7 +83,7 @@ class UIHUDSideInfo : MonoBehaviour
   {
     if(mode == GameMode.GameWorld)
     {
-      CALRIRO.Core.GM.GameMgr.CBGameModeChanged -= OnGameModeChanged;
+      MF.Core.GM.GameMgr.CBGameModeChanged -= OnGameModeChanged;
       BuildWindowGroups();
     }
   }

@@ -10,7 +10,7 @@ public class UIInputKeyString : MonoBehaviour
 
   void Start()
   {
-    _inputKey = CALRIRO.Core.GM.InputMgr.GetInputKey(InputKeyId);
+    _inputKey = MF.Core.GM.InputMgr.GetInputKey(InputKeyId);
     if(_inputKey != null)
     {
       _inputKey.CBInputKeyChanged += OnInputKeyValueChanged;

@@ -22,11 +22,11 @@ public class UIPlanetEntityHoverIconGroup : MonoBehaviour
   {
     IconTemplate.SetActive(false);
 
-    CALRIRO.Core.GM.PlanetMapCamera.CBCameraMoved += OnPlanetMapCameraMoved;
+    MF.Core.GM.PlanetMapCamera.CBCameraMoved += OnPlanetMapCameraMoved;
 
     var mapSection = Singleton<GameManager>.Instance.UIMgr.GameHUD.UIFacilityManagement.GetSectionWindowPanel("planet_map");
 
-    _planetMapUI = CALRIRO.Core.GM.PlanetMapUI;
+    _planetMapUI = MF.Core.GM.PlanetMapUI;
     _imageRect = _planetMapUI.CameraImage.GetComponent<RectTransform>();
     _zoomOpacity = EntityToTrack.HoverIconFade;
 
@@ -72,7 +72,7 @@ public class UIPlanetEntityHoverIconGroup : MonoBehaviour
       return;
     }
 
-    var zoomNormalized = CALRIRO.Core.GM.PlanetMapCamera.ViewDistance / CALRIRO.Core.GM.PlanetMapCamera.MaxZoomDistance;
+    var zoomNormalized = MF.Core.GM.PlanetMapCamera.ViewDistance / MF.Core.GM.PlanetMapCamera.MaxZoomDistance;
     CanvasGroup.alpha = OpacityCurve.Evaluate(zoomNormalized);
   }
 
@@ -174,8 +174,8 @@ public class UIPlanetEntityHoverIconGroup : MonoBehaviour
     }
     EntityToTrack = null;
 
-    CALRIRO.Core.GM.PlanetMapCamera.CBCameraMoved -= OnPlanetMapCameraMoved;
-    CALRIRO.Core.GM.UIMgr.RemoveEntityHoverIconGroup(EntityToTrack);
+    MF.Core.GM.PlanetMapCamera.CBCameraMoved -= OnPlanetMapCameraMoved;
+    MF.Core.GM.UIMgr.RemoveEntityHoverIconGroup(EntityToTrack);
 
     Destroy(gameObject);
   }

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using System.Linq;
-using CALRIRO.DataUtil;
-using CALRIRO.Core;
-using Enums = CALRIRO.Core.Enums;
+using MF.Core;
 using Map = PlanetMap;
 using System.Collections.Generic;
 using System.Xml;
@@ -55,7 +53,7 @@ public class PlanetBuilder{
     public void Build(GDPlanetMapSettings settings, PlanetMap map) {
         _map = map;
 
-        int seed = CALRIRO.Core.GM.WorldMgr.GameSeedValue;
+        int seed = MF.Core.GM.WorldMgr.GameSeedValue;
 
         heightNoise.SetFrequency(GM.PlanetMap.Settings.heightFrequency);
         heightNoise.SetFractalOctaves(GM.PlanetMap.Settings.heightOctaves);

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace MF
-{
     public class UITooltipEntitySimple : UIToolTipBase
     {
         public Text Description;
@@ -13,4 +11,3 @@ namespace MF
             Description.text = _entity.Description;
         }
     }
-}

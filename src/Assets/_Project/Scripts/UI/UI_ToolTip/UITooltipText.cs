@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-namespace MF
-{
     public class UITooltipText : UIElementBase, ITooltip
     {
         public Text TooltipText;
@@ -36,4 +34,3 @@ namespace MF
             }
         }
     }
-}

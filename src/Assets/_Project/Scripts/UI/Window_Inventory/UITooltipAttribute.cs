@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace MF
-{
     public class UITooltipAttribute : UISectionPanel, ITooltip
     {
         GDAttribute _attribute;
@@ -58,4 +56,3 @@ namespace MF
             }
         }
     }
-}

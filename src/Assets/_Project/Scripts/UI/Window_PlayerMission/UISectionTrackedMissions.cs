@@ -1,10 +1,7 @@
 using UnityEngine;
 using TMPro;
 
-using TalleNo.Attributes;
 
-namespace MF
-{
     [UIWinPanelID("uihud_trackedmissions"), UISectionPrefab("UI/UISection_Clear")]
     public class UISectionTrackedMissions : UISectionContainer
     {
@@ -13,7 +10,7 @@ namespace MF
             base.Build();
             HideHeader();
             UISectionItemText itemText = null;
-            foreach (GDMission mission in Core.GM.MissionMgr.TrackedMissions)
+            foreach (GDMission mission in MF.Core.GM.MissionMgr.TrackedMissions)
             {
                 if (mission == null)
                     continue;
@@ -28,16 +25,16 @@ namespace MF
                 }
                 mission.CBMissionObjectiveProgressChanged += OnMissionObjectiveProgressChanged;
             }
-            Core.GM.MissionMgr.CBTrackedMissionAdded += OnTrackedMissionsChanged;
-            Core.GM.MissionMgr.CBTrackedMissionRemoved += OnTrackedMissionsChanged;
+            MF.Core.GM.MissionMgr.CBTrackedMissionAdded += OnTrackedMissionsChanged;
+            MF.Core.GM.MissionMgr.CBTrackedMissionRemoved += OnTrackedMissionsChanged;
         }
 
         public override void Refresh()
         {
-            Core.GM.MissionMgr.CBTrackedMissionAdded -= OnTrackedMissionsChanged;
-            Core.GM.MissionMgr.CBTrackedMissionRemoved -= OnTrackedMissionsChanged;
+            MF.Core.GM.MissionMgr.CBTrackedMissionAdded -= OnTrackedMissionsChanged;
+            MF.Core.GM.MissionMgr.CBTrackedMissionRemoved -= OnTrackedMissionsChanged;
 
-            foreach (GDMission mission in Core.GM.MissionMgr.TrackedMissions)
+            foreach (GDMission mission in MF.Core.GM.MissionMgr.TrackedMissions)
             {
                 if (mission == null)
                     continue;
@@ -51,8 +48,8 @@ namespace MF
         public override void Destroy()
         {
             base.Destroy();
-            Core.GM.MissionMgr.CBTrackedMissionAdded -= OnTrackedMissionsChanged;
-            Core.GM.MissionMgr.CBTrackedMissionRemoved -= OnTrackedMissionsChanged;
+            MF.Core.GM.MissionMgr.CBTrackedMissionAdded -= OnTrackedMissionsChanged;
+            MF.Core.GM.MissionMgr.CBTrackedMissionRemoved -= OnTrackedMissionsChanged;
         }
 
         private void OnTrackedMissionsChanged(GDMission obj)
@@ -66,4 +63,3 @@ namespace MF
             Refresh();
         }
     }
-}

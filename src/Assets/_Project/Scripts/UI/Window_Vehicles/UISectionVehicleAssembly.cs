@@ -5,8 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 
-namespace MF
-{
     public class UISectionVehicleAssembly : UISectionContainer
     {
         UISectionItemDropdown _vehicleList = null;
@@ -98,14 +96,14 @@ namespace MF
 
         private void OnCreateVehicleBtnClicked(UISectionItemButton btn)
         {
-            GDRecipe recipe = Core.GM.DB.FindDataByType<GDRecipe>(_vehicleList.GetSelectedOption().data, false);
+            GDRecipe recipe = MF.Core.GM.DB.FindDataByType<GDRecipe>(_vehicleList.GetSelectedOption().data, false);
 
-            if (Core.GM.DebugMgr.DebugOn)
+            if (MF.Core.GM.DebugMgr.DebugOn)
             {
-                GDVehicle vehicle = Core.GM.DB.GetInstanceOf(recipe.OutputItemID, -1, true) as GDVehicle;
+                GDVehicle vehicle = MF.Core.GM.DB.GetInstanceOf(recipe.OutputItemID, -1, true) as GDVehicle;
                 if (vehicle != null)
                 {
-                    Core.GM.PlanetMap.AddVehicleData(vehicle);
+                    MF.Core.GM.PlanetMap.AddVehicleData(vehicle);
                 }
             }
             else
@@ -120,8 +118,8 @@ namespace MF
             if (_vehicleList.OptionsCount == 0)
                 return;
 
-            GDRecipe recipe = Core.GM.DB.FindDataByType<GDRecipe>(_vehicleList.GetSelectedOption().data, false);
-            GDVehicle vehicle = Core.GM.DB.FindDataByType<GDVehicle>(recipe.OutputItemID, false);
+            GDRecipe recipe = MF.Core.GM.DB.FindDataByType<GDRecipe>(_vehicleList.GetSelectedOption().data, false);
+            GDVehicle vehicle = MF.Core.GM.DB.FindDataByType<GDVehicle>(recipe.OutputItemID, false);
             _vehicleDesc.SetDescriptor(vehicle.Description);
             UpdateMaterialGrid();
         }
@@ -131,7 +129,7 @@ namespace MF
             Inventory invSource = null;
             if (_vehicleAssembly.ActiveRecipe == null)
             {
-                GDRecipe recipe = Core.GM.DB.FindDataByType<GDRecipe>(_vehicleList.GetSelectedOption().data, false);
+                GDRecipe recipe = MF.Core.GM.DB.FindDataByType<GDRecipe>(_vehicleList.GetSelectedOption().data, false);
                 invSource = recipe.IngredientsInventory;
             }
             else
@@ -142,7 +140,7 @@ namespace MF
             _materialsGrid.ClearItems();
             foreach (KeyValuePair<string, int> pair in invSource.Items)
             {
-                GDItem itemCmp = Core.GM.DB.FindDataByType<GDItem>(pair.Key, false);
+                GDItem itemCmp = MF.Core.GM.DB.FindDataByType<GDItem>(pair.Key, false);
                 if (itemCmp != null)
                 {
                     UISectionItemEntityItemQty qtyItem = _parentWin.AddItem(UISectionItemType.EntityItemQty, null) as UISectionItemEntityItemQty;
@@ -161,7 +159,7 @@ namespace MF
         private void UpdateVehicleList()
         {
             _vehicleList.ClearOptions();
-            List<GDRecipe> recipes = Core.GM.DB.FindGameDataByTag<GDRecipe>("vehicle_recipe");
+            List<GDRecipe> recipes = MF.Core.GM.DB.FindGameDataByTag<GDRecipe>("vehicle_recipe");
             foreach (GDRecipe r in recipes)
             {
                 if (r.NeedsResearchComplete)
@@ -169,7 +167,7 @@ namespace MF
                     continue;
                 }
 
-                GDVehicle vehicle = Core.GM.DB.FindDataByType<GDVehicle>(r.OutputItemID, false);
+                GDVehicle vehicle = MF.Core.GM.DB.FindDataByType<GDVehicle>(r.OutputItemID, false);
                 _vehicleList.AddOption(vehicle.DisplayName, vehicle.SpriteIcon, r.Name);
             }
         }
@@ -213,4 +211,3 @@ namespace MF
             Refresh();
         }
     }
-}

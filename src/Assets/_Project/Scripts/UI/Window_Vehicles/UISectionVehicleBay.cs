@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace MF
-{
     public class UISectionVehicleBay : UISectionContainer
     {
         public override void Build()
@@ -34,4 +32,3 @@ namespace MF
             }
         }
     }
-}

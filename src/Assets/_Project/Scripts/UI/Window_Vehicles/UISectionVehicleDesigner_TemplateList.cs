@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace MF
-{
     public class UISectionVehicleDesigner_TemplateList : UISectionContainer
     {
         public Action<UISectionVehicleDesigner_TemplateList> CBNewTemplateClicked;
@@ -50,4 +48,3 @@ namespace MF
             }
         }
     }
-}

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-namespace MF
-{
     public class UISectionVehiclePassengers : UISectionContainer
     {
         CVehiclePassengers _vehiclePassengers;
@@ -77,4 +75,3 @@ namespace MF
             }
         }
     }
-}

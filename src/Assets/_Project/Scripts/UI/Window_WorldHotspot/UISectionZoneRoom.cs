@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-namespace MF
-{
     public class UISectionZoneRoom : UISectionContainer
     {
         CZoneRoom _roomZone;
@@ -26,7 +24,7 @@ namespace MF
                 _roomZone = _dataObject as CZoneRoom;
             }
 
-            if (Core.GM.DebugMgr.DebugOn)
+            if (MF.Core.GM.DebugMgr.DebugOn)
             {
                 _parentWin.AddItem(UISectionItemType.Text, this)
                           .SetDescriptor(string.Format("Zone: {0}\nInstance Id: {1}", _roomZone.RoomZone.Name, _roomZone.RoomZone.InstanceID.ToString()));
@@ -44,19 +42,19 @@ namespace MF
                 SetHeader(string.Format("{0} {1}", _roomZone.RoomZone.RoomSize.ToString(), _roomZone.RoomZone.RoomData.DisplayName));
 
                 _warnNoDoorLabel = (_parentWin.AddItem(UISectionItemType.IconText, this) as UISectionItemIconText);
-                _warnNoDoorLabel.SetLeftIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconWarning"));
+                _warnNoDoorLabel.SetLeftIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconWarning"));
 
                 _warnWallsLabel = (_parentWin.AddItem(UISectionItemType.IconText, this) as UISectionItemIconText);
-                _warnWallsLabel.SetLeftIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconWarning"));
+                _warnWallsLabel.SetLeftIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconWarning"));
 
                 _decorScore = (_parentWin.AddItem(UISectionItemType.IconText, this) as UISectionItemIconText);
-                _decorScore.SetLeftIcon(Core.GM.UIMgr.GetSprite("StructCat", "IconCatFurniture"));
+                _decorScore.SetLeftIcon(MF.Core.GM.UIMgr.GetSprite("StructCat", "IconCatFurniture"));
 
                 _lightScore = (_parentWin.AddItem(UISectionItemType.IconText, this) as UISectionItemIconText);
-                _lightScore.SetLeftIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconSun"));
+                _lightScore.SetLeftIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconSun"));
 
                 _efficiencyScore = (_parentWin.AddItem(UISectionItemType.IconText, this) as UISectionItemIconText);
-                _efficiencyScore.SetLeftIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconEfficiency"));
+                _efficiencyScore.SetLeftIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconEfficiency"));
 
                 UpdateInfo();
             }
@@ -100,4 +98,3 @@ namespace MF
             }
         }
     }
-}

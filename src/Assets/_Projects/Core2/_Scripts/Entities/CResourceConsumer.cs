@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Xml;
 
-using MoreMountains.Tools;
-using MoreMountains.InventoryEngine;
 
 public class CResourceConsumer : EntityComponent
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Gamelogic.Extensions;
-using Enums;
+using static Enums;
 
 public class UI_GameIntroText : UIWindowPanel {
 

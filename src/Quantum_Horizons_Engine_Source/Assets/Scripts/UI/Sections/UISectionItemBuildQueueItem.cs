@@ -27,10 +27,10 @@ class UISectionItemBuildQueueItem : UISectionItem
         ViewBtn.Init();
         DeconstructBtn.Init();
 
-        MoveToTopBtn.SetIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconArrowMoveUp"));
-        MoveToBottomBtn.SetIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconArrowMoveDown"));
-        ViewBtn.SetIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconEye"));
-        DeconstructBtn.SetIcon(Core.GM.UIMgr.GetSprite("GenUI", "IconDestroy"));
+        MoveToTopBtn.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconArrowMoveUp"));
+        MoveToBottomBtn.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconArrowMoveDown"));
+        ViewBtn.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconEye"));
+        DeconstructBtn.SetIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconDestroy"));
 
         MoveToTopBtn.OnButtonClick += OnMoveToTopClicked;
         MoveToBottomBtn.OnButtonClick += OnMoveToBottomClicked;
@@ -103,7 +103,7 @@ class UISectionItemBuildQueueItem : UISectionItem
             return;
         }
 
-        Core.GM.ConstructionMgr.SetBuildEntityToFirstPlace(_buildable);
+        MF.Core.GM.ConstructionMgr.SetBuildEntityToFirstPlace(_buildable);
     }
 
     private void OnMoveToBottomClicked(UISectionItemButton btn)
@@ -113,7 +113,7 @@ class UISectionItemBuildQueueItem : UISectionItem
             return;
         }
 
-        Core.GM.ConstructionMgr.SetBuildEntityToLastPlace(_buildable);
+        MF.Core.GM.ConstructionMgr.SetBuildEntityToLastPlace(_buildable);
     }
 
     private void OnViewBtnClicked(UISectionItemButton btn)
@@ -123,7 +123,7 @@ class UISectionItemBuildQueueItem : UISectionItem
             return;
         }
 
-        Core.GM.SelectionMgr.SetSelectedClickEntity(_buildable.ParentAsEntity);
+        MF.Core.GM.SelectionMgr.SetSelectedClickEntity(_buildable.ParentAsEntity);
     }
 
     private void OnCancelBtnClicked(UISectionItemButton btn)

@@ -44,6 +44,6 @@ public class UISectionItemBuilding : UISectionItem
             return;
         }
 
-        Core.GM.SelectionMgr.SetSelectedClickEntity(_building);
+        MF.Core.GM.SelectionMgr.SetSelectedClickEntity(_building);
     }
 }

@@ -138,13 +138,13 @@ public class UISectionItemButton : UISectionItem
 
         if(button != null && button.interactable)
         {
-            Core.GM.AudioMgr.PlayUIOneShot(AudioButtonEnter);
+            MF.Core.GM.AudioMgr.PlayUIOneShot(AudioButtonEnter);
         }
     }
 
     public void OnBtnClick()
     {
-        Core.GM.AudioMgr.PlayUIOneShot(AudioButtonClick);
+        MF.Core.GM.AudioMgr.PlayUIOneShot(AudioButtonClick);
 
         OnButtonClick?.Invoke(this);
 

@@ -17,18 +17,18 @@ public class UISectionItemColonistGroup : UISectionItem
         _colonistGroup = group;
         _includeGroupName = includeGroupName;
 
-        Core.GM.ColonistMgr.CBColonistCapChanged += OnColonistCapChanged;
-        Core.GM.ColonistMgr.CBColonistCountChanged += OnColonistCountChanged;
+        MF.Core.GM.ColonistMgr.CBColonistCapChanged += OnColonistCapChanged;
+        MF.Core.GM.ColonistMgr.CBColonistCountChanged += OnColonistCountChanged;
 
         UpdateUIEelements();
     }
 
     public override void OnDestroy()
     {
-        if (Core.GM.ColonistMgr != null)
+        if (MF.Core.GM.ColonistMgr != null)
         {
-            Core.GM.ColonistMgr.CBColonistCapChanged -= OnColonistCapChanged;
-            Core.GM.ColonistMgr.CBColonistCountChanged -= OnColonistCountChanged;
+            MF.Core.GM.ColonistMgr.CBColonistCapChanged -= OnColonistCapChanged;
+            MF.Core.GM.ColonistMgr.CBColonistCountChanged -= OnColonistCountChanged;
         }
 
         base.OnDestroy();
@@ -48,8 +48,8 @@ public class UISectionItemColonistGroup : UISectionItem
     {
         Icon.sprite = _colonistGroup.SpriteIcon;
 
-        var cap = Core.GM.ColonistMgr.ColonistCap(_colonistGroup);
-        var count = Core.GM.ColonistMgr.NumColonistsOfGroup(_colonistGroup.Name);
+        var cap = MF.Core.GM.ColonistMgr.ColonistCap(_colonistGroup);
+        var count = MF.Core.GM.ColonistMgr.NumColonistsOfGroup(_colonistGroup.Name);
         Label.color = GColors.TextColorDefault;
         var warnString = " <sprite name=\"warn\">";
         if (cap > 0)

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Discoveries;
-using FensaZa;
 
 public class UIFacManagerSectionDiscoveries : UIWindowPanel
 {

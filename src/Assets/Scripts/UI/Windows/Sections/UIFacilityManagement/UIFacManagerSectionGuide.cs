@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Discoveries;
-using FensaZa;
 
 class UIFacManagerSectionGuide : UIWindowPanel
 {

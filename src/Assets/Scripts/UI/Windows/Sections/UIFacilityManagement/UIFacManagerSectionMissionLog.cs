@@ -1,7 +1,5 @@
-using Discoveries;
 using UnityEngine;
 using UnityEngine.UI;
-using FensaZa;
 
 public class UIFacManagerSectionMissionLog : UIWindowPanel
 {

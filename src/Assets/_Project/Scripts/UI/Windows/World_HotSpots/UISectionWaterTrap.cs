@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 
-namespace MF
-{
     class UISectionWaterTrap : UISectionContainer
     {
         CWaterTrap _waterTrap;
@@ -81,4 +79,3 @@ namespace MF
             }
         }
     }
-}

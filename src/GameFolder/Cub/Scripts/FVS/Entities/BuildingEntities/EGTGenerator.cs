@@ -75,7 +75,7 @@ public class EGTGenerator : EStructure {
     }
 
     public override bool IsValidPosition(Vector3 position) {
-        Facility facility = MF.Core.GM.WorldMgr.GetFacility();
+        FaciltyData facility = MF.Core.GM.WorldMgr.GetFacility();
         Cell cell = facility.CellAt(position);
         if (!base.IsValidPosition(position)) {
             return false;

@@ -1,4 +1,3 @@
-using NBHedron;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -50,7 +49,7 @@ public class UIElementBase : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         {
             return;
         }
-        if (_hoverTimer > _ttHoverTime && TooltipData != null && TooltipData.Type != TooltipType.NONE)
+        if (_hoverTimer > _ttHoverTime && TooltipData != null && TooltipData.Type != ToolTipType.NONE)
         {
             _ttShow = true;
             Singleton<GameManager>.Instance.UIMgr.SetTooltipData(TooltipData);

@@ -1,9 +1,7 @@
-using MIConvexHull;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using NBHedron;
 
 public class UISectionPlanetMapInfoTest : UISectionContainer
 {

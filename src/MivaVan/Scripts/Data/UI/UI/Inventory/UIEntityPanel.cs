@@ -1,4 +1,3 @@
-using NBHedron;
 using UnityEngine;
 
 public class UIEntityPanel : UIWindowPanel

@@ -1,4 +1,3 @@
-using NBHedron;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,10 +1,7 @@
-using Pathfinding;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace MagicFactory
-{
     public class UILootTest : MonoBehaviour
     {
         Dictionary<GDItem, int> _lootResult;
@@ -162,4 +159,3 @@ namespace MagicFactory
         }
 
     }
-}

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace MagicFactory
-{
     class UILootTest2 : MonoBehaviour
     {
         public string LootTableID;
@@ -54,4 +52,3 @@ namespace MagicFactory
             _result = lootTable.Result(1.0f);
         }
     }
-}

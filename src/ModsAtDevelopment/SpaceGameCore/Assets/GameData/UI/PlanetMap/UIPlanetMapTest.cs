@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace MagicFactory
-{
     public class UIPlanetMapTest : UISectionPanel
     {
         public RawImage CameraImage;
@@ -236,4 +234,3 @@ namespace MagicFactory
         }
 
     }
-}

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Enums = GameEnums;
 
 /// <summary>
 /// Represents a trap placed into a water tile. Will deal damage if fighters walk into it.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Enums = GameEnums;
 
 /// <summary>
 /// Game Entity that represents a zone within a construction site. Highlights an area that can build structures.

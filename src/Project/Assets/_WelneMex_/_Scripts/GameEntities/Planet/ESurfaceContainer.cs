@@ -1,5 +1,4 @@
 using UnityEngine;
-using Enums = GameEnums;
 
 /// <summary>
 /// Represents a planet surface based entity that is placed through the normal planet entity place process, but is

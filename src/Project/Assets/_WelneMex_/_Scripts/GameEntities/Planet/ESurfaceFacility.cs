@@ -1,5 +1,4 @@
 using UnityEngine;
-using Enums = GameEnums;
 
 public class ESurfaceFacility : ESurfaceOutpost
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Enums = GameEnums;
 
 /// <summary>
 /// Expeditions that are walking.

@@ -1,5 +1,4 @@
 using System;
-using Enums = GameEnums;
 using UnityEngine;
 using System.Linq;
 

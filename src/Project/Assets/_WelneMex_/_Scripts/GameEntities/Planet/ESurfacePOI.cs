@@ -1,6 +1,5 @@
 using System.Xml;
 using UnityEngine;
-using Enums = GameEnums;
 
 
 /// <summary>
@@ -99,7 +98,7 @@ public class ESurfacePOI : PlanetEntity
         if ( passengerComp.AllPassengersDead() )
         {
             // All passengers are dead, start the dead team story.
-            return MF.Core.GM.UIMgr.SpawnStory("cs_expeditionteamdead", GameEnums.EStoryType.World);
+            return MF.Core.GM.UIMgr.SpawnStory("cs_expeditionteamdead", Enums.EStoryType.World);
         }
 
         // Start the POI's story.

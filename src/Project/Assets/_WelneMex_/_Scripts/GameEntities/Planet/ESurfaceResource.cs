@@ -1,5 +1,4 @@
 using UnityEngine;
-using Enums = GameEnums;
 using UnityEngine.UI;
 
 public class ESurfaceResource : PlanetEntity
@@ -65,7 +64,7 @@ public class ESurfaceResource : PlanetEntity
         MF.Core.GM.PlanetMap.ResourceScanController.CBPlanetMapTileScanComplete += OnResourceScanComplete;
     }
 
-    void OnResourceScanComplete( GameEnums.ESurfaceResDepth depth, PlanetMapTile scannedTile)
+    void OnResourceScanComplete( Enums.ESurfaceResDepth depth, PlanetMapTile scannedTile)
     {
         // Make sure it's on our tile...
         if (scannedTile != _activeTile)
@@ -99,7 +98,7 @@ public class ESurfaceResource : PlanetEntity
         if (!Visible)
         {
             // Visible if the parent is explored and we are a surface ore.
-            if (_activeTile.Explored && Harvestable.MinDepth == GameEnums.ESurfaceResDepth.Surface)
+            if (_activeTile.Explored && Harvestable.MinDepth == Enums.ESurfaceResDepth.Surface)
             {
                 Show();
             }
@@ -166,7 +165,7 @@ public class ESurfaceResource : PlanetEntity
         }
     }
 
-    void OnHarvestableResourceCountChanged(GameEnums.ESurfaceResDepth depth, int amount)
+    void OnHarvestableResourceCountChanged(Enums.ESurfaceResDepth depth, int amount)
     {
         // No resource left, update visiibility...
         if (amount == 0)
@@ -178,7 +177,7 @@ public class ESurfaceResource : PlanetEntity
     /// <summary>
     /// Called when the resource in this plot has changed. Update graphics.
     /// </summary>
-    public void SetResourceData( GDPlanetResource resource, GameEnums.ESurfaceResDepth minDepth, GameEnums.ESurfaceResDepth maxDepth  )
+    public void SetResourceData( GDPlanetResource resource, Enums.ESurfaceResDepth minDepth, Enums.ESurfaceResDepth maxDepth  )
     {
         _harvestableData = FindComponent<CSurfaceHarvestable>();
         if (_harvestableData != null)

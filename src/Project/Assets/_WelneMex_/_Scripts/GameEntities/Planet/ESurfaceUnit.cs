@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Pathfinding;
-using Enums = GameEnums;
 using System.Text.RegularExpressions;
 
 public class ESurfaceUnit : PlanetEntity

@@ -81,7 +81,7 @@ public class GPActionHaulTo : GDGOAPAction
                 continue;
             }
 
-            if (haulComp.HaulType !=  CHaulItems.HaulTypes.HaulTo)
+            if (haulComp.HaulType !=  CHaulItems.EHaulType.HaulTo)
             {
                 continue;
             }

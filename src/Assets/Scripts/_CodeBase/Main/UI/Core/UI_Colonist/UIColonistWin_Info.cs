@@ -24,7 +24,7 @@ public class UIColonistWin_Info : UISectionPanel, IGameDataInfoWindow
     AddSection<UISectionColonistJobs>("uisecheader.cjobs", string.Empty, coln.ColonistData.JobRolesController, "UI/UISectionV2");
     AddSection<UISectionEquipment>("uisecheader.equipment", "guidetopic_equipment", _entity.FindComponent<CEquipment>(), "UI/UISectionV2");
 
-    if(CALRIRO.Core.GM.DebugMgr.DebugOn)
+    if(MF.Core.GM.DebugMgr.DebugOn)
     {
       AddSection<UISectionDebugComponents>("Components", string.Empty, _entity, "UI/UISectionV2");
     }

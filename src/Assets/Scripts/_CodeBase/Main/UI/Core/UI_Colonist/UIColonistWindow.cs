@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-public class UIColonistWindow : UITabbedSectionPanel, IGameDataInfoWindow
+public class UIColonistWindow : UISectionPanelTabbed, IGameDataInfoWindow
 {
   public EditLabel EditLabelHeader;
   public GameObject ColonistIconContainer;
@@ -109,7 +109,7 @@ public class UIColonistWindow : UITabbedSectionPanel, IGameDataInfoWindow
 
   public void OnPortraitClicked()
   {
-    CALRIRO.Core.GM.CameraMgr.TrackObject = _entity as GameEntity;
+    MF.Core.GM.CameraMgr.TrackObject = _entity as GameEntity;
   }
 
   public override void Destroy()

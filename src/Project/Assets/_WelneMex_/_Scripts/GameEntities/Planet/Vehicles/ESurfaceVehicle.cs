@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
-using Enums = GameEnums;
 
 public class ESurfaceVehicle : ESurfaceUnit, IOnGameLoadComplete
 {
@@ -21,7 +20,7 @@ public class ESurfaceVehicle : ESurfaceUnit, IOnGameLoadComplete
 
     public ESurfaceVehicle() : base()
     {
-        _updateFrequency = GameEnums.CUpdateFrequency.Low;
+        _updateFrequency = Enums.CUpdateFrequency.Low;
         _allowEnableDisable = false;
     }
 

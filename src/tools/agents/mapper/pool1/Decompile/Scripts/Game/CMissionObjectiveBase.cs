@@ -1,7 +1,5 @@
 using System;
 using System.Xml;
-using B83.CodeText;
-using MF.Core.CodeScripts.Scripts.Framework;
 using UnityEngine;
 
 public abstract class CMissionObjectiveBase : EntityComponent

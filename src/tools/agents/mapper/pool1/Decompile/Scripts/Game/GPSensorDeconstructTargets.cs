@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using B83.CodeText;
-using MF.Core.CodeScripts.Scripts.Framework;
 
 public class GPSensorDeconstructTargets : GDGOAPSensor
 {

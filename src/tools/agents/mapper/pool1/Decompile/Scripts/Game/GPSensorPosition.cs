@@ -1,6 +1,4 @@
 using System;
-using B83.CodeText;
-using MF.Core.CodeScripts.Scripts.Framework;
 
 public class GPSensorPosition : GDGOAPSensor
 {

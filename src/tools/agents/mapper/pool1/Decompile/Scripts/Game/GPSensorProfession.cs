@@ -1,5 +1,3 @@
-using B83.CodeText;
-using MF.Core.CodeScripts.Scripts.Framework;
 
 public class GPSensorProfession : GDGOAPSensor
 {

@@ -1,5 +1,4 @@
 using System.Xml;
-using B83.CodeText;
 
 public class CMObjective_EntityDestroyed : CMissionObjectiveBase
 {

@@ -1,5 +1,4 @@
 using System.Xml;
-using B83.CodeText;
 
 internal class CMObjective_EntityPlaced : CMissionObjectiveBase
 {

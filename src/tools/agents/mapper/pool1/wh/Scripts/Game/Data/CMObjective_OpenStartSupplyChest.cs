@@ -1,4 +1,3 @@
-using B83.CodeText;
 
 public class CMObjective_OpenStartSupplyChest : CMissionObjectiveBase
 {

@@ -1,5 +1,3 @@
-using B83.CodeText;
-using MF.Core.CodeScripts.Scripts.Framework;
 using UnityEngine;
 
 public abstract class GDMissionObjective : EntityComponent

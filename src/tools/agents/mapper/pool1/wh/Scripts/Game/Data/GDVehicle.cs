@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Linq;
-using B83.CodeText;
-using MF.Core.CodeScripts.Scripts.Framework;
 using UnityEngine;
 
 public class GDVehicle : GameData
