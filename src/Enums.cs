@@ -38,6 +38,11 @@ public class Enums
         Offset,
     }
 
+    public enum EBaseAnimation
+    {
+        HarvestCropField,
+    }
+
     public enum ECellLayer
     {
         Ground,

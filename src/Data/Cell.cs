@@ -567,7 +567,7 @@ public class Cell : GameData, IFloodFillableGroups<Cell>
   }
   #endregion
 
-  public void UpdateVisuals(bool forceNeighborUpdate, bool fromNeighbor = false, GameEntity RefEntity = null)
+  public void UpdateVisuals(bool forceNeighborUpdate = false, bool fromNeighbor = false, GameEntity RefEntity = null)
   {
     if (_layers == null || _layers.Length == 0)
       return;

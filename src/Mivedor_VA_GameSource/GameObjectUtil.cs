@@ -1,8 +1,8 @@
 using UnityEngine;
 
-public class GameObjectUtil {
+public static class GameObjectUtil {
 
-	public static void SetMaterial(GameObject go, Material m){
+	public static void SetMaterial(this GameObject go, Material m){
 		if(go == null || m == null){
 			return;
 		}

@@ -115,7 +115,7 @@ public static class GenUtil
     /// <summary>
     /// If total durability is below enable/disable threshold, entity is not operational.
     /// </summary>
-    public static bool IsEntityOperational(GameEntity entity)
+    public static bool IsEntityOperational(this GameEntity entity)
     {
         if (entity == null)
         {
@@ -162,7 +162,7 @@ public static class GenUtil
         return false;
     }
 
-    public static bool IsEntityBuilt(GameEntity entity)
+    public static bool IsEntityBuilt(this GameEntity entity)
     {
         if (entity == null) { return false; }
         if (entity.IsBuildBlueprint)
@@ -222,7 +222,7 @@ public static class GenUtil
     /// <summary>
     /// Translate hex str to colors
     /// </summary>
-    public static Color HexStrToColor(string HexStr, float alpha = 1f)
+    public static Color HexStrToColor(this string HexStr, float alpha = 1f)
     {
 
         if (HexStr == string.Empty || HexStr == "#")

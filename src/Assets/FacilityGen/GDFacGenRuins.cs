@@ -719,7 +719,7 @@ public class GDFacGenRuins : GDFacilityGen
             float floorWear = UnityEngine.Random.Range(minRuinsFloorWear, maxRuinsFloorWear);
             float minEmpty = UnityEngine.Random.Range(0.3f, 0.5f);
             float maxEmpty = UnityEngine.Random.Range(0.6f, 0.75f);
-            room.Apply(_mapData, floorWear, minEmpty, maxEmpty, deterministic: false);
+            room.Apply(_mapData, floorWear, minEmpty, maxEmpty, visible: false);
 
             string[] canisters = new string[] { "tech_cannister", "minerals_cannister", "organics_cannister", "food_cannister" };
 

@@ -555,7 +555,7 @@ public class ColonistManager : IManager, IManagerUpdate, IManagerSaveLoad, IMana
 		return c;
 	}
 
-	public GDColonist SpawnFromRandomProfile(string groupId, EColonistSpawnSource spawnSource, bool addColonist)
+	public GDColonist SpawnFromRandomProfile(string groupId, EColonistSpawnSource spawnSource, bool addColonist = true)
 	{
 		List<GDColonistSpawnProfile> pros = MF.Core.GM.DB.FindAllOfType<GDColonistSpawnProfile>().
 			Where(sp => sp.GroupId == groupId).ToList();

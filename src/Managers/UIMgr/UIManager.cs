@@ -499,7 +499,7 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
     popIcon.SetData(icon, entity);
   }
 
-  public void PushNotification(string notificationID, Action<GDNotifyEvent, UIHUDNoticeButton> clickCallback, params object[] args) {
+  public void PushNotification(string notificationID, Action<GDNotifyEvent, UIHUDNoticeButton> clickCallback = null, params object[] args) {
     PushNotification(notificationID, null, clickCallback, args);
   }
 
@@ -624,13 +624,13 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
   }
 
   /// <summary> Spin up the story player </summary>
-  public GDStory SpawnStory(string storyID, Enums.EStoryType storyType, object storySource, List<GameData> actionTargets) {
+  public GDStory SpawnStory(string storyID, Enums.EStoryType storyType, object storySource = null, List<GameData> actionTargets = null) {
     GDStory story = MF.Core.GM.DB.GetInstanceOf<GDStory>(storyID, -1, false);
     if(story == null) {
       Debug.LogError(String.Format("{0} :: Error Spawning Story '{1}'. Story not found.", this, storyID));
       return null;
     }
-    if(storyType != Enums.EStoryType.NULL && story.Scope != storyType) {
+    if(storyType != Enums.EStoryType.None && story.Scope != storyType) {
       Debug.LogError(String.Format("{0} :: Error Spawning Story '{1}'. Story scope doesn't match expected type.", this, storyID));
       return null;
     }

@@ -241,7 +241,7 @@ public abstract class UISectionPanel : UIWindowPanel
         return null;
     }
     
-    public UISectionItem AddItem(UISectionItemType type, UISectionContainer container)
+    public UISectionItem AddItem(UISectionItemType type, UISectionContainer container = null)
     {
         var result = string.Empty;
 
@@ -367,7 +367,7 @@ public abstract class UISectionPanel : UIWindowPanel
         return AddItem(result, container);
     }
     
-    public UISectionItem AddItem(string prefabPath, UISectionContainer container)
+    public UISectionItem AddItem(string prefabPath, UISectionContainer container = null)
     {
         GameObject prefab = null;
         if (!String.IsNullOrEmpty(prefabPath))

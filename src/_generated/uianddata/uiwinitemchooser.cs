@@ -17,7 +17,7 @@ public class UIWinItemChooser : MonoBehaviour
     
 
     // --- Call this method to set up data needed to build menu
-    public void LoadItems<T>(string[] Ids, string[] itemTypes, string[] tags, string headerText, bool showNoneSelect, Func<GameData, bool> ItemValidator = null) where T : GameData
+    public void LoadItems<T>(string[] Ids, string[] itemTypes, string[] tags, string headerText, bool showNoneSelect = false, Func<GameData, bool> ItemValidator = null) where T : GameData
     {
         // Get list of GameData of type and pull out items that match id
         var itemList = MF.Core.GM.DB.FindAllOfType<T>();

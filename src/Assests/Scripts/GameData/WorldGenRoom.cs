@@ -81,7 +81,7 @@ class WorldGenRoom
 	}
 
 	//Applies to the maps data
-	public void Apply( WorldGenData mapData, float floorWear, float wallChance, float wallDebrisChance, bool visible, bool walls = true )
+	public void Apply( WorldGenData mapData, float floorWear, float wallChance, float wallDebrisChance, bool visible = true, bool walls = true )
 	{
 		//Add Room
 		for ( int x = Mathf.RoundToInt( _rect.x ); x < _rect.x + this.Width; ++x )

@@ -69,7 +69,7 @@ public class GDMapPOI_General : GDMapPOI
             int highestLevel = 0;
             foreach (EColonist colonist in colonists)
             {
-                int jobLevel = colonist.ColonistData.JobRolesController.JobRoleLevel(pair.Key.Name);
+                int jobLevel = (int)colonist.ColonistData.JobRolesController.JobRoleLevel(pair.Key.Name);
 
                 if (jobLevel > highestLevel)
                 {

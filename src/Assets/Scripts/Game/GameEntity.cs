@@ -562,7 +562,7 @@ public class GameEntity : GameData
 		return true;
 	}
 
-    public void SetMultiSelected(bool selected, SelectionManager.EMultiSelectType selectionType) {
+    public void SetMultiSelected(bool selected, SelectionManager.EMultiSelectType selectionType = SelectionManager.EMultiSelectType.None) {
 		CSelected cssFlag = FindComponent<CSelected>();
 
 		if (selected && cssFlag == null) {
@@ -829,7 +829,7 @@ public class GameEntity : GameData
 		}
 	}
 
-	public virtual void PlaceEntity(Cell c, bool updateVisuals) {		//If updateVisuals is true, this function will call UpdateVisuals(), which requires us to have a _graphic loaded etc.  For some placed entities, this is ok, for others, we have graphics sets applied later, or for placeholder links, graphics should never be entered (they don't have any anyway, and the method asks for prityped graphics we don't get when links are added)
+	public virtual void PlaceEntity(Cell c, bool updateVisuals = true) {		//If updateVisuals is true, this function will call UpdateVisuals(), which requires us to have a _graphic loaded etc.  For some placed entities, this is ok, for others, we have graphics sets applied later, or for placeholder links, graphics should never be entered (they don't have any anyway, and the method asks for prityped graphics we don't get when links are added)
 		_primaryCell = c;
 		_isBuildBlueprint = false;
 

@@ -205,7 +205,7 @@ public class PowerManager : IManager, IGameInitNotifier {
     #endregion
 
     #region power request helpers
-    public PowerConsumptionRequest CreatePowerConsumptionRequest( object requestTarget, int amount, bool active){
+    public PowerConsumptionRequest CreatePowerConsumptionRequest( object requestTarget, int amount, bool active = false){
         CElectricConsumer requester = null;
         if ( requestTarget is GameData ){
             requester = ((GameData)requestTarget).FindComponent<CElectricConsumer>();

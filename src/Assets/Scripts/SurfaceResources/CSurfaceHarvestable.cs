@@ -147,7 +147,7 @@ public class CSurfaceHarvestable : EntityComponent
     public float MineProgress { get { return Mathf.Clamp01(1f - ((float) _currentWorkAmount/(float) _maxWorkAmount)); } }
 
     //returns true if work was complete, false if mining shouldnt stop
-    public bool MineToDepth(ESurfaceResDepth maxDepth, int workAmount)
+    public bool MineToDepth(ESurfaceResDepth maxDepth, int workAmount = 1)
     {
         if (TotalResourceAmount == 0)
         {

@@ -84,7 +84,7 @@ public class UIGameMenu : UIWindowPanel
 	{
 		GameObject winGO = MF.Core.GM.UIMgr.SpawnWindow("ui_winsavegameV2");
 
-		UIWindowPanel winPanel = winGO.GetComponent<UIWindowPanel>();
+		UIWindowPanel winPanel = winGO.GetComponent<UIWinSaveGameV2>().WinPanel;
 		if (winPanel != null)
 		{
 			winPanel.CBWindowHide += OnSaveLoadWindowHide;
@@ -96,7 +96,7 @@ public class UIGameMenu : UIWindowPanel
 	private void OnLoadGameBtnClicked(UISectionItemButton obj)
 	{
 		GameObject winGO = MF.Core.GM.UIMgr.SpawnWindow("ui_loadgameV2");
-		UIWindowPanel winPanel = winGO.GetComponent<UIWindowPanel>();
+		UIWindowPanel winPanel = winGO.GetComponent<UIWinLoadGameV2>().SectionPanel;
 		if (winPanel != null)
 		{
 			winPanel.CBWindowHide += OnSaveLoadWindowHide;

@@ -58,4 +58,9 @@ public static class ExtString
         for (int i = 0; i < conditionsStr.Length; i++) conditionsStr[i] = HttpUtility.HtmlDecode(conditionsStr[i].Trim());
         return conditionsStr;
     }
+
+    public static string Form(this string str, params object[] args)
+    {
+        return string.Format(str, args);
+    }
 }

@@ -11,7 +11,7 @@ public class CAudioOneShot : EntityComponent {
     private float _maxRange = 16f;
     private float _pitch = 1f;
 
-    public CAudioOneShot(string clipResID) : base() {
+    public CAudioOneShot(string clipResID = null) : base() {
         _playing = false;
         _clipLength = 0;
         _timer = 0;
@@ -52,7 +52,7 @@ public class CAudioOneShot : EntityComponent {
         }
     }
 
-    public void SetProperties(float volume, bool loop, bool autoDestroy) {
+    public void SetProperties(float volume, bool loop = false, bool autoDestroy = true) {
         _volume = volume;
         _audioSrc.volume = _volume;
         _audioSrc.loop = loop;

@@ -572,7 +572,7 @@ public class GDAttribute : GameData
 		}
 		
         foreach(EffectItemData e in _effectors.Values) {
-            if(e.Effect.Type == Enums.EAttrEffectType.Value) {
+            if(e.Effect.Type == Enums.EAttrEffectType.Direct) {
                 switch( e.Effect.Target ) {
                     case Enums.EAttrEffectTarget.Current:
                         this.SetCurrentValue(_currentRawValue + (e.Effect.Value * e.StackSize ) * deltaTime, e.Effect);

@@ -38,7 +38,7 @@ public class CActionOwner : EntityComponent
 
   public override string SectionUIHeaderStrID { get { return "uisecheader.actionowner"; } }
 
-  public override void OnRemovedFromEntity(NBCore.Data.GameData OldParent)
+  public override void OnRemovedFromEntity(GameData OldParent)
   {
     base.OnRemovedFromEntity(OldParent);
 

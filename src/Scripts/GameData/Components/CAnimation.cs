@@ -194,7 +194,7 @@ public class CAnimation : EntityComponent
 
   public string CurrentClip { get { return _currAnimName; } }
 
-  public void Play(string animName, float fadeTime, float speed = 1.0f)
+  public void Play(string animName, float fadeTime = 0f, float speed = 1.0f)
   {
     if (_currAnimName == animName)
       return;

@@ -120,7 +120,7 @@ public class CItemCanister : EntityComponent
     }
 
     private void HandleLoot(Cell dropCell, GameEntity parent) {
-        GDLootTable lootTable = MF.Core.GM.GameDataDB.FindDataByType(_lootTable, false) as GDLootTable;
+        GDLootTable lootTable = MF.Core.GM.GameDataDB.FindDataByType<GDLootTable>(_lootTable, false) as GDLootTable;
         if(lootTable != null) {
             Dictionary<GameData, int> rolledItems = lootTable.Result(1);
 

@@ -326,7 +326,7 @@ public class CJobRolesController : EntityComponent
         SetProfessionExperience(JobRoleID, _jobRoleExperience[JobRoleID] + targetExp);
 
         if(CBJobRoleExperienceChange != null) {
-            GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType(JobRoleID, false) as GDJobRole;
+            GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType<GDJobRole>(JobRoleID, false) as GDJobRole;
             CBJobRoleExperienceChange(this, jr, _jobRoleLevels[jr.Name]);
         }
     }
@@ -366,7 +366,7 @@ public class CJobRolesController : EntityComponent
             SetProfessionExperience(JobRoleID, ExperienceAtLevel(targetLevel));
 
             if(CBJobRoleExperienceChange != null) {
-                GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType(JobRoleID, false) as GDJobRole;
+                GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType<GDJobRole>(JobRoleID, false) as GDJobRole;
                 CBJobRoleExperienceChange(this, jr, _jobRoleLevels[jr.Name]);
             }
         }

@@ -65,7 +65,7 @@ public class EFurnLamp : EStructure
     {
         base.ReceiveMessage(type);
 
-        if(type == Enums.EMessageType.BecamePowered 
+        if(type == Enums.EMessageType.GotPower 
             || type == Enums.EMessageType.LostPower)
         {
             UpdateLights();

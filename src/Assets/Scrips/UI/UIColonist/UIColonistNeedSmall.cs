@@ -28,7 +28,7 @@ public class UIColonistNeedSmall : UIElementBase
         }
     }
     private void OnAttributeValueChange(GDAttribute attribute, GDAttributeEffect effect, Enums.EAttrEffectTarget target, float value) {
-        if (target == Enums.EAttrEffectTarget.Value || target == Enums.EAttrEffectTarget.Rate) {
+        if (target == Enums.EAttrEffectTarget.Current || target == Enums.EAttrEffectTarget.Rate) {
             this.Background.fillAmount = attribute.CurrentPercent;
         }
         this.TooltipData.Text = attribute.TooltipText;

@@ -325,7 +325,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
     {
         if(entity == null) { return true; }
 
-        if (entity.UpdateFrequency != CUpdateFrequency.Never)
+        if (entity.UpdateFrequency != CUpdateFrequency.None)
         {
             _facilityUpdateEntities.Add(entity);
         }
@@ -748,7 +748,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
                 {
                     switch(ge.UpdateFrequency)
                     {
-                        case CUpdateFrequency.Never:
+                        case CUpdateFrequency.None:
                             break;
                         case CUpdateFrequency.Low:
 

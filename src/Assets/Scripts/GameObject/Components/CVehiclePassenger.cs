@@ -127,7 +127,7 @@ public class CVehiclePassenger : EntityComponent
 
 	private void OnHungerValueChanged(GDAttribute attribute, GDAttributeEffect effect, Enums.EAttrEffectTarget target, float value)
 	{
-		if (target == Enums.EAttrEffectTarget.Self && attribute.RequireFullfillmentAction)
+		if (target == Enums.EAttrEffectTarget.Current && attribute.RequireFullfillmentAction)
 		{
 			GDItem mealData = TargetVehicle.Inventory.ItemInventory.BestQualityFoodItem;
 			if (mealData != null)

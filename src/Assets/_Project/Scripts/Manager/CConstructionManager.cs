@@ -344,7 +344,7 @@ public class ConstructionManager : IManager, IManagerUpdate, IGameInitNotifier
     {
         Cell c = Singleton<GameManager>.Instance.MouseCtrlr.CellUnderMouseBottom;
         
-        if (_buildEntity != null && _buildEntity.PlaceMode == Enums.EDragPlaceMode.Click)
+        if (_buildEntity != null && _buildEntity.PlaceMode == Enums.EDragPlaceMode.Single)
         {
             if (GM.MouseController.EntityUnderMouse != null)
             {
@@ -513,7 +513,7 @@ public class ConstructionManager : IManager, IManagerUpdate, IGameInitNotifier
 
         if (_mode == EBuildMode.BuildStructure)
         {
-            if (_buildEntity.PlaceMode == Enums.EDragPlaceMode.Click)
+            if (_buildEntity.PlaceMode == Enums.EDragPlaceMode.Single)
             {
                 if (_buildEntity is EStructure)
                 {
@@ -578,7 +578,7 @@ public class ConstructionManager : IManager, IManagerUpdate, IGameInitNotifier
         _isMouseDragging = true;
         ClearDragCursorGraphics();
 
-        if (_buildEntity != null && _buildEntity.PlaceMode != Enums.EDragPlaceMode.Click)
+        if (_buildEntity != null && _buildEntity.PlaceMode != Enums.EDragPlaceMode.Single)
         {
             cells = DragFilterCells(cells);
 

@@ -42,7 +42,7 @@ public class UISectionItemDropdown : UISectionItem
         DropDown.value = 0;
     }
 
-    public void AddOption(string displayText, Sprite icon, string data)
+    public void AddOption(string displayText, Sprite icon = null, string data = null)
     {
         options.Add(new CustomDropDownOptionData(displayText, icon, data));
 

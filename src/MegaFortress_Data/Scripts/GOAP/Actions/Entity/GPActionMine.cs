@@ -170,7 +170,7 @@ public class GPActionMine : GDGOAPAction
 
             Enums.EActionSuccessResult successResult = Agent.ActionSuccessResult(this);
 
-            if (successResult == Enums.EActionSuccessResult.Pass)
+            if (successResult == Enums.EActionSuccessResult.Success)
             {
                 int resourceMined = mineComp.Mine(Agent.ParentColonist, 1.0f);
 

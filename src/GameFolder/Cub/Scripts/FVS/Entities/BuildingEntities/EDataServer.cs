@@ -29,7 +29,7 @@ public class EDataServer : EStructure
     public override void ReceiveMessage(Enums.EMessageType type)
     {
         base.ReceiveMessage(type);
-        if(type == Enums.EMessageType.EntityPowered || type == Enums.EMessageType.LostPower || type == Enums.EMessageType.Constructed)
+        if(type == Enums.EMessageType.GotPower || type == Enums.EMessageType.LostPower || type == Enums.EMessageType.Constructed)
         {
             UpdateOnOffState();
         }

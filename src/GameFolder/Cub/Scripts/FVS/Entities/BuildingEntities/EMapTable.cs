@@ -77,7 +77,7 @@ public class EMapTable : EStructure {
         }
     }
     public override void ReceiveMessage(Enums.EMessageType type) {
-        if(type == Enums.EMessageType.EntityPowered || type == Enums.EMessageType.LostPower) {
+        if(type == Enums.EMessageType.GotPower || type == Enums.EMessageType.LostPower) {
             UpdateMaterial();
         }
     }
