@@ -127,7 +127,7 @@ public class UIEntityWindow : UISectionPanel, IGameDataInfoWindow
 
         if (!string.IsNullOrEmpty(_entity.InfoUISectionClass)) 
         {
-            UISection infoSection = AddSection(_entity.InfoUISectionClass, "uisecheader.info",string.Empty, _entity);
+            UISectionContainer infoSection = AddSection(_entity.InfoUISectionClass, "uisecheader.info",string.Empty, _entity);
             if (infoSection == null) 
             {
                 AddSection<UISectionInfo>("uisecheader.info", string.Empty, _entity);

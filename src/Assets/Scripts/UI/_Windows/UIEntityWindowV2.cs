@@ -196,7 +196,7 @@ public class UIEntityWindowV2 : UISectionPanelTabbed, IGameDataInfoWindow
         // placed on the info tab as its not tied to any component (example: info UI pings host entity and doesnt use a component as a storage class)
         if (!string.IsNullOrEmpty(_dataObject.InfoUISectionClass))
         {
-            UISection infoSection = defaultTab.TabContent.AddSection(_dataObject.InfoUISectionClass, "uisecheader.info", string.Empty, _dataObject);
+            UISectionContainer infoSection = defaultTab.TabContent.AddSection(_dataObject.InfoUISectionClass, "uisecheader.info", string.Empty, _dataObject);
             if (infoSection == null)
             {
                 defaultTab.TabContent.AddSection<UISectionInfo>("uisecheader.info", string.Empty, _dataObject, "UI/UISectionV2");

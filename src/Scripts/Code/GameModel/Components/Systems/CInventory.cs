@@ -280,12 +280,12 @@ public class CInventory : EntityComponent {
 
 	public override bool Equals(object obj) {
 		// If parameter is null return false.
-		if (Object.ReferenceEquals(null, obj)) {
+		if (object.ReferenceEquals(null, obj)) {
 			return false;
 		}
 
 		// Optimization for a common success case.
-		if (Object.ReferenceEquals(this, obj)) {
+		if (object.ReferenceEquals(this, obj)) {
 			return true;
 		}
 		return false;
