@@ -10,7 +10,7 @@ public static class GenUtil
     public static int GetLinkSum(GameEntity entity, Cell cell, CGraphicModel.EConnectedType ConnectType)
     {
 
-        if (ConnectType == CGraphicModel.EConnectedType.None)
+        if (ConnectType == CGraphicModel.EConnectedType.Single)
         {
             return 0;
         }
@@ -100,7 +100,7 @@ public static class GenUtil
     public static int GetLinkSum(PlanetEntity entity, PlanetMapTile tile, CGraphicModel.EConnectedType ConnectType)
     {
 
-        if (ConnectType == CGraphicModel.EConnectedType.None)
+        if (ConnectType == CGraphicModel.EConnectedType.Single)
         {
             return 0;
         }
@@ -115,7 +115,7 @@ public static class GenUtil
     /// <summary>
     /// If total durability is below enable/disable threshold, entity is not operational.
     /// </summary>
-    public static bool IsEntityOperational(GameEntity entity)
+    public static bool IsEntityOperational(this GameEntity entity)
     {
         if (entity == null)
         {
@@ -162,7 +162,7 @@ public static class GenUtil
         return false;
     }
 
-    public static bool IsEntityBuilt(GameEntity entity)
+    public static bool IsEntityBuilt(this GameEntity entity)
     {
         if (entity == null) { return false; }
         if (entity.IsBuildBlueprint)
@@ -222,7 +222,7 @@ public static class GenUtil
     /// <summary>
     /// Translate hex str to colors
     /// </summary>
-    public static Color HexStrToColor(string HexStr, float alpha = 1f)
+    public static Color HexStrToColor(this string HexStr, float alpha = 1f)
     {
 
         if (HexStr == string.Empty || HexStr == "#")
