@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
-using MagicFactory;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

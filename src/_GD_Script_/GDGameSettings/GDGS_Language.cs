@@ -44,7 +44,7 @@ public class GDGS_Language : GDGameSetting
             }
         }
 
-        if (GameManager.Instance.GameMgr.Mode != GameMode.MainMenu)
+        if (GameManager.Instance.Mode != GameMode.MainMenu)
         {
             _dropdown.SetEnabled(false);
         }
