@@ -31,7 +31,7 @@ public class PrefabObjectPool
         }
 
         go.SetActive(true);
-        foreach (IPoolObject po in go.GetComponents<IPoolObject>())
+        foreach (IPoolObject po in go.GetComponentsInChildren<IPoolObject>())
         {
             po.OnBecomeActive();
         }
@@ -43,7 +43,7 @@ public class PrefabObjectPool
         if (go == null)
             return;
 
-        foreach (IPoolObject po in go.GetComponents<IPoolObject>())
+        foreach (IPoolObject po in go.GetComponentsInChildren<IPoolObject>())
         {
             po.OnReturnedToPool();
         }

@@ -14,7 +14,6 @@ public class YieldRoutine
     private bool _realTime;
     private bool _completed;
     private bool _cancelled;
-    private Coroutine _coroutine;
 
     public YieldRoutine(IEnumerator routine) : this(routine, false)
     {
@@ -26,7 +25,7 @@ public class YieldRoutine
         _realTime = realTime;
         _completed = false;
         _cancelled = false;
-        _coroutine = GameManager.Instance.StartCoroutine(Run());
+        GameManager.Instance.StartCoroutine(Run());
     }
 
     /// <summary>
@@ -37,20 +36,13 @@ public class YieldRoutine
         return _completed;
     }
 
+    /// <summary>
+    /// Stops the routine: it is not stepped again (its coroutine ends when it next resumes).
+    /// </summary>
     public void Cancel()
     {
-        if (_completed)
-        {
-            return;
-        }
-
         _cancelled = true;
         _completed = true;
-        if (_coroutine != null && GameManager.Instance != null)
-        {
-            GameManager.Instance.StopCoroutine(_coroutine);
-        }
-        _coroutine = null;
     }
 
     private IEnumerator Run()
@@ -96,7 +88,6 @@ public class YieldRoutine
         }
 
         _completed = true;
-        _coroutine = null;
     }
 }
 
