@@ -100,6 +100,9 @@ namespace UnityEngine.EventSystems
         {
             PointerInputModule module = currentInputModule as PointerInputModule;
             if (module == null) return false;
+            // The frame's mouse counts already (game code may run before EventSystem.Update).
+            StandaloneInputModule standalone = module as StandaloneInputModule;
+            if (standalone != null && current == this) standalone.RefreshPointer();
             return module.IsPointerOverGameObjectInternal(PointerInputModule.kMouseLeftId);
         }
 

@@ -263,33 +263,34 @@ namespace UnityEngine.EventSystems
         private bool m_MouseSeen;
         private Vector2 m_LastMousePosition;
 
-        // Once per frame (from EventSystem.Update): the pointer follows the mouse when it moved (dropping an object the
-        // host placed it on); what is under the pointer is re-evaluated when the mouse moved, a button changed, or the
-        // hovered object went away; then presses and releases of the three mouse buttons.
-        public override void Process()
+        // The pointer follows the mouse when it moved since last seen (dropping an object the host placed it on);
+        // otherwise what is under the pointer is re-evaluated only when a mouse button changed this frame or the
+        // hovered object went away (not every frame).
+        internal void RefreshPointer()
         {
             Vector2 mouse = Input.mousePosition;
             bool moved = !m_MouseSeen || mouse != m_LastMousePosition;
             m_MouseSeen = true;
             m_LastMousePosition = mouse;
-
+            if (moved)
+            {
+                MoveTo(mouse);
+                return;
+            }
             bool anyEdge = false;
             for (int b = 0; b < 3; b++)
             {
                 if (Input.GetMouseButtonDown(b) || Input.GetMouseButtonUp(b)) anyEdge = true;
             }
             PointerEventData left = GetPointerData(PointerEventData.InputButton.Left);
-            bool hoverGone = left.pointerEnter != null && !UIRaycast.CanReceivePointer(left.pointerEnter);
+            bool hoverGone = (object)left.pointerEnter != null && !UIRaycast.CanReceivePointer(left.pointerEnter);
+            if (anyEdge || hoverGone) UpdatePointer();
+        }
 
-            if (moved)
-            {
-                MoveTo(mouse);
-            }
-            else if (anyEdge || hoverGone)
-            {
-                UpdatePointer();
-            }
-
+        // Once per frame (from EventSystem.Update): the pointer, then presses and releases of the three mouse buttons.
+        public override void Process()
+        {
+            RefreshPointer();
             for (int b = 0; b < 3; b++)
             {
                 PointerEventData.InputButton button = (PointerEventData.InputButton)b;

@@ -33,6 +33,7 @@ namespace UnityEngine.UI
             }
         }
 
+        [System.Serializable]
         public class DropdownEvent : UnityEvent<int>
         {
         }

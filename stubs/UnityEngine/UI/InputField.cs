@@ -8,10 +8,12 @@ namespace UnityEngine.UI
 {
     public class InputField : Selectable, IPointerClickHandler
     {
+        [System.Serializable]
         public class OnChangeEvent : UnityEvent<string>
         {
         }
 
+        [System.Serializable]
         public class SubmitEvent : UnityEvent<string>
         {
         }
