@@ -61,6 +61,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal ScriptInfo m_Info;
+        internal ScriptInfo Info { get { return m_Info ?? (m_Info = ScriptInfo.Get(GetType())); } }
         internal bool m_Awoken;
         internal bool m_EnableCalled;
         internal bool m_Started;
@@ -74,7 +75,7 @@ namespace UnityEngine
             if (routine == null) throw new NullReferenceException("routine is null");
             if (m_Destroyed || m_GameObject == null || !m_GameObject.IsLive)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
             return Coroutines.Start(this, routine);

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Input: key and mouse-button states and the mouse position are set by the host
-// (Engine.SetKey/SetMouseButton/SetMousePosition) and applied at the start of the next frame; Down/Up are true
+// (Engine.SetKey/SetMouseButton/SetMousePosition/SetScroll) and applied at the start of the next frame; Down/Up are true
 // for exactly that one frame.
 using System.Collections.Generic;
 
@@ -15,6 +15,8 @@ namespace UnityEngine
         private static readonly List<int> s_Edges = new List<int>();
         private static readonly List<KeyValuePair<int, bool>> s_Pending = new List<KeyValuePair<int, bool>>();
         private static Vector3 s_MousePosition;
+        private static Vector2 s_PendingScroll;
+        private static Vector2 s_Scroll;
 
         internal static void Reset()
         {
@@ -24,6 +26,7 @@ namespace UnityEngine
             s_Edges.Clear();
             s_Pending.Clear();
             s_MousePosition = Vector3.zero;
+            s_PendingScroll = s_Scroll = Vector2.zero;
         }
 
         internal static void QueueKey(int code, bool down)
@@ -33,6 +36,8 @@ namespace UnityEngine
         }
 
         internal static void SetMousePosition(Vector3 p) { s_MousePosition = p; }
+
+        internal static void QueueScroll(Vector2 d) { s_PendingScroll += d; }
 
         // Start of a frame: the host's changes since the last frame become this frame's states and edges.
         internal static void BeginFrame()
@@ -47,6 +52,8 @@ namespace UnityEngine
                 s_Edges.Add(c);
             }
             s_Pending.Clear();
+            s_Scroll = s_PendingScroll;
+            s_PendingScroll = Vector2.zero;
         }
 
         // End of a frame: Down/Up last one frame.
@@ -58,6 +65,7 @@ namespace UnityEngine
                 s_Up[c] = false;
             }
             s_Edges.Clear();
+            s_Scroll = Vector2.zero;
         }
 
         private static bool Valid(KeyCode key) { return (int)key > 0 && (int)key < KeyCount; }
@@ -77,5 +85,8 @@ namespace UnityEngine
         }
 
         public static Vector3 mousePosition { get { return s_MousePosition; } }
+
+        // The wheel's movement this frame (read by the UI part's input module for PointerEventData.scrollDelta).
+        public static Vector2 mouseScrollDelta { get { return s_Scroll; } }
     }
 }

@@ -86,6 +86,9 @@ namespace UnityEngine.StandIn
 
         public static void SetMousePosition(Vector3 p) { Input.SetMousePosition(p); }
 
+        // Mouse wheel movement for the next frame (Input.mouseScrollDelta during that frame only).
+        public static void SetScroll(Vector2 d) { Input.QueueScroll(d); }
+
         // Set by Application.Quit.
         public static bool QuitRequested { get; set; }
 

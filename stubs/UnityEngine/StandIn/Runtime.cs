@@ -226,7 +226,7 @@ namespace UnityEngine.StandIn
             if (!mb.m_Awoken)
             {
                 mb.m_Awoken = true;
-                Call(mb.m_Info.Awake, mb);
+                Call(mb.Info.Awake, mb);
                 if (mb.m_Destroyed || !mb.m_GameObject.IsLive) return;
             }
             if (mb.m_Enabled && !mb.m_EnableCalled) EnableBehaviour(mb);
@@ -236,7 +236,7 @@ namespace UnityEngine.StandIn
         {
             if (mb.m_EnableCalled) return;
             mb.m_EnableCalled = true;
-            Call(mb.m_Info.OnEnable, mb);
+            Call(mb.Info.OnEnable, mb);
             if (!mb.m_EnableCalled || mb.m_Destroyed) return;
             if (!mb.m_Started)
             {
@@ -257,7 +257,7 @@ namespace UnityEngine.StandIn
             if (!mb.m_EnableCalled) return;
             mb.m_EnableCalled = false;
             UnregisterUpdates(mb);
-            Call(mb.m_Info.OnDisable, mb);
+            Call(mb.Info.OnDisable, mb);
         }
 
         // The object stopped being active in the scene: OnDisable for enabled behaviours; their coroutines stop.
@@ -285,12 +285,12 @@ namespace UnityEngine.StandIn
 
         private static void RegisterUpdates(MonoBehaviour mb)
         {
-            if (mb.m_Info.Update != null && mb.m_UpdateIndex < 0)
+            if (mb.Info.Update != null && mb.m_UpdateIndex < 0)
             {
                 mb.m_UpdateIndex = s_UpdateList.Count;
                 s_UpdateList.Add(mb);
             }
-            if (mb.m_Info.LateUpdate != null && mb.m_LateUpdateIndex < 0)
+            if (mb.Info.LateUpdate != null && mb.m_LateUpdateIndex < 0)
             {
                 mb.m_LateUpdateIndex = s_LateUpdateList.Count;
                 s_LateUpdateList.Add(mb);
@@ -340,10 +340,10 @@ namespace UnityEngine.StandIn
                     mb.m_StartQueued = false;
                     if (mb.m_Destroyed || !mb.m_EnableCalled || mb.m_Started) continue;
                     mb.m_Started = true;
-                    if (mb.m_Info.Start != null)
+                    if (mb.Info.Start != null)
                     {
                         object result = null;
-                        try { result = mb.m_Info.Start(mb); }
+                        try { result = mb.Info.Start(mb); }
                         catch (Exception e) { Debug.LogExceptionInternal(e); }
                         System.Collections.IEnumerator routine = result as System.Collections.IEnumerator;
                         if (routine != null && !mb.m_Destroyed && mb.m_GameObject.IsLive) Coroutines.Start(mb, routine);
@@ -362,8 +362,8 @@ namespace UnityEngine.StandIn
                 if (mb == null) continue;
                 try
                 {
-                    if (late) mb.m_Info.LateUpdate(mb);
-                    else mb.m_Info.Update(mb);
+                    if (late) mb.Info.LateUpdate(mb);
+                    else mb.Info.Update(mb);
                 }
                 catch (Exception e) { Debug.LogExceptionInternal(e); }
             }
@@ -375,8 +375,8 @@ namespace UnityEngine.StandIn
             foreach (Component c in rt.m_GameObject.m_Components.ToArray())
             {
                 MonoBehaviour mb = c as MonoBehaviour;
-                if (mb != null && mb.m_EnableCalled && mb.m_Info.OnRectTransformDimensionsChange != null)
-                    Call(mb.m_Info.OnRectTransformDimensionsChange, mb);
+                if (mb != null && mb.m_EnableCalled && mb.Info.OnRectTransformDimensionsChange != null)
+                    Call(mb.Info.OnRectTransformDimensionsChange, mb);
             }
             foreach (Transform child in rt.m_Children.ToArray())
             {
@@ -394,8 +394,8 @@ namespace UnityEngine.StandIn
                 CollectBehaviours(root, list);
                 foreach (MonoBehaviour mb in list)
                 {
-                    if (!mb.m_EnableCalled || mb.m_Destroyed || mb.m_Info.OnApplicationFocus == null) continue;
-                    try { mb.m_Info.OnApplicationFocus(mb, focus); }
+                    if (!mb.m_EnableCalled || mb.m_Destroyed || mb.Info.OnApplicationFocus == null) continue;
+                    try { mb.Info.OnApplicationFocus(mb, focus); }
                     catch (Exception e) { Debug.LogExceptionInternal(e); }
                 }
             }
@@ -409,7 +409,7 @@ namespace UnityEngine.StandIn
                 List<MonoBehaviour> list = new List<MonoBehaviour>();
                 CollectBehaviours(root, list);
                 foreach (MonoBehaviour mb in list)
-                    if (mb.m_EnableCalled && !mb.m_Destroyed) Call(mb.m_Info.OnApplicationQuit, mb);
+                    if (mb.m_EnableCalled && !mb.m_Destroyed) Call(mb.Info.OnApplicationQuit, mb);
             }
         }
 
@@ -487,7 +487,7 @@ namespace UnityEngine.StandIn
             {
                 Coroutines.StopAll(mb);
                 DisableBehaviour(mb);
-                if (mb.m_Awoken) Call(mb.m_Info.OnDestroy, mb);
+                if (mb.m_Awoken) Call(mb.Info.OnDestroy, mb);
                 UnregisterUpdates(mb);
             }
             c.m_Destroyed = true;
@@ -508,7 +508,7 @@ namespace UnityEngine.StandIn
             foreach (MonoBehaviour mb in list)
             {
                 if (mb.m_Destroyed) continue;
-                if (mb.m_Awoken) Call(mb.m_Info.OnDestroy, mb);
+                if (mb.m_Awoken) Call(mb.Info.OnDestroy, mb);
                 UnregisterUpdates(mb);
             }
             if (go.m_Destroyed) return;

@@ -82,7 +82,9 @@ namespace UnityEngine.StandIn
         {
             if (t.IsValueType || t.IsAbstract || t.IsInterface || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
             if (IsStandInType(t)) return true;
-            return t.IsSerializable && !IsSystemAssembly(t.Assembly);
+#pragma warning disable SYSLIB0050 // [Serializable] is what Unity's serializer looks for
+            return (t.Attributes & TypeAttributes.Serializable) != 0 && !IsSystemAssembly(t.Assembly);
+#pragma warning restore SYSLIB0050
         }
 
         internal static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
