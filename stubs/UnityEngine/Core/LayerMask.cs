@@ -1,12 +1,8 @@
 // Stand-in for Unity's LayerMask: Unity's built-in layer names plus the game's, registered by the host.
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public struct LayerMask
     {
-        private int m_Mask;
-
         internal static readonly string[] s_Names = new string[32];
 
         static LayerMask() { ResetLayers(); }
@@ -20,11 +16,6 @@ namespace UnityEngine
             s_Names[4] = "Water";
             s_Names[5] = "UI";
         }
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m; m.m_Mask = intVal; return m; }
 
         public static int NameToLayer(string layerName)
         {
