@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Enums = Melmevex.Enums;
 
 /** Type of component that manages a entity data object specifically of type Colonist. It controls job
  * profession levels and the experience the entity has specifically for jobs it is assigned to have. */
@@ -327,7 +326,7 @@ public class CJobRolesController : EntityComponent
         SetProfessionExperience(JobRoleID, _jobRoleExperience[JobRoleID] + targetExp);
 
         if(CBJobRoleExperienceChange != null) {
-            GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType(JobRoleID, false) as GDJobRole;
+            GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType<GDJobRole>(JobRoleID, false) as GDJobRole;
             CBJobRoleExperienceChange(this, jr, _jobRoleLevels[jr.Name]);
         }
     }
@@ -367,7 +366,7 @@ public class CJobRolesController : EntityComponent
             SetProfessionExperience(JobRoleID, ExperienceAtLevel(targetLevel));
 
             if(CBJobRoleExperienceChange != null) {
-                GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType(JobRoleID, false) as GDJobRole;
+                GDJobRole jr = MF.Core.GM.GameDataDB.FindDataByType<GDJobRole>(JobRoleID, false) as GDJobRole;
                 CBJobRoleExperienceChange(this, jr, _jobRoleLevels[jr.Name]);
             }
         }
