@@ -129,7 +129,7 @@ namespace UnityEngine
             AnimationState state = this[animation];
             if (state == null)
             {
-                RenderLog.Error("The animation state " + animation + " could not be played because it couldn't be found!");
+                Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
                 return false;
             }
             StartState(state);
@@ -142,7 +142,7 @@ namespace UnityEngine
             AnimationState state = this[animation];
             if (state == null)
             {
-                RenderLog.Error("The animation state " + animation + " could not be played because it couldn't be found!");
+                Debug.LogWarning("The animation state " + animation + " could not be played because it couldn't be found!");
                 return;
             }
             StartState(state);

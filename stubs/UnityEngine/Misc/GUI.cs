@@ -20,13 +20,15 @@ namespace UnityEngine
         {
             if (s_Groups.Count == 0 || s_Groups.Peek() != group)
             {
-                RenderLog.Error("GUILayout: Mismatched LayoutGroup." + group);
+                Debug.LogError("GUILayout: Mismatched LayoutGroup." + group);
                 return;
             }
             s_Groups.Pop();
         }
 
         internal static int OpenGroups { get { return s_Groups.Count; } }
+
+        internal static void ResetGroups() { s_Groups.Clear(); }
 
         public static void Box(Rect position, string text) { }
 
@@ -43,7 +45,7 @@ namespace UnityEngine
             if (func != null) func(id);
             if (s_Groups.Count != depth)
             {
-                RenderLog.Error("GUI Error: You are pushing more GUIClips than you are popping. Make sure they are balanced.");
+                Debug.LogError("GUI Error: You are pushing more GUIClips than you are popping. Make sure they are balanced.");
                 while (s_Groups.Count > depth) s_Groups.Pop();
             }
         }

@@ -15,5 +15,7 @@ namespace UnityEngine
         }
 
         internal static int Level { get { return s_Level; } }
+
+        internal static void ResetState() { s_VSyncCount = 1; s_Level = 0; }
     }
 }

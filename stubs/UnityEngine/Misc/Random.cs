@@ -8,7 +8,9 @@ namespace UnityEngine
     {
         static uint s_X, s_Y, s_Z, s_W;
 
-        static Random() { InitState(Environment.TickCount ^ (int)DateTime.Now.Ticks); }
+        static Random() { InitState(ClockSeed()); }
+
+        internal static int ClockSeed() { return Environment.TickCount ^ (int)DateTime.Now.Ticks; }
 
         public static void InitState(int seed)
         {

@@ -13,6 +13,8 @@ namespace UnityEngine
         // Placeholder shaders (Resources art placeholders and Shader.Find) are created through this constructor.
         internal Shader() { }
 
+        internal static void ResetFound() { s_Found.Clear(); }
+
         // No shader files exist: every name gives one placeholder shader of that name (the same object for the same name).
         public static Shader Find(string name)
         {

@@ -82,7 +82,7 @@ namespace UnityEngine
         {
             if (submesh < 0 || submesh >= m_SubMeshes.Length)
             {
-                RenderLog.Error("Failed setting triangles. Submesh index " + submesh + " is out of bounds (subMeshCount " + m_SubMeshes.Length + ").");
+                Debug.LogError("Failed setting triangles. Submesh index " + submesh + " is out of bounds (subMeshCount " + m_SubMeshes.Length + ").");
                 return;
             }
             if (!IndicesValid(triangles)) return;
@@ -190,14 +190,14 @@ namespace UnityEngine
             if (indices == null) indices = new int[0];
             if (indices.Length % 3 != 0)
             {
-                RenderLog.Error("Failed setting triangles. The number of supplied triangle indices must be a multiple of 3.");
+                Debug.LogError("Failed setting triangles. The number of supplied triangle indices must be a multiple of 3.");
                 return false;
             }
             foreach (int i in indices)
             {
                 if (i < 0 || i >= m_Vertices.Length)
                 {
-                    RenderLog.Error("Failed setting triangles. Some indices are referencing out of bounds vertices. IndexCount: " + indices.Length + ", VertexCount: " + m_Vertices.Length);
+                    Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices. IndexCount: " + indices.Length + ", VertexCount: " + m_Vertices.Length);
                     return false;
                 }
             }

@@ -143,7 +143,7 @@ namespace UnityEngine
         {
             if (index < 0 || index >= m_Positions.Length)
             {
-                RenderLog.Error("LineRenderer.SetPosition index out of bounds!");
+                Debug.LogError("LineRenderer.SetPosition index out of bounds!");
                 return;
             }
             m_Positions[index] = position;
