@@ -20,6 +20,7 @@ namespace UnityEngine.StandIn
             Input.Reset();
             Screen.Reset();
             LayerMask.ResetLayers();
+            RenderState.Reset();
             Application.s_DataPath = "";
             Application.s_PersistentDataPath = "";
             QuitRequested = false;
