@@ -1,9 +1,4 @@
 using System;
-using MF.Core.GM;
-using MF.Core.OBJ.Data;
-using MF.Core.OBJ.Entity;
-using MF.Core.OBJ.Entity.Component;
-using NBCore.Attributes;
 using UnityEngine;
 
 /// <summary>
@@ -199,7 +194,7 @@ public class CAnimation : EntityComponent
 
   public string CurrentClip { get { return _currAnimName; } }
 
-  public void Play(string animName, float fadeTime, float speed = 1.0f)
+  public void Play(string animName, float fadeTime = 0f, float speed = 1.0f)
   {
     if (_currAnimName == animName)
       return;
