@@ -46,7 +46,7 @@ namespace UnityEngine.EventSystems
                 }
                 catch (Exception e)
                 {
-                    Debug.LogError(e);
+                    Debug.LogExceptionInternal(e);
                 }
             }
             return handlers.Count > 0;

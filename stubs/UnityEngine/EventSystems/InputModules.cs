@@ -287,7 +287,7 @@ namespace UnityEngine.EventSystems
             if (anyEdge || hoverGone) UpdatePointer();
         }
 
-        // Once per frame (from EventSystem.Update): the pointer, then presses and releases of the three mouse buttons.
+        // Once per frame (from EventSystem.Update): the pointer, presses and releases of the three mouse buttons, the wheel.
         public override void Process()
         {
             RefreshPointer();
@@ -297,6 +297,8 @@ namespace UnityEngine.EventSystems
                 if (Input.GetMouseButtonDown(b)) Press(button);
                 if (Input.GetMouseButtonUp(b)) Release(button);
             }
+            Vector2 scroll = Input.mouseScrollDelta;
+            if (scroll != Vector2.zero) Scroll(scroll);
         }
     }
 }

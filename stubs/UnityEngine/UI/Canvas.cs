@@ -123,6 +123,7 @@ namespace UnityEngine
         // The ray of a screen point: from the camera, or (no camera: overlay canvas) straight into the screen.
         private static Ray ScreenPointToRay(Camera cam, Vector2 screenPos)
         {
+            if (cam != null) return cam.ScreenPointToRay(screenPos);
             Vector3 origin = new Vector3(screenPos.x, screenPos.y, -100f);
             return new Ray(origin, Vector3.forward);
         }

@@ -49,12 +49,6 @@ namespace UnityEngine.StandIn
             Module().MoveTo(screenPosition);
         }
 
-        // Mouse wheel over what the pointer is on: to the first scroll handler up its parents.
-        public static void Scroll(Vector2 delta)
-        {
-            Module().Scroll(delta);
-        }
-
         // Types into an InputField: a click on it (selecting and focusing it), the text replaced by what is typed
         // (cut to characterLimit; onValueChanged if it changed), then the edit ends (onEndEdit). False when the field
         // cannot be reached or is not interactable.

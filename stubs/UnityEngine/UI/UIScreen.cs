@@ -4,7 +4,7 @@
 // UIScreen.Find(path) resolves it back (the host's click/type/choose commands use it).
 // Visible: active, under enabled Canvases, not under CanvasGroups whose alpha multiplies to 0; a disabled Graphic
 // shows nothing. What is shown:
-//   button "label"            (label: the first text inside the button)
+//   button "label"            (label: the first text inside the button; omitted when there is none)
 //   toggle "label" on|off
 //   input "text" [focused]
 //   dropdown "chosen" of [a|b|c] [open]
@@ -118,9 +118,9 @@ namespace UnityEngine.StandIn
         private static string DescribeSelectable(Selectable s, HashSet<Graphic> consumed)
         {
             Button button = s as Button;
-            if (button != null) return "button " + Quote(TakeLabel(s, consumed));
+            if (button != null) return "button" + Label(TakeLabel(s, consumed));
             Toggle toggle = s as Toggle;
-            if (toggle != null) return "toggle " + Quote(TakeLabel(s, consumed)) + (toggle.isOn ? " on" : " off");
+            if (toggle != null) return "toggle" + Label(TakeLabel(s, consumed)) + (toggle.isOn ? " on" : " off");
             InputField input = s as InputField;
             if (input != null)
             {
@@ -181,6 +181,12 @@ namespace UnityEngine.StandIn
             {
                 if (g is Text || g is TMP_Text) consumed.Add(g);
             }
+        }
+
+        // A control's label, quoted after a space; nothing when it has none.
+        private static string Label(string label)
+        {
+            return string.IsNullOrEmpty(label) ? string.Empty : " " + Quote(label);
         }
 
         private static string StripTags(string text)
