@@ -18,13 +18,14 @@ namespace UnityEngine.Events
         public Object Target;
         public string MethodName;
         public string Argument;          // null: no fixed argument (the event's own argument is passed, if any)
+        public Object ObjectArgument;    // a fixed object argument (an object of the prefab), as Unity's inspector wires it
 
         private Type _boundType;
         private MethodInfo _method;
         private object[] _fixedArgs;
         private bool _dynamic;
 
-        public PersistentCall Clone() { return new PersistentCall { Target = Target, MethodName = MethodName, Argument = Argument }; }
+        public PersistentCall Clone() { return new PersistentCall { Target = Target, MethodName = MethodName, Argument = Argument, ObjectArgument = ObjectArgument }; }
 
         public void Invoke(object[] eventArgs)
         {
@@ -55,6 +56,12 @@ namespace UnityEngine.Events
                     if (ps.Length == 0) { if (zero == null) zero = m; continue; }
                     if (ps.Length != 1) continue;
                     Type pt = ps[0].ParameterType;
+                    if (ObjectArgument != null)
+                    {
+                        object o = ObjectArgument is GameObject go && typeof(Component).IsAssignableFrom(pt) ? go.GetComponent(pt) : ObjectArgument;
+                        if (fixedOne == null && o != null && pt.IsInstanceOfType(o)) { fixedOne = m; fixedValue = o; }
+                        continue;
+                    }
                     if (Argument == null && eventArgs.Length == 1 && dynamicOne == null
                         && (eventArgs[0] == null ? !pt.IsValueType : pt.IsInstanceOfType(eventArgs[0])))
                     {
@@ -65,7 +72,7 @@ namespace UnityEngine.Events
                 }
             }
             _boundType = type;
-            bool wantsArgument = !string.IsNullOrEmpty(Argument);
+            bool wantsArgument = !string.IsNullOrEmpty(Argument) || ObjectArgument != null;
             if (wantsArgument && fixedOne != null) { _method = fixedOne; _fixedArgs = new[] { fixedValue }; _dynamic = false; }
             else if (zero != null) { _method = zero; _fixedArgs = new object[0]; _dynamic = false; }
             else if (dynamicOne != null) { _method = dynamicOne; _dynamic = true; }
@@ -115,6 +122,7 @@ namespace UnityEngine.Events
             {
                 PersistentCall copy = c.Clone();
                 copy.Target = remap(c.Target);
+                if (c.ObjectArgument != null) copy.ObjectArgument = remap(c.ObjectArgument);
                 m_PersistentCalls.Add(copy);
             }
         }

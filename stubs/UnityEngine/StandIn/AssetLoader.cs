@@ -455,7 +455,15 @@ namespace UnityEngine.StandIn
                 if (string.IsNullOrEmpty(method)) { Error("<call> without method"); continue; }
                 Object target = ResolveCallTarget((string)call.Attribute("target") ?? "", (string)call.Attribute("component") ?? "");
                 if (target == null) continue;
-                ev.AddPersistentCall(new PersistentCall { Target = target, MethodName = method, Argument = (string)call.Attribute("arg") });
+                var persistent = new PersistentCall { Target = target, MethodName = method, Argument = (string)call.Attribute("arg") };
+                string argRef = (string)call.Attribute("argRef");
+                if (argRef != null)
+                {
+                    bool ok;
+                    persistent.ObjectArgument = (Object)ResolveRef(argRef, typeof(GameObject), out ok);
+                    if (!ok) continue;
+                }
+                ev.AddPersistentCall(persistent);
             }
             return ev;
         }
