@@ -46,7 +46,7 @@ public class UISectionSelectedStoryNode : UISectionContainer
 
         if (storyNode.ActionChoices != null) {
             foreach (StoryActionChoice actionChoice in storyNode.ActionChoices) {
-                AddLine(string.Format("Action {0}: {1}", actionChoice.Id, actionChoice.Text));
+                AddLine(string.Format("Action {0}: {1}", actionChoice.Id, actionChoice.ActionText));
                 AddLine(string.Format("  critical success -> {0}, success -> {1}, failure -> {2}, critical failure -> {3}",
                     actionChoice.CriticalSuccessNodeId, actionChoice.SuccessNodeId, actionChoice.FailNodeId, actionChoice.CriticalFailNodeId));
             }
