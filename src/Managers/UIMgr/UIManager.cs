@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using NBCore;
-using NBCore.Attributes;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -501,7 +499,7 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
     popIcon.SetData(icon, entity);
   }
 
-  public void PushNotification(string notificationID, Action<GDNotifyEvent, UIHUDNoticeButton> clickCallback, params object[] args) {
+  public void PushNotification(string notificationID, Action<GDNotifyEvent, UIHUDNoticeButton> clickCallback = null, params object[] args) {
     PushNotification(notificationID, null, clickCallback, args);
   }
 
@@ -626,13 +624,13 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
   }
 
   /// <summary> Spin up the story player </summary>
-  public GDStory SpawnStory(string storyID, Enums.EStoryType storyType, object storySource, List<GameData> actionTargets) {
+  public GDStory SpawnStory(string storyID, Enums.EStoryType storyType, object storySource = null, List<GameData> actionTargets = null) {
     GDStory story = MF.Core.GM.DB.GetInstanceOf<GDStory>(storyID, -1, false);
     if(story == null) {
       Debug.LogError(String.Format("{0} :: Error Spawning Story '{1}'. Story not found.", this, storyID));
       return null;
     }
-    if(storyType != Enums.EStoryType.NULL && story.Scope != storyType) {
+    if(storyType != Enums.EStoryType.None && story.Scope != storyType) {
       Debug.LogError(String.Format("{0} :: Error Spawning Story '{1}'. Story scope doesn't match expected type.", this, storyID));
       return null;
     }

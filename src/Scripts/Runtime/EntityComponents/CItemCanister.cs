@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Xml;
 using UnityEngine;
-using Enums = Melmevex.Enums;
 
 /** A specialized entity component that can manage spawning items upon entity destruction depending
  * on what the type of item is used. This cannot be disabled or turned off, it should always trigger
@@ -121,7 +120,7 @@ public class CItemCanister : EntityComponent
     }
 
     private void HandleLoot(Cell dropCell, GameEntity parent) {
-        GDLootTable lootTable = MF.Core.GM.GameDataDB.FindDataByType(_lootTable, false) as GDLootTable;
+        GDLootTable lootTable = MF.Core.GM.GameDataDB.FindDataByType<GDLootTable>(_lootTable, false) as GDLootTable;
         if(lootTable != null) {
             Dictionary<GameData, int> rolledItems = lootTable.Result(1);
 
