@@ -10,7 +10,7 @@ using UnityEngine.UI.Extensions;
 /// <summary>
 /// UI Section Container is a GameObject that holds items to display within a section of the UI.
 /// </summary>
-public class UISectionContainer : UISection, IPointerEnterHandler, IPointerExitHandler
+public class UISectionContainer : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
     private Text _headerLabel;
     private TextMeshProUGUI _headerLabelTM;
