@@ -1,0 +1,11 @@
+/// <summary>
+/// Where a colonist came from when ColonistManager spawned it.
+/// </summary>
+public enum EColonistSpawnSource
+{
+    WorldGen,
+    StasisCapsule,
+    InactiveRobot,
+    RobotAssembler,
+    CloneChamber
+}

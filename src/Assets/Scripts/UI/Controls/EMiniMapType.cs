@@ -1,0 +1,8 @@
+/// <summary>
+/// Which world a UIMiniMap shows.
+/// </summary>
+public enum EMiniMapType
+{
+    FacilityMap,
+    PlanetMap
+}
