@@ -780,7 +780,7 @@ public class GameEntity : GameData
 		}
 
 		if (showYourself) {
-			graphic.transform.SetParent(_primaryCell.CellGameObject.transform, true);
+			_gameObject.GameObject.transform.SetParent(_primaryCell.CellGameObject.transform, true);
 			UpdateTransform(_primaryCell);
 		}
 
