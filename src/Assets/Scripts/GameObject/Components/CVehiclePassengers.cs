@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -8,14 +9,14 @@ using UnityEngine;
 /// </summary>
 public class CVehiclePassengers : EntityComponent
 {
-    private CVehiclePassenger[] _passengers;
+    private List<CVehiclePassenger> _passengers;
 
     public Action<CVehiclePassenger, int> CBColonistBoarded;       // <passenger, seat index>
     public Action<CVehiclePassengers> CBColonistAllBoarded;
 
     public CVehiclePassengers() : base()
     {
-        _passengers = new CVehiclePassenger[0];
+        _passengers = new List<CVehiclePassenger>();
     }
 
     public override string SectionUIClass { get { return "MF.UISectionVehiclePassengers"; } }
@@ -23,7 +24,7 @@ public class CVehiclePassengers : EntityComponent
 
     public override void OnInstanceCreated()
     {
-        _passengers = new CVehiclePassenger[0];
+        _passengers = new List<CVehiclePassenger>();
         CBColonistBoarded = null;
         CBColonistAllBoarded = null;
     }
@@ -31,7 +32,8 @@ public class CVehiclePassengers : EntityComponent
     public override void OnAddedToEntity()
     {
         base.OnAddedToEntity();
-        _passengers = new CVehiclePassenger[Mathf.Max(0, PassengerLimit)];
+        _passengers = new List<CVehiclePassenger>();
+        EnsureSeats();
     }
 
     public override void OnRemovedFromEntity(GameData OldParent)
@@ -55,7 +57,10 @@ public class CVehiclePassengers : EntityComponent
             }
         }
 
-        _passengers = new CVehiclePassenger[_passengers.Length];
+        for (int i = 0; i < _passengers.Count; i++)
+        {
+            _passengers[i] = null;
+        }
         CBColonistBoarded = null;
         CBColonistAllBoarded = null;
     }
@@ -70,16 +75,16 @@ public class CVehiclePassengers : EntityComponent
             ESurfaceVehicle vehicle = _parent as ESurfaceVehicle;
             if (vehicle == null || vehicle.VehicleData == null)
             {
-                return _passengers.Length;
+                return _passengers.Count;
             }
             return vehicle.VehicleData.NumPassengers;
         }
     }
 
     /// <summary>
-    /// One entry per seat (null: empty seat).
+    /// One entry per seat, PassengerLimit entries (null: empty seat).
     /// </summary>
-    public CVehiclePassenger[] Passengers
+    public List<CVehiclePassenger> Passengers
     {
         get
         {
@@ -91,15 +96,15 @@ public class CVehiclePassengers : EntityComponent
     private void EnsureSeats()
     {
         int limit = PassengerLimit;
-        if (limit > _passengers.Length)
+        while (_passengers.Count < limit)
         {
-            Array.Resize(ref _passengers, limit);
+            _passengers.Add(null);
         }
     }
 
     private int SeatOf(CVehiclePassenger passenger)
     {
-        return Array.IndexOf(_passengers, passenger);
+        return _passengers.IndexOf(passenger);
     }
 
     /// <summary>
@@ -116,7 +121,7 @@ public class CVehiclePassengers : EntityComponent
 
         if (SeatOf(passenger) < 0)
         {
-            int seat = Array.IndexOf(_passengers, null);
+            int seat = _passengers.IndexOf(null);
             if (seat < 0)
             {
                 Debug.LogError(this + " :: No free seat for passenger '" + passenger.Parent.DisplayName + "'");

@@ -285,6 +285,19 @@ public class Inventory
         }
     }
 
+    public void DecrementItems(Dictionary<string, int> items)
+    {
+        if (items == null)
+        {
+            return;
+        }
+
+        foreach (KeyValuePair<string, int> kvp in items.ToList())
+        {
+            DecrementItem(kvp.Key, kvp.Value);
+        }
+    }
+
     public void SetItemQty(string itemID, int qty)
     {
         if (string.IsNullOrEmpty(itemID))
@@ -460,6 +473,34 @@ public class Inventory
             }
         }
         return result;
+    }
+
+    /// <summary>
+    /// a lacks some of the items of b (holds fewer of at least one of them).
+    /// </summary>
+    public static bool operator <(Inventory a, Inventory b)
+    {
+        if (b == null)
+        {
+            return false;
+        }
+
+        foreach (KeyValuePair<string, int> kvp in b._items)
+        {
+            if (a == null || a.ItemQuantity(kvp.Key) < kvp.Value)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// b lacks some of the items of a.
+    /// </summary>
+    public static bool operator >(Inventory a, Inventory b)
+    {
+        return b < a;
     }
 
     /// <summary>
