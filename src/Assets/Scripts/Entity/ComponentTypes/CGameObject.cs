@@ -68,7 +68,8 @@ public class CGameObject : EntityComponent
 
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
-    /// is missing) is replaced by a placeholder named after the model's resource path.
+    /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
+    /// "Collider" child (a box over the footprint, linked to the entity) and the entity's interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -126,6 +127,22 @@ public class CGameObject : EntityComponent
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
         link.SetEntity(entity);
+
+        // The interact points the entity's interact spots look up ("interact_<point name>"), at the spot's local
+        // position, else at its cell offset.
+        foreach (CInteractSpot spot in entity.GetInteractSpots())
+        {
+            if (!spot.UsePoint)
+            {
+                continue;
+            }
+
+            Vector2 local = spot.LocalPosition != Vector2.zero ? spot.LocalPosition : spot.CellOffset;
+            GameObject point = new GameObject("interact_" + spot.PointName);
+            point.transform.SetParent(placeholder.transform, false);
+            point.transform.localPosition = new Vector3(local.x, 0f, local.y);
+            point.transform.localRotation = Quaternion.identity;
+        }
 
         return placeholder;
     }
