@@ -28,7 +28,6 @@ public class FaciltyData
     private string _facilityName;
     private GameObject _cellsContainer;
 
-    private Texture2D _miniMapTexture2D;
     private MinimapTexture _miniMapTexture;
 
     public FaciltyData(int width, int height)
@@ -59,10 +58,8 @@ public class FaciltyData
             Cell[] neighbors = c.Neighbors;
         }
 
-        _miniMapTexture2D = new Texture2D(width, height);
-        _miniMapTexture2D.filterMode = FilterMode.Point;
-        _miniMapTexture = new MinimapTexture(_miniMapTexture2D, RefreshMiniMapPixels);
-        RefreshMiniMapPixels();
+        _miniMapTexture = new MinimapTexture(width, height, MiniMapPixelColor);
+        _miniMapTexture.RefreshMinimap();
     }
 
     #region Cells
@@ -136,36 +133,26 @@ public class FaciltyData
         get { return _miniMapTexture; }
     }
 
-    private void OnCellColorChanged(Cell c, Color color)
+    // One pixel per cell: the colour of the cell's highest visible entity (clear while unexplored).
+    private Color MiniMapPixelColor(int x, int y)
     {
-        if (_miniMapTexture2D == null)
-        {
-            return;
-        }
-
-        _miniMapTexture2D.SetPixel(c.GridPosition.x, c.GridPosition.y, color);
-        if (MF.Core.GM.GameMgr.Mode == GameMode.GameWorld)
-        {
-            _miniMapTexture2D.Apply();
-        }
+        Cell c = this[x, y];
+        return c == null ? GColors.MinimapHidden : c.MinimapColor;
     }
 
-    // Writes every cell's minimap colour into the texture.
-    private void RefreshMiniMapPixels()
+    private void OnCellColorChanged(Cell c, Color color)
     {
-        if (_miniMapTexture2D == null)
+        if (_miniMapTexture == null)
         {
             return;
         }
 
-        for (int y = 0; y < _size.y; y++)
+        Texture2D texture = _miniMapTexture.GetTexture();
+        texture.SetPixel(c.GridPosition.x, c.GridPosition.y, color);
+        if (MF.Core.GM.GameMgr.Mode == GameMode.GameWorld)
         {
-            for (int x = 0; x < _size.x; x++)
-            {
-                _miniMapTexture2D.SetPixel(x, y, _cells[x, y].MinimapColor);
-            }
+            texture.Apply();
         }
-        _miniMapTexture2D.Apply();
     }
 
     #endregion
@@ -190,10 +177,10 @@ public class FaciltyData
             _cellsContainer = null;
         }
 
-        if (_miniMapTexture2D != null)
+        if (_miniMapTexture != null)
         {
-            UnityEngine.Object.Destroy(_miniMapTexture2D);
-            _miniMapTexture2D = null;
+            UnityEngine.Object.Destroy(_miniMapTexture.GetTexture());
+            _miniMapTexture = null;
         }
     }
 
