@@ -226,7 +226,7 @@ public static class ItemMoveOrderUtility
             }
 
             GameEntity entity = inv.ParentAsEntity;
-            if (entity == null || entity.Destroyed || !GenUtil.IsEntityBuilt(entity) || !GenUtil.IsEntityOperational(entity))
+            if (entity == null || entity.Destroyed || entity is PlanetEntity || !GenUtil.IsEntityBuilt(entity) || !GenUtil.IsEntityOperational(entity))
             {
                 continue;
             }
