@@ -577,7 +577,7 @@ public class PlanetMap
                 continue;
             }
 
-            List<PlanetMapTile> spawnableTiles = _tilesList.Where(t => t != _facilityTile && !t.IsEdgeTile && !t.IsWater).ToList();
+            List<PlanetMapTile> spawnableTiles = _tilesList.Where(t => t != _facilityTile && !t.IsEdgeTile).ToList();
             if (poi.LandTraversable && facilityLand != null)
             {
                 spawnableTiles.RemoveAll(t => !facilityLand.Tiles.Contains(t));
