@@ -95,18 +95,23 @@ public class GOAPManager : IManager, IManagerUpdate
             tail = null;
         }
 
-        if (tail != null)
+        try
         {
-            goal.OnGoalPlanComplete(tail);
+            if (tail != null)
+            {
+                goal.OnGoalPlanComplete(tail);
+            }
+            else
+            {
+                goal.OnGoalPlanFailed();
+            }
         }
-        else
+        finally
         {
-            goal.OnGoalPlanFailed();
-        }
-
-        foreach (GOAPPlanNode node in nodes)
-        {
-            node.OpenState.Recycle();
+            foreach (GOAPPlanNode node in nodes)
+            {
+                node.OpenState.Recycle();
+            }
         }
     }
 
