@@ -5,5 +5,6 @@ public enum GameMode
     Menu,
     LoadingMod,
     LoadingWorld,
-    GameWorld
+    GameWorld,
+    Editor
 }

@@ -19,9 +19,10 @@ namespace UnityEngine
             Vector3 origin, direction;
             ToLocal(ray, out origin, out direction);
             float enter, exit;
-            if (!SlabIntersect(origin, direction, box.min, box.max, out enter, out exit)) return false;
+            Vector3 face;
+            if (!SlabIntersect(origin, direction, box.min, box.max, out enter, out exit, out face)) return false;
             if (enter < 0f || enter > maxDistance) return false;
-            hit = new RaycastHit(this, ray.GetPoint(enter), enter);
+            hit = new RaycastHit(this, ray.GetPoint(enter), enter, (transform.rotation * face).normalized);
             return true;
         }
 
@@ -34,8 +35,10 @@ namespace UnityEngine
             direction = t.InverseTransformPoint(ray.origin + ray.direction) - origin;
         }
 
-        static bool SlabIntersect(Vector3 origin, Vector3 direction, Vector3 min, Vector3 max, out float enter, out float exit)
+        // face: the outward normal (local) of the side the ray enters through.
+        static bool SlabIntersect(Vector3 origin, Vector3 direction, Vector3 min, Vector3 max, out float enter, out float exit, out Vector3 face)
         {
+            face = Vector3.zero;
             enter = float.NegativeInfinity;
             exit = float.PositiveInfinity;
             for (int axis = 0; axis < 3; axis++)
@@ -48,7 +51,7 @@ namespace UnityEngine
                 }
                 float t1 = (lo - o) / d, t2 = (hi - o) / d;
                 if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
-                if (t1 > enter) enter = t1;
+                if (t1 > enter) { enter = t1; face = Vector3.zero; face[axis] = d > 0f ? -1f : 1f; }
                 if (t2 < exit) exit = t2;
                 if (enter > exit) return false;
             }
@@ -99,6 +102,7 @@ namespace UnityEngine
             bool mirrored = scale.x * scale.y * scale.z < 0f;
             float best = maxDistance;
             bool found = false;
+            Vector3 bestNormal = Vector3.zero;
             for (int s = 0; s < m_Mesh.subMeshCount; s++)
             {
                 int[] t = m_Mesh.GetTrianglesInternal(s);
@@ -109,11 +113,12 @@ namespace UnityEngine
                     {
                         best = d;
                         found = true;
+                        bestNormal = Vector3.Cross(vertices[t[i + 1]] - vertices[t[i]], vertices[t[i + 2]] - vertices[t[i]]) * (mirrored ? -1f : 1f);
                     }
                 }
             }
             if (!found) return false;
-            hit = new RaycastHit(this, ray.GetPoint(best), best);
+            hit = new RaycastHit(this, ray.GetPoint(best), best, (transform.rotation * bestNormal).normalized);
             return true;
         }
 

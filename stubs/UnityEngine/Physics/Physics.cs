@@ -7,17 +7,20 @@ namespace UnityEngine
         Collider _collider;
         Vector3 _point;
         float _distance;
+        Vector3 _normal;
 
-        internal RaycastHit(Collider collider, Vector3 point, float distance)
+        internal RaycastHit(Collider collider, Vector3 point, float distance, Vector3 normal)
         {
             _collider = collider;
             _point = point;
             _distance = distance;
+            _normal = normal;
         }
 
         public Collider collider { get { return _collider; } }
         public Vector3 point { get { return _point; } set { _point = value; } }
         public float distance { get { return _distance; } set { _distance = value; } }
+        public Vector3 normal { get { return _normal; } set { _normal = value; } }
         public Transform transform { get { return _collider != null ? _collider.transform : null; } }
     }
 

@@ -50,7 +50,7 @@ public class UISectionItemSaveGameListItem : UISectionItem
     /// </summary>
     public bool IsNewGameOption()
     {
-        return _saveFileInfo == null || string.IsNullOrEmpty(_saveFileInfo.Name);
+        return string.IsNullOrEmpty(_saveFileInfo.Name);
     }
 
     private void OnToggleValueChanged(UISectionItemToggle toggle)

@@ -1,0 +1,22 @@
+using Xunit;
+
+namespace MercuryFallen.Tests
+{
+    public class BootTests
+    {
+        [Fact]
+        public void BootShowsTheMainMenuAndQuitEndsTheProgram()
+        {
+            Game.Boot();
+
+            Assert.Equal("MainMenu", MF.Core.GM.GameMgr.Mode.ToString());
+            Assert.True(MF.Core.GM.DB.FindGameData("lng_en") != null, "the Core mod is loaded");
+            foreach (string button in new[] { "NewGameBtn", "LoadGameBtn", "SettingsBtn", "ModsBtn", "QuitBtn" })
+                Assert.StartsWith(Game.MainMenu + button + ": button", Game.Line(Game.MainMenu + button));
+            Assert.Null(Game.Line(Game.MainMenu + "ContinueBtn"));
+
+            Game.Do("click " + Game.MainMenu + "QuitBtn");
+            Assert.True(MercuryFallen.Host.GameHost.Quit);
+        }
+    }
+}
