@@ -52,7 +52,7 @@ namespace MercuryFallen.Host
 
             var music = new GameObject("AmbientMusic");
             music.AddComponent<AudioSource>();
-            music.AddComponent<AmbientMusicController>();
+            music.AddComponent<AmbientMusicController>().musicTracks = new[] { Resources.Load<AudioClip>("Audio/Music/mus_ambient_01"), Resources.Load<AudioClip>("Audio/Music/mus_ambient_02") };
 
             var astar = new GameObject("AstarPath").AddComponent<AstarPath>();
             astar.data.AddGraph(typeof(FacilityGridGraph));

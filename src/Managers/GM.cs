@@ -48,29 +48,16 @@ namespace MF.Core
         public static CameraController FacilityCamera { get { return GameMgr.CameraMgr.FacilityCamController; } }
 
         /// <summary>
-        /// The planet map section of the facility management window, or null when that window is not there.
+        /// The planet map section of the game HUD's facility management window, or null outside the world.
         /// </summary>
         public static UIFacManagerSectionPlanetMap PlanetMapUI
         {
             get
             {
-                if (_planetMapUI == null)
+                if (_planetMapUI == null && UIMgr.GameHUD != null)
                 {
-                    _planetMapUI = Object.FindObjectOfType<UIFacManagerSectionPlanetMap>();
-                }
-                if (_planetMapUI == null)
-                {
-                    // a hidden section may be inactive: look it up in the management window's sections
-                    foreach (UIWinManagementInterface win in Object.FindObjectsOfType<UIWinManagementInterface>())
-                    {
-                        foreach (SectionToggleToContent toggleToContent in win.SectionToggleContents)
-                        {
-                            if (toggleToContent != null && toggleToContent.WinPanel is UIFacManagerSectionPlanetMap)
-                            {
-                                _planetMapUI = (UIFacManagerSectionPlanetMap)toggleToContent.WinPanel;
-                            }
-                        }
-                    }
+                    // the planet map section of the HUD's facility management window (spawned on first use)
+                    _planetMapUI = UIMgr.GameHUD.UIFacilityManagement.GetSectionWindowPanel("planet_map") as UIFacManagerSectionPlanetMap;
                 }
                 return _planetMapUI;
             }

@@ -19,16 +19,21 @@ namespace UnityEngine
         Shader _replacementShader;
         string _replacementTag;
 
-        // The first enabled camera tagged "MainCamera" among the active objects of the scene.
+        // The first enabled camera tagged "MainCamera" among the active objects of the scene (kept until it stops being one,
+        // as Unity caches it: games ask for it every frame).
         public static Camera main
         {
             get
             {
+                if (s_Main != null && s_Main.enabled && s_Main.gameObject.activeInHierarchy && s_Main.gameObject.tag == "MainCamera") return s_Main;
+                s_Main = null;
                 foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.enabled && c.gameObject.tag == "MainCamera") return c;
+                    if (c.enabled && c.gameObject.tag == "MainCamera") return s_Main = c;
                 return null;
             }
         }
+
+        static Camera s_Main;
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
