@@ -18,5 +18,18 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Game.MainMenu + "QuitBtn");
             Assert.True(MercuryFallen.Host.GameHost.Quit);
         }
+    
+        [Fact]
+        public void NewGameBuildsTheFacilityAndPlanetFromTheSeed()
+        {
+            Game.NewWorld("mercury");
+
+            FaciltyData facility = MF.Core.GM.WorldMgr.GetFacility();
+            Assert.True(facility.Size.x > 0 && facility.Size.y > 0);
+            Assert.Contains(facility.CellsFlat, c => c.IsWalkable());
+            Assert.NotNull(MF.Core.GM.PlanetMap.FacilityTile);
+            Assert.Equal(300 * 160, MF.Core.GM.PlanetMap.TilesList.Count);
+            Assert.NotNull(Game.Line("Canvas/UIWinContainer/ui_gameintrotext(Clone)/ContinueButton: button"));
+        }
     }
 }

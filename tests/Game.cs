@@ -23,6 +23,21 @@ namespace MercuryFallen.Tests
             return userData;
         }
 
+        public const string NewGame = "Canvas/UIWinContainer/ui_newgameV2(Clone)/";
+
+        // Boots to the main menu, starts a new game with the given seed as a player does, and runs frames until the world
+        // is built and in GameWorld mode (the intro text window is left open).
+        public static string NewWorld(string seed = "mercury")
+        {
+            string userData = Boot();
+            Do("click " + MainMenu + "NewGameBtn");
+            Do("type " + NewGame + "SidePanel/SectionContent/UISectionV2(Clone)/Container/UISectionItemHGroup(Clone)/UISectionItemInput(Clone)/InputField " + seed);
+            Do("click " + NewGame + "StartGameButton");
+            for (int i = 0; i < 3000 && MF.Core.GM.GameMgr.Mode != GameMode.GameWorld; i++) GameHost.Frames(1);
+            Assert.Equal(GameMode.GameWorld, MF.Core.GM.GameMgr.Mode);
+            return userData;
+        }
+
         public static List<string> Screen()
         {
             return UIScreen.Describe();
