@@ -1,0 +1,71 @@
+// Helpers of the colonist tests: a new world with its intro closed, and a colonist woken from a stasis capsule as a
+// player does it (the capsule clicked in the world, its window's Open Capsule button clicked).
+using System.Linq;
+using MF.Core;
+using UnityEngine;
+using Xunit;
+
+namespace MercuryFallen.Tests
+{
+    public static class ColonistHelpers
+    {
+        public const string Win = "Canvas/UIWinContainer/";
+        public const string Hud = "Canvas/ui_gamehud(Clone)/";
+
+        // A new world with the intro text, the intro story and the first tip closed; the game stays paused.
+        public static void NewWorldReady()
+        {
+            Game.NewWorld();
+            Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
+            Game.Do("frames 60");
+            string choice = Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
+            for (int i = 0; i < 10 && Game.Line(choice) != null; i++) Game.Do("click " + choice);
+            if (Game.Line(Win + "ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click " + Win + "ui_tipwindow(Clone)/CloseBtn");
+        }
+
+        // Clicks an entity in the world: the camera is moved over it with the W/A/S/D keys, then the mouse clicks it.
+        public static void ClickEntity(GameEntity entity)
+        {
+            Vector3 target = entity.Transform.Position;
+            for (int i = 0; i < 2000; i++)
+            {
+                Vector3 d = target - GM.FacilityCamera.ViewPosition;
+                if (Mathf.Abs(d.x) < 0.3f && Mathf.Abs(d.z) < 0.3f) break;
+                if (Mathf.Abs(d.x) >= 0.3f) Game.Do("key " + (d.x > 0 ? "D" : "A"));
+                if (Mathf.Abs(d.z) >= 0.3f) Game.Do("key " + (d.z > 0 ? "W" : "S"));
+            }
+            ClickWorld(target.x, 0.5f, target.z);
+        }
+
+        public static void ClickWorld(float x, float y, float z, int button = 0)
+        {
+            Game.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouseworld {0} {1} {2}", x, y, z));
+            Game.Do("mousedown " + button);
+            Game.Do("mouseup " + button);
+            Game.Do("frames 2");
+        }
+
+        // The path of the first line on screen that starts with pathStart and contains text.
+        public static string PathOf(string pathStart, string text)
+        {
+            string line = Game.Screen().FirstOrDefault(l => l.StartsWith(pathStart) && l.Contains(text));
+            Assert.True(line != null, "on screen: " + pathStart + " ... " + text + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win))));
+            return line.Substring(0, line.IndexOf(": "));
+        }
+
+        // Wakes the colonist of the stasis capsule nearest the camera: its window, then Open Capsule; runs until it stands in the world.
+        public static GDColonist WakeColonist()
+        {
+            GameEntity capsule = GM.WorldMgr.Entities.Values
+                .Where(e => e.FindComponent<CStasisCapsule>() != null && e.FindComponent<CStasisCapsule>().CanOpenCapsule())
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First();
+            GDColonist colonist = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn;
+            ClickEntity(capsule);
+            Game.Do("click " + PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\""));
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
+            for (int i = 0; i < 120 && !GM.ColonistMgr.Colonists.Contains(colonist); i++) Game.Do("frames 5");
+            Assert.Contains(colonist, GM.ColonistMgr.Colonists);
+            return colonist;
+        }
+    }
+}
