@@ -659,8 +659,10 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (GameObject root in s_Roots.ToArray())
-                if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            // objects made while others are destroyed (OnDestroy/OnDisable code reaching a singleton) go too
+            for (int pass = 0; pass < 10 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
+                foreach (GameObject root in s_Roots.ToArray())
+                    if (!root.m_Destroyed) DestroyGameObjectNow(root);
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();
