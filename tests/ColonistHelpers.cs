@@ -23,18 +23,24 @@ namespace MercuryFallen.Tests
             if (Game.Line(Win + "ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click " + Win + "ui_tipwindow(Clone)/CloseBtn");
         }
 
-        // Clicks an entity in the world: the camera is moved over it with the W/A/S/D keys, then the mouse clicks it.
+        // Clicks an entity in the world: the camera is moved over it with the W/A/S/D keys, then the mouse clicks it;
+        // when something in front of it takes the click, the camera is turned (E) and the click tried again.
         public static void ClickEntity(GameEntity entity)
         {
             Vector3 target = entity.Transform.Position;
-            for (int i = 0; i < 2000; i++)
+            for (int turn = 0; turn < 8 && GM.SelectionMgr.SelectedEntity != entity; turn++)
             {
-                Vector3 d = target - GM.FacilityCamera.ViewPosition;
-                if (Mathf.Abs(d.x) < 0.3f && Mathf.Abs(d.z) < 0.3f) break;
-                if (Mathf.Abs(d.x) >= 0.3f) Game.Do("key " + (d.x > 0 ? "D" : "A"));
-                if (Mathf.Abs(d.z) >= 0.3f) Game.Do("key " + (d.z > 0 ? "W" : "S"));
+                if (turn > 0) for (int i = 0; i < 30; i++) Game.Do("key E");
+                for (int i = 0; i < 2000; i++)
+                {
+                    Vector3 d = Quaternion.Euler(0f, -GM.FacilityCamera.transform.eulerAngles.y, 0f) * (target - GM.FacilityCamera.ViewPosition);
+                    if (Mathf.Abs(d.x) < 0.3f && Mathf.Abs(d.z) < 0.3f) break;
+                    if (Mathf.Abs(d.x) >= 0.3f) Game.Do("key " + (d.x > 0 ? "D" : "A"));
+                    if (Mathf.Abs(d.z) >= 0.3f) Game.Do("key " + (d.z > 0 ? "W" : "S"));
+                }
+                ClickWorld(target.x, 0.5f, target.z);
             }
-            ClickWorld(target.x, 0.5f, target.z);
+            Assert.Same(entity, GM.SelectionMgr.SelectedEntity);
         }
 
         public static void ClickWorld(float x, float y, float z, int button = 0)

@@ -100,7 +100,8 @@ public class CGameObject : EntityComponent
 
         GameObject placeholder = new GameObject(name);
 
-        // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider").
+        // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider");
+        // ground and floor tiles are flat, so the ray meets what stands on them first.
         GameObject colliderObject = new GameObject("Collider");
         colliderObject.transform.SetParent(placeholder.transform, false);
         colliderObject.transform.localPosition = Vector3.zero;
@@ -122,8 +123,9 @@ public class CGameObject : EntityComponent
 
         IntVec2 size = entity.Size;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        box.center = new Vector3(0f, 0.5f, 0f);
-        box.size = new Vector3(Mathf.Max(1, size.x), 1f, Mathf.Max(1, size.y));
+        float height = entity.CellLayer == Enums.ECellLayer.Ground || entity.CellLayer == Enums.ECellLayer.Floor ? 0.1f : 1f;
+        box.center = new Vector3(0f, height * 0.5f, 0f);
+        box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
         link.SetEntity(entity);
