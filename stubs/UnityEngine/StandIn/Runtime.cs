@@ -659,8 +659,19 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (GameObject root in s_Roots.ToArray())
-                if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            // objects made while others are destroyed (e.g. a singleton looked up again in an OnDestroy) are
+            // destroyed too, in further passes
+            for (int pass = 0; pass < 10; pass++)
+            {
+                bool destroyed = false;
+                foreach (GameObject root in s_Roots.ToArray())
+                {
+                    if (root.m_Destroyed) continue;
+                    DestroyGameObjectNow(root);
+                    destroyed = true;
+                }
+                if (!destroyed) break;
+            }
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();

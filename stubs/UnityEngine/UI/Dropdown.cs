@@ -79,10 +79,11 @@ namespace UnityEngine.UI
             m_Options.AddRange(options);
         }
 
+        // Keeps the chosen index (as the game's Unity version does: the game re-adds all options after each
+        // ClearOptions and chooses an index while it adds them).
         public void ClearOptions()
         {
             m_Options.Clear();
-            m_Value = 0;
         }
 
         internal void Show()

@@ -68,11 +68,20 @@ public static class XmlUtil
         return ChildText(node, name, out text) && float.TryParse(text, out value);
     }
 
+    // "True"/"False" (bool.ToString) or "1"/"0" (as planet map tiles write it)
     public static bool XmlNodeBoolValue(XmlNode node, string name, out bool value)
     {
         string text;
         value = false;
-        return ChildText(node, name, out text) && bool.TryParse(text, out value);
+        if (!ChildText(node, name, out text))
+            return false;
+
+        if (text == "1" || text == "0")
+        {
+            value = text == "1";
+            return true;
+        }
+        return bool.TryParse(text, out value);
     }
 
     /// <summary>

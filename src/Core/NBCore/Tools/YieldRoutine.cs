@@ -6,7 +6,7 @@ using UnityEngine;
 /// <summary>
 /// Runs a routine as a coroutine on the GameManager. A game time routine (the default) stands still while the
 /// game world is paused; a real time routine runs on (UI, music, work done while paused).
-/// Nested routines (IEnumerators it yields, e.g. YTWaitForSeconds) run inside it.
+/// Nested routines (IEnumerators it yields, e.g. YTWaitForSeconds) run inside it. It starts on the next frame.
 /// </summary>
 public class YieldRoutine
 {
@@ -49,6 +49,11 @@ public class YieldRoutine
     {
         Stack<IEnumerator> routines = new Stack<IEnumerator>();
         routines.Push(_routine);
+
+        // the routine's first step runs on the next frame, after the code that started it has finished: e.g. a
+        // CBuildable of a generated structure starts its reachable status routine when placed and is autocompleted
+        // right after, so the routine must find it done (no "no walk path" hover icon on finished structures)
+        yield return null;
 
         while (routines.Count > 0 && !_cancelled)
         {
