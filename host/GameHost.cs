@@ -82,6 +82,9 @@ namespace MercuryFallen.Host
                     case "choose":
                         output.Add(Act(words[1], "choose", go => UIInput.Choose(go, int.Parse(words[2], CultureInfo.InvariantCulture))));
                         break;
+                    case "slide":
+                        output.Add(Act(words[1], "slide", go => UIInput.Slide(go, ParseFloat(words[2]))));
+                        break;
                     case "key":
                         KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
                         Engine.SetKey(key, true);

@@ -346,6 +346,9 @@ public class GameManager : Singleton<GameManager>
 
     public void ResetManagers()
     {
+        // the routines of the world being left (YieldRoutines run on this object) end with it
+        StopAllCoroutines();
+
         foreach (IManager m in _managers)
         {
             m.Reset();

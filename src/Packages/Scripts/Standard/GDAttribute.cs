@@ -521,6 +521,7 @@ public class GDAttribute : GameData
 
     private void LoadEffect(GDAttributeEffect Effect, int stackLimit, float ExpireTime) {
         this.SetEffect(Effect, ExpireTime);
+        _effectors[Effect.Name].StackSize = stackLimit;
     }
 
     private void SetEffect(GDAttributeEffect Effect, float ExpireTime) {
