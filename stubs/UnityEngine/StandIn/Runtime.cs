@@ -659,8 +659,12 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (GameObject root in s_Roots.ToArray())
-                if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            // Objects made while the others are torn down (an OnDestroy asking for a singleton) go as well.
+            for (int round = 0; round < 10 && s_Roots.Exists(r => !r.m_Destroyed); round++)
+            {
+                foreach (GameObject root in s_Roots.ToArray())
+                    if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            }
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();

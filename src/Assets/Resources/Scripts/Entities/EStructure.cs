@@ -74,6 +74,99 @@ public class EStructure : GameEntity
         return best;
     }
 
+    /// <summary>
+    /// Where the structure may be placed: every cell of its footprint (as it faces now) lies in the facility and is
+    /// not taken by another structure (cells it occupies by nothing of another structure; its walk-on cells by no
+    /// other structure's occupied cell); a cell marked RequireWall holds a wall. The cells it occupies stand on its
+    /// required floor (required_floor), in its required room (required_room: the room of the floor there) and on its
+    /// required ground (required_ground); the debug option IgnoreRequiredFloor lifts the floor and room needs.
+    /// </summary>
+    public override bool IsValidPosition(Vector3 position)
+    {
+        FaciltyData facility = MF.Core.GM.WorldMgr.GetFacility();
+        Cell cell = facility == null ? null : facility.CellAt(position);
+        if (cell == null)
+        {
+            return false;
+        }
+
+        Dictionary<Cell, EFootprintCellType> footprint = CalcFootprintCells(cell);
+        if (footprint.Count < Mathf.Max(1, Size.x * Size.y))
+        {
+            return false;
+        }
+
+        bool ignoreFloor = MF.Core.GM.DebugMgr.IgnoreRequiredFloor;
+
+        foreach (KeyValuePair<Cell, EFootprintCellType> kvp in footprint)
+        {
+            Cell c = kvp.Key;
+            EFootprintCellType need = kvp.Value;
+            if (need == EFootprintCellType.Empty || need == EFootprintCellType.None)
+            {
+                continue;
+            }
+
+            bool wallFound = false;
+            foreach (GameEntity e in c.GetCellLayer(Enums.ECellLayer.Structure).Entities)
+            {
+                if (e == this)
+                {
+                    continue;
+                }
+
+                if (e is EWall)
+                {
+                    wallFound = true;
+                }
+
+                EFootprintCellType taken;
+                if (e.Footprint == null || !e.Footprint.TryGetValue(c, out taken) || taken == EFootprintCellType.Empty || taken == EFootprintCellType.None)
+                {
+                    continue;
+                }
+
+                if (need == EFootprintCellType.RequireWall)
+                {
+                    continue;
+                }
+
+                if (need == EFootprintCellType.Occupied || taken == EFootprintCellType.Occupied)
+                {
+                    return false;
+                }
+            }
+
+            if (need == EFootprintCellType.RequireWall && !wallFound)
+            {
+                return false;
+            }
+
+            if (need != EFootprintCellType.Occupied)
+            {
+                continue;
+            }
+
+            List<GameEntity> floors = c.GetCellLayer(Enums.ECellLayer.Floor).Entities;
+            if (!ignoreFloor && !string.IsNullOrEmpty(RequiredFloorID) && !floors.Exists(f => f.Name == RequiredFloorID))
+            {
+                return false;
+            }
+
+            if (!ignoreFloor && !string.IsNullOrEmpty(RequiredRoomID) && !floors.Exists(f => f.GetPropertyValue<string>("room") == RequiredRoomID))
+            {
+                return false;
+            }
+
+            if (!string.IsNullOrEmpty(RequiredGroundID) && !c.GetCellLayer(Enums.ECellLayer.Ground).Entities.Exists(g => g.Name == RequiredGroundID))
+            {
+                return false;
+            }
+        }
+
+        return true;
+    }
+
     public override void TakeDamage(float dmgAmount)
     {
         base.TakeDamage(dmgAmount);

@@ -15,6 +15,7 @@ public class CGameObject : EntityComponent
     private const int LAYER_IGNORE_RAYCAST = 2;
     private const int LAYER_COLLIDER = 8;
     private const int LAYER_PLANET = 17;
+    private const float FLOOR_COLLIDER_HEIGHT = 0.05f;
 
     private GameObject _gameObject;
     private Dictionary<Renderer, Material[]> _materials;
@@ -69,7 +70,8 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity) and the entity's interact points.
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors) and the entity's
+    /// interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -120,10 +122,12 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
+        // Floors and ground are flat tiles: a thin box, so the mouse reaches the cells behind them.
         IntVec2 size = entity.Size;
+        float height = entity is EFloor ? FLOOR_COLLIDER_HEIGHT : 1f;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        box.center = new Vector3(0f, 0.5f, 0f);
-        box.size = new Vector3(Mathf.Max(1, size.x), 1f, Mathf.Max(1, size.y));
+        box.center = new Vector3(0f, height * 0.5f, 0f);
+        box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
         link.SetEntity(entity);
