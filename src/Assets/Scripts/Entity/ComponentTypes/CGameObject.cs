@@ -69,7 +69,8 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity) and the entity's interact points.
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors) and the entity's
+    /// interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -121,6 +122,7 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
+        // Floors and ground are flat tiles: a thin box, so the mouse reaches the cells behind them.
         IntVec2 size = entity.Size;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
         float height = entity.CellLayer == Enums.ECellLayer.Ground || entity.CellLayer == Enums.ECellLayer.Floor ? 0.1f : 1f;
