@@ -90,6 +90,13 @@ namespace MercuryFallen.Host
                         Frames(1);
                         output.Add("key " + key);
                         break;
+                    case "keydown":
+                    case "keyup":
+                        KeyCode held = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+                        Engine.SetKey(held, command == "keydown");
+                        Frames(1);
+                        output.Add(command + " " + held);
+                        break;
                     case "mouse":
                         Engine.SetMousePosition(new Vector3(ParseFloat(words[1]), ParseFloat(words[2].Split(' ')[0]), 0f));
                         Frames(1);

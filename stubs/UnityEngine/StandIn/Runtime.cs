@@ -659,8 +659,10 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (GameObject root in s_Roots.ToArray())
-                if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            // objects made while others are destroyed (a singleton's getter run from an OnDestroy) go as well
+            for (int pass = 0; pass < 8 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
+                foreach (GameObject root in s_Roots.ToArray())
+                    if (!root.m_Destroyed) DestroyGameObjectNow(root);
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();
