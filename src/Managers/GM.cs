@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace MF.Core
 {
     /// <summary>
@@ -48,7 +46,8 @@ namespace MF.Core
         public static CameraController FacilityCamera { get { return GameMgr.CameraMgr.FacilityCamController; } }
 
         /// <summary>
-        /// The planet map section of the facility management window, or null when that window is not there.
+        /// The planet map section of the facility management window (which the game HUD spawns when first asked
+        /// for), or null when there is no game HUD.
         /// </summary>
         public static UIFacManagerSectionPlanetMap PlanetMapUI
         {
@@ -56,14 +55,10 @@ namespace MF.Core
             {
                 if (_planetMapUI == null)
                 {
-                    _planetMapUI = Object.FindObjectOfType<UIFacManagerSectionPlanetMap>();
-                }
-                if (_planetMapUI == null)
-                {
-                    // a hidden section may be inactive: look it up in the management window's sections
-                    foreach (UIWinManagementInterface win in Object.FindObjectsOfType<UIWinManagementInterface>())
+                    UIGameHUD hud = GameMgr.UIMgr.GameHUD;
+                    if (hud != null)
                     {
-                        foreach (SectionToggleToContent toggleToContent in win.SectionToggleContents)
+                        foreach (SectionToggleToContent toggleToContent in hud.UIFacilityManagement.SectionToggleContents)
                         {
                             if (toggleToContent != null && toggleToContent.WinPanel is UIFacManagerSectionPlanetMap)
                             {
