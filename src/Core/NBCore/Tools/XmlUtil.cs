@@ -68,11 +68,22 @@ public static class XmlUtil
         return ChildText(node, name, out text) && float.TryParse(text, out value);
     }
 
+    /// <summary>
+    /// "true"/"false" (any case) or "1"/"0", as the save files write them.
+    /// </summary>
     public static bool XmlNodeBoolValue(XmlNode node, string name, out bool value)
     {
         string text;
         value = false;
-        return ChildText(node, name, out text) && bool.TryParse(text, out value);
+        if (!ChildText(node, name, out text))
+            return false;
+
+        if (text == "1" || text == "0")
+        {
+            value = text == "1";
+            return true;
+        }
+        return bool.TryParse(text, out value);
     }
 
     /// <summary>
