@@ -126,9 +126,9 @@ namespace MercuryFallen.Tests
         public void ASavedGameLoadsBackTheSame()
         {
             string userData = Shell.World();
-            GameEntity elevator = MF.Core.GM.WorldMgr.Entities.Values.First(e => e.Name == "elevator");
+            GameEntity canister = MF.Core.GM.WorldMgr.Entities.Values.First(e => e.Name == "start_supply_cannister");
             foreach (Cell cell in MF.Core.GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.IsWalkable())
-                         .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, elevator.Transform.Position)).Take(3))
+                         .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, canister.Transform.Position)).Take(3))
                 MF.Core.GM.ColonistMgr.SpawnColonist(cell, EColonistSpawnSource.WorldGen);
             MF.Core.GM.ResearchMgr.SetActiveResearch(MF.Core.GM.DB.GetAllOfType(typeof(GDResearch)).First().Name);
             Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
