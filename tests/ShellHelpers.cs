@@ -167,5 +167,34 @@ namespace MercuryFallen.Tests
             }
             return ca.Count == cb.Count ? null : path + ": " + ca.Count + " vs " + cb.Count + " children";
         }
+
+        // The settings window's tab content (tab = video, audio, game, controls, keys).
+        public static string SettingsTab(string tab)
+        {
+            return Settings + "TabContents/TabContent_tab_settings_" + tab + "/SectionContent/UISectionV2(Clone)/Container/";
+        }
+
+        // A private field of a game or engine object (for state the game keeps but shows nowhere here, e.g. a
+        // camera's brightness or a mixer volume: the stand-in draws and plays nothing).
+        public static T Field<T>(object target, string name)
+        {
+            System.Type type = target as System.Type ?? target.GetType();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public
+                        | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
+            for (; type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, flags);
+                if (field != null) return (T)field.GetValue(target is System.Type ? null : target);
+                var property = type.GetProperty(name, flags);
+                if (property != null) return (T)property.GetValue(target is System.Type ? null : target);
+            }
+            throw new System.ArgumentException(name);
+        }
+
+        public static System.Collections.Generic.Dictionary<string, string> SettingsFile(string userData)
+        {
+            return File.ReadAllLines(Path.Combine(userData, "settings.cfg")).Where(l => l.Contains("="))
+                .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
+        }
     }
 }

@@ -149,5 +149,246 @@ namespace MercuryFallen.Tests
             Assert.True(difference == null, difference);
             Assert.True(first.Element("mgr_colonists").Descendants("c").Count() >= 3);
         }
+
+        // Job 81: the settings window has a tab per group; each of the 18 settings, changed in its control,
+        // applies on Apply and is saved to settings.cfg; the next start loads and applies them, and the cursor
+        // setting is applied again when the game window gets the focus back.
+        [Fact]
+        public void SettingsWindowAppliesEverySettingSavesItAndLoadsItAtStart()
+        {
+            string userData = Shell.World();
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "SettingsBtn");
+            string video = Shell.SettingsTab("video"), audio = Shell.SettingsTab("audio"), game = Shell.SettingsTab("game");
+            string controls = Shell.SettingsTab("controls"), keys = Shell.SettingsTab("keys");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_video");
+            Game.Do("choose " + video + "SectionItemDropdown(Clone)[0]/Dropdown 2");
+            Game.Do("click " + video + "UISectionItemToggle(Clone)[0]");
+            Game.Do("click " + video + "UISectionItemToggle(Clone)[1]");
+            Game.Do("choose " + video + "SectionItemDropdown(Clone)[1]/Dropdown 0");
+            Game.Do("choose " + video + "SectionItemDropdown(Clone)[2]/Dropdown 2");
+            Game.Do("slide " + video + "UISectionItemSlider(Clone)/Slider 0.5");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_audio");
+            for (int i = 0; i < 4; i++) Game.Do("slide " + audio + "UISectionItemSlider(Clone)[" + i + "]/Slider 0." + (i + 1));
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_game");
+            Assert.EndsWith("[disabled]", Game.Line(game + "SectionItemDropdown(Clone)[0]/Dropdown"));
+            Game.Do("choose " + game + "SectionItemDropdown(Clone)[1]/Dropdown 3");
+            Game.Do("choose " + game + "SectionItemDropdown(Clone)[2]/Dropdown 2");
+            Game.Do("choose " + game + "SectionItemDropdown(Clone)[3]/Dropdown 0");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_controls");
+            Game.Do("slide " + controls + "UISectionItemSlider(Clone)[0]/Slider 15");
+            Game.Do("slide " + controls + "UISectionItemSlider(Clone)[1]/Slider 700");
+            for (int i = 0; i < 4; i++) Game.Do("click " + controls + "UISectionItemToggle(Clone)[" + i + "]");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_keys");
+            Game.Do("click " + keys + "UISectionItemKeyRemap(Clone)[5]/KeyButton");
+            Game.Do("key P");
+            Assert.EndsWith("button \"P\"", Game.Line(keys + "UISectionItemKeyRemap(Clone)[5]/KeyButton"));
+            Game.Do("click " + Shell.Settings + "ApplyBtn");
+
+            var file = Shell.SettingsFile(userData);
+            Assert.Equal("1280 x 720 @ 60Hz", file["gs_resolution"]);
+            Assert.Equal(new[] { "True", "False", "0", "2", "0.5" }, new[] { file["gs_fullscreen"], file["gs_vsync"], file["gs_gfxquality"], file["gs_uiscale"], file["gs_brightness"] });
+            Assert.Equal(new[] { "0.1", "0.2", "0.3", "0.4" }, new[] { file["gs_volume_master"], file["gs_volume_ui"], file["gs_volume_sfx"], file["gs_volume_music"] });
+            Assert.Equal(new[] { "lng_en", "30", "k", "i" }, new[] { file["gs_language"], file["gs_autosavetime"], file["gs_temperatureunits"], file["gs_measureunits"] });
+            Assert.Equal(new[] { "15", "700", "True", "True", "True", "False" }, new[] { file["gs_cameramovespeed"], file["gs_mousesensitivity"], file["gs_invertcamrot"], file["gs_edgescroll"], file["gs_confinecursor"], file["gs_objecttracking"] });
+            Assert.Equal(((int)UnityEngine.KeyCode.P).ToString(), file["gs_key_speedpause"]);
+
+            Assert.Equal(new[] { 1280, 720 }, new[] { UnityEngine.Screen.width, UnityEngine.Screen.height });
+            Assert.True(UnityEngine.Screen.fullScreen);
+            Assert.Equal(0, UnityEngine.QualitySettings.vSyncCount);
+            Assert.Equal(0, Shell.Field<int>(typeof(UnityEngine.QualitySettings), "Level"));
+            Assert.Equal(new UnityEngine.Vector2(1420, 799), MF.Core.GM.UIMgr.MainCanvas.GetComponent<UnityEngine.UI.CanvasScaler>().referenceResolution);
+            CameraController camera = MF.Core.GM.CameraMgr.FacilityCamController;
+            Assert.Equal(0.5f, Shell.Field<float>(camera, "_brightness"));
+            Assert.Equal(ECameraPostProcessLevel.Low, Shell.Field<ECameraPostProcessLevel>(camera, "_postProcessLevel"));
+            Assert.Equal(0.4f * 0.1f, UnityEngine.Object.FindObjectOfType<AmbientMusicController>().GetComponent<UnityEngine.AudioSource>().volume, 3);
+            Assert.Equal(new[] { 0.2f, 0.3f }, new[] { Shell.Field<float>(MF.Core.GM.AudioMgr, "_uiVolume"), Shell.Field<float>(MF.Core.GM.AudioMgr, "_sfxVolume") });
+            Assert.Equal(30, Shell.Field<int>(MF.Core.GM.SaveGameMgr, "_autoSaveMinutes"));
+            Assert.Equal("K", MF.Core.GM.GameMgr.TempUnitPostfix);
+            Assert.Equal(Enums.EMeasureUnit.Imperial, MF.Core.GM.GameMgr.MeasureUnitType);
+            Assert.Equal(new[] { 15f, 700f }, new[] { camera.CameraMoveSpeed, camera.MouseRotationSpeed });
+            Assert.True(camera.InvertCameraRotation && camera.EdgeScrollEnabled && !camera.UseTrackObject && !MF.Core.GM.PlanetMapCamera.UseTrackObject);
+            Assert.Equal(UnityEngine.CursorLockMode.Confined, UnityEngine.Cursor.lockState);
+            Game.Do("click " + Shell.Settings + "CloseBtn");
+            Game.Do("click " + Shell.GameMenu + "ResumeGameBtn");
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("key P");
+            Assert.Equal(EGameSpeedMode.Paused, MF.Core.GM.TimeMgr.GameSpeedMode);
+
+            Shell.Boot(userData);
+            Assert.Equal(new[] { 1280, 720 }, new[] { UnityEngine.Screen.width, UnityEngine.Screen.height });
+            Assert.Equal("K", MF.Core.GM.GameMgr.TempUnitPostfix);
+            Game.Do("click " + Game.MainMenu + "SettingsBtn");
+            Assert.Contains("dropdown \"1280 x 720 @ 60Hz\"", Game.Line(video + "SectionItemDropdown(Clone)[0]/Dropdown"));
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_game");
+            Assert.Contains("dropdown \"Kelvin\"", Game.Line(game + "SectionItemDropdown(Clone)[2]/Dropdown"));
+            UnityEngine.Cursor.lockState = UnityEngine.CursorLockMode.None;
+            Engine.OnApplicationFocus(false);
+            Engine.OnApplicationFocus(true);
+            Assert.Equal(UnityEngine.CursorLockMode.Confined, UnityEngine.Cursor.lockState);
+        }
+
+        // Job 82: the mods in the user-data folder's UserMods load after Core when mods.cfg enables them, in the
+        // order of its lines (a later mod's data wins); a disabled mod's data is not loaded.
+        [Fact]
+        public void UserModsLoadAsModsCfgEnablesAndOrdersThem()
+        {
+            string userData = Path.Combine(Path.GetTempPath(), "mf-tests-" + System.Guid.NewGuid().ToString("N"));
+            foreach (string id in new[] { "ModA", "ModB", "ModC" })
+                Shell.WriteMod(userData, id, "Mod " + id, Shell.Strings("lng_en", "mainmenu.welcome.title", "Welcome from " + id));
+            File.WriteAllText(Path.Combine(userData, "mods.cfg"), "ModB=True\nModA=True\nModC=False\n");
+            Shell.Boot(userData);
+            Assert.EndsWith("\"Welcome from ModA\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+            Assert.Equal(new[] { "ModB", "ModA", "ModC" }, MF.Core.GM.ModMgr.UserMods.Select(m => m.ID));
+
+            File.WriteAllText(Path.Combine(userData, "mods.cfg"), "ModA=True\nModB=True\nModC=False\n");
+            Shell.Boot(userData);
+            Assert.EndsWith("\"Welcome from ModB\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+        }
+
+        // Job 83: the mod manager lists the user mods (mods.cfg order), shows a mod's details, enables it, and on
+        // closing saves mods.cfg, reloads the mods and returns to the main menu, which shows the mod's data.
+        [Fact]
+        public void ModManagerListsShowsEnablesAndReloadsOnClose()
+        {
+            string userData = Path.Combine(Path.GetTempPath(), "mf-tests-" + System.Guid.NewGuid().ToString("N"));
+            Shell.WriteMod(userData, "ModA", "Mod A", Shell.Strings("lng_en", "mainmenu.welcome.title", "Welcome from A"));
+            Shell.WriteMod(userData, "ModB", "Mod B", Shell.Strings("lng_en", "mainmenu.welcome.title", "Welcome from B"));
+            File.WriteAllText(Path.Combine(userData, "mods.cfg"), "ModB=False\nModA=False\n");
+            Shell.Boot(userData);
+            Assert.EndsWith("\"Welcome\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+
+            Game.Do("click " + Game.MainMenu + "ModsBtn");
+            Assert.EndsWith("\"Mod B\"", Game.Line(Shell.ModList + "[0]/UISectionItemModListItem(Clone)/ModName"));
+            Assert.EndsWith("\"Mod A\"", Game.Line(Shell.ModList + "[1]/UISectionItemModListItem(Clone)/ModName"));
+            Game.Do("click " + Shell.ModList + "[1]/UISectionItemModListItem(Clone)/SelectButton");
+            Assert.Equal(new[] { "\"Mod A\"", "\"Author: Author of Mod A\"", "\"Version: 2.5\"", "\"What Mod A does.\"" },
+                Enumerable.Range(0, 4).Select(i => Game.Line(Shell.ModInfo + "SectionItemText(Clone)[" + i + "]").Split(": text ")[1]));
+            Game.Do("click " + Shell.ModList + "[1]/UISectionItemModListItem(Clone)/EnabledToggle");
+            Game.Do("click " + Shell.ModWin + "CloseButton");
+
+            Assert.Null(Game.Line(Shell.ModWin));
+            Assert.EndsWith("\"Welcome from A\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+            Assert.Equal(new[] { "ModB=False", "ModA=True" }, File.ReadAllLines(Path.Combine(userData, "mods.cfg")));
+
+            Game.Do("click " + Game.MainMenu + "ModsBtn");
+            Game.Do("click " + Shell.ModList + "[1]/UISectionItemModListItem(Clone)/EnabledToggle");
+            Game.Do("click " + Shell.ModWin + "CloseButton");
+            Assert.EndsWith("\"Welcome\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+        }
+
+        // Job 84: Steam is not running, so the game behaves as for a player without Steam: no Workshop mods, no
+        // Workshop button, no upload or update button for a mod (uploading needs a Steam client).
+        [Fact]
+        public void WithoutSteamTheModManagerOffersNoWorkshop()
+        {
+            string userData = Path.Combine(Path.GetTempPath(), "mf-tests-" + System.Guid.NewGuid().ToString("N"));
+            Shell.WriteMod(userData, "ModA", "Mod A", "");
+            Shell.Boot(userData);
+            Assert.False(MF.Core.GM.SteamMgr.SteamEnabled);
+            Game.Do("click " + Game.MainMenu + "ModsBtn");
+            Game.Do("click " + Shell.ModList + "/UISectionItemModListItem(Clone)/SelectButton");
+            Assert.NotNull(Game.Line(Shell.ModInfo + "SectionItemText(Clone)[3]"));
+            Assert.DoesNotContain(Game.Screen(), l => l.Contains("Workshop") || l.Contains("Steam") || l.StartsWith(Shell.ModInfo + "UISectionItemHGroup(Clone)/"));
+        }
+
+        // Job 3: starting a game shows the load screen, its progress bar filling while the world is built; it
+        // goes away when the world is ready.
+        [Fact]
+        public void LoadScreenShowsProgressUntilTheWorldIsBuilt()
+        {
+            Shell.Boot();
+            Game.Do("click " + Game.MainMenu + "NewGameBtn");
+            Game.Do("click " + Game.NewGame + "StartGameButton");
+            string bar = Shell.Win + "ui_loadscreen(Clone)/LoadProgress";
+            Assert.EndsWith("\"Loading...\"", Game.Line(Shell.Win + "ui_loadscreen(Clone)/LoadText"));
+            var progress = new System.Collections.Generic.List<float>();
+            for (int i = 0; i < 3000 && Game.Line(bar) != null; i++)
+            {
+                progress.Add(float.Parse(Game.Line(bar).Split(' ')[2], System.Globalization.CultureInfo.InvariantCulture));
+                GameHost.Frames(1);
+            }
+            Assert.Null(Game.Line(bar));
+            Assert.Equal(GameMode.GameWorld, MF.Core.GM.GameMgr.Mode);
+            Assert.True(progress.Count > 10 && progress.First() < 0.2f && progress.Max() > 0.9f);
+            Assert.True(progress.Distinct().Count() > 5);
+        }
+
+        // Job 4: a new game opens with the intro text; Next fades it out and plays the intro story (cs_intro_01),
+        // whose choices lead through its nodes to the end, after which the game runs.
+        [Fact]
+        public void IntroTextLeadsIntoTheIntroStory()
+        {
+            Shell.World();
+            string intro = Shell.Win + "ui_gameintrotext(Clone)/";
+            Assert.EndsWith("\"Mercury.\"", Game.Line(intro + "TextBlock1/Text"));
+            for (int i = 0; i < 600 && Game.Line(intro + "ContinueButton") == null; i++) GameHost.Frames(1);
+            Game.Do("click " + intro + "ContinueButton");
+            Game.Do("frames 60");
+            Assert.Null(Game.Line(intro));
+
+            string story = Shell.Win + "ui_storyplayer2(Clone)/";
+            string choice = story + "BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
+            Assert.EndsWith("\"Waking Up\"", Game.Line(story + "Header"));
+            var lines = new System.Collections.Generic.List<string>();
+            for (int i = 0; i < 20 && Game.Line(choice) != null; i++)
+            {
+                lines.Add(Game.Line(story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone)").Split(": text ")[1]);
+                lines.Add(Game.Line(choice + "/ChoiceText").Split(": text ")[1]);
+                Assert.Equal(EGameSpeedMode.Paused, MF.Core.GM.TimeMgr.GameSpeedMode);
+                Game.Do("click " + choice);
+                Game.Do("frames 2");
+            }
+            Assert.Null(Game.Line(story));
+            Assert.Contains("\"Look around\"", lines);
+            Assert.Contains("\"What now?\"", lines);
+            Assert.Equal("\"Begin\"", lines.Last());
+            Assert.Equal(EGameSpeedMode.Normal, MF.Core.GM.TimeMgr.GameSpeedMode);
+        }
+
+        // Job 5: hover icons over entities show their own icons (and finished structures no "no walk path" one);
+        // a tooltip shows while the pointer is on an item; a tip pops up the first time its window opens; a
+        // colonist's new effect pops an icon over it; an OK/Cancel dialog is modal and Cancel closes it.
+        [Fact]
+        public void HoverIconsTooltipsTipsPopIconsAndDialogsShow()
+        {
+            Shell.World();
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith("Canvas/EntityHoverIconsContainer/") && (l.EndsWith("IconMissing") || l.EndsWith("IconNoPath")));
+
+            string task = Shell.Hud + "TutorialTasks/TaskItemTemplate(Clone)[0]";
+            string tooltip = "Canvas/TooltipContainer/UITooltipWordwrapTextWide(Clone)/Text";
+            Game.Do("click " + task);
+            Game.Do("frames 30");
+            Assert.StartsWith(tooltip + ": text \"Open the supply canister", Game.Line(tooltip));
+            Game.Do("mouse 5 5");
+            Assert.Null(Game.Line(tooltip));
+
+            string tip = Shell.Win + "ui_tipwindow(Clone)/";
+            Game.Do("click " + Shell.Hud + "LeftButtons/ColonistsButton");
+            Game.Do("frames 30");
+            Assert.EndsWith("\"Colonists\"", Game.Line(tip + "HeaderLabel"));
+            Game.Do("click " + tip + "CloseBtn");
+            Assert.Null(Game.Line(tip));
+            Game.Do("click " + Shell.Hud + "LeftButtons/ColonistsButton");
+            Game.Do("frames 30");
+            Game.Do("click " + Shell.Hud + "LeftButtons/ColonistsButton");
+            Game.Do("frames 30");
+            Assert.Null(Game.Line(tip));
+
+            Cell cell = MF.Core.GM.WorldMgr.GetFacility().CellsFlat.First(c => c.IsWalkable());
+            GDColonist colonist = MF.Core.GM.ColonistMgr.SpawnColonist(cell, EColonistSpawnSource.WorldGen);
+            colonist.AddAttributeEffect("ae_relaxed_satdown");
+            Assert.Contains(Game.Screen(), l => l.StartsWith("Canvas/UIColonistPopIcon(Clone)") && l.EndsWith("/Icon: image IconAttrPositive"));
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("frames 60");
+            Assert.Null(Game.Line("Canvas/UIColonistPopIcon(Clone)"));
+
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "QuitGameBtn");
+            Assert.NotNull(Game.Line(Shell.OkCancel + "InfoText"));
+            Game.Do("click " + Shell.OkCancel + "CancelBtn");
+            Assert.Null(Game.Line(Shell.Win + "ModalBackground(Clone)"));
+            Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
+        }
     }
 }
