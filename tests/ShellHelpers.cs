@@ -62,7 +62,7 @@ namespace MercuryFallen.Tests
 
         public static void RunUntilMainMenu()
         {
-            for (int i = 0; i < 600 && Game.Line(Game.MainMenu + "NewGameBtn") == null; i++)
+            for (int i = 0; i < 600 && (Game.Line(Game.MainMenu + "NewGameBtn") == null || MF.Core.GM.GameMgr.Mode != GameMode.MainMenu); i++)
                 GameHost.Frames(1);
             Assert.Equal(GameMode.MainMenu, MF.Core.GM.GameMgr.Mode);
         }

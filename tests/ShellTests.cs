@@ -390,5 +390,106 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(Shell.Win + "ModalBackground(Clone)"));
             Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
         }
+
+        // Job 86: the menus' Feedback buttons open the studio's contact page in the browser; the in-game mail form
+        // (UIWinFeedbackForm, SMTP to smtp.gmail.com) has no window id and no view, so nothing sends mail.
+        [Fact]
+        public void FeedbackOpensTheContactPageAndNoMailForm()
+        {
+            Shell.Boot();
+            Assert.Equal(new[] { "OpenURL http://www.game-site.example/contact/" }, Shell.Printed("click " + Game.MainMenu + "FeedbackBtn"));
+            Assert.Null(UnityEngine.Object.FindObjectOfType<UIWinFeedbackForm>());
+            Assert.Empty(UnityEngine.Resources.LoadAll<UnityEngine.GameObject>("UI/Win").Where(w => w.GetComponentInChildren<UIWinFeedbackForm>(true) != null));
+        }
+
+        // Job 88: a language added by a mod is offered in the settings (main menu only); choosing it translates
+        // the menus at once, keys it lacks fall back to English, keys no language has show as the key; the choice
+        // is kept for the next start.
+        [Fact]
+        public void ChosenLanguageTranslatesTheMenusWithFallbacks()
+        {
+            string userData = Path.Combine(Path.GetTempPath(), "mf-tests-" + System.Guid.NewGuid().ToString("N"));
+            Shell.WriteMod(userData, "German", "Deutsch", Shell.Strings("lng_de", "mainmenu.newgame", "Neues Spiel", "mainmenu.quit", "Beenden")
+                + "<GDInfo class=\"GDGS_EdgeScroll\" name=\"gs_mod_setting\"><comp class=\"CProperties\"><group_id>game</group_id><default_value>false</default_value></comp></GDInfo>");
+            File.WriteAllText(Path.Combine(userData, "mods.cfg"), "German=True\n");
+            Shell.Boot(userData);
+            string game = Shell.SettingsTab("game");
+            Game.Do("click " + Game.MainMenu + "SettingsBtn");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_game");
+            Assert.EndsWith("dropdown \"English\" of [English|lng_de]", Game.Line(game + "SectionItemDropdown(Clone)[0]/Dropdown"));
+            Assert.EndsWith("toggle \"GDGS_EdgeScroll.gs_mod_setting.name\" off", Game.Line(game + "UISectionItemToggle(Clone)"));
+            Game.Do("choose " + game + "SectionItemDropdown(Clone)[0]/Dropdown 1");
+            Game.Do("click " + Shell.Settings + "ApplyBtn");
+            Game.Do("click " + Shell.Settings + "CloseBtn");
+            Assert.EndsWith("\"Neues Spiel\"", Game.Line(Game.MainMenu + "NewGameBtn"));
+            Assert.EndsWith("\"Beenden\"", Game.Line(Game.MainMenu + "QuitBtn"));
+            Assert.EndsWith("\"Load Game\"", Game.Line(Game.MainMenu + "LoadGameBtn"));
+
+            Shell.Boot(userData);
+            Assert.EndsWith("\"Neues Spiel\"", Game.Line(Game.MainMenu + "NewGameBtn"));
+        }
+
+        // Job 89: the planet map's tile info gives temperature and height in the units chosen in the settings
+        // (°C and metres by default; °F or K, feet).
+        [Fact]
+        public void PlanetTileInfoUsesTheChosenUnits()
+        {
+            Shell.World();
+            foreach (string discovery in new[] { "disc_surfacemap", "disc_weatherdata", "disc_landersignal" })
+                MF.Core.GM.DiscoveryMgr.SetItemFound(discovery);
+            string info = Shell.Win + "ui_facilitymanagement(Clone)/Mask/Sections/PlanetMap/HoverInfo/SectionContent/UISectionV2(Clone)/Container/UISectionItemHGroup(Clone)/SectionItemIconText(Clone)";
+            PlanetMapTile tile = null;
+            System.Func<string[]> hover = () =>
+            {
+                Game.Do("click " + Shell.Hud + "LeftButtons/PlanetMapButton");
+                Game.Do("frames 100");
+                Game.Do("mouse 900 500");
+                Game.Do("mouse 960 540");
+                Game.Do("frames 5");
+                tile = MF.Core.GM.PlanetMapUI.TileUnderMouse;
+                string[] texts = { Game.Line(info + "[0]/Text"), Game.Line(info + "[2]/Text") };
+                Game.Do("key Escape");
+                return texts;
+            };
+            string[] metric = hover();
+            PlanetMap map = MF.Core.GM.PlanetMap;
+            float fahrenheit = UnityEngine.Mathf.Lerp(map.Settings.minFahrenheit, map.Settings.maxFahrenheit, tile.Temperature);
+            Assert.True(tile.Explored && tile.Height >= map.Settings.waterLevel);
+            float feet = UnityEngine.Mathf.Lerp(0, 20000f, (tile.Height - map.Settings.waterLevel) / (1f - map.Settings.waterLevel));
+            Assert.EndsWith(string.Format("\"{0:0}°C\"", (fahrenheit - 32f) * 5f / 9f), metric[0]);
+            Assert.EndsWith(string.Format("\"{0:N0} m\"", feet * 0.3048f), metric[1]);
+
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "SettingsBtn");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_game");
+            Game.Do("choose " + Shell.SettingsTab("game") + "SectionItemDropdown(Clone)[2]/Dropdown 2");
+            Game.Do("choose " + Shell.SettingsTab("game") + "SectionItemDropdown(Clone)[3]/Dropdown 0");
+            Game.Do("click " + Shell.Settings + "ApplyBtn");
+            Game.Do("click " + Shell.Settings + "CloseBtn");
+            Game.Do("click " + Shell.GameMenu + "ResumeGameBtn");
+            string[] imperial = hover();
+            Assert.EndsWith(string.Format("\"{0:0}K\"", (fahrenheit - 32f) * 5f / 9f + 273.15f), imperial[0]);
+            Assert.EndsWith(string.Format("\"{0:N0} ft\"", feet), imperial[1]);
+        }
+
+        // A save that cannot be read: loading it (here through Continue) shows the error dialog, whose OK returns
+        // to a working main menu.
+        [Fact]
+        public void ABrokenSaveShowsTheErrorAndReturnsToTheMainMenu()
+        {
+            string userData = Path.Combine(Path.GetTempPath(), "mf-tests-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(userData, "Saves"));
+            File.WriteAllText(Shell.SavePath(userData, "broken"), "<SaveGame name=\"broken\"><world_mgr");
+            Shell.Boot(userData);
+            Game.Do("click " + Game.MainMenu + "ContinueBtn");
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            for (int i = 0; i < 300 && Game.Line(Shell.OkCancel + "InfoText") == null; i++) GameHost.Frames(1);
+            Game.Do("frames 2");
+            Assert.EndsWith("\"" + "loadgame.error.win.label".Translate() + "\"", Game.Line(Shell.OkCancel + "InfoText"));
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            Shell.RunUntilMainMenu();
+            Assert.NotNull(Game.Line(Game.MainMenu + "ContinueBtn"));
+            Assert.Null(Game.Line(Shell.Hud));
+        }
     }
 }
