@@ -443,10 +443,13 @@ namespace MercuryFallen.Tests
             {
                 Game.Do("click " + Shell.Hud + "LeftButtons/PlanetMapButton");
                 Game.Do("frames 100");
-                Game.Do("mouse 900 500");
-                Game.Do("mouse 960 540");
-                Game.Do("frames 5");
-                tile = MF.Core.GM.PlanetMapUI.TileUnderMouse;
+                // the planet camera looks at the facility; the pointer goes round it to an explored tile with its info
+                for (int i = 0; i < 60 && (tile == null || Game.Line(info + "[0]/Text") == null); i++)
+                {
+                    Game.Do(string.Format("mouse {0} {1}", UnityEngine.Screen.width / 2 + 30 * (i % 8 - 4), UnityEngine.Screen.height / 2 + 30 * (i / 8 - 4)));
+                    Game.Do("frames 2");
+                    tile = MF.Core.GM.PlanetMapUI.TileUnderMouse;
+                }
                 string[] texts = { Game.Line(info + "[0]/Text"), Game.Line(info + "[2]/Text") };
                 Game.Do("key Escape");
                 return texts;
@@ -454,10 +457,12 @@ namespace MercuryFallen.Tests
             string[] metric = hover();
             PlanetMap map = MF.Core.GM.PlanetMap;
             float fahrenheit = UnityEngine.Mathf.Lerp(map.Settings.minFahrenheit, map.Settings.maxFahrenheit, tile.Temperature);
-            Assert.True(tile.Explored && tile.Height >= map.Settings.waterLevel);
-            float feet = UnityEngine.Mathf.Lerp(0, 20000f, (tile.Height - map.Settings.waterLevel) / (1f - map.Settings.waterLevel));
+            float feet = tile.Height >= map.Settings.waterLevel
+                ? UnityEngine.Mathf.Lerp(0, 20000f, (tile.Height - map.Settings.waterLevel) / (1f - map.Settings.waterLevel))
+                : -UnityEngine.Mathf.Lerp(0, tile.BiomeType == EBiomeSectorType.FreshWater ? map.Settings.maxFreshWaterDepthFt : map.Settings.maxOceanWaterDepthFt, 1 - tile.Height / map.Settings.waterLevel);
+            string height = feet < 0 ? "-{0:N0}{1}" : "{0:N0}{1}";
             Assert.EndsWith(string.Format("\"{0:0}°C\"", (fahrenheit - 32f) * 5f / 9f), metric[0]);
-            Assert.EndsWith(string.Format("\"{0:N0} m\"", feet * 0.3048f), metric[1]);
+            Assert.EndsWith("\"" + string.Format(height, System.Math.Abs(feet) * 0.3048f, " m") + "\"", metric[1]);
 
             Shell.OpenGameMenu();
             Game.Do("click " + Shell.GameMenu + "SettingsBtn");
@@ -467,9 +472,12 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Shell.Settings + "ApplyBtn");
             Game.Do("click " + Shell.Settings + "CloseBtn");
             Game.Do("click " + Shell.GameMenu + "ResumeGameBtn");
+            PlanetMapTile first = tile;
+            tile = null;
             string[] imperial = hover();
+            Assert.Same(first, tile);
             Assert.EndsWith(string.Format("\"{0:0}K\"", (fahrenheit - 32f) * 5f / 9f + 273.15f), imperial[0]);
-            Assert.EndsWith(string.Format("\"{0:N0} ft\"", feet), imperial[1]);
+            Assert.EndsWith("\"" + string.Format(height, System.Math.Abs(feet), " ft") + "\"", imperial[1]);
         }
 
         // A save that cannot be read: loading it (here through Continue) shows the error dialog, whose OK returns
