@@ -659,19 +659,10 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            // objects made while others are destroyed (e.g. a singleton looked up again in an OnDestroy) are
-            // destroyed too, in further passes
-            for (int pass = 0; pass < 10; pass++)
-            {
-                bool destroyed = false;
+            // objects made while others are destroyed (OnDestroy/OnDisable code reaching a singleton) go too
+            for (int pass = 0; pass < 10 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
                 foreach (GameObject root in s_Roots.ToArray())
-                {
-                    if (root.m_Destroyed) continue;
-                    DestroyGameObjectNow(root);
-                    destroyed = true;
-                }
-                if (!destroyed) break;
-            }
+                    if (!root.m_Destroyed) DestroyGameObjectNow(root);
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();
