@@ -266,7 +266,11 @@ namespace UnityEngine.StandIn
                         ReadTransform(go.m_Transform, child);
                         break;
                     case "RectTransform":
-                        ReadTransform(Runtime.EnsureRectTransform(go), child);
+                        // the swap keeps the plain transform's place, measured from the default anchors; a prefab's
+                        // RectTransform starts at anchoredPosition 0 as in Unity unless its element gives one
+                        RectTransform rectTransform = Runtime.EnsureRectTransform(go);
+                        rectTransform.m_AnchoredPosition = Vector2.zero;
+                        ReadTransform(rectTransform, child);
                         break;
                     case "Component":
                         ReadComponent(go, child, pending);

@@ -31,7 +31,7 @@ public abstract class GDFacilityGen : GameData
 	public virtual void Generate( int sizeX, int sizeY, string seedStr, GDWorldSettings worldSettings )
 	{
 		_seedStr = seedStr;
-		_seed = seedStr.GetHashCode();
+		_seed = seedStr.StableHashCode();
 		UnityEngine.Random.InitState( _seed );
 
 		_worldSettings = worldSettings;

@@ -63,4 +63,19 @@ public static class ExtString
     {
         return string.Format(str, args);
     }
+
+    // A hash of the text that is the same in every run (string.GetHashCode is, on Unity's runtime, but not on .NET,
+    // where it changes from run to run): world seeds give the same facility and planet each time.
+    public static int StableHashCode(this string str)
+    {
+        unchecked
+        {
+            int hash = (int)2166136261;
+            foreach (char ch in str)
+            {
+                hash = (hash ^ ch) * 16777619;
+            }
+            return hash;
+        }
+    }
 }

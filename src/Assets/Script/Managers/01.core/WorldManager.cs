@@ -111,7 +111,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
         _seedStr = seed; _randomGen = new System.Random(GameSeedValue);
     }
     public string GameSeedStr { get { return _seedStr; } }
-    public int GameSeedValue { get { return _seedStr.GetHashCode(); } }
+    public int GameSeedValue { get { return _seedStr.StableHashCode(); } }
     public System.Random GetRandom()
     {
         return _randomGen;

@@ -120,10 +120,17 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
+        // Ground, floors and conduits lie flat on the cell (a box as tall as a structure would hide what stands on
+        // the cells in front of it from the mouse).
+        Enums.ECellLayer layer = entity.CellLayer;
+        bool flat = layer == Enums.ECellLayer.Ground || layer == Enums.ECellLayer.Floor ||
+                    layer == Enums.ECellLayer.PowerConduit || layer == Enums.ECellLayer.WaterConduit;
+        float height = flat ? 0.05f : 1f;
+
         IntVec2 size = entity.Size;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        box.center = new Vector3(0f, 0.5f, 0f);
-        box.size = new Vector3(Mathf.Max(1, size.x), 1f, Mathf.Max(1, size.y));
+        box.center = new Vector3(0f, height / 2f, 0f);
+        box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
         link.SetEntity(entity);

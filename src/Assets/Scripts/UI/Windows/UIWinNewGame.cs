@@ -151,6 +151,9 @@ public class UIWinNewGame : UIWindowPanel {
         if(_facilityGenerator == null) {
             return;
         }
+        if(_facilityGenerator.SeedStr != _newGameSection.SeedValue) {
+            GenerateMap();
+        }
         _startingGame = true;
         MF.Core.GM.WorldMgr.SetNewWorldDataForLoad(_worldSettings, _facilityGenerator);
         SceneManager.LoadScene(1);
