@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MercuryFallen.Host;
 using MF.Core;
+using UnityEngine;
 using Xunit;
 
 namespace MercuryFallen.Tests
@@ -49,15 +50,68 @@ namespace MercuryFallen.Tests
             const string intro = "Canvas/UIWinContainer/ui_gameintrotext(Clone)/ContinueButton";
             const string story = "Canvas/UIWinContainer/ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
             const string tip = "Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn";
-            for (int i = 0; i < 40; i++)
+            for (int i = 0; i < 60 && Game.Screen().Any(l => l.StartsWith("Canvas/UIWinContainer/")); i++)
             {
                 if (Game.Line(intro) != null) Game.Do("click " + intro);
                 else if (Game.Line(story) != null) Game.Do("click " + story);
                 else if (Game.Line(tip) != null) Game.Do("click " + tip);
-                else if (i > 0) break;
                 GameHost.Frames(30);
             }
             Assert.Null(Game.Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/")));
+        }
+
+        // A left click at a point of the world (the view must show it).
+        public static void ClickWorld(float x, float y, float z)
+        {
+            Game.Do("mouseworld " + F(x) + " " + F(y) + " " + F(z));
+            Game.Do("mousedown 0");
+            Game.Do("mouseup 0");
+            GameHost.Frames(2);
+        }
+
+        // A left click on an entity of the facility (half way up the box it stands in), which selects it.
+        public static void ClickEntity(GameEntity entity)
+        {
+            Vector3 p = entity.Transform.Position;
+            Game.Do("mouseworld " + F(p.x) + " 0.5 " + F(p.z));
+            Assert.Same(entity, GM.MouseController.EntityUnderMouse);
+            Game.Do("mousedown 0");
+            Game.Do("mouseup 0");
+            GameHost.Frames(2);
+        }
+
+        // Clicks the button with this label in the newest window that shows one.
+        public static void ClickButton(string label)
+        {
+            string line = Game.Screen().LastOrDefault(l => l.StartsWith("Canvas/UIWinContainer/") && l.EndsWith(": button \"" + label + "\""));
+            Assert.NotNull(line);
+            Game.Do("click " + line.Substring(0, line.LastIndexOf(": button", System.StringComparison.Ordinal)));
+        }
+
+        // A left click on the HUD's facility minimap at the place of world point (x, 0, z) (the lower left corner of the
+        // pixel of cell (x, z)).
+        public static void ClickMinimap(int x, int z)
+        {
+            RectTransform image = GameObject.Find("Canvas/ui_gamehud(Clone)/Minimap/MinimapMask/MinimapImage").GetComponent<RectTransform>();
+            Vector3[] corners = new Vector3[4];
+            image.GetWorldCorners(corners);
+            IntVec2 size = GM.WorldMgr.GetFacility().Size;
+            Game.Do("mouse " + F(corners[0].x + x * (corners[2].x - corners[0].x) / size.x) + " " + F(corners[0].y + z * (corners[2].y - corners[0].y) / size.y));
+            Game.Do("mousedown 0");
+            Game.Do("mouseup 0");
+            GameHost.Frames(2);
+        }
+
+        // Walk graph nodes whose walkability differs from their cell's.
+        public static int WalkGraphMismatches()
+        {
+            FacilityGridGraph graph = (FacilityGridGraph)AstarPath.active.data.graphs[0];
+            return GM.WorldMgr.GetFacility().CellsFlat.Count(c => graph.nodes[c.GridPosition.y * graph.width + c.GridPosition.x].Walkable != c.IsWalkable());
+        }
+
+        private static string F(float value)
+        {
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         // How many cells hold an entity of each id (an entity covering several cells counts once per cell).
@@ -72,6 +126,13 @@ namespace MercuryFallen.Tests
                         counts[e.Name] = n + 1;
                     }
             return counts;
+        }
+
+        // The facility's entities of an id, each once (from the cells they stand on).
+        public static List<GameEntity> FacilityEntities(string id)
+        {
+            return GM.WorldMgr.GetFacility().CellsFlat.SelectMany(c => c.Layers).SelectMany(l => l.Entities)
+                .Where(e => e.Name == id).Distinct().ToList();
         }
 
         public static List<T> Entities<T>(string id) where T : GameEntity

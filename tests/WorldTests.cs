@@ -70,5 +70,281 @@ namespace MercuryFallen.Tests
             Game.Do("choose " + WorldHelpers.Dropdown(0) + " 2");
             Assert.StartsWith("150x150:", generate());
         }
+    
+
+        // Job 7: every facility generator of the data (the new-game window lists them with debug on) builds a facility
+        // to play: every cell has its ground, and the start objects stand where the player can reach them: the
+        // elevator (not Ruins3), the supply canister, the stasis capsules and inactive robots the scenario asks for
+        // (Flat places none), the bio refiner, and the generator with its power conduits (Ruins and Ruins2).
+        [Theory]
+        [InlineData(0, "worldgen_ruins")]
+        [InlineData(1, "worldgen_ruins2")]
+        [InlineData(2, "worldgen_ruins3")]
+        [InlineData(3, "worldgen_flat")]
+        public void EveryGeneratorBuildsAFacilityToPlay(int generator, string id)
+        {
+            Game.Boot();
+            WorldHelpers.EnableDebug();
+            WorldHelpers.StartNewGame("spoon", generator: generator);
+
+            Assert.Equal(id, GM.WorldMgr.GetWorldGenerator().Name);
+            FaciltyData facility = GM.WorldMgr.GetFacility();
+            Assert.All(facility.CellsFlat, c => Assert.Single(c.GetCellLayer(Enums.ECellLayer.Ground).Entities));
+            GDWorldSettings settings = GM.WorldMgr.WorldSettings;
+            System.Func<string, int> count = name => WorldHelpers.FacilityEntities(name).Count;
+
+            Assert.Equal(id == "worldgen_ruins3" ? 0 : 1, count("elevator"));
+            Assert.Equal(1, count("start_supply_cannister"));
+            int capsules = id == "worldgen_flat" ? 0 : settings.NumMissingCapsules + (id == "worldgen_ruins3" ? settings.NumStartingCapsules : 0);
+            int robots = id == "worldgen_flat" ? 0 : settings.NumMissingRobots + (id == "worldgen_ruins3" ? settings.NumStartingRobots : 0);
+            Assert.Equal(capsules, count("stasis_capsule"));
+            Assert.Equal(robots, count("inactive_robot"));
+            bool powered = id == "worldgen_ruins" || id == "worldgen_ruins2";
+            Assert.Equal(id == "worldgen_ruins3" ? 0 : 1, count("bio_refiner"));
+            Assert.Equal(powered ? 1 : 0, count("power_generator"));
+            if (powered)
+                Assert.True(count("power_conduit") >= 2);
+
+            // what the player starts with is in the explored start area
+            GameEntity canister = WorldHelpers.FacilityEntities("start_supply_cannister")[0];
+            Assert.True(GM.WorldMgr.IsExplored(canister.PrimaryCell));
+        }
+
+        // Job 8: the facility is built cell by cell from the generator's map: each cell holds the map's entities, the
+        // explored ones shown by their models under the cell's object; the colonists' walk graph follows the cells'
+        // walkability, also when a rock is mined out (debug auto mine, through the HUD's mine button).
+        [Fact]
+        public void FacilityIsBuiltFromTheMapAndTheWalkGraphFollowsTheCells()
+        {
+            Game.NewWorld("mercury");
+            WorldHelpers.DismissIntro();
+
+            FaciltyData facility = GM.WorldMgr.GetFacility();
+            WorldGen.WorldGenData map = GM.WorldMgr.GetWorldGenerator().MapData;
+            foreach (Cell cell in facility.CellsFlat)
+            {
+                List<GameEntity> entities = cell.Layers.SelectMany(l => l.Entities).ToList();
+                foreach (WorldGen.WorldGenEntity planned in map[cell.GridPosition.x, cell.GridPosition.y].CellEntities)
+                    Assert.Contains(entities, e => e.Name == planned.entityID);
+                if (GM.WorldMgr.IsExplored(cell))
+                {
+                    Assert.Contains(entities, e => e.Visible);
+                    Assert.All(entities.Where(e => e.Visible), e => Assert.True(e.GameObjectComp.GameObject.transform.IsChildOf(e.PrimaryCell.CellGameObject.transform)));
+                }
+            }
+            Assert.Equal(0, WorldHelpers.WalkGraphMismatches());
+
+            WorldHelpers.EnableDebug();
+            Game.Do("key F3");
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[6]");
+            Game.Do("key F3");
+            Vector3 view = GM.FacilityCamera.transform.position;
+            Cell rock = facility.CellsFlat.Where(c => c.FindGameEntity("cs_dirt") != null && GM.WorldMgr.IsExplored(c))
+                .OrderBy(c => (c.WorldPosition - view).sqrMagnitude).First();
+            Assert.False(rock.IsWalkable());
+            Game.Do("click Canvas/ui_gamehud(Clone)/BottomBar/MineButton");
+            WorldHelpers.ClickWorld(rock.GridPosition.x, 0f, rock.GridPosition.y);
+            Assert.Null(rock.FindGameEntity("cs_dirt"));
+            Assert.True(rock.IsWalkable());
+            Assert.Equal(0, WorldHelpers.WalkGraphMismatches());
+        }
+
+        // Job 9: the planet (300x160 hexes) is built from the seed with its biomes, rivers, resource deposits and points
+        // of interest, and the facility on a land tile, explored around it.
+        [Fact]
+        public void PlanetIsBuiltWithBiomesRiversResourcesAndPointsOfInterest()
+        {
+            Game.NewWorld("mercury");
+
+            PlanetMap planet = GM.PlanetMap;
+            Assert.Equal(300 * 160, planet.TilesList.Count);
+            Assert.All(planet.TilesList, t => Assert.NotNull(t.Biome));
+            Assert.True(planet.TilesList.Select(t => t.Biome.Name).Distinct().Count() >= 6);
+            Assert.Contains(planet.TilesList, t => t.IsWater);
+            Assert.Contains(planet.TilesList, t => t.IsMountain);
+            Assert.NotEmpty(planet.Builder.RiversList);
+            Assert.All(planet.Builder.RiversList.SelectMany(r => r.RiverTiles), t => Assert.True(t.hasRiver));
+            foreach (GDPlanetResource resource in GM.DB.FindAllOfType<GDPlanetResource>())
+                Assert.Contains(resource.Name, planet.SpawnedResources);
+            foreach (GDMapPOI poi in GM.DB.FindAllOfType<GDMapPOI>())
+                Assert.Contains(poi.Name, planet.SpawnedPOIs);
+            Assert.Equal(GM.DB.FindAllOfType<GDMapPOI>().Sum(p => p.NumToSpawn), planet.SurfacePOIs.Count);
+
+            PlanetMapTile home = planet.FacilityTile;
+            Assert.False(home.IsWater || home.IsMountain);
+            Assert.Contains(planet.FacilityEntity, home.Entities);
+            Assert.True(home.Explored);
+            Assert.All(home.Neighbors.Where(n => n != null), n => Assert.True(n.Explored));
+        }
+
+        // Job 10: what the player starts with: the supply canister opens to its contents, a stasis capsule (found by
+        // exploring, here debug "Explore All"; the minimap moves the view to it) opens to a colonist, an inactive robot
+        // wakes to a robot.
+        [Fact]
+        public void SupplyCanisterOpensAndCapsulesAndRobotsWakeToColonists()
+        {
+            Game.NewWorld("mercury");
+            WorldHelpers.DismissIntro();
+
+            GameEntity canister = WorldHelpers.FacilityEntities("start_supply_cannister")[0];
+            Cell canisterCell = canister.PrimaryCell;
+            WorldHelpers.ClickEntity(canister);
+            WorldHelpers.ClickButton("Open");
+            for (int i = 0; i < 120 && !canister.Destroyed; i++) GameHost.Frames(1);
+            GameHost.Frames(2);
+            Assert.True(canister.Destroyed);
+            string contents = "Canvas/UIWinContainer/ui_wincanistercontents(Clone)/";
+            Assert.StartsWith(contents + "Header: text \"Supply Canister\"", Game.Line(contents + "Header"));
+            Assert.NotNull(Game.Line(contents + "ItemGrid/Cells/UISectionItemEntityItemQty(Clone)"));
+            Assert.NotNull(canisterCell.GetCellLayer(Enums.ECellLayer.Item).Entities.FirstOrDefault());
+            Game.Do("click " + contents + "OkButton");
+
+            WorldHelpers.EnableDebug();
+            Game.Do("key F3");
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/SectionItemButton(Clone)");
+            Game.Do("key F3");
+
+            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule")[0];
+            string sleeper = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn.ColonistName;
+            WorldHelpers.ClickMinimap(capsule.PrimaryCell.GridPosition.x, capsule.PrimaryCell.GridPosition.y);
+            WorldHelpers.ClickEntity(capsule);
+            Assert.NotNull(Game.Screen().FirstOrDefault(l => l.EndsWith("text \"Name: " + sleeper + "\"")));
+            WorldHelpers.ClickButton("Open Capsule");
+            for (int i = 0; i < 300 && GM.ColonistMgr.Colonists.Count == 0; i++) GameHost.Frames(1);
+            Assert.True(capsule.FindComponent<CStasisCapsule>().Opened);
+            GDColonist woken = Assert.Single(GM.ColonistMgr.Colonists);
+            Assert.Equal(sleeper, woken.ColonistName);
+            Assert.True(woken.ColonistEntity.PrimaryCell.IsWalkable());
+
+            GameEntity robot = WorldHelpers.FacilityEntities("inactive_robot")[0];
+            WorldHelpers.ClickMinimap(robot.PrimaryCell.GridPosition.x, robot.PrimaryCell.GridPosition.y);
+            WorldHelpers.ClickEntity(robot);
+            WorldHelpers.ClickButton("Activate");
+            GameHost.Frames(10);
+            Assert.True(robot.Destroyed);
+            Assert.Equal(2, GM.ColonistMgr.Colonists.Count);
+            Assert.Equal("cgrp_robot", GM.ColonistMgr.Colonists[1].Group.Name);
+        }
+
+        // Job 64: the fog of war hides the unexplored facility, on the HUD minimap too; exploring clears both; the planet
+        // minimap shows only explored tiles; a click on the facility minimap moves the view there.
+        [Fact]
+        public void FogOfWarAndMinimapsShowWhatIsExplored()
+        {
+            Game.NewWorld("mercury");
+            WorldHelpers.DismissIntro();
+
+            FaciltyData facility = GM.WorldMgr.GetFacility();
+            Texture2D minimap = facility.MiniMapTexture.GetTexture();
+            Assert.Same(minimap, GameObject.Find("Canvas/ui_gamehud(Clone)/Minimap/MinimapMask/MinimapImage").GetComponent<UnityEngine.UI.RawImage>().texture);
+            Texture2D fog = (Texture2D)GameObject.Find("FogOfWar").GetComponent<MeshRenderer>().material.mainTexture;
+            Assert.Contains(facility.CellsFlat, c => !GM.WorldMgr.IsExplored(c));
+            foreach (Cell c in facility.CellsFlat)
+            {
+                bool explored = GM.WorldMgr.IsExplored(c);
+                Assert.Equal(explored, fog.GetPixel(c.GridPosition.x, c.GridPosition.y).a == 0f);
+                if (!explored && !c.Neighbors.Any(n => n != null && GM.WorldMgr.IsExplored(n)))
+                    Assert.Equal(GColors.MinimapHidden, minimap.GetPixel(c.GridPosition.x, c.GridPosition.y));
+            }
+
+            PlanetMap planet = GM.PlanetMap;
+            Assert.All(planet.TilesList, t => Assert.Equal(t.Explored, planet.MapTexture.GetPixel(t.X, t.Y) != Color.black));
+
+            WorldHelpers.ClickMinimap(10, 60);
+            Assert.Equal(new Vector3(10f, 0f, 60f), GM.FacilityCamera.transform.position);
+
+            WorldHelpers.EnableDebug();
+            Game.Do("key F3");
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/SectionItemButton(Clone)");
+            Assert.All(facility.CellsFlat, c => Assert.Equal(0f, fog.GetPixel(c.GridPosition.x, c.GridPosition.y).a));
+            Assert.DoesNotContain(GColors.MinimapHidden, minimap.GetPixels());
+        }
+
+        // Job 85: F3 opens the debug options in the world: its toggles set the debug flags, Spawn Items drops items
+        // at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
+        // blows up what is under the mouse (once time runs); F3 closes the window.
+        [Fact]
+        public void DebugOptionsWindowSetsFlagsSpawnsAndExplodes()
+        {
+            Game.NewWorld("mercury");
+            WorldHelpers.DismissIntro();
+
+            Game.Do("key F3");
+            string[] sections = { "Build Options", "Info", "Tile Info", "Spawn Colonist", "Spawn Items", "Currencies", "Stories" };
+            for (int i = 0; i < sections.Length; i++)
+                Assert.EndsWith(": button \"" + sections[i] + "\"", Game.Line(WorldHelpers.Debug + "UISectionV2(Clone)[" + i + "]/Header"));
+            for (int i = 0; i < 6; i++)
+                Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[" + i + "]");
+            DebugManager debug = GM.DebugMgr;
+            Assert.True(debug.DebugOn && debug.IgnoreRequiredResearch && debug.IgnoreFoundDiscoveries && debug.IgnoreRequiredFloor && debug.AutoBuild && debug.AutoDeconstruct);
+
+            string spawn = WorldHelpers.Debug + "UISectionV2(Clone)[4]/Container/";
+            Game.Do("click " + spawn + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)[1]");
+            GameEntity elevator = WorldHelpers.FacilityEntities("elevator")[0];
+            Cell drop = elevator.Footprint.First(f => f.Value == EFootprintCellType.Walkable).Key;
+            EItemContainer pile = (EItemContainer)drop.GetCellLayer(Enums.ECellLayer.Item).Entities.Single();
+            Assert.Equal(10, pile.Inventory.ItemInventory.Items.Single(i => GM.DB.FindGameData(i.Key).DisplayName == "Stone").Value);
+
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[5]/Container/UISectionItemHGroup(Clone)/SectionItemButton(Clone)[0]");
+            Assert.Equal(5, GM.WorldMgr.Currencies.CurrencyAmount("currency_research"));
+            Assert.StartsWith("Canvas/ui_gamehud(Clone)/TopBar/Currencies/List/CurrencyTemplate(Clone)/Count: text \"5\"", Game.Line("Canvas/ui_gamehud(Clone)/TopBar/Currencies/List/CurrencyTemplate(Clone)/Count"));
+
+            Game.Do("click Canvas/ui_gamehud(Clone)/TopBar/GameSpeed/SpeedNormal");
+            GameEntity refiner = WorldHelpers.FacilityEntities("bio_refiner")[0];
+            Vector3 at = refiner.Transform.Position;
+            Game.Do("mouseworld " + at.x + " 0 " + at.z);
+            Assert.NotNull(Game.Screen().FirstOrDefault(l => l.StartsWith(WorldHelpers.Debug + "UISectionV2(Clone)[2]/Container/") && l.EndsWith("text \"Grid Coords: " + refiner.PrimaryCell.GridPosition.x + ", " + refiner.PrimaryCell.GridPosition.y + "\"")));
+            Game.Do("key F3");
+            Assert.Null(Game.Line(WorldHelpers.Debug));
+
+            float before = ((EStructure)refiner).Durability.Current;
+            Game.Do("key X");
+            GameHost.Frames(5);
+            Assert.True(((EStructure)refiner).Durability.Current < before);
+        }
+
+        // Job 87: Lua in the game's data runs (MoonSharp): the new planet's signal point of interest appears as its
+        // spawn condition holds; the intro story's script records that the intro was read, and its redirect reads that
+        // fact: replaying the intro from the debug window opens it at its last page.
+        [Fact]
+        public void LuaScriptsAndConditionsOfTheDataRun()
+        {
+            Game.NewWorld("mercury");
+            Assert.Contains("poi_signal", GM.PlanetMap.SpawnedPOIs);
+            Assert.False(GM.GameFacts.HasFact("intro_read"));
+
+            WorldHelpers.DismissIntro();
+            Assert.True(GM.GameFacts.GetValue<bool>("intro_read"));
+
+            Game.Do("key F3");
+            string stories = WorldHelpers.Debug + "UISectionV2(Clone)[6]/Container/";
+            Assert.Contains("dropdown \"cs_intro_01\"", Game.Line(stories + "SectionItemDropdown(Clone)/Dropdown"));
+            Game.Do("click " + stories + "SectionItemButton(Clone)");
+            Assert.NotNull(Game.Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/ui_storyplayer2(Clone)/") && l.EndsWith("text \"Open the supply canister, find the stasis capsules and wake the survivors.\"")));
+        }
+
+        // Job 87 rule: the Lua globals follow the game (facts, the story visit and completion counts, discoveries and
+        // their groups, research); a list of conditions holds only if each does; a condition that fails to run is false.
+        [Fact]
+        public void LuaConditionsFollowTheGameState()
+        {
+            Game.NewWorld("mercury");
+            LuaManager lua = GM.LuaMgr;
+            string[] conditions = { "StoryPlayedBefore(\"cs_intro_01\")", "StoryCompletedBefore(\"cs_intro_01\")", "facts.intro_read",
+                "HasDiscovery(\"disc_crewlog\")", "CompletedDiscoveryGroup(\"dgroup_facility\")", "HasResearched(\"rsch_batteries\")" };
+            Assert.All(conditions, c => Assert.False(lua.ConditionsTrue(new[] { c })));
+            Assert.True(lua.ConditionsTrue(new[] { "not HasResearched(\"rsch_batteries\")", "facts.intro_read == nil" }));
+
+            WorldHelpers.DismissIntro();
+            WorldHelpers.EnableDebug();
+            Game.Do("key F3");
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[2]");
+            Game.Do("key F3");
+            GM.ResearchMgr.PurchaseResearch(GM.DB.FindDataByType<GDResearch>("rsch_batteries"));
+
+            Assert.True(lua.ConditionsTrue(conditions));
+            Assert.False(lua.ConditionsTrue(new[] { conditions[0], "HasResearched(\"rsch_geothermal\")" }));
+            Assert.False(lua.ConditionsTrue(new[] { "NoSuchFunction()" }));
+        }
     }
 }

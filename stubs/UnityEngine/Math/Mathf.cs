@@ -25,9 +25,13 @@ namespace UnityEngine
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static float Ceil(float f) { return (float)Math.Ceiling(f); }
         public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
-        public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
+        public static int FloorToInt(float f) { return ToInt(Math.Floor(f)); }
+        public static int CeilToInt(float f) { return ToInt(Math.Ceiling(f)); }
+        public static int RoundToInt(float f) { return ToInt(Math.Round(f, MidpointRounding.ToEven)); }
+
+        // As Unity's runtime converts: NaN and values out of int's range give int.MinValue (.NET gives 0 for NaN and
+        // clamps the others).
+        static int ToInt(double d) { return double.IsNaN(d) || d < int.MinValue || d > int.MaxValue ? int.MinValue : (int)d; }
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }

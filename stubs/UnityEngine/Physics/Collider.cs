@@ -1,9 +1,20 @@
 // Stand-in for Unity's Collider, BoxCollider and MeshCollider: shapes that Physics.Raycast can hit; nothing is simulated.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Collider : Component
     {
         [SerializeField] internal bool m_Enabled = true;
+
+        // Every collider made (scene objects, prefab assets, destroyed ones): Physics.Raycast tests the live ones of the
+        // scene and drops the destroyed ones, instead of searching the whole scene on each ray.
+        internal static readonly List<Collider> s_All = new List<Collider>();
+
+        public Collider()
+        {
+            s_All.Add(this);
+        }
 
         // Nearest hit of the ray on this collider within maxDistance; a ray starting inside the shape does not hit it, as in Unity.
         internal virtual bool RaycastInternal(Ray ray, float maxDistance, out RaycastHit hit)
