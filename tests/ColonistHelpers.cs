@@ -70,7 +70,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\""));
             Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
             for (int i = 0; i < 120 && !GM.ColonistMgr.Colonists.Contains(colonist); i++) Game.Do("frames 5");
-            Assert.Contains(colonist, GM.ColonistMgr.Colonists);
+            Assert.True(GM.ColonistMgr.Colonists.Contains(colonist), "capsule opened: " + capsule.FindComponent<CStasisCapsule>().Opened + ", speed " + GM.TimeMgr.GameSpeedMode + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win) && l.Contains("Capsule"))));
             return colonist;
         }
     }

@@ -109,5 +109,46 @@ namespace MercuryFallen.Tests
             Assert.True(colonist.Hunger.Current < 40f, "hunger " + colonist.Hunger.Current);
             Assert.True(colonist.HasAttributeEffect("ae_eat_standing"));
         }
+
+        // Job 14: needs rise with game time (after the game's 32 s settling guard since the world loaded) and show on the
+        // colonist window's Needs tab; high stress puts on the high_stress effect, which slows work.
+        [Fact]
+        public void NeedsRiseOverTimeAndStressSlowsWork()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            Game.Do("click " + PathOf(Win, "TabButton_tab_colonist_stats: button"));
+            float workSpeed = colonist.WorkSpeed.Current;
+
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            colonist.Stress.SetCurrentValue(90f);
+            for (int i = 0; i < 20 && !colonist.HasAttributeEffect("high_stress"); i++) Game.Do("frames 15");
+            Assert.True(colonist.HasAttributeEffect("high_stress"));
+            Assert.True(colonist.WorkSpeed.Current < workSpeed, "work speed " + colonist.WorkSpeed.Current);
+
+            while (GM.TimeMgr.TimeSinceGameLoaded < 33f) Game.Do("frames 60");
+            Game.Do("frames 60");
+            Assert.True(colonist.Hunger.Current > 0f && colonist.Fatigue.Current > 0f, "hunger " + colonist.Hunger.Current + ", fatigue " + colonist.Fatigue.Current);
+            string hunger = Game.Screen().Last(l => l.Contains("TabContent_tab_colonist_stats") && l.Contains("text \"Hunger "));
+            Assert.DoesNotContain("\"Hunger 0%\"", hunger);
+        }
+
+        // Job 16: a tired colonist with no bed sleeps on the floor (the Zzz over its head) and its fatigue falls.
+        [Fact]
+        public void TiredColonistSleepsOnTheFloor()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            CGOAPAgent agent = colonist.ColonistEntity.FindComponent<CGOAPAgent>();
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            Game.Do("frames 30");
+
+            colonist.Fatigue.SetCurrentValue(90f);
+            for (int i = 0; i < 40 && colonist.Fatigue.Current > 80f; i++) Game.Do("frames 30");
+
+            Assert.Equal("action_SleepOnFloor", agent.CurrentAction?.Action.Name);
+            Assert.True(colonist.Fatigue.Current <= 80f, "fatigue " + colonist.Fatigue.Current);
+            Assert.NotNull(colonist.ColonistEntity.FindComponent<CPrefabAttachment>());
+        }
     }
 }
