@@ -150,5 +150,67 @@ namespace MercuryFallen.Tests
             Assert.True(colonist.Fatigue.Current <= 80f, "fatigue " + colonist.Fatigue.Current);
             Assert.NotNull(colonist.ColonistEntity.FindComponent<CPrefabAttachment>());
         }
+
+        // Job 18: the colonist window's job button opens the job role chooser; the role picked becomes the colonist's
+        // primary job role and the window shows it.
+        [Fact]
+        public void JobRoleChooserSetsTheColonistsPrimaryRole()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            string window = Game.Screen().Last(l => l.Contains("Header/EditLabel/LabelGroup/Label") && l.Contains(colonist.ColonistName));
+            window = window.Substring(0, window.IndexOf("/Header/"));
+
+            Game.Do("click " + PathOf(window + "/TabContents/TabContent_tab_info/", "Container/SectionItemButton(Clone)[0]: button"));
+            Assert.NotNull(Game.Line(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/Header"));
+            string pick = colonist.JobRolesController.AssignedJobRoles[0].Name == "prof_miner" ? "Builder" : "Miner";
+            Game.Do("click " + PathOf(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "toggle \"" + pick + "\""));
+
+            Assert.Null(Game.Line(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/Header"));
+            Assert.Equal(pick, colonist.JobRolesController.AssignedJobRoles[0].DisplayName);
+            Assert.NotNull(PathOf(window + "/TabContents/TabContent_tab_info/", "SectionItemButton(Clone)[0]: button \"" + pick + " ("));
+        }
+
+        // Job 19: the HUD's Colonists button opens the management screen's colonists section: a card per colonist with
+        // its name, needs meters and job buttons; a card's job button changes that job role.
+        [Fact]
+        public void ColonistManagementScreenShowsCardsAndChangesJobs()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            Game.Do("click " + Hud + "LeftButtons/ColonistsButton");
+            Game.Do("frames 30");
+
+            string card = Win + "ui_facilitymanagement(Clone)/Mask/Sections/Colonists/ColonistList/ColonistCardTemplate(Clone)/";
+            Assert.Equal(card + "Name/LabelGroup/Label: text \"" + colonist.ColonistName + "\"", Game.Line(card + "Name/LabelGroup/Label"));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(card + "Meters/") && l.EndsWith("text \"Hunger\""));
+            Game.Do("click " + card + "Jobs/JobButton1");
+            Game.Do("click " + PathOf(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "toggle \"Technician\""));
+            Assert.Equal("prof_technician", colonist.JobRolesController.AssignedJobRoles[1].Name);
+        }
+
+        // Job 20: equipment lying in the facility is chosen for a colonist from its card (ui_equipmentchooserV2); the colonist
+        // fetches it and installs it in its slot, which applies the equipment's effect. (The toolbelt is dropped in the
+        // world for the test, as crafting it belongs to another group's job.)
+        [Fact]
+        public void ColonistFetchesAndInstallsChosenEquipment()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            Cell near = GM.WorldMgr.GetFacility().CellsFlat.First(c => c.IsWalkable() && c != colonist.ColonistEntity.PrimaryCell
+                && Vector3.Distance(c.WorldPosition, colonist.ColonistEntity.Transform.Position) < 4f);
+            GM.InventoryMgr.DropOnFloor(near, "eq_toolbelt", 1);
+            Game.Do("click " + Hud + "LeftButtons/ColonistsButton");
+            Game.Do("frames 30");
+            Game.Do("click " + Win + "ui_facilitymanagement(Clone)/Mask/Sections/Colonists/ColonistList/ColonistCardTemplate(Clone)/Equipment/EquipmentButton0");
+            Game.Do("click " + PathOf(Win + "ModalBackground(Clone)/ui_equipmentchooserV2(Clone)/", "UISectionItemEntityItemQty(Clone): button"));
+            CEquipment equipment = colonist.FindComponent<CEquipment>();
+            Assert.Equal("eq_toolbelt", equipment.EquipmentToBeInstalledInSlot(0).Name);
+
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && equipment.EquipmentInSlot(0) == null; i++) Game.Do("frames 30");
+            Assert.Equal("eq_toolbelt", equipment.EquipmentInSlot(0)?.Name);
+            Assert.True(colonist.HasAttributeEffect("eq_ae_toolbelt"));
+        }
     }
 }
