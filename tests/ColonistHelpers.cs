@@ -67,10 +67,11 @@ namespace MercuryFallen.Tests
                 .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First();
             GDColonist colonist = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn;
             ClickEntity(capsule);
-            Game.Do("click " + PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\""));
+            string clicked = PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\"");
+            Game.Do("click " + clicked);
             Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
             for (int i = 0; i < 120 && !GM.ColonistMgr.Colonists.Contains(colonist); i++) Game.Do("frames 5");
-            Assert.True(GM.ColonistMgr.Colonists.Contains(colonist), "capsule opened: " + capsule.FindComponent<CStasisCapsule>().Opened + ", speed " + GM.TimeMgr.GameSpeedMode + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win) && l.Contains("Capsule"))));
+            Assert.True(GM.ColonistMgr.Colonists.Contains(colonist), "capsule opened: " + capsule.FindComponent<CStasisCapsule>().Opened + ", can open " + capsule.FindComponent<CStasisCapsule>().CanOpenCapsule() + ", blocked " + capsule.FindComponent<CStasisCapsule>().AccessBlocked + ", speed " + GM.TimeMgr.GameSpeedMode + ", clicked " + clicked + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win) && (l.Contains("Capsule") || l.Contains("Header/")))));
             return colonist;
         }
     }
