@@ -16,7 +16,8 @@ namespace MercuryFallen.Tests
         public const string HUD = "Canvas/ui_gamehud(Clone)/";
         public const string Win = "Canvas/UIWinContainer/";
 
-        // A new game in GameWorld, the HUD set up, the camera centred on the facility (Home key).
+        // A new game in GameWorld (paused, the intro windows left open), the HUD set up, the camera centred on the
+        // facility (Home key).
         public static void NewGame()
         {
             Game.NewWorld();
@@ -24,15 +25,60 @@ namespace MercuryFallen.Tests
             Game.Do("key Home");
         }
 
+        // The windows a new game opens over the facility closed as the player does: the tip, the intro text (its
+        // button shows after a few seconds) and the intro story it leads to. The game is paused afterwards.
+        public static void CloseIntro()
+        {
+            const string tip = Win + "ui_tipwindow(Clone)/CloseBtn";
+            const string next = Win + "ui_gameintrotext(Clone)/ContinueButton: button \"Next\"";
+            const string story = Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
+            for (int i = 0; i < 200; i++)
+            {
+                List<string> screen = Game.Screen();
+                bool tipShown = screen.Any(l => l.StartsWith(tip));
+                bool introShown = screen.Any(l => l.StartsWith(Win + "ui_gameintrotext(Clone)/"));
+                bool storyShown = screen.Any(l => l.StartsWith(story + "/ChoiceText"));
+                if (!tipShown && !introShown && !storyShown) break;
+                if (tipShown) Game.Do("click " + tip);
+                else if (screen.Contains(next)) Game.Do("click " + next.Substring(0, next.IndexOf(':')));
+                else if (storyShown) Game.Do("click " + story);
+                GameHost.Frames(10);
+            }
+            Game.Do("click " + HUD + "TopBar/GameSpeed/SpeedPause");
+        }
+
         // The cell nearest the middle of the screen for which ok holds and that the mouse can point at (on screen,
-        // not under the HUD or a window, not hidden behind something standing on another cell).
+        // explored, not under the HUD or a window, not hidden behind something standing on another cell). When there is none in
+        // view, the view is moved to the nearest such cell of the facility first.
         public static Cell FindCell(Func<Cell, bool> ok)
+        {
+            Cell found = FindCellInView(ok);
+            if (found != null) return found;
+            Vector3 view = MF.Core.GM.CameraMgr.FacilityCamController.ViewPosition;
+            foreach (Cell c in MF.Core.GM.WorldMgr.GetFacility().CellsFlat.Where(c => Shown(c) && ok(c)).OrderBy(c => (c.WorldPosition - view).sqrMagnitude).Take(20))
+            {
+                LookAt(c);
+                found = FindCellInView(ok);
+                if (found != null) return found;
+            }
+            throw new InvalidOperationException("no such cell in view");
+        }
+
+        // The view moved to a cell, as the player scrolls there.
+        public static void LookAt(Cell c)
+        {
+            MF.Core.GM.CameraMgr.FacilityCamController.SetPosition(c.WorldPosition);
+            GameHost.Frames(1);
+        }
+
+        private static Cell FindCellInView(Func<Cell, bool> ok)
         {
             FaciltyData facility = MF.Core.GM.WorldMgr.GetFacility();
             Camera cam = MF.Core.GM.CameraMgr.Main;
             var candidates = new List<KeyValuePair<float, Cell>>();
             foreach (Cell c in facility.CellsFlat)
             {
+                if (!Shown(c)) continue;
                 Vector3 p = cam.WorldToScreenPoint(c.WorldPosition);
                 if (p.z <= 0f || p.x < 100f || p.x > 1820f || p.y < 100f || p.y > 980f) continue;
                 candidates.Add(new KeyValuePair<float, Cell>((new Vector2(p.x, p.y) - new Vector2(960f, 540f)).sqrMagnitude, c));
@@ -43,10 +89,10 @@ namespace MercuryFallen.Tests
                 MouseTo(kvp.Value);
                 if (EventSystem.current.IsPointerOverGameObject()) continue;
                 GameEntity seen = MF.Core.GM.MouseController.EntityUnderMouse;
-                if (seen != null && seen.PrimaryCell != kvp.Value) continue;
+                if (seen != null && seen.PrimaryCell != kvp.Value && !seen.Footprint.ContainsKey(kvp.Value)) continue;
                 return kvp.Value;
             }
-            throw new InvalidOperationException("no such cell in view");
+            return null;
         }
 
         public static void MouseTo(Cell c)
@@ -69,6 +115,12 @@ namespace MercuryFallen.Tests
             Game.Do("mousedown 0");
             MouseTo(to);
             Game.Do("mouseup 0");
+        }
+
+        // A cell the fog of war does not hide (explored, or next to an explored cell).
+        public static bool Shown(Cell c)
+        {
+            return c.Layers.Any(l => !l.Hidden);
         }
 
         public static Cell At(int x, int y)
@@ -106,6 +158,12 @@ namespace MercuryFallen.Tests
         public static List<GameEntity> Queued(string name)
         {
             return MF.Core.GM.ConstructionMgr.EntitiesToBeBuild.Select(b => b.ParentAsEntity).Where(e => e.Name == name && !e.IsBuildBlueprint).ToList();
+        }
+    
+        // Every entity window in the scene, shown or not.
+        public static List<UIEntityWindowV2> EntityWindows()
+        {
+            return UnityEngine.StandIn.Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<UIEntityWindowV2>(true)).ToList();
         }
     }
 }

@@ -50,5 +50,54 @@ namespace MercuryFallen.Tests
             Build.Click(bare);
             Assert.Equal(bare, Assert.Single(Build.Queued("kitchen_stove")).PrimaryCell);
         }
+    
+        // Job 25, rotation: a bed (1x2) does not fit where the cell beyond its foot is rock; the rotate key (ink_rotobject,
+        // shown while placing) turns it along the row, where it fits.
+        [Fact]
+        public void RotateKeyTurnsTheFootprintOfTheObjectBeingPlaced()
+        {
+            Build.NewGame();
+            Cell spot = Build.FindCell(c => Build.Open(c) && Build.Open(Build.At(c.GridPosition.x + 1, c.GridPosition.y))
+                && !Build.Open(Build.At(c.GridPosition.x, c.GridPosition.y + 1)));
+            Build.PickBuildItem("uisc_living", "bed_basic");
+            Assert.Equal(Build.HUD + "ConstructionControlInfo/RotateControlInfo: text \"R\"", Game.Line(Build.HUD + "ConstructionControlInfo/"));
+            Build.Click(spot);
+            Assert.Empty(Build.Queued("bed_basic"));
+
+            Game.Do("key R");
+            Build.Click(spot);
+            GameEntity bed = Assert.Single(Build.Queued("bed_basic"));
+            Assert.Equal(Enums.EFacingDirection.East, bed.FacingDirection);
+            Assert.Contains(Build.At(spot.GridPosition.x + 1, spot.GridPosition.y), bed.Footprint.Keys);
+        }
+    
+        // Job 32: a click on an entity opens its info window (info tab); its enable button turns the entity off; a click
+        // on another entity swaps the window (the closed one ends with its close animation, none piles up); Escape
+        // closes it.
+        [Fact]
+        public void EntityWindowShowsTheClickedEntityAndClosesWithoutPilingUp()
+        {
+            Build.NewGame();
+            const string win = Build.Win + "ui_entitywindowV2(Clone)/";
+            Cell elevator = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "elevator"));
+            Build.Click(elevator);
+            Assert.Equal(win + "Header/Title: text \"Elevator\"", Game.Line(win + "Header/Title"));
+            Assert.NotNull(Game.Line(win + "TabButtons/TabButton_tab_info: button"));
+
+            GameEntity lift = Build.Structures(elevator).First(e => e.Name == "elevator");
+            Game.Do("click " + win + "Header/EnableButton");
+            Assert.False(lift.Enabled);
+
+            Cell other = Build.FindCell(c => Build.Structures(c).Any(e => e.Name != "elevator" && e.Name != "wall_metal" && !e.Name.StartsWith("cs_")));
+            Build.Click(other);
+            GameHost.Frames(30);
+            Assert.Single(Build.EntityWindows());
+            Assert.NotEqual(win + "Header/Title: text \"Elevator\"", Game.Line(win + "Header/Title"));
+
+            Game.Do("key Escape");
+            GameHost.Frames(30);
+            Assert.Empty(Build.EntityWindows());
+            Assert.Null(Game.Line(win));
+        }
     }
 }

@@ -22,7 +22,9 @@ namespace UnityEngine.StandIn
         private struct Timer
         {
             public Object Target;
-            public MethodInfo Method;   // null: a delayed Destroy
+            public MethodInfo Method;   // null: a delayed Destroy (or Callback, when set)
+            public Action Callback;
+            public bool Unscaled;       // Due is in unscaled time
             public double Due;
         }
 
@@ -329,7 +331,9 @@ namespace UnityEngine.StandIn
             holes = 0;
         }
 
-        private static void RunStarts()
+        // Start for the behaviours added since the last pass (also before the host's UI input, which Unity handles in
+        // a frame's Update, after that frame's Starts).
+        internal static void RunStarts()
         {
             while (s_StartQueue.Count > 0)
             {
@@ -568,13 +572,19 @@ namespace UnityEngine.StandIn
             s_Timers.Add(new Timer { Target = target, Method = method, Due = Time.s_Time + Math.Max(0f, time) });
         }
 
+        // Calls back after delay seconds of unscaled time while target lives (an animator's clip running out).
+        internal static void ScheduleUnscaled(Object target, Action callback, float delay)
+        {
+            s_Timers.Add(new Timer { Target = target, Callback = callback, Unscaled = true, Due = Time.s_UnscaledTime + Math.Max(0f, delay) });
+        }
+
         private static void RunTimers()
         {
             if (s_Timers.Count == 0) return;
             List<Timer> due = new List<Timer>();
             for (int i = s_Timers.Count - 1; i >= 0; i--)
             {
-                if (s_Timers[i].Due <= Time.s_Time)
+                if (s_Timers[i].Due <= (s_Timers[i].Unscaled ? Time.s_UnscaledTime : Time.s_Time))
                 {
                     due.Add(s_Timers[i]);
                     s_Timers.RemoveAt(i);
@@ -584,6 +594,12 @@ namespace UnityEngine.StandIn
             foreach (Timer t in due)
             {
                 if (t.Target.m_Destroyed) continue;
+                if (t.Callback != null)
+                {
+                    try { t.Callback(); }
+                    catch (Exception e) { Debug.LogExceptionInternal(e); }
+                    continue;
+                }
                 if (t.Method == null) { Destroy(t.Target, 0f); continue; }
                 try { t.Method.Invoke(t.Target, null); }
                 catch (Exception e) { Debug.LogExceptionInternal(e); }

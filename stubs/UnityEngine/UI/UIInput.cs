@@ -10,8 +10,11 @@ namespace UnityEngine.StandIn
 {
     public static class UIInput
     {
+        // The input comes in the frame after the last one stepped: behaviours added since then have their Start first,
+        // as in Unity, where the event system handles input in Update.
         private static PointerInputModule Module()
         {
+            Runtime.RunStarts();
             EventSystem es = EventSystem.current;
             if (es == null) throw new InvalidOperationException("UIInput: no enabled EventSystem in the scene.");
             PointerInputModule module = es.currentInputModule as PointerInputModule;

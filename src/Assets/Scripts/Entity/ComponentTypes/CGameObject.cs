@@ -70,7 +70,7 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors) and the entity's
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for what lies on the floor) and the entity's
     /// interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
@@ -122,9 +122,10 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
-        // Floors and ground are flat tiles: a thin box, so the mouse reaches the cells behind them.
+        // What lies on the floor (ground, floors, conduits, items) is flat: a thin box, so the mouse reaches the
+        // cells behind it and what stands on it.
         IntVec2 size = entity.Size;
-        float height = entity is EFloor ? FLOOR_COLLIDER_HEIGHT : 1f;
+        float height = entity.CellLayer == Enums.ECellLayer.Structure ? 1f : FLOOR_COLLIDER_HEIGHT;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
         box.center = new Vector3(0f, height * 0.5f, 0f);
         box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
