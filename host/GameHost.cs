@@ -82,6 +82,9 @@ namespace MercuryFallen.Host
                     case "choose":
                         output.Add(Act(words[1], "choose", go => UIInput.Choose(go, int.Parse(words[2], CultureInfo.InvariantCulture))));
                         break;
+                    case "slide":
+                        output.Add(Act(words[1], "slide", go => UIInput.Slide(go, ParseFloat(words[2]))));
+                        break;
                     case "key":
                         KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
                         Engine.SetKey(key, true);
@@ -89,6 +92,13 @@ namespace MercuryFallen.Host
                         Engine.SetKey(key, false);
                         Frames(1);
                         output.Add("key " + key);
+                        break;
+                    case "keydown":
+                    case "keyup":
+                        KeyCode held = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+                        Engine.SetKey(held, command == "keydown");
+                        Frames(1);
+                        output.Add(command + " " + held);
                         break;
                     case "mouse":
                         Engine.SetMousePosition(new Vector3(ParseFloat(words[1]), ParseFloat(words[2].Split(' ')[0]), 0f));

@@ -675,12 +675,10 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            // Objects made while the others are torn down (an OnDestroy asking for a singleton) go as well.
-            for (int round = 0; round < 10 && s_Roots.Exists(r => !r.m_Destroyed); round++)
-            {
+            // objects made while others are destroyed (OnDestroy/OnDisable code reaching a singleton) go too
+            for (int pass = 0; pass < 10 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
                 foreach (GameObject root in s_Roots.ToArray())
                     if (!root.m_Destroyed) DestroyGameObjectNow(root);
-            }
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();

@@ -15,7 +15,7 @@ public class CGameObject : EntityComponent
     private const int LAYER_IGNORE_RAYCAST = 2;
     private const int LAYER_COLLIDER = 8;
     private const int LAYER_PLANET = 17;
-    private const float FLOOR_COLLIDER_HEIGHT = 0.05f;
+    private const float FLOOR_COLLIDER_HEIGHT = 0.1f;
 
     private GameObject _gameObject;
     private Dictionary<Renderer, Material[]> _materials;
@@ -70,8 +70,8 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for what lies on the floor) and the entity's
-    /// interact points.
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors and conduits) and the
+    /// entity's interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -102,7 +102,8 @@ public class CGameObject : EntityComponent
 
         GameObject placeholder = new GameObject(name);
 
-        // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider").
+        // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider");
+        // ground, floor and conduit tiles are flat, so the ray meets what stands on them (and the cells behind) first.
         GameObject colliderObject = new GameObject("Collider");
         colliderObject.transform.SetParent(placeholder.transform, false);
         colliderObject.transform.localPosition = Vector3.zero;
@@ -122,10 +123,9 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
-        // What lies on the floor (ground, floors, conduits, items) is flat: a thin box, so the mouse reaches the
-        // cells behind it and what stands on it.
         IntVec2 size = entity.Size;
-        float height = entity.CellLayer == Enums.ECellLayer.Structure ? 1f : FLOOR_COLLIDER_HEIGHT;
+        bool standing = entity.CellLayer == Enums.ECellLayer.Structure || entity.CellLayer == Enums.ECellLayer.Item;
+        float height = standing ? 1f : FLOOR_COLLIDER_HEIGHT;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
         box.center = new Vector3(0f, height * 0.5f, 0f);
         box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
