@@ -16,6 +16,8 @@ namespace MercuryFallen.Tests
         public static void NewWorldReady()
         {
             Game.NewWorld();
+            Game.Do("frames 2");
+            for (int i = 0; i < 60 && Game.Line(Win + "ui_gameintrotext(Clone)/ContinueButton") == null; i++) Game.Do("frames 10");
             Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
             Game.Do("frames 60");
             string choice = Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";

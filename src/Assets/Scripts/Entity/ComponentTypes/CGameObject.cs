@@ -69,8 +69,8 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors) and the entity's
-    /// interact points.
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors and conduits) and the
+    /// entity's interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -102,7 +102,7 @@ public class CGameObject : EntityComponent
         GameObject placeholder = new GameObject(name);
 
         // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider");
-        // ground and floor tiles are flat, so the ray meets what stands on them first.
+        // ground, floor and conduit tiles are flat, so the ray meets what stands on them (and the cells behind) first.
         GameObject colliderObject = new GameObject("Collider");
         colliderObject.transform.SetParent(placeholder.transform, false);
         colliderObject.transform.localPosition = Vector3.zero;
