@@ -35,7 +35,10 @@ namespace UnityEngine
             s_Pending.Add(new KeyValuePair<int, bool>(code, down));
         }
 
-        internal static void SetMousePosition(Vector3 p) { s_MousePosition = p; }
+        // How often the host moved the mouse (a move back to the same point still takes the pointer off a clicked object).
+        internal static int s_MouseMoves;
+
+        internal static void SetMousePosition(Vector3 p) { s_MousePosition = p; s_MouseMoves++; }
 
         internal static void QueueScroll(Vector2 d) { s_PendingScroll += d; }
 

@@ -262,6 +262,7 @@ namespace UnityEngine.EventSystems
     {
         private bool m_MouseSeen;
         private Vector2 m_LastMousePosition;
+        private int m_LastMouseMoves;
 
         // The pointer follows the mouse when it moved since last seen (dropping an object the host placed it on);
         // otherwise what is under the pointer is re-evaluated only when a mouse button changed this frame or the
@@ -269,9 +270,10 @@ namespace UnityEngine.EventSystems
         internal void RefreshPointer()
         {
             Vector2 mouse = Input.mousePosition;
-            bool moved = !m_MouseSeen || mouse != m_LastMousePosition;
+            bool moved = !m_MouseSeen || mouse != m_LastMousePosition || Input.s_MouseMoves != m_LastMouseMoves;
             m_MouseSeen = true;
             m_LastMousePosition = mouse;
+            m_LastMouseMoves = Input.s_MouseMoves;
             if (moved)
             {
                 MoveTo(mouse);

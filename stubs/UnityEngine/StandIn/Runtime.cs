@@ -659,8 +659,12 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (GameObject root in s_Roots.ToArray())
-                if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            // objects made while the others are torn down (an OnDestroy asking a singleton for its instance) go too
+            for (int pass = 0; pass < 10 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
+            {
+                foreach (GameObject root in s_Roots.ToArray())
+                    if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            }
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();

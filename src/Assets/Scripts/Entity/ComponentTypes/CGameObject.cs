@@ -69,7 +69,7 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity) and the entity's interact points.
+    /// "Collider" child (a box over the footprint, flat for what lies on the floor, linked to the entity) and the entity's interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -120,10 +120,12 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
+        // Structures stand a cell high; ground, floors, items on the floor and conduits lie flat on the floor.
         IntVec2 size = entity.Size;
+        float height = entity.CellLayer == Enums.ECellLayer.Structure ? 1f : 0.1f;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        box.center = new Vector3(0f, 0.5f, 0f);
-        box.size = new Vector3(Mathf.Max(1, size.x), 1f, Mathf.Max(1, size.y));
+        box.center = new Vector3(0f, height * 0.5f, 0f);
+        box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
         link.SetEntity(entity);
