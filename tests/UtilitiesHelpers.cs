@@ -28,7 +28,7 @@ namespace MercuryFallen.Tests
                 Game.Do("frames 30");
             }
             Assert.Null(Game.Line(Story));
-            Game.Do("click Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn");
+            if (Game.Line("Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn");
             Game.Do("key F3");
             foreach (int option in new[] { 0, 1, 4, 5, 6 })
                 Game.Do("click " + DebugOptions + "[" + option + "]");

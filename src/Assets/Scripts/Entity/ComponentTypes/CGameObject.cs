@@ -122,10 +122,13 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
-        // Floors and ground are flat tiles: a thin box, so the mouse reaches the cells behind them.
+        // Floors, ground and the conduits laid on them are flat: a thin box, so the mouse reaches the cells behind
+        // them and what stands on them.
         IntVec2 size = entity.Size;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        float height = entity.CellLayer == Enums.ECellLayer.Ground || entity.CellLayer == Enums.ECellLayer.Floor ? 0.1f : 1f;
+        bool flat = entity.CellLayer == Enums.ECellLayer.Ground || entity.CellLayer == Enums.ECellLayer.Floor
+            || entity.CellLayer == Enums.ECellLayer.PowerConduit || entity.CellLayer == Enums.ECellLayer.WaterConduit;
+        float height = flat ? 0.1f : 1f;
         box.center = new Vector3(0f, height * 0.5f, 0f);
         box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
