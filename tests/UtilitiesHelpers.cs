@@ -49,12 +49,13 @@ namespace MercuryFallen.Tests
             return Facility[cell.GridPosition.x + dx, cell.GridPosition.y + dy];
         }
 
-        // A thermal vent away from the map's edges, with the rock around it mined out.
-        public static Cell Vent()
+        // A thermal vent away from the map's edges, with the rock around it and the cells east of it (width cells in
+        // all) mined out.
+        public static Cell Vent(int width = 2)
         {
             Cell vent = Facility.CellsFlat.First(c => c.FindGameEntity("floor_thermalvent") != null
-                && c.GridPosition.x > 2 && c.GridPosition.y > 2 && c.GridPosition.x < Facility.Size.x - 3 && c.GridPosition.y < Facility.Size.y - 3);
-            Mine(Offset(vent, -1, -1), Offset(vent, 1, 1));
+                && c.GridPosition.x > 2 && c.GridPosition.y > 2 && c.GridPosition.x < Facility.Size.x - width - 2 && c.GridPosition.y < Facility.Size.y - 3);
+            Mine(Offset(vent, -1, -1), Offset(vent, width, 1));
             return vent;
         }
 

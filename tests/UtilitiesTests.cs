@@ -68,5 +68,67 @@ namespace MercuryFallen.Tests
             Assert.Contains("IconPower", HoverIcons(next.FindGameEntity("lamp")));
             Assert.Contains("\"0W / 0W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
         }
+
+        // Job 33, storage: a battery on the network stores what the generator makes beyond what is used, and keeps a
+        // water pump running once the generator is gone, until it runs empty.
+        [Fact]
+        public void BatteryStoresSurplusPowerAndRunsTheNetworkWithoutAGenerator()
+        {
+            NewWorldAutoBuild();
+            Cell vent = Vent(3);
+            Cell pumpCell = Offset(vent, 1, 0), batteryCell = Offset(vent, 2, 0);
+
+            Place("uisc_power", "geothermal_generator", vent, vent);
+            Place("uisc_water", "water_pump", pumpCell, pumpCell);
+            Place("uisc_power", "battery", batteryCell, batteryCell);
+            Place("uisc_power", "power_conduit", vent, batteryCell);
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("frames 60");
+
+            CElectricStorage battery = batteryCell.FindGameEntity("battery").FindComponent<CElectricStorage>();
+            CElectricConsumer pump = pumpCell.FindGameEntity("water_pump").FindComponent<CElectricConsumer>();
+            Assert.Equal(2000, battery.CurrentStoreAmount);
+            Assert.Contains("\"40W / 2,500W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
+
+            Deconstruct("DeconStructure", vent, vent);
+            Game.Do("frames 30");
+
+            Assert.True(pump.HasNeededPower);
+            Assert.InRange(battery.CurrentStoreAmount, 1, 1960);
+
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 100 && battery.CurrentStoreAmount > 0; i++) Game.Do("frames 10");
+            Game.Do("frames 60");
+
+            Assert.Equal(0, battery.CurrentStoreAmount);
+            Assert.False(pump.HasNeededPower);
+            Assert.Contains("IconPower", HoverIcons(pumpCell.FindGameEntity("water_pump")));
+        }
+
+        // Job 35: a powered water pump sends water along water conduits to an oxygen generator; the HUD meters show
+        // the water made and used.
+        [Fact]
+        public void WaterPumpFeedsAnOxygenGeneratorThroughWaterConduits()
+        {
+            NewWorldAutoBuild();
+            Cell vent = Vent(3);
+            Cell pump = Offset(vent, 1, 0), oxygen = Offset(vent, 2, 0);
+
+            Place("uisc_power", "geothermal_generator", vent, vent);
+            Place("uisc_water", "water_pump", pump, pump);
+            Place("uisc_water", "oxygen_generator", oxygen, oxygen);
+            Place("uisc_power", "power_conduit", vent, oxygen);
+            Place("uisc_water", "water_conduit", pump, oxygen);
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            Game.Do("frames 120");
+
+            CResourceConsumer water = oxygen.FindGameEntity("oxygen_generator").FindComponent<CResourceConsumer>();
+            Assert.Same(pump.FindGameEntity("water_pump").FindComponent<CResourceGen>(), water.Provider);
+            Assert.Contains("\"90W / 500W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
+            Assert.Contains("\"100L / 400L\"", Game.Line(Hud + "TopBar/Meters/WaterMeter/InnerText"));
+            Click(oxygen);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Supplied by Water Pump\""));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Using 50W of 50W\""));
+        }
     }
 }
