@@ -102,6 +102,37 @@ namespace MercuryFallen.Tests
             WaitFor(Win + "ui_wincanistercontents(Clone)/OkButton");
         }
 
+        public const string Debug = Win + "ui_debugoptionsV2(Clone)/SectionContent/";
+        public const string Research = Win + "ui_facilitymanagement(Clone)/Mask/Sections/Research/";
+
+        // Opens the debug options window (F3), runs the action on it and closes it again.
+        public static void WithDebugWindow(Action action)
+        {
+            Game.Do("key F3");
+            WaitFor(Debug);
+            action();
+            Game.Do("key F3");
+        }
+
+        // Adds research points through the debug window's currency buttons, 25 a click.
+        public static void AddResearchPoints(int clicks)
+        {
+            WithDebugWindow(() =>
+            {
+                for (int i = 0; i < clicks; i++)
+                    Game.Do("click " + Debug + "UISectionV2(Clone)[5]/Container/UISectionItemHGroup(Clone)/SectionItemButton(Clone)[2]");
+            });
+        }
+
+        // Opens the HUD's research window on its research groups page.
+        public static void OpenResearchGroups()
+        {
+            Game.Do("click " + Hud + "LeftButtons/ResearchButton");
+            WaitFor(Research + "ResearchToggles/GroupsToggle");
+            CloseTips();
+            Game.Do("click " + Research + "ResearchToggles/GroupsToggle");
+        }
+
         // The first facility entity of that data id (as the player finds it on screen).
         public static T Find<T>(string id) where T : GameEntity
         {

@@ -36,10 +36,42 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(HudInv));
         }
 
+        private const string SideInfo = Eco.Research + "SideInfo/SectionContent/UISectionV2(Clone)/Container/";
+        private const string Industry = Eco.Research + "Pages/ResearchGroups/Groups/GroupTemplate(Clone)[0]/Items/";
+        private const string Points = Eco.Hud + "TopBar/Currencies/List/CurrencyTemplate(Clone)/Count";
+
+        // Job 51: research points bought a project in the research window (data recovery); a project whose prerequisite
+        // is not done, or that costs more than the points held, offers no purchase.
+        [Fact]
+        public void ResearchIsBoughtWithPointsOnceItsPrerequisiteIsDone()
+        {
+            Eco.Play();
+            Eco.AddResearchPoints(2);
+            Assert.Equal("text \"50\"", Value(Points));
+            Eco.OpenResearchGroups();
+
+            Game.Do("click " + Industry + "ResearchNode_rsch_geothermal");
+            Assert.Equal("text \"Geothermal Power\"", Value(SideInfo + "SectionItemText(Clone)[0]"));
+            Assert.Equal("text \" Batteries\"", Value(SideInfo + "SectionItemIconText(Clone)/Text"));
+            Assert.Null(Game.Line(SideInfo + "SectionItemButton(Clone)"));
+
+            Game.Do("click " + Industry + "ResearchNode_rsch_batteries");
+            Assert.Equal("button \"Research\"", Value(SideInfo + "SectionItemButton(Clone)"));
+            Game.Do("click " + SideInfo + "SectionItemButton(Clone)");
+            Assert.True(MF.Core.GM.ResearchMgr.IsResearchComplete("rsch_batteries"));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(SideInfo) && l.EndsWith("text \"Completed\""));
+            Assert.Equal("text \"0\"", Value(Points));
+
+            // Solar power's prerequisite is now done, but its 100 points are not there.
+            Game.Do("click " + Industry + "ResearchNode_rsch_solar");
+            Assert.Null(Game.Line(SideInfo + "SectionItemButton(Clone)"));
+            Assert.False(MF.Core.GM.ResearchMgr.IsResearchComplete("rsch_solar"));
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");
-            Assert.True(line != null, "not on screen: " + path);
+            Assert.True(line != null, "not on screen: " + path + "\n" + string.Join("\n", Game.Screen().FindAll(l => l.StartsWith(path.Substring(0, path.LastIndexOf('/'))))));
             return line.Substring(path.Length + 2);
         }
     }
