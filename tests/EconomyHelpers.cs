@@ -1,5 +1,6 @@
 // Helpers of the economy tests: get through the new game's intro as a player does, and move the facility camera.
 using System;
+using System.Linq;
 using UnityEngine;
 using MercuryFallen.Host;
 using Xunit;
@@ -82,6 +83,7 @@ namespace MercuryFallen.Tests
             Game.Do(FormattableString.Invariant($"mouseworld {x} {y} {z}"));
             Game.Do("mousedown 0");
             Game.Do("mouseup 0");
+            GameHost.Frames(1);  // a window opened by the click starts
         }
 
         // A left click on an entity where the player sees it (its model's middle).
@@ -131,6 +133,37 @@ namespace MercuryFallen.Tests
             WaitFor(Research + "ResearchToggles/GroupsToggle");
             CloseTips();
             Game.Do("click " + Research + "ResearchToggles/GroupsToggle");
+        }
+
+        // Turns the debug option "Auto Build" on: what is placed is built at once (no colonist needed).
+        public static void EnableAutoBuild()
+        {
+            WithDebugWindow(() => Game.Do("click " + Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[4]"));
+        }
+
+        // Places one structure from the build menu (category button, then item) on cell (x, z), then leaves build mode.
+        public static void Build(int category, int item, Cell cell)
+        {
+            Game.Do("click " + Hud + "BottomBar/BuildButtons/BuildCategoryButton(Clone)[" + category + "]");
+            WaitFor(Hud + "BuildMenu/ListContent/BuildObjectListItem(Clone)");
+            Game.Do("click " + Hud + "BuildMenu/ListContent/BuildObjectListItem(Clone)[" + item + "]");
+            ClickWorld(cell.GridPosition.x, 0f, cell.GridPosition.y);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+        }
+
+        // The explored, empty floor cell nearest the entity with its eight neighbours walkable (room for a 1x1 object
+        // that blocks no way).
+        public static Cell FreeCellNear(GameEntity entity, int skip = 0)
+        {
+            foreach (Cell c in MF.Core.GM.WorldMgr.GetFacility().CellsFlat.OrderBy(c => Vector3.Distance(c.WorldPosition, entity.Transform.Position)))
+            {
+                if (c.IsWalkable() && MF.Core.GM.WorldMgr.IsExplored(c) && c.GetCellLayer(Enums.ECellLayer.Structure).EntityCount == 0
+                    && c.GetCellLayer(Enums.ECellLayer.Item).EntityCount == 0 && c.Neighbors.All(n => n != null && n.IsWalkable()) && skip-- == 0)
+                    return c;
+            }
+            Assert.Fail("no free cell near " + entity.Name);
+            return null;
         }
 
         // The first facility entity of that data id (as the player finds it on screen).

@@ -68,6 +68,39 @@ namespace MercuryFallen.Tests
             Assert.False(MF.Core.GM.ResearchMgr.IsResearchComplete("rsch_solar"));
         }
 
+        private const string InvSection = Eco.EntityWin + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/";
+        private const string Filter = Eco.Win + "ModalBackground(Clone)/ui_winitemfilterV2(Clone)/";
+
+        // Job 46: a new storage crate takes no items (its window warns, a hover icon shows) until resources are ticked in its
+        // allowed-items window; its priority is chosen in its window.
+        [Fact]
+        public void StorageCrateTakesTheItemsAndPriorityChosenInItsWindows()
+        {
+            Eco.Play();
+            Eco.EnableAutoBuild();
+            Cell cell = Eco.FreeCellNear(Eco.Find<EStructure>("elevator"));
+            Eco.Build(8, 2, cell);
+            EStorageContainer crate = cell.FindGameEntityOfType<EStorageContainer>();
+            Assert.True(crate != null && GenUtil.IsEntityBuilt(crate), "the storage crate is built");
+            CInventory storage = crate.FindComponent<CInventory>();
+            Assert.False(storage.IsItemAllowed("res_steel"));
+            Assert.Contains(Game.Screen(), l => l.StartsWith("Canvas/EntityHoverIconsContainer/") && l.EndsWith("image IconInventory"));
+
+            Eco.ClickEntity(crate);
+            Assert.Equal("text \"No items are allowed in here.\"", Value(InvSection + "SectionItemIconText(Clone)/Text"));
+            Game.Do("click " + InvSection + "SectionItemButton(Clone)");
+            Eco.WaitFor(Filter + "Buttons/ApplyButton");
+            Game.Do("click " + Filter + "SectionContent/UISectionV2(Clone)/Container/UISectionItemToggleListGroup(Clone)[0]/HeaderToggle");
+            Game.Do("click " + Filter + "Buttons/ApplyButton");
+            Assert.Null(Game.Line(Filter));
+            Assert.True(storage.IsItemAllowed("res_steel") && storage.IsItemAllowed("res_coalore"));
+            Assert.False(storage.IsItemAllowed("meal_simple"));
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith("Canvas/EntityHoverIconsContainer/") && l.EndsWith("image IconInventory"));
+
+            Game.Do("choose " + InvSection + "SectionItemDropdown(Clone)/Dropdown 2");
+            Assert.Equal(EInventoryPriority.HIGH, storage.Priority);
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");
