@@ -659,8 +659,8 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            // objects made while others are destroyed (a singleton's getter run from an OnDestroy) go as well
-            for (int pass = 0; pass < 8 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
+            // objects made while others are destroyed (OnDestroy/OnDisable code reaching a singleton) go too
+            for (int pass = 0; pass < 10 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
                 foreach (GameObject root in s_Roots.ToArray())
                     if (!root.m_Destroyed) DestroyGameObjectNow(root);
             s_Roots.Clear();
