@@ -78,7 +78,7 @@ namespace MercuryFallen.Tests
         {
             Eco.Play();
             Eco.EnableAutoBuild();
-            Cell cell = Eco.FreeCellNear(Eco.Find<EStructure>("elevator"));
+            Cell cell = Eco.FreeCellNear(Eco.Find<EStructure>("start_supply_cannister"));
             Eco.Build(8, 2, cell);
             EStorageContainer crate = cell.FindGameEntityOfType<EStorageContainer>();
             Assert.True(crate != null && GenUtil.IsEntityBuilt(crate), "the storage crate is built");
