@@ -5,6 +5,11 @@ namespace UnityEngine
     {
         [SerializeField] internal bool m_Enabled = true;
 
+        // Every collider made, so that a raycast needs no search of the scene.
+        internal static readonly System.Collections.Generic.List<Collider> s_All = new System.Collections.Generic.List<Collider>();
+
+        public Collider() { s_All.Add(this); }
+
         // Nearest hit of the ray on this collider within maxDistance; a ray starting inside the shape does not hit it, as in Unity.
         internal virtual bool RaycastInternal(Ray ray, float maxDistance, out RaycastHit hit)
         {

@@ -44,9 +44,10 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             bool found = false;
             float best = maxDistance;
-            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            Collider.s_All.RemoveAll(c => c.m_Destroyed);
+            foreach (Collider c in Collider.s_All)
             {
-                if (!c.m_Enabled) continue;
+                if (!c.m_Enabled || c.gameObject == null || !c.gameObject.IsLive) continue;
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 RaycastHit hit;
                 if (c.RaycastInternal(ray, best, out hit) && (!found || hit.distance < best))

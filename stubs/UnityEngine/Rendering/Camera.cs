@@ -27,13 +27,18 @@ namespace UnityEngine
             {
                 if (s_Main != null && s_Main.enabled && s_Main.gameObject.activeInHierarchy && s_Main.gameObject.tag == "MainCamera") return s_Main;
                 s_Main = null;
-                foreach (Camera c in FindObjectsOfType<Camera>())
-                    if (c.enabled && c.gameObject.tag == "MainCamera") return s_Main = c;
+                s_All.RemoveAll(c => c.m_Destroyed);
+                foreach (Camera c in s_All)
+                    if (c.gameObject != null && c.gameObject.IsLive && c.enabled && c.gameObject.tag == "MainCamera") return s_Main = c;
                 return null;
             }
         }
 
         static Camera s_Main;
+        // Every camera made (Unity keeps its cameras in a list too, so 'main' needs no search of the scene).
+        static readonly System.Collections.Generic.List<Camera> s_All = new System.Collections.Generic.List<Camera>();
+
+        public Camera() { s_All.Add(this); }
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }

@@ -266,7 +266,9 @@ namespace UnityEngine.StandIn
                         ReadTransform(go.m_Transform, child);
                         break;
                     case "RectTransform":
-                        ReadTransform(Runtime.EnsureRectTransform(go), child);
+                        RectTransform rt = Runtime.EnsureRectTransform(go);
+                        rt.m_AnchoredPosition = Vector2.zero;  // as serialized: an anchoredPosition left out is zero
+                        ReadTransform(rt, child);
                         break;
                     case "Component":
                         ReadComponent(go, child, pending);

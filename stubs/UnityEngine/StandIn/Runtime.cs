@@ -659,8 +659,11 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            foreach (GameObject root in s_Roots.ToArray())
-                if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            // OnDestroy handlers may make objects (e.g. a singleton asked for while it goes): those go too
+            for (int round = 0; round < 4 && s_Roots.Count > 0; round++)
+                foreach (GameObject root in s_Roots.ToArray())
+                    if (!root.m_Destroyed) DestroyGameObjectNow(root);
+            foreach (GameObject root in s_Roots.ToArray()) MarkDestroyed(root);
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();

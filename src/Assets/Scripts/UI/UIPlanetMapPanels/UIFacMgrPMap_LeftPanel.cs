@@ -5,6 +5,12 @@ public class UIFacMgrPMap_LeftPanel : UISectionPanel
 {
     private UISectionPlanetMapInfoTest _generationSection;
 
+    void Start()
+    {
+        Init();
+        Refresh();
+    }
+
     protected override void BuildSections()
     {
         base.BuildSections();

@@ -1,0 +1,79 @@
+// Helpers for the planet group's tests: a new world from a seed, the planet map window, and the mouse over its tiles.
+using System.Linq;
+using MercuryFallen.Host;
+using MF.Core;
+using UnityEngine;
+using Xunit;
+
+namespace MercuryFallen.Tests
+{
+    public static class Planet
+    {
+        public const string Win = "Canvas/UIWinContainer/";
+        public const string Map = Win + "ui_facilitymanagement(Clone)/Mask/Sections/PlanetMap/";
+        public const string LeftPanel = Map + "LeftPanel/SectionContent/";
+
+        // A new game as a player starts one: the seed typed and the map generated from it, then the intro read
+        // and its story clicked through, so the world runs with no window open.
+        public static void NewWorld(string seed)
+        {
+            Game.Boot();
+            Game.Do("click " + Game.MainMenu + "NewGameBtn");
+            Game.Do("type " + Game.NewGame + "SidePanel/SectionContent/UISectionV2(Clone)/Container/UISectionItemHGroup(Clone)/UISectionItemInput(Clone)/InputField " + seed);
+            Game.Do("click " + Game.NewGame + "SidePanel/SectionContent/UISectionV2(Clone)/Container/SectionItemButton(Clone)");
+            Game.Do("click " + Game.NewGame + "StartGameButton");
+            for (int i = 0; i < 3000 && GM.GameMgr.Mode != GameMode.GameWorld; i++) GameHost.Frames(1);
+            Assert.Equal(GameMode.GameWorld, GM.GameMgr.Mode);
+            for (int i = 0; i < 300 && Game.Line(Win + "ui_gameintrotext(Clone)/ContinueButton") == null; i += 10) GameHost.Frames(10);
+            Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
+            for (int i = 0; i < 100 && Game.Line(Win + "ui_storyplayer2(Clone)") == null; i += 5) GameHost.Frames(5);
+            for (int i = 0; i < 20; i++)
+            {
+                string choice = Game.Line(Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)");
+                if (Game.Line(Win + "ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click " + Win + "ui_tipwindow(Clone)/CloseBtn");
+                else if (choice != null) Game.Do("click " + choice.Substring(0, choice.IndexOf("/ChoiceText")).Replace("[0]", ""));
+                else break;
+                GameHost.Frames(5);
+            }
+        }
+
+        // The HUD's planet map button, and the window's slide-in.
+        public static void OpenMap()
+        {
+            Game.Do("click Canvas/ui_gamehud(Clone)/LeftButtons/PlanetMapButton");
+            GameHost.Frames(100);
+            Assert.True(GM.UIMgr.GameHUD.UIFacilityManagement.IsOpenComplete);
+        }
+
+        // Where the tile shows on screen: the planet camera's image of it, placed in the map window's camera image.
+        public static Vector2 ScreenOf(PlanetMapTile tile)
+        {
+            UIFacManagerSectionPlanetMap ui = GM.PlanetMapUI;
+            Camera cam = ui.ImageCamera;
+            Vector3 pixel = cam.WorldToScreenPoint(new Vector3(tile.WorldCoords.x, 0f, tile.WorldCoords.y));
+            Vector3[] corners = new Vector3[4];
+            ui.CameraImage.rectTransform.GetWorldCorners(corners);
+            return new Vector2(corners[0].x + pixel.x * (corners[2].x - corners[0].x) / cam.pixelWidth,
+                corners[0].y + pixel.y * (corners[2].y - corners[0].y) / cam.pixelHeight);
+        }
+
+        public static void MouseOver(PlanetMapTile tile)
+        {
+            Vector2 p = ScreenOf(tile);
+            Game.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", p.x, p.y));
+        }
+
+        public static void Click(PlanetMapTile tile, int button = 0)
+        {
+            MouseOver(tile);
+            Game.Do("mousedown " + button);
+            Game.Do("mouseup " + button);
+        }
+
+        // The hover info panel's texts, top to bottom.
+        public static string[] HoverInfo()
+        {
+            return Game.Screen().Where(l => l.StartsWith(Map + "HoverInfo/")).Select(l => l.Substring(l.IndexOf(": ") + 2)).ToArray();
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Linq;
+using MercuryFallen.Host;
+using MF.Core;
+using UnityEngine;
+using Xunit;
+
+namespace MercuryFallen.Tests
+{
+    public class PlanetTests
+    {
+        private static Color TileColor(PlanetMapTile tile)
+        {
+            int size = GM.PlanetMap.Renderer.ChunkSize;
+            Mesh mesh = GameObject.Find("PlanetMap/Map Chunk " + (tile.X / size) + "-" + (tile.Y / size)).GetComponent<MeshFilter>().mesh;
+            return mesh.colors[GM.PlanetMap.Renderer.TileToMeshIndex(tile) * 7];
+        }
+
+        // Job 55: the planet map window shows the surface around the facility; hovering tells what is under the mouse,
+        // a click selects it, the display modes recolour the hexes with a legend, and the minimap moves the view.
+        [Fact]
+        public void PlanetMapShowsHoverInfoSelectionDisplayModesAndMinimap()
+        {
+            Planet.NewWorld("mercury");
+            Planet.OpenMap();
+            PlanetMap map = GM.PlanetMap;
+
+            string dropdown = Planet.LeftPanel + "UISectionV2(Clone)[0]/Container/SectionItemDropdown(Clone)/Dropdown";
+            Assert.StartsWith(dropdown + ": dropdown \"Normal\"", Game.Line(dropdown));
+            Assert.Contains("Build a vehicle bay first.", Game.Line(Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/SectionItemText(Clone)"));
+
+            // The camera starts over the facility.
+            Planet.MouseOver(map.FacilityTile);
+            Assert.Same(map.FacilityTile, GM.PlanetMapUI.TileUnderMouse);
+            Assert.Equal(new[] { "text \"Facility\"" }, Planet.HoverInfo());
+
+            // A land tile beside it, explored from the start; its biome is not known before a scan.
+            PlanetMapTile land = map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && t.Entities.Count == 0);
+            Assert.True(land.Explored);
+            Planet.MouseOver(land);
+            Assert.Same(land, GM.PlanetMapUI.TileUnderMouse);
+            Assert.Equal(new[] { "text \"Unknown Biome\"", "text \"Explore or scan to learn more.\"" }, Planet.HoverInfo());
+
+            Planet.Click(map.FacilityTile);
+            Assert.Same(map.FacilityEntity, GM.SelectionMgr.SelectedEntity);
+            GameHost.Frames(5);
+            Assert.NotNull(Game.Line(Planet.Win + "ui_entitywindowV2(Clone)/Header/Title: text \"Facility\""));
+
+            Color biomeColor = TileColor(land);
+            Game.Do("choose " + dropdown + " 3");
+            Assert.Equal(EMapMode.Heat, map.MapMode);
+            Assert.NotNull(Game.Line(Planet.LeftPanel + "UISectionV2(Clone)[0]/Container/UISectionItemGradientMeter(Clone)/LabelRight: text \"High\""));
+            Assert.NotEqual(biomeColor, TileColor(land));
+            Game.Do("choose " + dropdown + " 0");
+            Assert.Equal(EMapMode.Biome, map.MapMode);
+            Assert.Equal(biomeColor, TileColor(land));
+
+            // A click on the minimap a quarter of the way across, half way up, centres the view there.
+            Vector3[] corners = new Vector3[4];
+            ((RectTransform)GM.PlanetMapUI.transform.Find("Minimap/MinimapImage")).GetWorldCorners(corners);
+            Game.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}",
+                Mathf.Lerp(corners[0].x, corners[2].x, 0.25f), Mathf.Lerp(corners[0].y, corners[2].y, 0.5f)));
+            Game.Do("mousedown 0");
+            Game.Do("mouseup 0");
+            Assert.Equal(map.MapPhysicalWidth / 4f, GM.PlanetMapCamera.ViewPosition.x, 1);
+            Assert.Equal((int)map.MapPhysicalHeight / 2f, GM.PlanetMapCamera.ViewPosition.z, 1);
+        }
+    }
+}
