@@ -70,6 +70,19 @@ namespace MercuryFallen.Tests
             Game.Do("mouseup " + button);
         }
 
+        // Centres the view on the tile as a player does: a click on the minimap where the tile is.
+        public static void CenterOn(PlanetMapTile tile)
+        {
+            Vector3[] corners = new Vector3[4];
+            ((RectTransform)GM.PlanetMapUI.transform.Find("Minimap/MinimapImage")).GetWorldCorners(corners);
+            UIMiniMap minimap = GM.PlanetMapUI.transform.Find("Minimap").GetComponent<UIMiniMap>();
+            float x = corners[0].x + tile.WorldCoords.x / minimap.WorldPhysicalSize.x * (corners[2].x - corners[0].x);
+            float y = corners[0].y + tile.WorldCoords.y / minimap.WorldPhysicalSize.y * (corners[2].y - corners[0].y);
+            Game.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", x, y));
+            Game.Do("mousedown 0");
+            Game.Do("mouseup 0");
+        }
+
         // The hover info panel's texts, top to bottom.
         public static string[] HoverInfo()
         {

@@ -64,5 +64,56 @@ namespace MercuryFallen.Tests
             Assert.Equal(map.MapPhysicalWidth / 4f, GM.PlanetMapCamera.ViewPosition.x, 1);
             Assert.Equal((int)map.MapPhysicalHeight / 2f, GM.PlanetMapCamera.ViewPosition.z, 1);
         }
+
+        private static PlanetMapTile Nearest(PlanetMapTile from, System.Func<PlanetMapTile, bool> match)
+        {
+            return GM.PlanetMap.TilesList.Where(match).OrderBy(t => t.DistanceTo(from)).First();
+        }
+
+        // Job 56: the planet map's build menu places surface structures: not on water or mountains, a mining platform
+        // only where there is ore; a radar platform looks around its tile.
+        [Fact]
+        public void SurfaceStructuresArePlacedFromTheBuildMenuOnTilesThatAllowThem()
+        {
+            Planet.NewWorld("mercury");
+            Planet.OpenMap();
+            PlanetMap map = GM.PlanetMap;
+            string menu = Planet.Map + "BuildMenu/";
+
+            Game.Do("click " + Planet.Map + "BuildMenuButton");
+            Assert.NotNull(Game.Line(menu + "Header: text \"Surface Structures\""));
+            // The mining and the radar platform; the vehicle bay, solar array and power pole wait for research.
+            Assert.Equal(2, Game.Screen().Count(l => l.StartsWith(menu + "ListContent/BuildObjectListItem(Clone)[")));
+
+            Game.Do("click " + menu + "ListContent/BuildObjectListItem(Clone)[1]");
+            Assert.Equal(ConstructionManager.EBuildMode.BuildStructure, GM.ConstructionMgr.Mode);
+            PlanetMapTile blocked = Nearest(map.FacilityTile, t => t.IsWater || t.IsMountain);
+            Planet.CenterOn(blocked);
+            Planet.Click(blocked);
+            Assert.False(map.SurfaceOutpostAtTile(blocked));
+            Assert.Equal(ConstructionManager.EBuildMode.BuildStructure, GM.ConstructionMgr.Mode);
+
+            PlanetMapTile land = Nearest(map.FacilityTile, t => !t.IsWater && !t.IsMountain && t.Entities.Count == 0 && t.DistanceTo(map.FacilityTile) > 2);
+            Assert.Contains(map.GetTilesInRange(land, 8), t => !t.Explored);
+            Planet.CenterOn(land);
+            Planet.Click(land);
+            Assert.Equal(ConstructionManager.EBuildMode.None, GM.ConstructionMgr.Mode);
+            ESurfaceOutpost radar = map.SurfaceOutposts.Values.Single();
+            Assert.Equal("remote_radar_platform", radar.Name);
+            Assert.Same(land, radar.ActiveTile);
+            Assert.All(map.GetTilesInRange(land, 8), t => Assert.True(t.Explored));
+            Planet.MouseOver(land);
+            Assert.Equal(new[] { "text \"Radar Platform\"" }, Planet.HoverInfo());
+
+            Game.Do("click " + Planet.Map + "BuildMenuButton");
+            Game.Do("click " + menu + "ListContent/BuildObjectListItem(Clone)[0]");
+            PlanetMapTile bare = Nearest(land, t => !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
+            Planet.Click(bare);
+            Assert.False(map.SurfaceOutpostAtTile(bare));
+            ESurfaceResource ore = GM.WorldMgr.FindFacilityEntities<ESurfaceResource>().OrderBy(r => r.ActiveTile.DistanceTo(land)).First();
+            Planet.CenterOn(ore.ActiveTile);
+            Planet.Click(ore.ActiveTile);
+            Assert.IsType<EMiningPlatform>(map.SurfaceOutposts.Values.Single(o => o.ActiveTile == ore.ActiveTile));
+        }
     }
 }
