@@ -659,11 +659,10 @@ namespace UnityEngine.StandIn
 
         internal static void Reset()
         {
-            // OnDestroy handlers may make objects (e.g. a singleton asked for while it goes): those go too
-            for (int round = 0; round < 4 && s_Roots.Count > 0; round++)
+            // objects made while others are destroyed (OnDestroy/OnDisable code reaching a singleton) go too
+            for (int pass = 0; pass < 10 && s_Roots.Exists(r => !r.m_Destroyed); pass++)
                 foreach (GameObject root in s_Roots.ToArray())
                     if (!root.m_Destroyed) DestroyGameObjectNow(root);
-            foreach (GameObject root in s_Roots.ToArray()) MarkDestroyed(root);
             s_Roots.Clear();
             s_UpdateList.Clear();
             s_LateUpdateList.Clear();

@@ -69,7 +69,8 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity) and the entity's interact points.
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors) and the entity's
+    /// interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -100,7 +101,8 @@ public class CGameObject : EntityComponent
 
         GameObject placeholder = new GameObject(name);
 
-        // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider").
+        // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider");
+        // ground and floor tiles are flat, so the ray meets what stands on them first.
         GameObject colliderObject = new GameObject("Collider");
         colliderObject.transform.SetParent(placeholder.transform, false);
         colliderObject.transform.localPosition = Vector3.zero;
@@ -120,10 +122,12 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
+        // Floors and ground are flat tiles: a thin box, so the mouse reaches the cells behind them.
         IntVec2 size = entity.Size;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        box.center = new Vector3(0f, 0.5f, 0f);
-        box.size = new Vector3(Mathf.Max(1, size.x), 1f, Mathf.Max(1, size.y));
+        float height = entity.CellLayer == Enums.ECellLayer.Ground || entity.CellLayer == Enums.ECellLayer.Floor ? 0.1f : 1f;
+        box.center = new Vector3(0f, height * 0.5f, 0f);
+        box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
         link.SetEntity(entity);
