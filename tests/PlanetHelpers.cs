@@ -3,6 +3,7 @@ using System.Linq;
 using MercuryFallen.Host;
 using MF.Core;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace MercuryFallen.Tests
@@ -35,6 +36,42 @@ namespace MercuryFallen.Tests
                 else break;
                 GameHost.Frames(5);
             }
+        }
+
+        // The developer's debug options window (F3): the named toggles switched on, then the window closed.
+        public static void DebugOptions(params string[] toggles)
+        {
+            Game.Do("key F3");
+            foreach (string toggle in toggles)
+            {
+                string line = Game.Screen().First(l => l.StartsWith(Win + "ui_debugoptionsV2(Clone)/") && l.Contains(": toggle \"" + toggle + "\""));
+                Game.Do("click " + line.Substring(0, line.IndexOf(": ")));
+            }
+            Game.Do("key F3");
+        }
+
+        // The facility's elevator (the planet map's link to the surface), placed from the HUD's build menu on the
+        // free spot nearest the middle of the screen; built at once when the debug options build automatically.
+        public static EStructure BuildElevator()
+        {
+            Game.Do("key Home");
+            Build.PickBuildItem("uisc_storage", "elevator");
+            GameEntity elevator = (GameEntity)GM.DB.FindGameData("elevator");
+            Camera cam = GM.CameraMgr.Main;
+            Vector2 middle = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            foreach (Cell c in GM.WorldMgr.GetFacility().CellsFlat.Where(c => cam.WorldToScreenPoint(c.WorldPosition).z > 0f)
+                         .OrderBy(c => ((Vector2)cam.WorldToScreenPoint(c.WorldPosition) - middle).sqrMagnitude))
+            {
+                if (!elevator.IsValidPosition(c.WorldPosition)) continue;
+                Build.MouseTo(c);
+                if (EventSystem.current.IsPointerOverGameObject()) continue;
+                Game.Do("mousedown 0");
+                Game.Do("mouseup 0");
+                break;
+            }
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            return GM.WorldMgr.FindFacilityEntity<EStructure>("elevator");
         }
 
         // The HUD's planet map button, and the window's slide-in.

@@ -15,14 +15,28 @@ namespace MercuryFallen.Tests
             return mesh.colors[GM.PlanetMap.Renderer.TileToMeshIndex(tile) * 7];
         }
 
-        // Job 55: the planet map window shows the surface around the facility; hovering tells what is under the mouse,
-        // a click selects it, the display modes recolour the hexes with a legend, and the minimap moves the view.
+        // Job 55: the planet map window shows the surface around the facility once it has an elevator; hovering tells
+        // what is under the mouse, a click selects it, the display modes recolour the hexes with a legend, the minimap
+        // and the keys move the view.
         [Fact]
         public void PlanetMapShowsHoverInfoSelectionDisplayModesAndMinimap()
         {
             Planet.NewWorld("mercury");
-            Planet.OpenMap();
             PlanetMap map = GM.PlanetMap;
+
+            // No elevator yet: the surface is out of sight.
+            Planet.OpenMap();
+            Assert.True(GM.PlanetMapUI.VisibilityOfflineGO.activeInHierarchy);
+            Assert.False(GM.PlanetMapCamera.InputEnabled);
+            Assert.NotNull(Game.Line(Planet.Win + "ui_tipwindow(Clone)/HeaderLabel: text \"The Planet\""));
+            Game.Do("click " + Planet.Win + "ui_tipwindow(Clone)/CloseBtn");
+            Game.Do("click Canvas/ui_gamehud(Clone)/LeftButtons/PlanetMapButton");
+            GameHost.Frames(100);
+
+            Planet.DebugOptions("Auto Build");
+            Assert.NotNull(Planet.BuildElevator());
+            Planet.OpenMap();
+            Assert.False(GM.PlanetMapUI.VisibilityOfflineGO.activeInHierarchy);
 
             string dropdown = Planet.LeftPanel + "UISectionV2(Clone)[0]/Container/SectionItemDropdown(Clone)/Dropdown";
             Assert.StartsWith(dropdown + ": dropdown \"Normal\"", Game.Line(dropdown));
@@ -63,6 +77,8 @@ namespace MercuryFallen.Tests
             Game.Do("mouseup 0");
             Assert.Equal(map.MapPhysicalWidth / 4f, GM.PlanetMapCamera.ViewPosition.x, 1);
             Assert.Equal((int)map.MapPhysicalHeight / 2f, GM.PlanetMapCamera.ViewPosition.z, 1);
+            Game.Do("key D");
+            Assert.True(GM.PlanetMapCamera.ViewPosition.x > map.MapPhysicalWidth / 4f + 0.5f);
         }
 
         private static PlanetMapTile Nearest(PlanetMapTile from, System.Func<PlanetMapTile, bool> match)
@@ -76,6 +92,8 @@ namespace MercuryFallen.Tests
         public void SurfaceStructuresArePlacedFromTheBuildMenuOnTilesThatAllowThem()
         {
             Planet.NewWorld("mercury");
+            Planet.DebugOptions("Auto Build");
+            Planet.BuildElevator();
             Planet.OpenMap();
             PlanetMap map = GM.PlanetMap;
             string menu = Planet.Map + "BuildMenu/";
