@@ -52,10 +52,10 @@ namespace MercuryFallen.Tests
             const string tip = "Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn";
             for (int i = 0; i < 60 && Game.Screen().Any(l => l.StartsWith("Canvas/UIWinContainer/")); i++)
             {
-                if (Game.Line(intro) != null) Game.Do("click " + intro);
+                GameHost.Frames(30);
+                if (Game.Line(intro) is string next && !next.Contains("[disabled]")) Game.Do("click " + intro);
                 else if (Game.Line(story) != null) Game.Do("click " + story);
                 else if (Game.Line(tip) != null) Game.Do("click " + tip);
-                GameHost.Frames(30);
             }
             Assert.Null(Game.Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/")));
         }
