@@ -133,6 +133,12 @@ namespace MercuryFallen.Tests
             return c.GetCellLayer(Enums.ECellLayer.Structure).Entities;
         }
 
+        // A built thing that can be switched on and off (not a wall or rock).
+        public static bool Machine(GameEntity e)
+        {
+            return e.AllowEnableDisable && !(e is EWall) && !(e is EDoor) && e.FindComponent<CMineable>() == null;
+        }
+
         // An open cell: walkable, nothing in its structure layer.
         public static bool Open(Cell c)
         {

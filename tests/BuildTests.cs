@@ -79,20 +79,20 @@ namespace MercuryFallen.Tests
         {
             Build.NewGame();
             const string win = Build.Win + "ui_entitywindowV2(Clone)/";
-            Cell elevator = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "elevator"));
-            Build.Click(elevator);
-            Assert.Equal(win + "Header/Title: text \"Elevator\"", Game.Line(win + "Header/Title"));
+            Cell first = Build.FindCell(c => Build.Structures(c).Any(Build.Machine));
+            GameEntity machine = Build.Structures(first).First(Build.Machine);
+            Build.Click(first);
+            Assert.Equal(win + "Header/Title: text \"" + machine.DisplayName + "\"", Game.Line(win + "Header/Title"));
             Assert.NotNull(Game.Line(win + "TabButtons/TabButton_tab_info: button"));
 
-            GameEntity lift = Build.Structures(elevator).First(e => e.Name == "elevator");
             Game.Do("click " + win + "Header/EnableButton");
-            Assert.False(lift.Enabled);
+            Assert.False(machine.Enabled);
 
-            Cell other = Build.FindCell(c => Build.Structures(c).Any(e => e.Name != "elevator" && e.Name != "wall_metal" && !e.Name.StartsWith("cs_")));
+            Cell other = Build.FindCell(c => Build.Structures(c).Any(e => Build.Machine(e) && e != machine));
             Build.Click(other);
             GameHost.Frames(30);
             Assert.Single(Build.EntityWindows());
-            Assert.NotEqual(win + "Header/Title: text \"Elevator\"", Game.Line(win + "Header/Title"));
+            Assert.NotEqual(win + "Header/Title: text \"" + machine.DisplayName + "\"", Game.Line(win + "Header/Title"));
 
             Game.Do("key Escape");
             GameHost.Frames(30);
