@@ -171,5 +171,26 @@ namespace MercuryFallen.Tests
         {
             return UnityEngine.StandIn.Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<UIEntityWindowV2>(true)).ToList();
         }
+    
+        // The colonist's first job slot set to Builder in its window (Jobs section, job role chooser); the windows
+        // are closed afterwards.
+        public static void MakeBuilder(GDColonist colonist)
+        {
+            ColonistHelpers.ClickEntity(colonist.ColonistEntity);
+            GameHost.Frames(20);
+            Game.Do("click " + ColonistHelpers.PathOf(Win + "ui_entitywindowV2(Clone)", "SectionItemButton(Clone)[0]: button"));
+            Game.Do("click " + IconOwner(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "prof_builder"));
+            Assert.Equal("prof_builder", colonist.JobRolesController.AssignedJobRoles[0].Name);
+            for (int i = 0; i < 3 && EntityWindows().Count > 0; i++) { Game.Do("key Escape"); GameHost.Frames(20); }
+        }
+    
+        // The start supply canister clicked where it shows, opened with its window's Open button, its contents taken
+        // (OK): the steel and the rest go to the facility's store.
+        public static void OpenSupplyCanister()
+        {
+            Click(FindCell(c => c.Layers.Any(l => l.Entities.Any(e => e.Name == "start_supply_cannister"))));
+            Game.Do("click " + Eco.WaitFor(Eco.EntityWin + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/SectionItemButton(Clone): button \"Open\"").Split(':')[0]);
+            Game.Do("click " + Eco.WaitFor(Win + "ui_wincanistercontents(Clone)/OkButton").Split(':')[0]);
+        }
     }
 }

@@ -51,6 +51,71 @@ namespace MercuryFallen.Tests
             Assert.Equal(bare, Assert.Single(Build.Queued("kitchen_stove")).PrimaryCell);
         }
     
+        // Job 26: with the supply canister opened (steel in store) and a woken colonist made a builder in its window,
+        // two placed walls get their steel hauled and are built, and leave the construction queue.
+        [Fact]
+        public void BuilderHaulsTheMaterialsAndBuildsPlacedWalls()
+        {
+            ColonistHelpers.NewWorldReady();
+            Build.OpenSupplyCanister();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeBuilder(colonist);
+
+            Cell start = Build.FindCell(c => Enumerable.Range(0, 2).All(i => Build.Open(Build.At(c.GridPosition.x + i, c.GridPosition.y))));
+            Build.PickBuildItem("uisc_structure", "wall_metal");
+            Build.Drag(start, Build.At(start.GridPosition.x + 1, start.GridPosition.y));
+            Build.Click(start, 1);
+            var walls = Build.Queued("wall_metal");
+            Assert.Equal(2, walls.Count);
+
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 80 && Build.Queued("wall_metal").Count > 0; i++) GameHost.Frames(50);
+            Assert.All(walls, w => Assert.True(w.BuildInfo.IsDoneWork()));
+            Assert.All(walls, w => Assert.False(w.PrimaryCell.IsWalkable()));
+            Assert.Empty(Build.Queued("wall_metal"));
+            Assert.Equal(36, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+        }
+
+        // Job 27: the construction queue window lists what waits to be built in order; an item's buttons (shown while
+        // the pointer is on it) move it to the top or cancel it; Cancel All, confirmed, empties the queue.
+        [Fact]
+        public void ConstructionQueueWindowReordersAndCancels()
+        {
+            Build.NewGame();
+            Cell start = Build.FindCell(c => Enumerable.Range(0, 3).All(i => Build.Open(Build.At(c.GridPosition.x + i, c.GridPosition.y))));
+            Build.PickBuildItem("uisc_structure", "wall_metal");
+            Build.Drag(start, Build.At(start.GridPosition.x + 2, start.GridPosition.y));
+            Build.Click(start, 1);
+            Build.PickBuildItem("uisc_structure", "support_pillar");
+            Build.Click(Build.FindCell(Build.Open));
+            Build.Click(start, 1);
+
+            Game.Do("click " + Build.HUD + "BottomBar/BuildQueueButton");
+            const string win = Build.Win + "ui_winconstructionqueue(Clone)/";
+            const string list = win + "SectionContent/UISectionV2(Clone)/Container/UISectionItemReorderableList(Clone)/ListContainer/";
+            Assert.Equal(win + "QueueCount: text \"4 queued\"", Game.Line(win + "QueueCount"));
+            string pillar = list + "UIReorderableListItem(Clone)[3]/UISectionItemBuildQueueItem(Clone)/";
+            Assert.Equal(pillar + "Label: text \"4. Support Pillar\"", Game.Line(pillar + "Label"));
+
+            Game.Do("click " + pillar + "Label");
+            Game.Do("click " + pillar + "Buttons/MoveToTopBtn");
+            Assert.Equal("support_pillar", MF.Core.GM.ConstructionMgr.EntitiesToBeBuild[0].ParentAsEntity.Name);
+            string first = list + "UIReorderableListItem(Clone)[0]/UISectionItemBuildQueueItem(Clone)/";
+            Assert.Equal(first + "Label: text \"1. Support Pillar\"", Game.Line(first + "Label"));
+
+            string wall = list + "UIReorderableListItem(Clone)[1]/UISectionItemBuildQueueItem(Clone)/";
+            Game.Do("click " + wall + "Label");
+            Game.Do("click " + wall + "Buttons/DeconstructBtn");
+            Assert.Equal(2, Build.Queued("wall_metal").Count);
+            Assert.Equal(win + "QueueCount: text \"3 queued\"", Game.Line(win + "QueueCount"));
+
+            Game.Do("click " + win + "CancelAllButton");
+            Game.Do("click " + Build.Win + "ModalBackground(Clone)/ui_winokcancel(Clone)/OkBtn");
+            Assert.Empty(MF.Core.GM.ConstructionMgr.EntitiesToBeBuild);
+            Assert.All(Enumerable.Range(0, 3), i => Assert.Empty(Build.Structures(Build.At(start.GridPosition.x + i, start.GridPosition.y))));
+        }
+
         // Job 25, rotation: a bed (1x2) does not fit where the cell beyond its foot is rock; the rotate key (ink_rotobject,
         // shown while placing) turns it along the row, where it fits.
         [Fact]
