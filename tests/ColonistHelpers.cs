@@ -74,5 +74,27 @@ namespace MercuryFallen.Tests
             Assert.True(GM.ColonistMgr.Colonists.Contains(colonist), "capsule opened: " + capsule.FindComponent<CStasisCapsule>().Opened + ", can open " + capsule.FindComponent<CStasisCapsule>().CanOpenCapsule() + ", blocked " + capsule.FindComponent<CStasisCapsule>().AccessBlocked + ", speed " + GM.TimeMgr.GameSpeedMode + ", clicked " + clicked + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win) && (l.Contains("Capsule") || l.Contains("Header/")))));
             return colonist;
         }
+
+        // A finished building of the given kind on a free cell a few steps from the colonist, standing in for one the
+        // player has built (building belongs to another group's jobs): spawned and completed as world generation does.
+        public static GameEntity PlaceBuilt(string entityId, GDColonist near)
+        {
+            Cell cell = GM.WorldMgr.GetFacility().CellsFlat
+                .Where(c => c != near.ColonistEntity.PrimaryCell && c.IsWalkable() && c.GetCellLayer(Enums.ECellLayer.Structure).EntityCount == 0
+                    && c.Neighbors.All(n => n != null && n.IsWalkable()) && Vector3.Distance(c.WorldPosition, near.ColonistEntity.Transform.Position) >= 2f
+                    && near.ColonistEntity.FindComponent<CNavAgent>().IsPathPossible(c.WorldPosition))
+                .OrderBy(c => Vector3.Distance(c.WorldPosition, near.ColonistEntity.Transform.Position)).First();
+            GameEntity entity = cell.SpawnEntity(entityId, false, Enums.EFacingDirection.North);
+            entity.FindComponent<CBuildable>()?.AutoComplete(false);
+            entity.UpdateVisuals();
+            Game.Do("frames 2");
+            return entity;
+        }
+
+        // The colonist's three job roles set to none (the job role chooser's None), so no work competes with its needs.
+        public static void NoJobRoles(GDColonist colonist)
+        {
+            for (int i = 0; i < 3; i++) colonist.JobRolesController.SetAssignedJobRole((GDJobRole)null, i);
+        }
     }
 }

@@ -94,6 +94,7 @@ namespace MercuryFallen.Tests
         {
             NewWorldReady();
             GDColonist colonist = WakeColonist();
+            NoJobRoles(colonist);
             ClickEntity(GM.WorldMgr.Entities.Values.First(e => e.Name == "start_supply_cannister"));
             Game.Do("click " + PathOf(Win, "button \"Open\""));
             var done = new List<string>();
@@ -139,6 +140,7 @@ namespace MercuryFallen.Tests
         {
             NewWorldReady();
             GDColonist colonist = WakeColonist();
+            NoJobRoles(colonist);
             CGOAPAgent agent = colonist.ColonistEntity.FindComponent<CGOAPAgent>();
             Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
             Game.Do("frames 30");
@@ -211,6 +213,142 @@ namespace MercuryFallen.Tests
             for (int i = 0; i < 40 && equipment.EquipmentInSlot(0) == null; i++) Game.Do("frames 30");
             Assert.Equal("eq_toolbelt", equipment.EquipmentInSlot(0)?.Name);
             Assert.True(colonist.HasAttributeEffect("eq_ae_toolbelt"));
+        }
+
+        // An action for the planner tests: brings about one condition, asks for others first, at a fixed cost.
+        private class PlanStep : GDGOAPAction
+        {
+            private readonly string _effect;
+            private readonly string[] _needs;
+            private readonly int _stepCost;
+
+            public PlanStep(string name, string effect, int cost, params string[] needs)
+            {
+                _name = name;
+                _effect = effect;
+                _stepCost = cost;
+                _needs = needs;
+                OnCreated();
+            }
+
+            public override int GetBaseCost() { return _stepCost; }
+
+            public override GOAPState GetEffects(GOAPState goalState)
+            {
+                _effects.Set(_effect, true);
+                return base.GetEffects(goalState);
+            }
+
+            public override GOAPState GeneratePreconditions(GOAPState goalState)
+            {
+                foreach (string need in _needs) _preconditions.Set(need, true);
+                return base.GeneratePreconditions(goalState);
+            }
+        }
+
+        // Job 11, planner rules: of two ways to a goal the cheaper one is planned even when it takes more actions, its
+        // actions come in the order they are performed; a goal no action brings about fails cleanly (the goal is told,
+        // is left without a plan, and nothing waits in the planner's queue).
+        [Fact]
+        public void PlannerPicksTheCheaperPlanAndFailsCleanlyWithoutOne()
+        {
+            NewWorldReady();
+            CGOAPAgent agent = WakeColonist().ColonistEntity.FindComponent<CGOAPAgent>();
+            agent.SetAllowableActions(new List<GDGOAPAction>
+            {
+                new PlanStep("test_direct", "TestGoal", 10),
+                new PlanStep("test_finish", "TestGoal", 2, "TestPrepared"),
+                new PlanStep("test_prepare", "TestPrepared", 3),
+            });
+
+            var cheap = new GDGOAPGoal();
+            cheap.OnCreated();
+            cheap.State.Set("TestGoal", true);
+            bool planned = false;
+            cheap.CBGoalPlanComplete += g => planned = true;
+            cheap.RequestPlan(agent);
+            Game.Do("frames 2");
+            Assert.True(planned);
+            Assert.Equal(new[] { "test_prepare", "test_finish" }, cheap.Actions.Select(a => a.Action.Name).ToArray());
+
+            var impossible = new GDGOAPGoal();
+            impossible.OnCreated();
+            impossible.State.Set("TestUnreachable", true);
+            bool failed = false;
+            impossible.CBGoalPlanningFailed += g => failed = true;
+            impossible.RequestPlan(agent);
+            Game.Do("frames 2");
+            Assert.True(failed);
+            Assert.False(impossible.HasPlan());
+            Assert.False(impossible.WaitingForPlan);
+            Assert.Equal(0, GM.GameMgr.GOAPMgr.GoalThreadQueueCount);
+        }
+
+        // Job 17: a colonist relaxes on a lounge chair (RestfulSit, then Relax), which puts on ae_relaxed_satdown and lowers
+        // its stress rate.
+        [Fact]
+        public void ColonistRelaxesOnALoungeChair()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            NoJobRoles(colonist);
+            PlaceBuilt("lounge_chair", colonist);
+            var done = new List<string>();
+            GM.ColonistMgr.CBColonistActionComplete += (mgr, c, action) => { if (c == colonist) done.Add(action.Name); };
+            float stressRate = colonist.Stress.ChangeRate;
+
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 80 && !done.Contains("action_Relax"); i++) Game.Do("frames 30");
+
+            Assert.Contains("action_RestfulSit", done);
+            Assert.Contains("action_Relax", done);
+            Assert.True(colonist.HasAttributeEffect("ae_relaxed_satdown"));
+            Assert.True(colonist.Stress.ChangeRate < stressRate, "stress rate " + colonist.Stress.ChangeRate);
+        }
+
+        // Job 21: an inactive robot is switched on from its window (Activate): a robot colonist takes its place, counts in
+        // the robots' group on the HUD and plans and acts like the others.
+        [Fact]
+        public void InactiveRobotIsActivatedAndActs()
+        {
+            NewWorldReady();
+            GameEntity inactive = GM.WorldMgr.Entities.Values.Where(e => e.FindComponent<CInactiveRobot>() != null)
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First();
+            ClickEntity(inactive);
+            Game.Do("click " + PathOf(Win, "button \"Activate\""));
+
+            Assert.True(inactive.Destroyed);
+            GDColonist robot = Assert.Single(GM.ColonistMgr.Colonists);
+            Assert.Equal("cgrp_robot", robot.Group.Name);
+            Assert.Same(robot.ColonistEntity, GM.SelectionMgr.SelectedEntity);
+            Assert.EndsWith("text \"1/" + GM.ColonistMgr.ColonistCap(robot.Group) + "\"", Game.Line(Hud + "TopBar/ColonistGroups/List/GroupTemplate(Clone)[1]/Label"));
+            var done = new List<string>();
+            GM.ColonistMgr.CBColonistActionComplete += (mgr, c, action) => { if (c == robot) done.Add(action.Name); };
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && done.Count == 0; i++) Game.Do("frames 30");
+            Assert.NotEmpty(done);
+        }
+
+        // Job 23: a building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
+        // opens the colonist selector, the colonist picked is on the roster and listed in the window.
+        [Fact]
+        public void BuildingRosterTakesTheChosenColonist()
+        {
+            NewWorldReady();
+            GDColonist colonist = WakeColonist();
+            colonist.JobRolesController.SetAssignedJobRole(GM.DB.FindDataByType<GDJobRole>("prof_scientist"), 0);
+            GameEntity bench = PlaceBuilt("research_bench", colonist);
+            ClickEntity(bench);
+
+            Game.Do("click " + PathOf(Win, "button \"Choose Colonists\""));
+            string selector = Win + "ModalBackground(Clone)/ui_wincolonistselector(Clone)/";
+            Assert.Equal(selector + "SectionContent/UISectionV2(Clone)/Container/UISectionItemColonistSelectItem(Clone)/Name: text \"" + colonist.ColonistName + "\"",
+                Game.Line(selector + "SectionContent/UISectionV2(Clone)/Container/UISectionItemColonistSelectItem(Clone)/Name"));
+            Game.Do("click " + selector + "SectionContent/UISectionV2(Clone)/Container/UISectionItemColonistSelectItem(Clone)");
+            Game.Do("click " + selector + "Buttons/ApplyButton");
+
+            Assert.Equal(new[] { colonist }, bench.FindComponent<CColonistRoster>().RosterList);
+            Assert.Contains(Game.Screen(), l => l.Contains("/Container/SectionItemIconText(Clone)/Text: text \"" + colonist.ColonistName + "\""));
         }
     }
 }

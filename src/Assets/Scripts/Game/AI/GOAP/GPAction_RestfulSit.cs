@@ -78,7 +78,7 @@ public class GPActionRestfulSit : GDGOAPAction
             yield return new YTWaitForSeconds(1.0f);
             activeSitTime += 1.0f;
         }
-        Agent.ParentColonist.AddAttributeEffect("ae_relaxed_satdown");
+        Agent.ParentColonist.ColonistData.AddAttributeEffect("ae_relaxed_satdown");
         yield return new YTPlayAndWaitAnimation(Agent.ParentColonist, "SitToStandBench");
         ActionComplete();
     }
