@@ -53,13 +53,13 @@ namespace MercuryFallen.Tests
             return null;
         }
 
-        // Holds the arrow keys until the facility camera looks at cell (x, z).
-        public static void LookAt(int x, int z)
+        // Holds the arrow keys until the facility camera looks at cell (x, z) (the keys move it along its own axes).
+        public static void LookAt(float x, float z)
         {
             CameraController rig = MF.Core.GM.FacilityCamera;
             for (int i = 0; i < 8; i++)
             {
-                Vector3 d = new Vector3(x, 0f, z) - rig.ViewPosition;
+                Vector3 d = Quaternion.Euler(0f, -rig.transform.eulerAngles.y, 0f) * (new Vector3(x, 0f, z) - rig.ViewPosition);
                 if (Mathf.Abs(d.x) < 0.5f && Mathf.Abs(d.z) < 0.5f) return;
                 Hold(d.x > 0 ? "RightArrow" : "LeftArrow", Mathf.Abs(d.x));
                 Hold(d.z > 0 ? "UpArrow" : "DownArrow", Mathf.Abs(d.z));
@@ -79,28 +79,60 @@ namespace MercuryFallen.Tests
         public static void ClickWorld(float x, float y, float z)
         {
             CloseTips();
-            LookAt(Mathf.RoundToInt(x), Mathf.RoundToInt(z));
+            LookAt(x, z);
             Game.Do(FormattableString.Invariant($"mouseworld {x} {y} {z}"));
             Game.Do("mousedown 0");
             Game.Do("mouseup 0");
             GameHost.Frames(1);  // a window opened by the click starts
         }
 
-        // A left click on an entity where the player sees it (its model's middle).
+        // A left click on an entity where the player sees it (its model's middle); when something in front of it is under
+        // the mouse, the camera is turned (E) first.
         public static void ClickEntity(GameEntity entity)
         {
             Vector3 p = entity.Transform.Position;
+            for (int turn = 0; turn < 8; turn++)
+            {
+                CloseTips();
+                LookAt(p.x, p.z);
+                Game.Do(FormattableString.Invariant($"mouseworld {p.x} 0.5 {p.z}"));
+                if (MF.Core.GM.MouseController.EntityUnderMouse == entity) break;
+                Game.Do("keydown E");
+                GameHost.Frames(30);
+                Game.Do("keyup E");
+            }
             ClickWorld(p.x, 0.5f, p.z);
         }
 
-        public const string EntityWin = Win + "ui_entitywindowV2(Clone)/";
+
+        // The newest entity window on screen (windows of entities selected before stay, hidden only by their close animation
+        // in Unity, which the stand-in does not play).
+        public static string NewestEntityWin()
+        {
+            string last = null;
+            foreach (string l in Game.Screen())
+            {
+                if (!l.StartsWith(Win + "ui_entitywindowV2(Clone)")) continue;
+                last = l.Substring(0, l.IndexOf('/', Win.Length) + 1);
+            }
+            Assert.True(last != null, "no entity window");
+            return last;
+        }
+
+        // The path of the section of the newest entity window whose header shows the title.
+        public static string EntitySection(string title)
+        {
+            string win = NewestEntityWin();
+            string header = Game.Screen().FirstOrDefault(l => l.StartsWith(win) && l.EndsWith("/Header: button \"" + title + "\""));
+            Assert.True(header != null, "no section " + title + " in " + win);
+            return header.Substring(0, header.LastIndexOf("/Header: ")) + "/Container/";
+        }
 
         // Selects the canister in the world and presses its Open button; runs frames until the contents window shows.
         public static void OpenCanister(GameEntity canister)
         {
             ClickEntity(canister);
-            string open = WaitFor(EntityWin + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/SectionItemButton(Clone): button \"Open\"");
-            Game.Do("click " + open.Substring(0, open.IndexOf(':')));
+            Game.Do("click " + EntitySection("Canister") + "SectionItemButton(Clone)");
             WaitFor(Win + "ui_wincanistercontents(Clone)/OkButton");
         }
 
@@ -152,18 +184,73 @@ namespace MercuryFallen.Tests
             Game.Do("mouseup 1");
         }
 
-        // The explored, empty floor cell nearest the entity with its eight neighbours walkable (room for a 1x1 object
+        // Builds one structure (build menu category and item) on a free cell near the entity: when the click cannot place it
+        // there (under a panel of the HUD), the next free cell is tried. Returns what was built.
+        public static T BuildNear<T>(GameEntity near, int category, int item, int skip = 0) where T : GameEntity
+        {
+            for (int attempt = 0; attempt < 6; attempt++)
+            {
+                Cell cell = FreeCellNear(near, skip + attempt);
+                Build(category, item, cell);
+                T built = cell.FindGameEntityOfType<T>();
+                if (built != null) return built;
+            }
+            Assert.Fail("nothing built near " + near.Name);
+            return null;
+        }
+
+        // The explored, empty floor cell nearest the entity with its four side neighbours walkable (room for a 1x1 object
         // that blocks no way).
         public static Cell FreeCellNear(GameEntity entity, int skip = 0)
         {
             foreach (Cell c in MF.Core.GM.WorldMgr.GetFacility().CellsFlat.OrderBy(c => Vector3.Distance(c.WorldPosition, entity.Transform.Position)))
             {
                 if (c.IsWalkable() && MF.Core.GM.WorldMgr.IsExplored(c) && c.GetCellLayer(Enums.ECellLayer.Structure).EntityCount == 0
-                    && c.GetCellLayer(Enums.ECellLayer.Item).EntityCount == 0 && c.Neighbors.All(n => n != null && n.IsWalkable()) && skip-- == 0)
+                    && c.GetCellLayer(Enums.ECellLayer.Item).EntityCount == 0 && c.NeighborsCardinal.All(n => n != null && n.IsWalkable()) && skip-- == 0)
                     return c;
             }
             Assert.Fail("no free cell near " + entity.Name);
             return null;
+        }
+
+        // Wakes the colonist of the starting stasis capsule nearest the camera (its window's Open Capsule button) and runs
+        // until the colonist stands in the world; the game is then paused.
+        public static EColonist WakeColonist()
+        {
+            GameEntity capsule = MF.Core.GM.WorldMgr.Entities.Values
+                .Where(e => e.FindComponent<CStasisCapsule>() != null && e.FindComponent<CStasisCapsule>().CanOpenCapsule())
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, MF.Core.GM.FacilityCamera.ViewPosition)).First();
+            GDColonist colonist = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn;
+            ClickEntity(capsule);
+            Game.Do("click " + PathOf(NewestEntityWin(), "button \"Open Capsule\""));
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
+            for (int i = 0; i < 120 && !MF.Core.GM.ColonistMgr.Colonists.Contains(colonist); i++) GameHost.Frames(5);
+            Assert.Contains(colonist, MF.Core.GM.ColonistMgr.Colonists);
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedPause");
+            return colonist.ColonistEntity;
+        }
+
+        // Sets the job roles of the (only) colonist, slot by slot ("None" empties a slot), in its window's Jobs section (the
+        // window opened with the next-colonist key).
+        public static void SetJobRoles(params string[] jobRoleNames)
+        {
+            Game.Do("key Period");
+            GameHost.Frames(1);
+            for (int i = 0; i < jobRoleNames.Length; i++)
+            {
+                Game.Do("click " + EntitySection("Jobs") + "SectionItemButton(Clone)[" + i + "]");
+                WaitFor(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/");
+                Game.Do("click " + PathOf(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "toggle \"" + jobRoleNames[i] + "\""));
+                GameHost.Frames(1);
+            }
+        }
+
+        // The path of the first line on screen that starts with pathStart and contains text.
+        public static string PathOf(string pathStart, string text)
+        {
+            string line = Game.Screen().FirstOrDefault(l => l.StartsWith(pathStart) && l.Contains(text));
+            Assert.True(line != null, "not on screen: " + pathStart + " ... " + text);
+            return line.Substring(0, line.IndexOf(": "));
         }
 
         // The first facility entity of that data id (as the player finds it on screen).

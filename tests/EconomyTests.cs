@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using MercuryFallen.Host;
 using Xunit;
 
@@ -68,7 +69,6 @@ namespace MercuryFallen.Tests
             Assert.False(MF.Core.GM.ResearchMgr.IsResearchComplete("rsch_solar"));
         }
 
-        private const string InvSection = Eco.EntityWin + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/";
         private const string Filter = Eco.Win + "ModalBackground(Clone)/ui_winitemfilterV2(Clone)/";
 
         // Job 46: a new storage crate takes no items (its window warns, a hover icon shows) until resources are ticked in its
@@ -78,17 +78,16 @@ namespace MercuryFallen.Tests
         {
             Eco.Play();
             Eco.EnableAutoBuild();
-            Cell cell = Eco.FreeCellNear(Eco.Find<EStructure>("start_supply_cannister"));
-            Eco.Build(8, 2, cell);
-            EStorageContainer crate = cell.FindGameEntityOfType<EStorageContainer>();
+            EStorageContainer crate = Eco.BuildNear<EStorageContainer>(Eco.Find<EStructure>("start_supply_cannister"), 8, 2);
             Assert.True(crate != null && GenUtil.IsEntityBuilt(crate), "the storage crate is built");
             CInventory storage = crate.FindComponent<CInventory>();
             Assert.False(storage.IsItemAllowed("res_steel"));
             Assert.Contains(Game.Screen(), l => l.StartsWith("Canvas/EntityHoverIconsContainer/") && l.EndsWith("image IconInventory"));
 
             Eco.ClickEntity(crate);
-            Assert.Equal("text \"No items are allowed in here.\"", Value(InvSection + "SectionItemIconText(Clone)/Text"));
-            Game.Do("click " + InvSection + "SectionItemButton(Clone)");
+            string invSection = Eco.EntitySection("Inventory");
+            Assert.Equal("text \"No items are allowed in here.\"", Value(invSection + "SectionItemIconText(Clone)/Text"));
+            Game.Do("click " + invSection + "SectionItemButton(Clone)");
             Eco.WaitFor(Filter + "Buttons/ApplyButton");
             Game.Do("click " + Filter + "SectionContent/UISectionV2(Clone)/Container/UISectionItemToggleListGroup(Clone)[0]/HeaderToggle");
             Game.Do("click " + Filter + "Buttons/ApplyButton");
@@ -97,8 +96,51 @@ namespace MercuryFallen.Tests
             Assert.False(storage.IsItemAllowed("meal_simple"));
             Assert.DoesNotContain(Game.Screen(), l => l.StartsWith("Canvas/EntityHoverIconsContainer/") && l.EndsWith("image IconInventory"));
 
-            Game.Do("choose " + InvSection + "SectionItemDropdown(Clone)/Dropdown 2");
+            Game.Do("choose " + invSection + "SectionItemDropdown(Clone)/Dropdown 2");
             Assert.Equal(EInventoryPriority.HIGH, storage.Priority);
+        }
+
+        // Job 47: a colonist made a hauler (only) carries the supply canister's loot from the floor into a storage crate that takes
+        // every item, until the crate's 100 places are full (the rest stays on the floor); items then disallowed in the crate
+        // are taken out of it again.
+        [Fact]
+        public void HaulerCarriesFloorItemsIntoStorageUpToItsCapacity()
+        {
+            Eco.Play();
+            EStructure canister = Eco.Find<EStructure>("start_supply_cannister");
+            Eco.EnableAutoBuild();
+            EStorageContainer crate = Eco.BuildNear<EStorageContainer>(canister, 8, 2, 3);
+            CInventory storage = crate.FindComponent<CInventory>();
+            Eco.ClickEntity(crate);
+            Game.Do("click " + Eco.EntitySection("Inventory") + "SectionItemButton(Clone)");
+            Eco.WaitFor(Filter + "Buttons/ApplyButton");
+            Game.Do("click " + Filter + "Buttons/SelectAllButton");
+            Game.Do("click " + Filter + "Buttons/ApplyButton");
+            Eco.OpenCanister(canister);
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+
+            Eco.WakeColonist();
+            Eco.SetJobRoles("Hauler", "None", "None");
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && storage.ItemInventory.TotalNumItems < 100; i++) GameHost.Frames(30);
+
+            Assert.Equal(100, storage.ItemInventory.TotalNumItems);
+            Assert.Equal(40, storage.ItemInventory.ItemQuantity("res_steel"));
+            Assert.True(MF.Core.GM.InventoryMgr.InventoriesOnGround.Values.Sum(i => i.ItemInventory.TotalNumItems) > 0, "what did not fit stays on the floor");
+            Assert.Equal(40, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+
+            // Food is no longer allowed in the crate: the hauler takes it out again.
+            Assert.True(storage.ItemInventory.HasItem("food_ration"));
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedPause");
+            Eco.ClickEntity(crate);
+            Game.Do("click " + Eco.EntitySection("Inventory") + "SectionItemButton(Clone)");
+            Eco.WaitFor(Filter + "Buttons/ApplyButton");
+            Game.Do("click " + Filter + "SectionContent/UISectionV2(Clone)/Container/UISectionItemToggleListGroup(Clone)[1]/HeaderToggle");
+            Game.Do("click " + Filter + "Buttons/ApplyButton");
+            Assert.False(storage.IsItemAllowed("food_ration"));
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && storage.ItemInventory.HasItem("food_ration"); i++) GameHost.Frames(30);
+            Assert.False(storage.ItemInventory.HasItem("food_ration"));
         }
 
         private static string Value(string path)
