@@ -186,13 +186,13 @@ namespace MercuryFallen.Tests
 
         // Builds one structure (build menu category and item) on a free cell near the entity: when the click cannot place it
         // there (under a panel of the HUD), the next free cell is tried. Returns what was built.
-        public static T BuildNear<T>(GameEntity near, int category, int item, int skip = 0) where T : GameEntity
+        public static T BuildNear<T>(GameEntity near, int category, int item, string id, int skip = 0) where T : GameEntity
         {
             for (int attempt = 0; attempt < 6; attempt++)
             {
                 Cell cell = FreeCellNear(near, skip + attempt);
                 Build(category, item, cell);
-                T built = cell.FindGameEntityOfType<T>();
+                T built = cell.FindGameEntity(id) as T;
                 if (built != null) return built;
             }
             Assert.Fail("nothing built near " + near.Name);

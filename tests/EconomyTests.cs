@@ -78,7 +78,7 @@ namespace MercuryFallen.Tests
         {
             Eco.Play();
             Eco.EnableAutoBuild();
-            EStorageContainer crate = Eco.BuildNear<EStorageContainer>(Eco.Find<EStructure>("start_supply_cannister"), 8, 2);
+            EStorageContainer crate = Eco.BuildNear<EStorageContainer>(Eco.Find<EStructure>("start_supply_cannister"), 8, 2, "storage_crate");
             Assert.True(crate != null && GenUtil.IsEntityBuilt(crate), "the storage crate is built");
             CInventory storage = crate.FindComponent<CInventory>();
             Assert.False(storage.IsItemAllowed("res_steel"));
@@ -109,7 +109,7 @@ namespace MercuryFallen.Tests
             Eco.Play();
             EStructure canister = Eco.Find<EStructure>("start_supply_cannister");
             Eco.EnableAutoBuild();
-            EStorageContainer crate = Eco.BuildNear<EStorageContainer>(canister, 8, 2, 3);
+            EStorageContainer crate = Eco.BuildNear<EStorageContainer>(canister, 8, 2, "storage_crate", 3);
             CInventory storage = crate.FindComponent<CInventory>();
             Eco.ClickEntity(crate);
             Game.Do("click " + Eco.EntitySection("Inventory") + "SectionItemButton(Clone)");
