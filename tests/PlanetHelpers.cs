@@ -67,12 +67,97 @@ namespace MercuryFallen.Tests
                 if (EventSystem.current.IsPointerOverGameObject()) continue;
                 Game.Do("mousedown 0");
                 Game.Do("mouseup 0");
-                break;
+                if (GM.WorldMgr.FindFacilityEntities<EStructure>("elevator").Any(e => !e.IsBuildBlueprint)) break;
             }
             Game.Do("mousedown 1");
             Game.Do("mouseup 1");
-            return GM.WorldMgr.FindFacilityEntity<EStructure>("elevator");
+            return GM.WorldMgr.FindFacilityEntities<EStructure>("elevator").FirstOrDefault(e => !e.IsBuildBlueprint);
         }
+
+        // F3's Spawn Items: qty of the item (by its name in the list) dropped at the elevator.
+        public static void SpawnItems(string type, string item, string qtyButton)
+        {
+            string section = Win + "ui_debugoptionsV2(Clone)/SectionContent/UISectionV2(Clone)[4]/Container/";
+            Game.Do("key F3");
+            Game.Do("choose " + section + "SectionItemDropdown(Clone)[0]/Dropdown " + Options(section + "SectionItemDropdown(Clone)[0]/Dropdown").IndexOf(type));
+            Game.Do("choose " + section + "SectionItemDropdown(Clone)[1]/Dropdown " + Options(section + "SectionItemDropdown(Clone)[1]/Dropdown").IndexOf(item));
+            Game.Do("click " + ColonistHelpers.PathOf(section + "UISectionItemHGroup(Clone)/", "button \"" + qtyButton + "\""));
+            Game.Do("key F3");
+        }
+
+        // The options of the dropdown on screen at that path.
+        public static System.Collections.Generic.List<string> Options(string dropdown)
+        {
+            string line = Game.Line(dropdown + ": dropdown ");
+            return line.Substring(line.IndexOf(" of [") + 5).Split(']')[0].Split('|').ToList();
+        }
+
+        // A colonist woken from the capsule nearest the camera (its window's Open Capsule button), made a hauler first
+        // (the colonists section's first job button), so that it packs an expedition's supplies and boards.
+        public static GDColonist WakeHauler()
+        {
+            GameEntity capsule = GM.WorldMgr.Entities.Values
+                .Where(e => e.FindComponent<CStasisCapsule>() != null && e.FindComponent<CStasisCapsule>().CanOpenCapsule())
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First();
+            ColonistHelpers.ClickEntity(capsule);
+            Game.Do("click " + ColonistHelpers.PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\""));
+            Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedNormal");
+            for (int i = 0; i < 120 && GM.ColonistMgr.Colonists.Count == 0; i++) Game.Do("frames 5");
+            GDColonist colonist = GM.ColonistMgr.Colonists.Single();
+
+            Game.Do("click " + ColonistHelpers.Hud + "LeftButtons/ColonistsButton");
+            GameHost.Frames(100);
+            if (Game.Line(Win + "ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click " + Win + "ui_tipwindow(Clone)/CloseBtn");
+            Game.Do("click " + Win + "ui_facilitymanagement(Clone)/Mask/Sections/Colonists/ColonistList/ColonistCardTemplate(Clone)/Jobs/JobButton0");
+            Game.Do("click " + ColonistHelpers.PathOf(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "toggle \"Hauler\""));
+            Assert.True(colonist.JobRolesController.HasJobRole("prof_hauler"));
+            Game.Do("click " + ColonistHelpers.Hud + "LeftButtons/ColonistsButton");
+            GameHost.Frames(100);
+            return colonist;
+        }
+
+        // A vehicle of the bay (built next to the facility) out on the surface with a hauler aboard, as a player gets one:
+        // the debug options (research ignored, building at once, the bay's Build making the vehicle at once), an
+        // elevator, a colonist woken and made a hauler, rations at the elevator, the planet map's build menu, the bay's
+        // Vehicle Assembly, then the vehicle list's Embark: the expedition window's passenger and supplies.
+        public static ESurfaceVehicle CrewedVehicle(string vehicle, out GDColonist crew)
+        {
+            DebugOptions("Ignore Required Research", "Auto Build");
+            BuildElevator();
+            crew = WakeHauler();
+            SpawnItems("Food", "Ration Pack", "Spawn 10x");
+            DebugOptions("Enable Debug");
+            OpenMap();
+            PlanetMap map = GM.PlanetMap;
+
+            Game.Do("click " + Map + "BuildMenuButton");
+            Game.Do("click " + Map + "BuildMenu/ListContent/BuildObjectListItem(Clone)[0]");
+            PlanetMapTile bayTile = map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
+            Click(bayTile);
+            Click(bayTile);
+            GameHost.Frames(5);
+            string assembly = EntityWindow("Vehicle Bay") + "/TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/";
+            Game.Do("choose " + assembly + "SectionItemDropdown(Clone)/Dropdown " + Options(assembly + "SectionItemDropdown(Clone)/Dropdown").IndexOf(vehicle));
+            Game.Do("click " + assembly + "SectionItemButton(Clone)");
+
+            string item = ColonistHelpers.PathOf(LeftPanel + "UISectionV2(Clone)[1]/Container/", "/Name: text \"" + vehicle + "\"").Replace("/Name", "");
+            Game.Do("click " + item + "/EmbarkBtn");
+            Game.Do("click " + Expedition + "Details/SectionContent/UISectionV2(Clone)/Container/SectionItemButton(Clone)");
+            Game.Do("click " + Win + "ModalBackground(Clone)/ui_wincolonistselector(Clone)/SectionContent/UISectionV2(Clone)/Container/UISectionItemColonistSelectItem(Clone)");
+            Game.Do("click " + Win + "ModalBackground(Clone)/ui_wincolonistselector(Clone)/Buttons/ApplyButton");
+            string ration = ColonistHelpers.PathOf(Expedition, "/Label: text \"Ration Pack\"").Replace("/Label", "");
+            Game.Do("click " + ration + "/IncrementBtn");
+            Game.Do("click " + Expedition + "EmbarkButton");
+
+            ESurfaceVehicle entity = map.SurfaceVehicles.Single();
+            CVehiclePassengers passengers = entity.FindComponent<CVehiclePassengers>();
+            Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 100 && !passengers.AllPassengersBoarded(); i++) GameHost.Frames(30);
+            Assert.True(passengers.AllPassengersBoarded(), "the crew did not board; doing: " + (crew.ColonistEntity == null ? "-" : crew.ColonistEntity.AIController.GOAPAgent.CurrentAction == null ? "nothing" : crew.ColonistEntity.AIController.GOAPAgent.CurrentAction.Action.Name));
+            return entity;
+        }
+
+        public const string Expedition = Win + "ui_wincreateexpedition(Clone)/";
 
         // The HUD's planet map button, and the window's slide-in.
         public static void OpenMap()
@@ -118,6 +203,15 @@ namespace MercuryFallen.Tests
             Game.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "mouse {0} {1}", x, y));
             Game.Do("mousedown 0");
             Game.Do("mouseup 0");
+        }
+
+        // The path of the entity window whose title is shown (closed entity windows stay, as their closing animation
+        // would destroy them, so several may be on screen).
+        public static string EntityWindow(string title)
+        {
+            string line = Game.Screen().LastOrDefault(l => l.StartsWith(Win + "ui_entitywindowV2(Clone)") && l.EndsWith("/Header/Title: text \"" + title + "\""));
+            Assert.True(line != null, "no entity window " + title);
+            return line.Substring(0, line.IndexOf("/Header/Title: "));
         }
 
         // The hover info panel's texts, top to bottom.

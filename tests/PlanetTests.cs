@@ -133,5 +133,100 @@ namespace MercuryFallen.Tests
             Planet.Click(ore.ActiveTile);
             Assert.IsType<EMiningPlatform>(map.SurfaceOutposts.Values.Single(o => o.ActiveTile == ore.ActiveTile));
         }
+
+        // Job 57: the vehicle bay (built next to the facility) assembles vehicles: the chosen vehicle waits for a
+        // technician to bring its materials (or is called off); the debug build makes it at once; taking a docked
+        // vehicle apart gives its materials back.
+        [Fact]
+        public void VehicleBayAssemblesTheChosenVehicle()
+        {
+            Planet.NewWorld("mercury");
+            Planet.DebugOptions("Ignore Required Research", "Auto Build");
+            Planet.BuildElevator();
+            Planet.OpenMap();
+            PlanetMap map = GM.PlanetMap;
+
+            Game.Do("click " + Planet.Map + "BuildMenuButton");
+            Assert.Equal(5, Game.Screen().Count(l => l.StartsWith(Planet.Map + "BuildMenu/ListContent/BuildObjectListItem(Clone)[")));
+            Game.Do("click " + Planet.Map + "BuildMenu/ListContent/BuildObjectListItem(Clone)[0]");
+            PlanetMapTile away = Nearest(map.FacilityTile, t => !t.IsWater && !t.IsMountain && t.Entities.Count == 0 && t.DistanceTo(map.FacilityTile) == 2);
+            Planet.Click(away);
+            Assert.False(map.SurfaceOutpostAtTile(away));
+            PlanetMapTile beside = map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
+            Planet.Click(beside);
+            ESurfaceOutpost bay = map.GetSurfaceOutpost("sf_vehiclebay");
+            Assert.Same(beside, bay.ActiveTile);
+
+            Planet.Click(beside);
+            GameHost.Frames(5);
+            string section = Planet.EntityWindow("Vehicle Bay") + "/TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/";
+            Assert.NotNull(Game.Line(section + "Header: button \"Vehicle Assembly\""));
+            Assert.Equal(new[] { "Rover", "Ore Harvester", "Outpost Builder" }, Planet.Options(section + "Container/SectionItemDropdown(Clone)/Dropdown"));
+            Game.Do("choose " + section + "Container/SectionItemDropdown(Clone)/Dropdown 1");
+            Assert.NotNull(Game.Line(section + "Container/UISectionItemGrid(Clone)/Grid/UISectionItemEntityItemQty(Clone)[0]: button \"40\""));
+            Game.Do("click " + section + "Container/SectionItemButton(Clone)");
+            CVehicleAssembly assembly = bay.FindComponent<CVehicleAssembly>();
+            Assert.Equal("rcp_vehicle_miner", assembly.ActiveRecipe.Name);
+            Assert.False(assembly.HasMaterials);
+            Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone): text \"Waiting for a Technician to bring the materials.\""));
+            Game.Do("click " + section + "Container/SectionItemButton(Clone)");
+            Assert.Null(assembly.ActiveRecipe);
+            Assert.Empty(map.CreatedVehicles);
+
+            // The section shows the call-off once the window opens again.
+            Planet.Click(beside, 1);
+            Planet.DebugOptions("Enable Debug");
+            Planet.Click(beside);
+            GameHost.Frames(5);
+            section = Planet.EntityWindow("Vehicle Bay") + "/TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/";
+            Game.Do("choose " + section + "Container/SectionItemDropdown(Clone)/Dropdown 1");
+            Game.Do("click " + section + "Container/SectionItemButton(Clone)");
+            GDVehicle vehicle = map.CreatedVehicles.Single();
+            Assert.Equal("pmvd_miner", vehicle.Name);
+            Assert.True(map.IsVehicleInBay(vehicle));
+            string item = Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/UISectionItemVehicle(Clone)/";
+            Assert.NotNull(Game.Line(item + "Name: text \"Ore Harvester\""));
+            Assert.NotNull(Game.Line(item + "ActionInfo/Text: text \"Docked\""));
+
+            int steel = GM.InventoryMgr.ItemQuantityInWorld("res_steel");
+            Game.Do("click " + item + "DeconstructBtn");
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            Assert.Empty(map.CreatedVehicles);
+            GameHost.Frames(5);
+            Assert.Equal(steel + 40, GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+        }
+
+        // Job 58: a docked vehicle embarks from the vehicle list: the expedition window takes its passenger and supplies,
+        // the vehicle comes out beside the facility and the hauler boards it; docking brings both back.
+        [Fact]
+        public void VehicleEmbarksWithItsCrewAndDocksBack()
+        {
+            Planet.NewWorld("mercury");
+            GDColonist crew;
+            ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
+            PlanetMap map = GM.PlanetMap;
+
+            Assert.Same(map.FacilityTile.Neighbors[0], vehicle.ActiveTile);
+            Assert.False(map.IsVehicleInBay(vehicle.VehicleData));
+            CVehiclePassengers passengers = vehicle.FindComponent<CVehiclePassengers>();
+            Assert.Same(crew, passengers.Passengers[0].Parent);
+            Assert.True(passengers.Passengers[0].IsBoarded());
+            Assert.False(crew.IsInFacility);
+            Assert.Equal(1, vehicle.Inventory.ItemInventory.ItemQuantity("food_ration"));
+            string expedition = Planet.LeftPanel + "UISectionV2(Clone)[2]/Container/UISectionItemExpedition(Clone)/";
+            Assert.NotNull(Game.Line(expedition + "Passengers: text \"1/3 " + crew.ColonistName + "\""));
+            string item = Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/UISectionItemVehicle(Clone)/";
+            Assert.Null(Game.Line(item + "EmbarkBtn"));
+
+            GDVehicle data = vehicle.VehicleData;
+            Game.Do("click " + item + "VehicleBtn");
+            Assert.Same(vehicle, GM.SelectionMgr.SelectedEntity);
+            Game.Do("click " + Build.IconOwner(Planet.Map + "VehicleActionBar/ActionButtons/", "IconDock"));
+            GameHost.Frames(5);
+            Assert.Empty(map.SurfaceVehicles);
+            Assert.True(map.IsVehicleInBay(data));
+            Assert.True(crew.IsInFacility);
+            Assert.NotNull(Game.Line(item + "ActionInfo/Text: text \"Docked\""));
+        }
     }
 }

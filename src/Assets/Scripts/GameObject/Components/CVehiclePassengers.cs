@@ -19,7 +19,7 @@ public class CVehiclePassengers : EntityComponent
         _passengers = new List<CVehiclePassenger>();
     }
 
-    public override string SectionUIClass { get { return "MF.UISectionVehiclePassengers"; } }
+    public override string SectionUIClass { get { return "UISectionVehiclePassengers"; } }
     public override string SectionUIHeaderStrID { get { return "uisecheader.vehiclepassengers"; } }
 
     public override void OnInstanceCreated()

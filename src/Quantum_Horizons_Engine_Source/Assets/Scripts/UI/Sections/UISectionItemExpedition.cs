@@ -49,9 +49,11 @@ public class UISectionItemExpedition : UISectionItem
         if (passengers != null)
         {
             StringBuilder names = new StringBuilder();
+            int seated = 0;
             foreach (CVehiclePassenger passenger in passengers.Passengers)
             {
-                GDColonist colonist = passenger.Parent as GDColonist;
+                // empty seats are null
+                GDColonist colonist = passenger == null ? null : passenger.Parent as GDColonist;
                 if (colonist == null)
                 {
                     continue;
@@ -61,8 +63,9 @@ public class UISectionItemExpedition : UISectionItem
                     names.Append(", ");
                 }
                 names.Append(colonist.ColonistName);
+                seated++;
             }
-            PassengersText.text = string.Format("{0}/{1} {2}", passengers.Passengers.Count, passengers.PassengerLimit, names);
+            PassengersText.text = string.Format("{0}/{1} {2}", seated, passengers.PassengerLimit, names);
         }
         else
         {
