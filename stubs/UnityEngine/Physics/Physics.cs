@@ -45,9 +45,9 @@ namespace UnityEngine
             bool found = false;
             float best = maxDistance;
             Collider.s_All.RemoveAll(c => c.m_Destroyed);
-            foreach (Collider c in Collider.s_All)
+            foreach (Collider c in Collider.s_All.ToArray())
             {
-                if (!c.m_Enabled || c.gameObject == null || !c.gameObject.IsLive) continue;
+                if (!c.m_Enabled || !c.gameObject.IsLive) continue;
                 if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 RaycastHit hit;
                 if (c.RaycastInternal(ray, best, out hit) && (!found || hit.distance < best))

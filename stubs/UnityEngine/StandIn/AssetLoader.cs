@@ -266,9 +266,11 @@ namespace UnityEngine.StandIn
                         ReadTransform(go.m_Transform, child);
                         break;
                     case "RectTransform":
-                        RectTransform rt = Runtime.EnsureRectTransform(go);
-                        rt.m_AnchoredPosition = Vector2.zero;  // as serialized: an anchoredPosition left out is zero
-                        ReadTransform(rt, child);
+                        // the swap keeps the plain transform's place, measured from the default anchors; a prefab's
+                        // RectTransform starts at anchoredPosition 0 as in Unity unless its element gives one
+                        RectTransform rectTransform = Runtime.EnsureRectTransform(go);
+                        rectTransform.m_AnchoredPosition = Vector2.zero;
+                        ReadTransform(rectTransform, child);
                         break;
                     case "Component":
                         ReadComponent(go, child, pending);
