@@ -136,15 +136,21 @@ namespace MercuryFallen.Tests
 
         // A saved game as the game wrote it, less what a save of the same world may change: the save's name and
         // time stamp, the instance ids of components and facility entities (the game gives components new ones
-        // when it loads, and an entity whose id was taken by an object made earlier in the load gets another) and
-        // the facility camera (a loaded game starts looking at the elevator).
+        // when it loads, and an entity whose id was taken by an object made earlier in the load gets another), the
+        // facing of entities turned at random whenever they are placed (rnd_rot: rocks, plants; placing a loaded
+        // entity turns it again) and the facility camera (a loaded game starts looking at the elevator).
         public static XElement SavedWorld(string path)
         {
             XElement root = XDocument.Load(path).Root;
             root.Attribute("name").Remove();
             root.Attribute("ts").Remove();
             foreach (XElement cmp in root.Descendants("cmp")) cmp.Attribute("iid")?.Remove();
-            foreach (XElement e in root.Element("world_mgr").Element("facility").Descendants("e")) e.Attribute("iid")?.Remove();
+            foreach (XElement e in root.Element("world_mgr").Element("facility").Descendants("e"))
+            {
+                e.Attribute("iid")?.Remove();
+                GameData entity = MF.Core.GM.DB.FindGameData(e.Attribute("id").Value);
+                if (entity.HasPropertyValue("rnd_rot") && entity.GetPropertyValue<bool>("rnd_rot")) e.Element("dir")?.Remove();
+            }
             root.Element("mgr_camera").Element("fc_pos").Remove();
             return root;
         }

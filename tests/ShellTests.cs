@@ -126,9 +126,8 @@ namespace MercuryFallen.Tests
         public void ASavedGameLoadsBackTheSame()
         {
             string userData = Shell.World();
-            GameEntity elevator = MF.Core.GM.WorldMgr.Entities.Values.First(e => e.Name == "elevator");
             foreach (Cell cell in MF.Core.GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.IsWalkable())
-                         .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, elevator.Transform.Position)).Take(3))
+                         .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, MF.Core.GM.FacilityCamera.ViewPosition)).Take(3))
                 MF.Core.GM.ColonistMgr.SpawnColonist(cell, EColonistSpawnSource.WorldGen);
             MF.Core.GM.ResearchMgr.SetActiveResearch(MF.Core.GM.DB.GetAllOfType(typeof(GDResearch)).First().Name);
             Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
@@ -444,6 +443,9 @@ namespace MercuryFallen.Tests
                 Game.Do("click " + Shell.Hud + "LeftButtons/PlanetMapButton");
                 Game.Do("frames 100");
                 // the planet camera looks at the facility; the pointer goes round it to an explored tile with its info
+                // (coming from another tile, as the info is built when the tile under the pointer changes)
+                Game.Do(string.Format("mouse {0} {1}", UnityEngine.Screen.width / 2 + 300, UnityEngine.Screen.height / 2 + 300));
+                Game.Do("frames 2");
                 for (int i = 0; i < 60 && (tile == null || Game.Line(info + "[0]/Text") == null); i++)
                 {
                     Game.Do(string.Format("mouse {0} {1}", UnityEngine.Screen.width / 2 + 30 * (i % 8 - 4), UnityEngine.Screen.height / 2 + 30 * (i / 8 - 4)));
