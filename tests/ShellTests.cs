@@ -147,6 +147,8 @@ namespace MercuryFallen.Tests
             string difference = Shell.FirstDifference(first, second);
             Assert.True(difference == null, difference);
             Assert.True(first.Element("mgr_colonists").Descendants("c").Count() >= 3);
+            Assert.NotEqual("0", first.Element("mgr_time").Element("time").Value);
+            Assert.NotNull(first.Element("data_rec").Element("data_rec").Attribute("active"));
         }
 
         // Job 81: the settings window has a tab per group; each of the 18 settings, changed in its control,
@@ -363,6 +365,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(tooltip));
 
             string tip = Shell.Win + "ui_tipwindow(Clone)/";
+            Assert.Null(Game.Line(tip));
             Game.Do("click " + Shell.Hud + "LeftButtons/ColonistsButton");
             Game.Do("frames 30");
             Assert.EndsWith("\"Colonists\"", Game.Line(tip + "HeaderLabel"));
