@@ -1,0 +1,134 @@
+// Jobs 33-44 (utilities and farming): power, generators, resources, rooms, decor, zones, crops, fish, algae, traps,
+// run through the HUD, the build menu and the mouse as a player does (objects are built at once with the debug
+// option "Auto Build", so no colonist is needed to build them).
+using System.Linq;
+using MF.Core;
+using Xunit;
+using static MercuryFallen.Tests.Utilities;
+
+namespace MercuryFallen.Tests
+{
+    public class UtilitiesTests
+    {
+        // Job 33: conduits placed in a row form a network; taking one out of the middle splits it; the power overlay shows.
+        [Fact]
+        public void PowerNetworkJoinsAndSplitsAsConduitsArePlacedAndRemoved()
+        {
+            NewWorldAutoBuild();
+            Cell area = OpenArea(3, 2);
+            Cell left = Offset(area, 0, 1), middle = Offset(area, 1, 1), right = Offset(area, 2, 1);
+            int networks = GM.PowerMgr.NumNetworks;
+
+            Place("uisc_power", "power_conduit", left, right);
+
+            Assert.Equal(networks + 1, GM.PowerMgr.NumNetworks);
+            PowerNetwork network = GM.PowerMgr.GetNetworkAtCell(left);
+            Assert.Equal(3, network.NumConnectors);
+            Assert.Same(network, GM.PowerMgr.GetNetworkAtCell(right));
+
+            Deconstruct("DeconPower", middle, middle);
+
+            Assert.Null(middle.FindGameEntity("power_conduit"));
+            Assert.Equal(networks + 2, GM.PowerMgr.NumNetworks);
+            Assert.NotSame(GM.PowerMgr.GetNetworkAtCell(left), GM.PowerMgr.GetNetworkAtCell(right));
+            Assert.Equal(1, GM.PowerMgr.GetNetworkAtCell(left).NumConnectors);
+
+            Game.Do("click " + Hud + "Minimap/OverlayToggles/OverlayPower");
+            Assert.Equal(CameraManager.CameraMode.Power, GM.CameraMgr.Mode);
+            Assert.EndsWith("toggle on", Game.Line(Hud + "Minimap/OverlayToggles/OverlayPower"));
+        }
+
+        // Job 34: a geothermal generator on a thermal vent powers a lamp through a conduit; the HUD meter and the lamp's
+        // window show the power; without the generator the lamp loses its power and shows the "no power" icon.
+        [Fact]
+        public void GeothermalGeneratorOnAVentPowersALampThroughAConduit()
+        {
+            NewWorldAutoBuild();
+            Cell vent = Vent();
+            Cell next = Offset(vent, 1, 0);
+
+            Place("uisc_power", "geothermal_generator", vent, vent);
+            Place("uisc_living", "lamp", next, next);
+            Place("uisc_power", "power_conduit", vent, next);
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("frames 30");
+
+            CElectricConsumer lamp = next.FindGameEntity("lamp").FindComponent<CElectricConsumer>();
+            Assert.True(lamp.HasNeededPower);
+            Assert.Equal(500, GM.PowerMgr.GetNetworkAtCell(vent).TotalOutput);
+            Assert.Contains("\"5W / 500W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
+            Click(next);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Using 5W of 5W\""));
+
+            Deconstruct("DeconStructure", vent, vent);
+            Game.Do("frames 90");
+
+            Assert.Null(vent.FindGameEntity("geothermal_generator"));
+            Assert.False(lamp.HasNeededPower);
+            Assert.Contains("IconPower", HoverIcons(next.FindGameEntity("lamp")));
+            Assert.Contains("\"0W / 0W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
+        }
+
+        // Job 33, storage: a battery on the network stores what the generator makes beyond what is used, and keeps a
+        // water pump running once the generator is gone, until it runs empty.
+        [Fact]
+        public void BatteryStoresSurplusPowerAndRunsTheNetworkWithoutAGenerator()
+        {
+            NewWorldAutoBuild();
+            Cell vent = Vent(3);
+            Cell pumpCell = Offset(vent, 1, 0), batteryCell = Offset(vent, 2, 0);
+
+            Place("uisc_power", "geothermal_generator", vent, vent);
+            Place("uisc_water", "water_pump", pumpCell, pumpCell);
+            Place("uisc_power", "battery", batteryCell, batteryCell);
+            Place("uisc_power", "power_conduit", vent, batteryCell);
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("frames 60");
+
+            CElectricStorage battery = batteryCell.FindGameEntity("battery").FindComponent<CElectricStorage>();
+            CElectricConsumer pump = pumpCell.FindGameEntity("water_pump").FindComponent<CElectricConsumer>();
+            Assert.Equal(2000, battery.CurrentStoreAmount);
+            Assert.Contains("\"40W / 2,500W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
+
+            Deconstruct("DeconStructure", vent, vent);
+            Game.Do("frames 30");
+
+            Assert.True(pump.HasNeededPower);
+            Assert.InRange(battery.CurrentStoreAmount, 1, 1960);
+
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 100 && battery.CurrentStoreAmount > 0; i++) Game.Do("frames 10");
+            Game.Do("frames 60");
+
+            Assert.Equal(0, battery.CurrentStoreAmount);
+            Assert.False(pump.HasNeededPower);
+            Assert.Contains("IconPower", HoverIcons(pumpCell.FindGameEntity("water_pump")));
+        }
+
+        // Job 35: a powered water pump sends water along water conduits to an oxygen generator; the HUD meters show
+        // the water made and used.
+        [Fact]
+        public void WaterPumpFeedsAnOxygenGeneratorThroughWaterConduits()
+        {
+            NewWorldAutoBuild();
+            Cell vent = Vent(3);
+            Cell pump = Offset(vent, 1, 0), oxygen = Offset(vent, 2, 0);
+
+            Place("uisc_power", "geothermal_generator", vent, vent);
+            Place("uisc_water", "water_pump", pump, pump);
+            Place("uisc_water", "oxygen_generator", oxygen, oxygen);
+            Place("uisc_power", "power_conduit", vent, oxygen);
+            Place("uisc_water", "water_conduit", pump, oxygen);
+            Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
+            Game.Do("frames 120");
+
+            CResourceConsumer water = oxygen.FindGameEntity("oxygen_generator").FindComponent<CResourceConsumer>();
+            Assert.Same(pump.FindGameEntity("water_pump").FindComponent<CResourceGen>(), water.Provider);
+            Assert.Contains("\"90W / 500W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
+            Assert.Contains("\"100L / 400L\"", Game.Line(Hud + "TopBar/Meters/WaterMeter/InnerText"));
+            Click(oxygen);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Supplied by Water Pump\""));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Using 50W of 50W\""));
+        }
+    }
+}
