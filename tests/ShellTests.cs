@@ -126,9 +126,8 @@ namespace MercuryFallen.Tests
         public void ASavedGameLoadsBackTheSame()
         {
             string userData = Shell.World();
-            GameEntity canister = MF.Core.GM.WorldMgr.Entities.Values.First(e => e.Name == "start_supply_cannister");
             foreach (Cell cell in MF.Core.GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.IsWalkable())
-                         .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, canister.Transform.Position)).Take(3))
+                         .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, MF.Core.GM.FacilityCamera.ViewPosition)).Take(3))
                 MF.Core.GM.ColonistMgr.SpawnColonist(cell, EColonistSpawnSource.WorldGen);
             MF.Core.GM.ResearchMgr.SetActiveResearch(MF.Core.GM.DB.GetAllOfType(typeof(GDResearch)).First().Name);
             Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
@@ -148,6 +147,8 @@ namespace MercuryFallen.Tests
             string difference = Shell.FirstDifference(first, second);
             Assert.True(difference == null, difference);
             Assert.True(first.Element("mgr_colonists").Descendants("c").Count() >= 3);
+            Assert.NotEqual("0", first.Element("mgr_time").Element("time").Value);
+            Assert.NotNull(first.Element("data_rec").Element("data_rec").Attribute("active"));
         }
 
         // Job 81: the settings window has a tab per group; each of the 18 settings, changed in its control,
@@ -364,6 +365,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(tooltip));
 
             string tip = Shell.Win + "ui_tipwindow(Clone)/";
+            Assert.Null(Game.Line(tip));
             Game.Do("click " + Shell.Hud + "LeftButtons/ColonistsButton");
             Game.Do("frames 30");
             Assert.EndsWith("\"Colonists\"", Game.Line(tip + "HeaderLabel"));
@@ -444,6 +446,9 @@ namespace MercuryFallen.Tests
                 Game.Do("click " + Shell.Hud + "LeftButtons/PlanetMapButton");
                 Game.Do("frames 100");
                 // the planet camera looks at the facility; the pointer goes round it to an explored tile with its info
+                // (coming from another tile, as the info is built when the tile under the pointer changes)
+                Game.Do(string.Format("mouse {0} {1}", UnityEngine.Screen.width / 2 + 300, UnityEngine.Screen.height / 2 + 300));
+                Game.Do("frames 2");
                 for (int i = 0; i < 60 && (tile == null || Game.Line(info + "[0]/Text") == null); i++)
                 {
                     Game.Do(string.Format("mouse {0} {1}", UnityEngine.Screen.width / 2 + 30 * (i % 8 - 4), UnityEngine.Screen.height / 2 + 30 * (i / 8 - 4)));
