@@ -42,6 +42,8 @@ public class UISectionPanelTabbed : UIWindowPanel
     public GameObject TabContentPrefab;
     [Tooltip("Tabs wired in the prefab.")]
     public List<SectionPanelTab> SectionPanels = new List<SectionPanelTab>();
+    [Tooltip("GDUITab ids of the tabs the panel builds when it starts, each holding the sections of that tab (UITabID).")]
+    public List<string> TabIds = new List<string>();
 
     private List<SectionPanelTabGroup> _tabGroups;
     private SectionPanelTabGroup _selectedTab;
@@ -60,6 +62,30 @@ public class UISectionPanelTabbed : UIWindowPanel
         _selectedTab = null;
 
         WireSectionPanelToggles();
+    }
+
+    private void Start()
+    {
+        // a panel that names its tabs in the prefab builds them itself
+        if (TabIds == null || TabIds.Count == 0 || _tabGroups != null)
+        {
+            return;
+        }
+
+        Init();
+        foreach (string tabId in TabIds)
+        {
+            SectionPanelTabGroup group = GetOrAddTabGroup(tabId);
+            if (group == null)
+            {
+                continue;
+            }
+
+            foreach (Type sectionType in MF.Core.GM.UIMgr.GetSectionClassTypesForTab(tabId))
+            {
+                group.TabContent.AddSection(sectionType.Name, string.Empty, string.Empty, null);
+            }
+        }
     }
 
     public SectionPanelTabGroup SelectedTab

@@ -109,7 +109,7 @@ public class MissionManager : IManager, IManagerSaveLoad {
     }
 
     public GDMission GetActiveMission(string missionId) {
-        return _activeMissions.Where(m => m.Name == missionId).First();
+        return _activeMissions.Where(m => m.Name == missionId).FirstOrDefault();
     }
 
     public void OnGameModeChange(GameMode mode) {

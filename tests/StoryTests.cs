@@ -1,0 +1,164 @@
+// The story jobs (jobs.md section 2, L, 65-72): story player and editor, random facility events, missions, the
+// getting-started tasks, the guide, notifications and the facility management window, driven as the player does.
+using System.Linq;
+using MercuryFallen.Host;
+using MF.Core;
+using Xunit;
+
+namespace MercuryFallen.Tests
+{
+    public class StoryTests
+    {
+        // Job 65: after the game-intro text a new world plays the intro story in the story player, which pauses the
+        // game; "..." shows the node's next line, a choice enters its node, the last choice ends the story and closes the player.
+        [Fact]
+        public void IntroStoryPlaysAfterTheIntroTextToItsEnd()
+        {
+            Stories.NewWorld();
+            Assert.Equal("Waking Up", Stories.Text(Stories.Player + "Header"));
+            Assert.Equal("The lights flicker on. Somewhere below, a generator coughs back to life.", Stories.StoryLine());
+            Assert.Equal(EGameSpeedMode.Paused, GM.TimeMgr.GameSpeedMode);
+
+            Stories.Choose("...");
+            Assert.StartsWith("The facility is quiet.", Stories.StoryLine());
+            Stories.Choose("Look around");
+            Assert.StartsWith("The elevator to the surface still has power.", Stories.StoryLine());
+            Stories.Choose("...");
+            Stories.Choose("What now?");
+            Stories.Choose("...");
+            Assert.StartsWith("Then dig, build", Stories.StoryLine());
+            Assert.False(GM.GameFacts.HasFact("story_completecount.cs_intro_01"));
+
+            Stories.Choose("Begin");
+            Assert.Null(Game.Line(Stories.Player));
+            Assert.Equal(1, GM.GameFacts.GetValue<int>("story_completecount.cs_intro_01"));
+        }
+
+        private const string TestStory =
+            "<GDInfo class=\"GDStory\" name=\"cs_hatch\"><comp class=\"CProperties\"><scope type=\"enum:EStoryType\">World</scope></comp>" +
+            "<comp class=\"CStoryNode\" id=\"root\"><line>A hatch in the floor.</line><script>facts[\"hatch_seen\"] = true</script><choice to=\"look\">Look closer</choice></comp>" +
+            "<comp class=\"CStoryNode\" id=\"look\"><redirect to=\"known\">facts[\"hatch_seen\"] == true\nStoryCompletedBefore(\"cs_intro_01\")</redirect><redirect to=\"unknown\">true</redirect><line>-</line></comp>" +
+            "<comp class=\"CStoryNode\" id=\"unknown\"><line>A strange hatch.</line><choice to=\"--end\">Leave</choice></comp>" +
+            "<comp class=\"CStoryNode\" id=\"known\"><line>The hatch from the old plans.</line>" +
+            "<action_choice id=\"force\"><action_text>Force it open</action_text><require type=\"Job\" id=\"prof_builder\">14</require></action_choice>" +
+            "<action_choice id=\"unbolt\"><action_text>Unbolt it</action_text><require type=\"Job\" id=\"prof_builder\">0</require></action_choice></comp>" +
+            "<comp class=\"CStoryNode\" id=\"force.fail\"><line>It does not budge.</line><choice to=\"--end\">Leave</choice></comp>" +
+            "<comp class=\"CStoryNode\" id=\"unbolt.success\"><line>Supplies are stored below.</line>" +
+            "<result handler=\"SRH_LootTable\"><loot_table>ltable_story_salvage</loot_table></result><choice to=\"--end\">Leave</choice></comp>" +
+            "</GDInfo>";
+
+        // Job 65, rules: a node's script sets a fact; a redirect goes where its Lua conditions (that fact, the intro story
+        // completed) hold, else to the next redirect; an action choice at full risk (job level 14 asked) fails, one with
+        // none succeeds and shows its loot result.
+        [Fact]
+        public void RedirectsFollowTheirLuaConditionsAndActionChoicesTheirRisk()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod(TestStory));
+
+            Stories.PlayFromDebugWindow("cs_hatch");
+            Stories.Choose("Look closer");
+            Assert.Equal("A strange hatch.", Stories.StoryLine());
+            Assert.True(GM.GameFacts.GetValue<bool>("hatch_seen"));
+            Stories.Choose("Leave");
+
+            Stories.FinishIntro();
+            Stories.PlayFromDebugWindow("cs_hatch");
+            Stories.Choose("Look closer");
+            Assert.Equal("The hatch from the old plans.", Stories.StoryLine());
+            Stories.Choose("[Builder:14] Force it open");
+            Assert.Equal("It does not budge.", Stories.StoryLine());
+            Stories.Choose("Leave");
+
+            Stories.PlayFromDebugWindow("cs_hatch");
+            Stories.Choose("Look closer");
+            Stories.Choose("[Builder:0] Unbolt it");
+            Assert.Equal("Supplies are stored below.", Stories.StoryLine());
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Stories.Player + "TopSection/SectionContent/UISectionV2(Clone)/Container/UISectionItemGrid(Clone)/Grid/UISectionItemEntityItemQty(Clone)"));
+            Stories.Choose("Leave");
+            Assert.Null(Game.Line(Stories.Player));
+        }
+
+        // Job 68: entering the world adds the two starting missions to the facility management window's mission log; a
+        // mission's info shows its objectives and tracks it in the HUD; opening the supply canister completes its mission,
+        // which leaves the HUD and the active missions.
+        [Fact]
+        public void MissionLogTracksAMissionUntilItsObjectiveIsMet()
+        {
+            Stories.NewWorld();
+            Stories.FinishIntro();
+            Game.Do("click " + Stories.Hud + "LeftButtons/MissionsButton");
+            Assert.Equal(new[] { "Supplies", "Clear The Way" }, Stories.Texts(Stories.MissionList));
+
+            Game.Do("click " + Stories.MissionList + "[0]");
+            Assert.Equal(" Open the supply canister 0/1", Stories.Text(Stories.MissionInfo + "SectionItemText(Clone)[2]"));
+            Game.Do("click " + Stories.MissionInfo + "SectionItemButton(Clone)");
+            Assert.Equal("Untrack Mission", Stories.Text(Stories.MissionInfo + "SectionItemButton(Clone)"));
+            Assert.Equal(new[] { "Supplies", " Open the supply canister 0/1" }, Stories.Texts(Stories.Tracked));
+
+            Game.Do("click " + Stories.FacMgr + "CloseButton");
+            GameHost.Frames(30);
+            Eco.OpenCanister(Eco.Find<EStructure>("start_supply_cannister"));
+            Assert.Empty(Stories.Texts(Stories.Tracked));
+            Assert.Equal(new[] { "msn_deconstructwalls" }, GM.MissionMgr.ActiveMissions.Select(m => m.Name));
+        }
+    
+        // Job 70: a section's help button opens the facility management window's guide at the section's topic; a topic
+        // picked in the guide's list shows its title and text; the HUD's guide button closes the guide again.
+        [Fact]
+        public void HelpButtonOpensTheGuideAtItsTopic()
+        {
+            Stories.NewWorld();
+            Stories.FinishIntro();
+            GameEntity canister = Eco.Find<EStructure>("start_supply_cannister");
+            GameEntity rock = GM.WorldMgr.Entities.Values.Where(e => e.FindComponent<CMineable>() != null && e.PrimaryCell != null)
+                .OrderBy(e => UnityEngine.Vector3.Distance(e.Transform.Position, canister.Transform.Position)).First();
+            Eco.ClickEntity(rock);
+            string help = null;
+            for (int i = 0; i < 60 && help == null; i++, GameHost.Frames(1))
+                help = Game.Screen().FirstOrDefault(l => l.StartsWith(Eco.EntityWin) && l.Contains("/Header/HelpBtn: button"));
+            Assert.True(help != null, string.Join("\n", Game.Screen().Where(l => l.StartsWith(Stories.Win))));
+            Game.Do("click " + help.Substring(0, help.IndexOf(": ")));
+            GameHost.Frames(2);
+            Assert.Equal("Mining", Stories.Text(Stories.Guide + "Content/TopicTitle"));
+            Assert.Equal("Select rock to mine it. Miners dig it out and drop what they find. Ore seams in the ground can be deep mined.", Stories.Text(Stories.Guide + "Content/TopicContent"));
+
+            Game.Do("click " + Stories.PathOf(Stories.Guide + "GroupList/", "Power").Replace("/Label", ""));
+            Assert.Equal("Power", Stories.Text(Stories.Guide + "Content/TopicTitle"));
+            Assert.StartsWith("Generators make power", Stories.Text(Stories.Guide + "Content/TopicContent"));
+
+            Game.Do("click " + Stories.Hud + "LeftButtons/GuideButton");
+            GameHost.Frames(120);
+            Assert.Null(Game.Line(Stories.FacMgr));
+        }
+
+        // Job 72: the HUD's left buttons open the facility management window at their section and close it when pressed
+        // again; its toggles switch sections; the management key (Tab) opens it at its first section and closes it.
+        [Fact]
+        public void FacilityManagementSwitchesSectionsFromTheHudTheTogglesAndTheKey()
+        {
+            Stories.NewWorld();
+            Stories.FinishIntro();
+            foreach (string[] buttonAndSection in new[] { new[] { "Research", "research" }, new[] { "Discoveries", "discoveries" },
+                         new[] { "Colonists", "colonists" }, new[] { "PlanetMap", "planet_map" }, new[] { "Missions", "mission_log" }, new[] { "Guide", "guide" } })
+            {
+                Game.Do("click " + Stories.Hud + "LeftButtons/" + buttonAndSection[0] + "Button");
+                Eco.CloseTips();
+                Assert.Equal(new[] { buttonAndSection[1] }, Stories.OpenSections());
+            }
+            Game.Do("click " + Stories.Hud + "LeftButtons/GuideButton");
+            GameHost.Frames(120);
+            Assert.Null(Game.Line(Stories.FacMgr));
+
+            Game.Do("key Tab");
+            Eco.CloseTips();
+            Assert.Equal(new[] { "colonists" }, Stories.OpenSections());
+            Game.Do("click " + Stories.FacMgr + "SectionToggles/Toggle_mission_log");
+            Assert.Equal(new[] { "mission_log" }, Stories.OpenSections());
+            Assert.NotNull(Game.Line(Stories.MissionList));
+            Game.Do("key Tab");
+            GameHost.Frames(120);
+            Assert.Null(Game.Line(Stories.FacMgr));
+            Assert.Empty(Stories.OpenSections());
+        }
+    }
+}
