@@ -89,6 +89,20 @@ namespace MercuryFallen.Tests
                 .Select(s => s.Id).ToArray();
         }
 
+        public const string Notices = Hud + "NoticePanel/NoticeButtonTemplate(Clone)";
+
+        // Runs frames (at most maxFrames) until a HUD notice shows the text; returns the notice button's path.
+        public static string WaitForNotice(string text, int maxFrames = 1200)
+        {
+            for (int i = 0; i < maxFrames; i += 30, GameHost.Frames(30))
+            {
+                string line = Game.Screen().FirstOrDefault(l => l.StartsWith(Notices) && l.EndsWith("/Text: text \"" + text + "\""));
+                if (line != null) return line.Substring(0, line.IndexOf("/Text: "));
+            }
+            Assert.Fail("no notice \"" + text + "\"\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Hud + "NoticePanel"))));
+            return null;
+        }
+
         // A mod in the user-data folder, enabled in mods.cfg, whose data file holds the given XML.
         public static string UserDataWithMod(string data)
         {
@@ -103,6 +117,12 @@ namespace MercuryFallen.Tests
         {
             Shell.Boot(userData);
             Shell.StartNewGame("mercury");
+            ContinueIntroText();
+        }
+
+        // Clicks the game-intro text away when it can be clicked; the intro story shows.
+        public static void ContinueIntroText()
+        {
             Eco.WaitFor(Win + "ui_gameintrotext(Clone)/ContinueButton: button");
             Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
             Eco.WaitFor(Choice);

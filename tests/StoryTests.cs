@@ -160,5 +160,80 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(Stories.FacMgr));
             Assert.Empty(Stories.OpenSections());
         }
-    }
+    
+        // Mod data for the event tests: the two colonist events rolled every game hour from the start, and stories whose
+        // results calm a colonist (stress 2%) or stress them (32%).
+        private static string EventMod(int minDays, int resetHours)
+        {
+            string events = "";
+            foreach (string[] e in new[] { new[] { "GDGEvent_MotivatedColonist", "ev_test_motivated" }, new[] { "GDEvent_DepressedColonist", "ev_test_depressed" } })
+                events += "<GDInfo class=\"" + e[0] + "\" name=\"" + e[1] + "\"><comp class=\"CProperties\"><min_days>" + minDays + "</min_days>" +
+                          "<trigger_chance_percent>100</trigger_chance_percent><reset_time_hours>" + resetHours + "</reset_time_hours></comp></GDInfo>";
+            foreach (string[] s in new[] { new[] { "calm", "-8", "Breathe" }, new[] { "dread", "30", "Shiver" } })
+                events += "<GDInfo class=\"GDAttributeEffect\" name=\"ae_test_" + s[0] + "\"><comp class=\"CProperties\"><attribute_id>c_stress</attribute_id>" +
+                          "<type type=\"enum:EAttrEffectType\">Offset</type><mode type=\"enum:EAttrEffectMode\">Add</mode><target type=\"enum:EAttrEffectTarget\">Current</target>" +
+                          "<value>" + s[1] + "</value><time>720</time><stack_limit>1</stack_limit></comp></GDInfo>" +
+                          "<GDInfo class=\"GDStory\" name=\"cs_" + s[0] + "\"><comp class=\"CProperties\"><scope type=\"enum:EStoryType\">World</scope></comp>" +
+                          "<comp class=\"CStoryNode\" id=\"root\"><line>A moment.</line><result handler=\"SRH_AttrEffect\"><effect target=\"all\">ae_test_" + s[0] + "</effect></result>" +
+                          "<choice to=\"--end\">" + s[2] + "</choice></comp></GDInfo>";
+            return events;
+        }
+
+        // Job 67: facility events roll every game hour: a colonist calmed by a story gets motivated, one a story has
+        // stressed gets depressed, each with a notice naming them that selects them when clicked.
+        [Fact]
+        public void HourlyEventsMotivateAndDepressAColonistWithNotices()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod(EventMod(0, 1)));
+            Stories.FinishIntro();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Stories.PlayFromDebugWindow("cs_calm");
+            Stories.Choose("Breathe");
+            Game.Do("click " + Stories.Hud + "TopBar/GameSpeed/SpeedHyper");
+            string notice = Stories.WaitForNotice(colonist.ColonistName + " is feeling motivated and works faster.");
+            Assert.True(colonist.HasAttributeEffect("ge_motivated"));
+            Assert.False(colonist.HasAttributeEffect("ge_depressed"));
+            Game.Do("click " + notice);
+            Assert.Same(colonist.ColonistEntity, GM.SelectionMgr.SelectedEntity);
+
+            Stories.PlayFromDebugWindow("cs_dread");
+            Stories.Choose("Shiver");
+            Stories.WaitForNotice(colonist.ColonistName + " is feeling depressed and works slower.");
+            Assert.True(colonist.HasAttributeEffect("ge_depressed"));
+        }
+
+        // Job 67, rules: in a second game of the session (whose intro story shows once) the events roll too: an event does
+        // not fire before its minimum days, fires at its first hourly roll after them, then waits its reset time.
+        [Fact]
+        public void EventsWaitForTheirMinimumDaysAndResetTime()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod(EventMod(1, 2)));
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "QuitGameBtn");
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            Shell.RunUntilMainMenu();
+            Shell.StartNewGame("second");
+            Stories.ContinueIntroText();
+            Assert.Null(Game.Line(Stories.Win + "ui_storyplayer2(Clone)["));
+            Stories.FinishIntro();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Stories.PlayFromDebugWindow("cs_calm");
+            Stories.Choose("Breathe");
+            Game.Do("click " + Stories.Hud + "TopBar/GameSpeed/SpeedHyper");
+
+            GameHost.Frames(500);
+            Assert.Equal(0, GM.TimeMgr.CurrentDay);
+            Assert.Equal(0, GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"));
+            Assert.False(colonist.HasAttributeEffect("ge_motivated"));
+
+            GM.TimeMgr.TotalTimeSeconds = 715f; // the clock as a game saved late on day 0 brings it
+            Stories.WaitForNotice(colonist.ColonistName + " is feeling motivated and works faster.", 500);
+            int fired = GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated");
+            Assert.InRange(fired, 720, 760);
+            GameHost.Frames(450);
+            Assert.Equal(fired, GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"));
+            GameHost.Frames(450);
+            Assert.InRange(GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"), fired + 60, fired + 70);
+        }
+}
 }

@@ -309,6 +309,7 @@ public class TimeManager : IManager, IManagerUpdate, IManagerSaveLoad {
         _gameTotalTimeSecs = 0f;
 		CBDaySecondsChanged = null;
 		CBTimeOfDayTypeChanged = null;
+		OnGameSpeedModeChanged = null;
     }
 
     public void OnGameModeChange(GameMode mode) {

@@ -76,7 +76,6 @@ public class GameEventManager : IManager, IGameInitNotifier, IManagerSaveLoad
     private void StartEvent(GDGameEvent newEvent)
     {
         newEvent.CBGameEventFinished += OnEventFinished;
-        newEvent.StartEvent();
         _activeEvent = newEvent;
 
         if (_eventsLastTriggeredTimes.ContainsKey(_activeEvent.Name))
@@ -87,6 +86,7 @@ public class GameEventManager : IManager, IGameInitNotifier, IManagerSaveLoad
         {
             _eventsLastTriggeredTimes.Add(_activeEvent.Name, (int)MF.Core.GM.TimeMgr.TotalTimeSeconds);
         }
+        newEvent.StartEvent();
     }
 
     private void OnEventFinished(GDGameEvent finishEvent)
@@ -111,6 +111,7 @@ public class GameEventManager : IManager, IGameInitNotifier, IManagerSaveLoad
     public void Reset()
     {
         _eventsLastTriggeredTimes.Clear();
+        _updateRoutine = null;
     }
     #endregion
 
