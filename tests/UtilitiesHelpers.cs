@@ -154,6 +154,19 @@ namespace MercuryFallen.Tests
             Game.Do("mouseup 1");
         }
 
+        // A room of 4 x 3 cells floored with the given floor, walled around, in the block of 8 x 7 cells from area:
+        // inside from (2, 2) to (5, 4), walls from (1, 1) to (6, 5); placed far row first and the floor before the
+        // walls, so no wall stands between the camera and the cell the mouse points at.
+        public static void BuildRoom(Cell area, string floor)
+        {
+            Place("uisc_floors", floor, Offset(area, 2, 2), Offset(area, 5, 4));
+            Place("uisc_structure", "wall_metal", Offset(area, 1, 5), Offset(area, 6, 5));
+            Place("uisc_structure", "wall_metal", Offset(area, 1, 2), Offset(area, 1, 4));
+            Place("uisc_structure", "wall_metal", Offset(area, 6, 2), Offset(area, 6, 4));
+            Place("uisc_structure", "wall_metal", Offset(area, 1, 1), Offset(area, 6, 1));
+            Game.Do("frames 60");
+        }
+
         // Marks the rock of the cells for mining (mined at once with Auto Mine).
         public static void Mine(Cell from, Cell to)
         {

@@ -130,5 +130,70 @@ namespace MercuryFallen.Tests
             Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Supplied by Water Pump\""));
             Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Using 50W of 50W\""));
         }
+
+        // Job 37: walls built around a floored patch make a room whose type comes from its floor; a wall across it
+        // splits it in two; the room overlay shows the rooms and a click on the floor opens the room's window.
+        [Fact]
+        public void WallsAroundAFloorMakeARoomThatAWallAcrossSplits()
+        {
+            NewWorldAutoBuild();
+            Cell area = OpenArea(8, 7);
+            Cell inside = Offset(area, 2, 2), top = Offset(area, 2, 4);
+
+            BuildRoom(area, "rm_floor_kitchen");
+
+            GDRoom room = GM.RoomMgr.GetRoomAtCell(inside);
+            Assert.NotNull(room);
+            Assert.Equal(12, room.CellCount);
+            Assert.Same(room, GM.RoomMgr.GetRoomAtCell(top));
+            Assert.Equal("rm_floor_kitchen", room.FloorNameID);
+            Assert.True(room.Valid);
+
+            Game.Do("click " + Hud + "Minimap/OverlayToggles/OverlayRoomAreas");
+            Assert.Equal(CameraManager.CameraMode.RoomAreas, GM.CameraMgr.Mode);
+            Assert.True(room.Visible);
+            Game.Do("click " + Hud + "Minimap/OverlayToggles/OverlayRoomAreas");
+            Click(top);
+            Assert.EndsWith("text \"Small Kitchen\"", Game.Line(EntityWindow + "Header/Title"));
+
+            Place("uisc_structure", "wall_metal", Offset(area, 2, 3), Offset(area, 5, 3));
+            Game.Do("frames 60");
+
+            GDRoom lower = GM.RoomMgr.GetRoomAtCell(inside), upper = GM.RoomMgr.GetRoomAtCell(top);
+            Assert.NotNull(lower);
+            Assert.NotNull(upper);
+            Assert.NotSame(lower, upper);
+            Assert.Equal(4, lower.CellCount);
+            Assert.Equal(4, upper.CellCount);
+            Assert.DoesNotContain(room, GM.RoomMgr.Rooms);
+        }
+
+        // Job 38: a lamp (a decor provider) in a plain room raises the room's decor; the decor overlay shows the mood
+        // layer.
+        [Fact]
+        public void ALampRaisesTheDecorOfItsRoom()
+        {
+            NewWorldAutoBuild();
+            Cell area = OpenArea(8, 7);
+            Cell top = Offset(area, 2, 4), lampCell = Offset(area, 4, 4);
+            BuildRoom(area, "rm_floor_bedroom");
+            GDRoom room = GM.RoomMgr.GetRoomAtCell(top);
+            Assert.Equal(GDRoom.EDecorLevel.Zero, room.DecorLevel);
+
+            Place("uisc_living", "lamp", lampCell, lampCell);
+            Game.Do("frames 10");
+
+            Assert.True(lampCell.DecorLevelBase > 0f);
+            Assert.Equal(GDRoom.EDecorLevel.Pos1, room.DecorLevel);
+            Assert.Equal(room.DecorAverage, top.DecorLevel);
+            Click(top);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Decor: Nice\""));
+
+            int moodVis = UnityEngine.LayerMask.NameToLayer("MoodVis");
+            Assert.Equal(0, GM.FacilityCamera.MainCamera.cullingMask & (1 << moodVis));
+            Game.Do("click " + Hud + "Minimap/OverlayToggles/OverlayDecor");
+            Assert.Equal(CameraManager.CameraMode.Decor, GM.CameraMgr.Mode);
+            Assert.NotEqual(0, GM.FacilityCamera.MainCamera.cullingMask & (1 << moodVis));
+        }
     }
 }
