@@ -16,6 +16,8 @@ namespace MercuryFallen.Tests
         public static void NewWorldReady()
         {
             Game.NewWorld();
+            Game.Do("frames 2");
+            for (int i = 0; i < 60 && Game.Line(Win + "ui_gameintrotext(Clone)/ContinueButton") == null; i++) Game.Do("frames 10");
             Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
             Game.Do("frames 60");
             string choice = Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
@@ -67,10 +69,11 @@ namespace MercuryFallen.Tests
                 .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First();
             GDColonist colonist = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn;
             ClickEntity(capsule);
-            Game.Do("click " + PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\""));
+            string clicked = PathOf(Win + "ui_entitywindowV2(Clone)", "button \"Open Capsule\"");
+            Game.Do("click " + clicked);
             Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedNormal");
             for (int i = 0; i < 120 && !GM.ColonistMgr.Colonists.Contains(colonist); i++) Game.Do("frames 5");
-            Assert.Contains(colonist, GM.ColonistMgr.Colonists);
+            Assert.True(GM.ColonistMgr.Colonists.Contains(colonist), "capsule opened: " + capsule.FindComponent<CStasisCapsule>().Opened + ", can open " + capsule.FindComponent<CStasisCapsule>().CanOpenCapsule() + ", blocked " + capsule.FindComponent<CStasisCapsule>().AccessBlocked + ", speed " + GM.TimeMgr.GameSpeedMode + ", clicked " + clicked + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win) && (l.Contains("Capsule") || l.Contains("Header/")))));
             return colonist;
         }
     }

@@ -62,7 +62,7 @@ namespace MercuryFallen.Tests
 
         public static void RunUntilMainMenu()
         {
-            for (int i = 0; i < 600 && Game.Line(Game.MainMenu + "NewGameBtn") == null; i++)
+            for (int i = 0; i < 600 && (Game.Line(Game.MainMenu + "NewGameBtn") == null || MF.Core.GM.GameMgr.Mode != GameMode.MainMenu); i++)
                 GameHost.Frames(1);
             Assert.Equal(GameMode.MainMenu, MF.Core.GM.GameMgr.Mode);
         }
@@ -137,7 +137,8 @@ namespace MercuryFallen.Tests
         // A saved game as the game wrote it, less what a save of the same world may change: the save's name and
         // time stamp, the instance ids of components and facility entities (the game gives components new ones
         // when it loads, and an entity whose id was taken by an object made earlier in the load gets another) and
-        // the facility camera (a loaded game starts looking at the elevator).
+        // the facility camera (a loaded game starts looking at the elevator), and the facing of entities that the game
+        // turns at random whenever it places them (rnd_rot), loads included.
         public static XElement SavedWorld(string path)
         {
             XElement root = XDocument.Load(path).Root;
@@ -146,6 +147,11 @@ namespace MercuryFallen.Tests
             foreach (XElement cmp in root.Descendants("cmp")) cmp.Attribute("iid")?.Remove();
             foreach (XElement e in root.Element("world_mgr").Element("facility").Descendants("e")) e.Attribute("iid")?.Remove();
             root.Element("mgr_camera").Element("fc_pos").Remove();
+            foreach (XElement e in root.Element("world_mgr").Element("facility").Descendants("e"))
+            {
+                GameData data = MF.Core.GM.DB.FindGameData((string)e.Attribute("id"));
+                if (data != null && data.HasPropertyValue("rnd_rot") && data.GetPropertyValue<bool>("rnd_rot")) e.Element("dir")?.Remove();
+            }
             return root;
         }
 
@@ -166,6 +172,35 @@ namespace MercuryFallen.Tests
                 if (d != null) return d;
             }
             return ca.Count == cb.Count ? null : path + ": " + ca.Count + " vs " + cb.Count + " children";
+        }
+
+        // The settings window's tab content (tab = video, audio, game, controls, keys).
+        public static string SettingsTab(string tab)
+        {
+            return Settings + "TabContents/TabContent_tab_settings_" + tab + "/SectionContent/UISectionV2(Clone)/Container/";
+        }
+
+        // A private field of a game or engine object (for state the game keeps but shows nowhere here, e.g. a
+        // camera's brightness or a mixer volume: the stand-in draws and plays nothing).
+        public static T Field<T>(object target, string name)
+        {
+            System.Type type = target as System.Type ?? target.GetType();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public
+                        | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
+            for (; type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, flags);
+                if (field != null) return (T)field.GetValue(target is System.Type ? null : target);
+                var property = type.GetProperty(name, flags);
+                if (property != null) return (T)property.GetValue(target is System.Type ? null : target);
+            }
+            throw new System.ArgumentException(name);
+        }
+
+        public static System.Collections.Generic.Dictionary<string, string> SettingsFile(string userData)
+        {
+            return File.ReadAllLines(Path.Combine(userData, "settings.cfg")).Where(l => l.Contains("="))
+                .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
         }
     }
 }

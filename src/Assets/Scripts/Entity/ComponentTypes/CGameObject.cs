@@ -69,8 +69,8 @@ public class CGameObject : EntityComponent
     /// <summary>
     /// Holds the given object as this entity's model, destroying the previous one. A null object (the model prefab
     /// is missing) is replaced by a placeholder named after the model's resource path: an empty object with a
-    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors) and the entity's
-    /// interact points.
+    /// "Collider" child (a box over the footprint, linked to the entity; a thin one for floors and conduits) and the
+    /// entity's interact points.
     /// </summary>
     public void SetGameObject(GameObject go)
     {
@@ -102,7 +102,7 @@ public class CGameObject : EntityComponent
         GameObject placeholder = new GameObject(name);
 
         // A box over the footprint, so the mouse can still pick the entity (CCollision uses a child named "Collider");
-        // ground and floor tiles are flat, so the ray meets what stands on them first.
+        // ground, floor and conduit tiles are flat, so the ray meets what stands on them (and the cells behind) first.
         GameObject colliderObject = new GameObject("Collider");
         colliderObject.transform.SetParent(placeholder.transform, false);
         colliderObject.transform.localPosition = Vector3.zero;
@@ -122,14 +122,16 @@ public class CGameObject : EntityComponent
             colliderObject.layer = LAYER_COLLIDER;
         }
 
-        // Floors, ground and the conduits laid on them are flat: a thin box, so the mouse reaches the cells behind
-        // them and what stands on them.
+        // Ground, floors and conduits lie flat on the cell (a box as tall as a structure would hide what stands on
+        // the cells in front of it from the mouse).
+        Enums.ECellLayer layer = entity.CellLayer;
+        bool flat = layer == Enums.ECellLayer.Ground || layer == Enums.ECellLayer.Floor ||
+                    layer == Enums.ECellLayer.PowerConduit || layer == Enums.ECellLayer.WaterConduit;
+        float height = flat ? 0.05f : 1f;
+
         IntVec2 size = entity.Size;
         BoxCollider box = colliderObject.AddComponent<BoxCollider>();
-        bool flat = entity.CellLayer == Enums.ECellLayer.Ground || entity.CellLayer == Enums.ECellLayer.Floor
-            || entity.CellLayer == Enums.ECellLayer.PowerConduit || entity.CellLayer == Enums.ECellLayer.WaterConduit;
-        float height = flat ? 0.1f : 1f;
-        box.center = new Vector3(0f, height * 0.5f, 0f);
+        box.center = new Vector3(0f, height / 2f, 0f);
         box.size = new Vector3(Mathf.Max(1, size.x), height, Mathf.Max(1, size.y));
 
         ColliderToEntity link = colliderObject.AddComponent<ColliderToEntity>();
