@@ -20,15 +20,7 @@ namespace MercuryFallen.Tests
         public static void NewWorldAutoBuild()
         {
             Game.NewWorld();
-            Game.Do("click Canvas/UIWinContainer/ui_gameintrotext(Clone)/ContinueButton");
-            Game.Do("frames 60");
-            for (int i = 0; i < 10 && Game.Line(Story) != null; i++)
-            {
-                Game.Do("click " + Story + "BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)");
-                Game.Do("frames 30");
-            }
-            Assert.Null(Game.Line(Story));
-            if (Game.Line("Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn");
+            Build.CloseIntro();
             Game.Do("key F3");
             foreach (int option in new[] { 0, 1, 4, 5, 6 })
                 Game.Do("click " + DebugOptions + "[" + option + "]");
@@ -141,8 +133,9 @@ namespace MercuryFallen.Tests
             Game.Do("frames 2");
         }
 
-        // Picks the object from its build category and drags it from one cell to another; a right click ends placing.
-        public static void Place(string category, string entity, Cell from, Cell to)
+        // Picks the object from its build category and drags it from one cell to another; a right click ends placing
+        // (unless keepPlacing).
+        public static void Place(string category, string entity, Cell from, Cell to, bool keepPlacing = false)
         {
             int index = Object.FindObjectsOfType<UIHUDButton>().First(b => b.Category != null && b.Category.Name == category).transform.GetSiblingIndex();
             Game.Do("click " + Hud + "BottomBar/BuildButtons/BuildCategoryButton(Clone)[" + index + "]");
@@ -150,6 +143,7 @@ namespace MercuryFallen.Tests
             int item = Object.FindObjectsOfType<UIHUDBuildObjectListItem>().First(i => ((GameData)data.GetValue(i)).Name == entity).transform.GetSiblingIndex();
             Game.Do("click " + Hud + "BuildMenu/ListContent/BuildObjectListItem(Clone)[" + item + "]");
             Drag(from, to);
+            if (keepPlacing) return;
             Game.Do("mousedown 1");
             Game.Do("mouseup 1");
         }

@@ -195,5 +195,40 @@ namespace MercuryFallen.Tests
             Assert.Equal(CameraManager.CameraMode.Decor, GM.CameraMgr.Mode);
             Assert.NotEqual(0, GM.FacilityCamera.MainCamera.cullingMask & (1 << moodVis));
         }
+
+        // Job 39: zones painted from the build menu: a room zone grows when cells next to it are painted and shrinks
+        // when cells are painted out with Ctrl held; a crop zone is a zone of its own, its cells waiting for planting.
+        [Fact]
+        public void PaintedZoneCellsJoinTheirZoneAndCtrlPaintsThemOut()
+        {
+            NewWorldAutoBuild();
+            Cell area = OpenArea(7, 4);
+            int zones = GM.ZonesMgr.Zones.Count;
+
+            Place("uisc_zones", "zone_room", Offset(area, 1, 1), Offset(area, 3, 2), keepPlacing: true);
+            Assert.Equal(CameraManager.CameraMode.Zones, GM.CameraMgr.Mode);
+            GDZone room = GM.ZonesMgr.Zones.Last();
+            Assert.IsType<GDZoneRoom>(room);
+            Assert.Equal(6, room.Cells.Count);
+            Assert.True(room.Visible);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Assert.False(room.Visible);
+
+            Place("uisc_zones", "zone_room", Offset(area, 4, 1), Offset(area, 4, 2));
+            Assert.Equal(zones + 1, GM.ZonesMgr.Zones.Count);
+            Assert.Equal(8, room.Cells.Count);
+
+            Game.Do("keydown LeftControl");
+            Place("uisc_zones", "zone_room", Offset(area, 1, 1), Offset(area, 1, 2));
+            Game.Do("keyup LeftControl");
+            Assert.Equal(6, room.Cells.Count);
+            Assert.DoesNotContain(Offset(area, 1, 1), room.Cells);
+
+            Place("uisc_zones", "zone_crops", Offset(area, 5, 1), Offset(area, 5, 2));
+            Assert.Equal(zones + 2, GM.ZonesMgr.Zones.Count);
+            GDZonePlantCrop crops = Assert.IsType<GDZonePlantCrop>(GM.ZonesMgr.Zones.Last());
+            Assert.Equal(2, crops.NumCellsNeedPlanting());
+        }
     }
 }

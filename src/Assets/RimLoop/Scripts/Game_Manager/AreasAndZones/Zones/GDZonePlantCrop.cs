@@ -13,6 +13,11 @@ public class GDZonePlantCrop : GDZone
     {
         _cellsPlanted = new Dictionary<Cell, bool>();
         _useHighlightGraphic = false;
+    }
+
+    public override void OnCreated()
+    {
+        base.OnCreated();
 
         CBCellsAdded += OnCellsAdded;
         CBCellsRemoved += OnCellsRemoved;
