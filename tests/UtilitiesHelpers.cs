@@ -20,15 +20,7 @@ namespace MercuryFallen.Tests
         public static void NewWorldAutoBuild()
         {
             Game.NewWorld();
-            Game.Do("click Canvas/UIWinContainer/ui_gameintrotext(Clone)/ContinueButton");
-            Game.Do("frames 60");
-            for (int i = 0; i < 10 && Game.Line(Story) != null; i++)
-            {
-                Game.Do("click " + Story + "BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)");
-                Game.Do("frames 30");
-            }
-            Assert.Null(Game.Line(Story));
-            if (Game.Line("Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn");
+            Build.CloseIntro();
             Game.Do("key F3");
             foreach (int option in new[] { 0, 1, 4, 5, 6 })
                 Game.Do("click " + DebugOptions + "[" + option + "]");
@@ -141,8 +133,9 @@ namespace MercuryFallen.Tests
             Game.Do("frames 2");
         }
 
-        // Picks the object from its build category and drags it from one cell to another; a right click ends placing.
-        public static void Place(string category, string entity, Cell from, Cell to)
+        // Picks the object from its build category and drags it from one cell to another; a right click ends placing
+        // (unless keepPlacing).
+        public static void Place(string category, string entity, Cell from, Cell to, bool keepPlacing = false)
         {
             int index = Object.FindObjectsOfType<UIHUDButton>().First(b => b.Category != null && b.Category.Name == category).transform.GetSiblingIndex();
             Game.Do("click " + Hud + "BottomBar/BuildButtons/BuildCategoryButton(Clone)[" + index + "]");
@@ -150,8 +143,22 @@ namespace MercuryFallen.Tests
             int item = Object.FindObjectsOfType<UIHUDBuildObjectListItem>().First(i => ((GameData)data.GetValue(i)).Name == entity).transform.GetSiblingIndex();
             Game.Do("click " + Hud + "BuildMenu/ListContent/BuildObjectListItem(Clone)[" + item + "]");
             Drag(from, to);
+            if (keepPlacing) return;
             Game.Do("mousedown 1");
             Game.Do("mouseup 1");
+        }
+
+        // A room of 4 x 3 cells floored with the given floor, walled around, in the block of 8 x 7 cells from area:
+        // inside from (2, 2) to (5, 4), walls from (1, 1) to (6, 5); placed far row first and the floor before the
+        // walls, so no wall stands between the camera and the cell the mouse points at.
+        public static void BuildRoom(Cell area, string floor)
+        {
+            Place("uisc_floors", floor, Offset(area, 2, 2), Offset(area, 5, 4));
+            Place("uisc_structure", "wall_metal", Offset(area, 1, 5), Offset(area, 6, 5));
+            Place("uisc_structure", "wall_metal", Offset(area, 1, 2), Offset(area, 1, 4));
+            Place("uisc_structure", "wall_metal", Offset(area, 6, 2), Offset(area, 6, 4));
+            Place("uisc_structure", "wall_metal", Offset(area, 1, 1), Offset(area, 6, 1));
+            Game.Do("frames 60");
         }
 
         // Marks the rock of the cells for mining (mined at once with Auto Mine).
