@@ -69,11 +69,14 @@ namespace MercuryFallen.Tests
             GameHost.Frames(2);
         }
 
-        // A left click on an entity of the facility (half way up the box it stands in), which selects it.
+        // A left click on an entity of the facility (just below the top of its collider, above what stands in front),
+        // which selects it.
         public static void ClickEntity(GameEntity entity)
         {
             Vector3 p = entity.Transform.Position;
-            Game.Do("mouseworld " + F(p.x) + " 0.5 " + F(p.z));
+            float top = entity.GameObjectComp.GameObject.GetComponentsInChildren<BoxCollider>()
+                .Max(b => b.transform.TransformPoint(b.center + Vector3.up * b.size.y * 0.5f).y);
+            Game.Do("mouseworld " + F(p.x) + " " + F(top - 0.1f) + " " + F(p.z));
             Assert.Same(entity, GM.MouseController.EntityUnderMouse);
             Game.Do("mousedown 0");
             Game.Do("mouseup 0");

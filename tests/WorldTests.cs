@@ -30,14 +30,16 @@ namespace MercuryFallen.Tests
             Assert.Equal(new IntVec2(100, 100), facility.Size);
             Assert.Equal("wsettings_hard", GM.WorldMgr.WorldSettings.Name);
             Assert.Equal("duck", GM.WorldMgr.GameSeedStr);
-            Assert.Equal(2, WorldHelpers.Entities<EStructure>("stasis_capsule").Count);
+            GDWorldSettings hard = GM.WorldMgr.WorldSettings;
+            Assert.Equal(hard.NumStartingCapsules + hard.NumMissingCapsules, WorldHelpers.FacilityEntities("stasis_capsule").Count);
 
             // the hard scenario limits job roles to what the colonist's attributes allow
-            GDColonist sleeper = WorldHelpers.Entities<EStructure>("stasis_capsule")[0].FindComponent<CStasisCapsule>().ColonistToSpawn;
             List<GDJobRole> roles = GM.DB.FindAllOfType<GDJobRole>();
-            Assert.Contains(roles, r => r.MinSkills.Any(s => sleeper.FindAttribute(s.Key).Current < s.Value));
-            foreach (GDJobRole role in roles)
-                Assert.Equal(role.MinSkills.All(s => sleeper.FindAttribute(s.Key).Current >= s.Value), role.CanBeAssignedTo(sleeper));
+            List<GDColonist> sleepers = WorldHelpers.FacilityEntities("stasis_capsule").Select(c => c.FindComponent<CStasisCapsule>().ColonistToSpawn).ToList();
+            Assert.Contains(sleepers, c => roles.Any(r => !r.CanBeAssignedTo(c)));
+            foreach (GDColonist sleeper in sleepers)
+                foreach (GDJobRole role in roles)
+                    Assert.Equal(role.MinSkills.All(s => sleeper.FindAttribute(s.Key).Current >= s.Value), role.CanBeAssignedTo(sleeper));
         }
 
         // Job 6 rule: the seed and the size alone make the facility: the same seed gives the same map again, another
@@ -112,7 +114,7 @@ namespace MercuryFallen.Tests
 
         // Job 8: the facility is built cell by cell from the generator's map: each cell holds the map's entities, the
         // explored ones shown by their models under the cell's object; the colonists' walk graph follows the cells'
-        // walkability, also when a rock is mined out (debug auto mine, through the HUD's mine button).
+        // walkability, also when a wall goes (debug auto deconstruct, through the HUD's deconstruct button).
         [Fact]
         public void FacilityIsBuiltFromTheMapAndTheWalkGraphFollowsTheCells()
         {
@@ -136,16 +138,16 @@ namespace MercuryFallen.Tests
 
             WorldHelpers.EnableDebug();
             Game.Do("key F3");
-            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[6]");
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[5]");
             Game.Do("key F3");
             Vector3 view = GM.FacilityCamera.transform.position;
-            Cell rock = facility.CellsFlat.Where(c => c.FindGameEntity("cs_dirt") != null && GM.WorldMgr.IsExplored(c))
+            Cell wall = facility.CellsFlat.Where(c => c.FindGameEntity("wall_debris") != null && GM.WorldMgr.IsExplored(c))
                 .OrderBy(c => (c.WorldPosition - view).sqrMagnitude).First();
-            Assert.False(rock.IsWalkable());
-            Game.Do("click Canvas/ui_gamehud(Clone)/BottomBar/MineButton");
-            WorldHelpers.ClickWorld(rock.GridPosition.x, 0f, rock.GridPosition.y);
-            Assert.Null(rock.FindGameEntity("cs_dirt"));
-            Assert.True(rock.IsWalkable());
+            Assert.False(wall.IsWalkable());
+            Game.Do("click Canvas/ui_gamehud(Clone)/BottomBar/DeconstructButton");
+            WorldHelpers.ClickWorld(wall.GridPosition.x, 0f, wall.GridPosition.y);
+            Assert.Null(wall.FindGameEntity("wall_debris"));
+            Assert.True(wall.IsWalkable());
             Assert.Equal(0, WorldHelpers.WalkGraphMismatches());
         }
 
@@ -177,9 +179,8 @@ namespace MercuryFallen.Tests
             Assert.All(home.Neighbors.Where(n => n != null), n => Assert.True(n.Explored));
         }
 
-        // Job 10: what the player starts with: the supply canister opens to its contents, a stasis capsule (found by
-        // exploring, here debug "Explore All"; the minimap moves the view to it) opens to a colonist, an inactive robot
-        // wakes to a robot.
+        // Job 10: what the player starts with, in the explored start area: the supply canister opens to its contents,
+        // a stasis capsule opens to its colonist, an inactive robot wakes to a robot.
         [Fact]
         public void SupplyCanisterOpensAndCapsulesAndRobotsWakeToColonists()
         {
@@ -199,14 +200,8 @@ namespace MercuryFallen.Tests
             Assert.NotNull(canisterCell.GetCellLayer(Enums.ECellLayer.Item).Entities.FirstOrDefault());
             Game.Do("click " + contents + "OkButton");
 
-            WorldHelpers.EnableDebug();
-            Game.Do("key F3");
-            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/SectionItemButton(Clone)");
-            Game.Do("key F3");
-
-            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule")[0];
+            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule").First(e => GM.WorldMgr.IsExplored(e.PrimaryCell));
             string sleeper = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn.ColonistName;
-            WorldHelpers.ClickMinimap(capsule.PrimaryCell.GridPosition.x, capsule.PrimaryCell.GridPosition.y);
             WorldHelpers.ClickEntity(capsule);
             Assert.NotNull(Game.Screen().FirstOrDefault(l => l.EndsWith("text \"Name: " + sleeper + "\"")));
             WorldHelpers.ClickButton("Open Capsule");
@@ -216,8 +211,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(sleeper, woken.ColonistName);
             Assert.True(woken.ColonistEntity.PrimaryCell.IsWalkable());
 
-            GameEntity robot = WorldHelpers.FacilityEntities("inactive_robot")[0];
-            WorldHelpers.ClickMinimap(robot.PrimaryCell.GridPosition.x, robot.PrimaryCell.GridPosition.y);
+            GameEntity robot = WorldHelpers.FacilityEntities("inactive_robot").First(e => GM.WorldMgr.IsExplored(e.PrimaryCell));
             WorldHelpers.ClickEntity(robot);
             WorldHelpers.ClickButton("Activate");
             GameHost.Frames(10);
@@ -260,20 +254,22 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(GColors.MinimapHidden, minimap.GetPixels());
         }
 
-        // Job 85: F3 opens the debug options in the world: its toggles set the debug flags, Spawn Items drops items
-        // at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
+        // Job 85: F3 opens the debug options (debug enabled in the main menu, a Ruins facility: the spawners need its
+        // elevator): its toggles set the debug flags, Spawn Items drops items at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
         // blows up what is under the mouse (once time runs); F3 closes the window.
         [Fact]
         public void DebugOptionsWindowSetsFlagsSpawnsAndExplodes()
         {
-            Game.NewWorld("mercury");
+            Game.Boot();
+            WorldHelpers.EnableDebug();
+            WorldHelpers.StartNewGame("mercury", generator: 0);
             WorldHelpers.DismissIntro();
 
             Game.Do("key F3");
             string[] sections = { "Build Options", "Info", "Tile Info", "Spawn Colonist", "Spawn Items", "Currencies", "Stories" };
             for (int i = 0; i < sections.Length; i++)
                 Assert.EndsWith(": button \"" + sections[i] + "\"", Game.Line(WorldHelpers.Debug + "UISectionV2(Clone)[" + i + "]/Header"));
-            for (int i = 0; i < 6; i++)
+            for (int i = 1; i < 6; i++)
                 Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[" + i + "]");
             DebugManager debug = GM.DebugMgr;
             Assert.True(debug.DebugOn && debug.IgnoreRequiredResearch && debug.IgnoreFoundDiscoveries && debug.IgnoreRequiredFloor && debug.AutoBuild && debug.AutoDeconstruct);
