@@ -342,5 +342,18 @@ namespace MercuryFallen.Tests
             Assert.False(lua.ConditionsTrue(new[] { conditions[0], "HasResearched(\"rsch_geothermal\")" }));
             Assert.False(lua.ConditionsTrue(new[] { "NoSuchFunction()" }));
         }
+
+        // Job 9 rule: a new game with the same seed gets the same planet again: the same biome, height, river and
+        // surface entity on every tile, the facility on the same tile.
+        [Fact]
+        public void SameSeedGivesTheSamePlanet()
+        {
+            System.Func<string> planet = () => GM.PlanetMap.FacilityTile.X + "," + GM.PlanetMap.FacilityTile.Y + ":" + string.Join(";",
+                GM.PlanetMap.TilesList.Select(t => t.Biome.Name + "/" + t.Height.ToString("0.###") + "/" + t.hasRiver + "/" + string.Join(",", t.Entities.Select(e => e.Name))));
+            Game.NewWorld("mercury");
+            string first = planet();
+            Game.NewWorld("mercury");
+            Assert.Equal(first, planet());
+        }
     }
 }
