@@ -256,7 +256,8 @@ namespace MercuryFallen.Tests
 
         // Job 85: F3 opens the debug options (debug enabled in the main menu, a Ruins facility: the spawners need its
         // elevator): its toggles set the debug flags, Spawn Items drops items at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
-        // blows up what is under the mouse (once time runs); F3 closes the window.
+        // blows up what is under the mouse (once time runs); F3 closes the window; with auto build a placed wall stands
+        // built at once.
         [Fact]
         public void DebugOptionsWindowSetsFlagsSpawnsAndExplodes()
         {
@@ -297,6 +298,15 @@ namespace MercuryFallen.Tests
             Game.Do("key X");
             GameHost.Frames(5);
             Assert.True(((EStructure)refiner).Durability.Current < before);
+
+            // auto build: what is placed stands built at once
+            Cell open = Build.FindCell(Build.Open);
+            Build.PickBuildItem("uisc_structure", "wall_metal");
+            Build.Click(open);
+            GameEntity wall = Assert.Single(Build.Structures(open));
+            Assert.Equal("wall_metal", wall.Name);
+            Assert.True(wall.BuildInfo.IsDoneWork());
+            Assert.False(open.IsWalkable());
         }
 
         // Job 87: Lua in the game's data runs (MoonSharp): the new planet's signal point of interest appears as its
