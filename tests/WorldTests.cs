@@ -20,6 +20,13 @@ namespace MercuryFallen.Tests
             UIWinNewGame window = GameObject.Find("Canvas/UIWinContainer/ui_newgameV2(Clone)").GetComponent<UIWinNewGame>();
             Assert.Equal(512, window.MapImage.texture.width);
             Assert.True(window.StartPositionMarker.activeSelf);
+            // the marker stands on the preview where the player starts
+            GDFacilityGen previewed = (GDFacilityGen)typeof(UIWinNewGame).GetField("_facilityGenerator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+            Vector3[] corners = new Vector3[4];
+            window.MapImage.rectTransform.GetWorldCorners(corners);
+            Vector3 marker = window.StartPositionMarker.transform.position;
+            Assert.Equal(previewed.CameraStartPosition.x / previewed.MapData.Size.x, (marker.x - corners[0].x) / (corners[2].x - corners[0].x), 3);
+            Assert.Equal(previewed.CameraStartPosition.z / previewed.MapData.Size.y, (marker.y - corners[0].y) / (corners[2].y - corners[0].y), 3);
             string word = Game.Line(WorldHelpers.SeedInput);
             Game.Do("click " + WorldHelpers.NewGameSection + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
             Assert.NotEqual(word, Game.Line(WorldHelpers.SeedInput));
