@@ -227,8 +227,9 @@ namespace MercuryFallen.Tests
             Assert.Equal("cgrp_robot", GM.ColonistMgr.Colonists[1].Group.Name);
         }
 
-        // Job 64: the fog of war hides the unexplored facility, on the HUD minimap too; exploring clears both; the planet
-        // minimap shows only explored tiles; a click on the facility minimap moves the view there.
+        // Job 64: the fog of war hides the unexplored facility, on the HUD minimap too; what a colonist sees as it walks
+        // is explored and cleared on both, and the colonist shows as a dot on the minimap; the planet minimap shows only
+        // explored tiles; a click on the facility minimap moves the view there; debug "Explore All" clears everything.
         [Fact]
         public void FogOfWarAndMinimapsShowWhatIsExplored()
         {
@@ -250,6 +251,25 @@ namespace MercuryFallen.Tests
 
             PlanetMap planet = GM.PlanetMap;
             Assert.All(planet.TilesList, t => Assert.Equal(t.Explored, planet.MapTexture.GetPixel(t.X, t.Y) != Color.black));
+
+            // a woken colonist explores the cells it sees as it walks about, and shows as a dot on the minimap
+            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule").First(e => GM.WorldMgr.IsExplored(e.PrimaryCell));
+            WorldHelpers.ClickEntity(capsule);
+            WorldHelpers.ClickButton("Open Capsule");
+            for (int i = 0; i < 300 && GM.ColonistMgr.Colonists.Count == 0; i++) GameHost.Frames(1);
+            GameEntity colonist = GM.ColonistMgr.Colonists[0].ColonistEntity;
+            HashSet<Cell> seen = new HashSet<Cell>(GM.WorldMgr.ExploredFacilityCells);
+            Game.Do("click Canvas/ui_gamehud(Clone)/TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 60 && GM.WorldMgr.ExploredFacilityCells.Count == seen.Count; i++) GameHost.Frames(30);
+            Game.Do("click Canvas/ui_gamehud(Clone)/TopBar/GameSpeed/SpeedPause");
+            GameHost.Frames(30);
+            List<Cell> found = GM.WorldMgr.ExploredFacilityCells.Where(c => !seen.Contains(c)).ToList();
+            Assert.NotEmpty(found);
+            Assert.All(found, c => Assert.True(fog.GetPixel(c.GridPosition.x, c.GridPosition.y).a == 0f && minimap.GetPixel(c.GridPosition.x, c.GridPosition.y) != GColors.MinimapHidden));
+            UIMinimapEntityDot dot = Assert.Single(Object.FindObjectsOfType<UIMinimapEntityDot>());
+            Vector3 at = colonist.Transform.Position;
+            Assert.Equal(at.x / facility.Size.x * 200f, dot.transform.localPosition.x, 2);
+            Assert.Equal(at.z / facility.Size.y * 200f, dot.transform.localPosition.y, 2);
 
             WorldHelpers.ClickMinimap(10, 60);
             Assert.Equal(new Vector3(10f, 0f, 60f), GM.FacilityCamera.transform.position);
