@@ -20,6 +20,13 @@ namespace MercuryFallen.Tests
             UIWinNewGame window = GameObject.Find("Canvas/UIWinContainer/ui_newgameV2(Clone)").GetComponent<UIWinNewGame>();
             Assert.Equal(512, window.MapImage.texture.width);
             Assert.True(window.StartPositionMarker.activeSelf);
+            // the marker stands on the preview where the player starts
+            GDFacilityGen previewed = (GDFacilityGen)typeof(UIWinNewGame).GetField("_facilityGenerator", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(window);
+            Vector3[] corners = new Vector3[4];
+            window.MapImage.rectTransform.GetWorldCorners(corners);
+            Vector3 marker = window.StartPositionMarker.transform.position;
+            Assert.Equal(previewed.CameraStartPosition.x / previewed.MapData.Size.x, (marker.x - corners[0].x) / (corners[2].x - corners[0].x), 3);
+            Assert.Equal(previewed.CameraStartPosition.z / previewed.MapData.Size.y, (marker.y - corners[0].y) / (corners[2].y - corners[0].y), 3);
             string word = Game.Line(WorldHelpers.SeedInput);
             Game.Do("click " + WorldHelpers.NewGameSection + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
             Assert.NotEqual(word, Game.Line(WorldHelpers.SeedInput));
@@ -30,14 +37,16 @@ namespace MercuryFallen.Tests
             Assert.Equal(new IntVec2(100, 100), facility.Size);
             Assert.Equal("wsettings_hard", GM.WorldMgr.WorldSettings.Name);
             Assert.Equal("duck", GM.WorldMgr.GameSeedStr);
-            Assert.Equal(2, WorldHelpers.Entities<EStructure>("stasis_capsule").Count);
+            GDWorldSettings hard = GM.WorldMgr.WorldSettings;
+            Assert.Equal(hard.NumStartingCapsules + hard.NumMissingCapsules, WorldHelpers.FacilityEntities("stasis_capsule").Count);
 
             // the hard scenario limits job roles to what the colonist's attributes allow
-            GDColonist sleeper = WorldHelpers.Entities<EStructure>("stasis_capsule")[0].FindComponent<CStasisCapsule>().ColonistToSpawn;
             List<GDJobRole> roles = GM.DB.FindAllOfType<GDJobRole>();
-            Assert.Contains(roles, r => r.MinSkills.Any(s => sleeper.FindAttribute(s.Key).Current < s.Value));
-            foreach (GDJobRole role in roles)
-                Assert.Equal(role.MinSkills.All(s => sleeper.FindAttribute(s.Key).Current >= s.Value), role.CanBeAssignedTo(sleeper));
+            List<GDColonist> sleepers = WorldHelpers.FacilityEntities("stasis_capsule").Select(c => c.FindComponent<CStasisCapsule>().ColonistToSpawn).ToList();
+            Assert.Contains(sleepers, c => roles.Any(r => !r.CanBeAssignedTo(c)));
+            foreach (GDColonist sleeper in sleepers)
+                foreach (GDJobRole role in roles)
+                    Assert.Equal(role.MinSkills.All(s => sleeper.FindAttribute(s.Key).Current >= s.Value), role.CanBeAssignedTo(sleeper));
         }
 
         // Job 6 rule: the seed and the size alone make the facility: the same seed gives the same map again, another
@@ -112,7 +121,7 @@ namespace MercuryFallen.Tests
 
         // Job 8: the facility is built cell by cell from the generator's map: each cell holds the map's entities, the
         // explored ones shown by their models under the cell's object; the colonists' walk graph follows the cells'
-        // walkability, also when a rock is mined out (debug auto mine, through the HUD's mine button).
+        // walkability, also when a wall goes (debug auto deconstruct, through the HUD's deconstruct button).
         [Fact]
         public void FacilityIsBuiltFromTheMapAndTheWalkGraphFollowsTheCells()
         {
@@ -136,16 +145,16 @@ namespace MercuryFallen.Tests
 
             WorldHelpers.EnableDebug();
             Game.Do("key F3");
-            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[6]");
+            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[5]");
             Game.Do("key F3");
             Vector3 view = GM.FacilityCamera.transform.position;
-            Cell rock = facility.CellsFlat.Where(c => c.FindGameEntity("cs_dirt") != null && GM.WorldMgr.IsExplored(c))
+            Cell wall = facility.CellsFlat.Where(c => c.FindGameEntity("wall_debris") != null && GM.WorldMgr.IsExplored(c))
                 .OrderBy(c => (c.WorldPosition - view).sqrMagnitude).First();
-            Assert.False(rock.IsWalkable());
-            Game.Do("click Canvas/ui_gamehud(Clone)/BottomBar/MineButton");
-            WorldHelpers.ClickWorld(rock.GridPosition.x, 0f, rock.GridPosition.y);
-            Assert.Null(rock.FindGameEntity("cs_dirt"));
-            Assert.True(rock.IsWalkable());
+            Assert.False(wall.IsWalkable());
+            Game.Do("click Canvas/ui_gamehud(Clone)/BottomBar/DeconstructButton");
+            WorldHelpers.ClickWorld(wall.GridPosition.x, 0f, wall.GridPosition.y);
+            Assert.Null(wall.FindGameEntity("wall_debris"));
+            Assert.True(wall.IsWalkable());
             Assert.Equal(0, WorldHelpers.WalkGraphMismatches());
         }
 
@@ -177,9 +186,8 @@ namespace MercuryFallen.Tests
             Assert.All(home.Neighbors.Where(n => n != null), n => Assert.True(n.Explored));
         }
 
-        // Job 10: what the player starts with: the supply canister opens to its contents, a stasis capsule (found by
-        // exploring, here debug "Explore All"; the minimap moves the view to it) opens to a colonist, an inactive robot
-        // wakes to a robot.
+        // Job 10: what the player starts with, in the explored start area: the supply canister opens to its contents,
+        // a stasis capsule opens to its colonist, an inactive robot wakes to a robot.
         [Fact]
         public void SupplyCanisterOpensAndCapsulesAndRobotsWakeToColonists()
         {
@@ -199,14 +207,8 @@ namespace MercuryFallen.Tests
             Assert.NotNull(canisterCell.GetCellLayer(Enums.ECellLayer.Item).Entities.FirstOrDefault());
             Game.Do("click " + contents + "OkButton");
 
-            WorldHelpers.EnableDebug();
-            Game.Do("key F3");
-            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/SectionItemButton(Clone)");
-            Game.Do("key F3");
-
-            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule")[0];
+            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule").First(e => GM.WorldMgr.IsExplored(e.PrimaryCell));
             string sleeper = capsule.FindComponent<CStasisCapsule>().ColonistToSpawn.ColonistName;
-            WorldHelpers.ClickMinimap(capsule.PrimaryCell.GridPosition.x, capsule.PrimaryCell.GridPosition.y);
             WorldHelpers.ClickEntity(capsule);
             Assert.NotNull(Game.Screen().FirstOrDefault(l => l.EndsWith("text \"Name: " + sleeper + "\"")));
             WorldHelpers.ClickButton("Open Capsule");
@@ -216,8 +218,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(sleeper, woken.ColonistName);
             Assert.True(woken.ColonistEntity.PrimaryCell.IsWalkable());
 
-            GameEntity robot = WorldHelpers.FacilityEntities("inactive_robot")[0];
-            WorldHelpers.ClickMinimap(robot.PrimaryCell.GridPosition.x, robot.PrimaryCell.GridPosition.y);
+            GameEntity robot = WorldHelpers.FacilityEntities("inactive_robot").First(e => GM.WorldMgr.IsExplored(e.PrimaryCell));
             WorldHelpers.ClickEntity(robot);
             WorldHelpers.ClickButton("Activate");
             GameHost.Frames(10);
@@ -226,8 +227,9 @@ namespace MercuryFallen.Tests
             Assert.Equal("cgrp_robot", GM.ColonistMgr.Colonists[1].Group.Name);
         }
 
-        // Job 64: the fog of war hides the unexplored facility, on the HUD minimap too; exploring clears both; the planet
-        // minimap shows only explored tiles; a click on the facility minimap moves the view there.
+        // Job 64: the fog of war hides the unexplored facility, on the HUD minimap too; what a colonist sees as it walks
+        // is explored and cleared on both, and the colonist shows as a dot on the minimap; the planet minimap shows only
+        // explored tiles; a click on the facility minimap moves the view there; debug "Explore All" clears everything.
         [Fact]
         public void FogOfWarAndMinimapsShowWhatIsExplored()
         {
@@ -250,6 +252,25 @@ namespace MercuryFallen.Tests
             PlanetMap planet = GM.PlanetMap;
             Assert.All(planet.TilesList, t => Assert.Equal(t.Explored, planet.MapTexture.GetPixel(t.X, t.Y) != Color.black));
 
+            // a woken colonist explores the cells it sees as it walks about, and shows as a dot on the minimap
+            GameEntity capsule = WorldHelpers.FacilityEntities("stasis_capsule").First(e => GM.WorldMgr.IsExplored(e.PrimaryCell));
+            WorldHelpers.ClickEntity(capsule);
+            WorldHelpers.ClickButton("Open Capsule");
+            for (int i = 0; i < 300 && GM.ColonistMgr.Colonists.Count == 0; i++) GameHost.Frames(1);
+            GameEntity colonist = GM.ColonistMgr.Colonists[0].ColonistEntity;
+            HashSet<Cell> seen = new HashSet<Cell>(GM.WorldMgr.ExploredFacilityCells);
+            Game.Do("click Canvas/ui_gamehud(Clone)/TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 60 && GM.WorldMgr.ExploredFacilityCells.Count == seen.Count; i++) GameHost.Frames(30);
+            Game.Do("click Canvas/ui_gamehud(Clone)/TopBar/GameSpeed/SpeedPause");
+            GameHost.Frames(30);
+            List<Cell> found = GM.WorldMgr.ExploredFacilityCells.Where(c => !seen.Contains(c)).ToList();
+            Assert.NotEmpty(found);
+            Assert.All(found, c => Assert.True(fog.GetPixel(c.GridPosition.x, c.GridPosition.y).a == 0f && minimap.GetPixel(c.GridPosition.x, c.GridPosition.y) != GColors.MinimapHidden));
+            UIMinimapEntityDot dot = Assert.Single(Object.FindObjectsOfType<UIMinimapEntityDot>());
+            Vector3 at = colonist.Transform.Position;
+            Assert.Equal(at.x / facility.Size.x * 200f, dot.transform.localPosition.x, 2);
+            Assert.Equal(at.z / facility.Size.y * 200f, dot.transform.localPosition.y, 2);
+
             WorldHelpers.ClickMinimap(10, 60);
             Assert.Equal(new Vector3(10f, 0f, 60f), GM.FacilityCamera.transform.position);
 
@@ -260,20 +281,23 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(GColors.MinimapHidden, minimap.GetPixels());
         }
 
-        // Job 85: F3 opens the debug options in the world: its toggles set the debug flags, Spawn Items drops items
-        // at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
-        // blows up what is under the mouse (once time runs); F3 closes the window.
+        // Job 85: F3 opens the debug options (debug enabled in the main menu, a Ruins facility: the spawners need its
+        // elevator): its toggles set the debug flags, Spawn Items drops items at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
+        // blows up what is under the mouse (once time runs); F3 closes the window; with auto build a placed wall stands
+        // built at once.
         [Fact]
         public void DebugOptionsWindowSetsFlagsSpawnsAndExplodes()
         {
-            Game.NewWorld("mercury");
+            Game.Boot();
+            WorldHelpers.EnableDebug();
+            WorldHelpers.StartNewGame("mercury", generator: 0);
             WorldHelpers.DismissIntro();
 
             Game.Do("key F3");
             string[] sections = { "Build Options", "Info", "Tile Info", "Spawn Colonist", "Spawn Items", "Currencies", "Stories" };
             for (int i = 0; i < sections.Length; i++)
                 Assert.EndsWith(": button \"" + sections[i] + "\"", Game.Line(WorldHelpers.Debug + "UISectionV2(Clone)[" + i + "]/Header"));
-            for (int i = 0; i < 6; i++)
+            for (int i = 1; i < 6; i++)
                 Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[" + i + "]");
             DebugManager debug = GM.DebugMgr;
             Assert.True(debug.DebugOn && debug.IgnoreRequiredResearch && debug.IgnoreFoundDiscoveries && debug.IgnoreRequiredFloor && debug.AutoBuild && debug.AutoDeconstruct);
@@ -301,6 +325,15 @@ namespace MercuryFallen.Tests
             Game.Do("key X");
             GameHost.Frames(5);
             Assert.True(((EStructure)refiner).Durability.Current < before);
+
+            // auto build: what is placed stands built at once
+            Cell open = Build.FindCell(Build.Open);
+            Build.PickBuildItem("uisc_structure", "wall_metal");
+            Build.Click(open);
+            GameEntity wall = Assert.Single(Build.Structures(open));
+            Assert.Equal("wall_metal", wall.Name);
+            Assert.True(wall.BuildInfo.IsDoneWork());
+            Assert.False(open.IsWalkable());
         }
 
         // Job 87: Lua in the game's data runs (MoonSharp): the new planet's signal point of interest appears as its
@@ -345,6 +378,19 @@ namespace MercuryFallen.Tests
             Assert.True(lua.ConditionsTrue(conditions));
             Assert.False(lua.ConditionsTrue(new[] { conditions[0], "HasResearched(\"rsch_geothermal\")" }));
             Assert.False(lua.ConditionsTrue(new[] { "NoSuchFunction()" }));
+        }
+
+        // Job 9 rule: a new game with the same seed gets the same planet again: the same biome, height, river and
+        // surface entity on every tile, the facility on the same tile.
+        [Fact]
+        public void SameSeedGivesTheSamePlanet()
+        {
+            System.Func<string> planet = () => GM.PlanetMap.FacilityTile.X + "," + GM.PlanetMap.FacilityTile.Y + ":" + string.Join(";",
+                GM.PlanetMap.TilesList.Select(t => t.Biome.Name + "/" + t.Height.ToString("0.###") + "/" + t.hasRiver + "/" + string.Join(",", t.Entities.Select(e => e.Name))));
+            Game.NewWorld("mercury");
+            string first = planet();
+            Game.NewWorld("mercury");
+            Assert.Equal(first, planet());
         }
     }
 }
