@@ -189,7 +189,7 @@ namespace MercuryFallen.Tests
         public static void OpenSupplyCanister()
         {
             Click(FindCell(c => c.Layers.Any(l => l.Entities.Any(e => e.Name == "start_supply_cannister"))));
-            Game.Do("click " + Eco.WaitFor(Eco.EntityWin + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/SectionItemButton(Clone): button \"Open\"").Split(':')[0]);
+            Game.Do("click " + Eco.WaitFor(Eco.NewestEntityWin() + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/SectionItemButton(Clone): button \"Open\"").Split(':')[0]);
             Game.Do("click " + Eco.WaitFor(Win + "ui_wincanistercontents(Clone)/OkButton").Split(':')[0]);
         }
     }

@@ -115,7 +115,7 @@ namespace MercuryFallen.Tests
             Eco.ClickEntity(rock);
             string help = null;
             for (int i = 0; i < 60 && help == null; i++, GameHost.Frames(1))
-                help = Game.Screen().FirstOrDefault(l => l.StartsWith(Eco.EntityWin) && l.Contains("/Header/HelpBtn: button"));
+                help = Game.Screen().FirstOrDefault(l => l.StartsWith(Eco.Win + "ui_entitywindowV2(Clone)") && l.Contains("/Header/HelpBtn: button"));
             Assert.True(help != null, string.Join("\n", Game.Screen().Where(l => l.StartsWith(Stories.Win))));
             Game.Do("click " + help.Substring(0, help.IndexOf(": ")));
             GameHost.Frames(2);
