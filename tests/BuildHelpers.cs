@@ -29,21 +29,7 @@ namespace MercuryFallen.Tests
         // button shows after a few seconds) and the intro story it leads to. The game is paused afterwards.
         public static void CloseIntro()
         {
-            const string tip = Win + "ui_tipwindow(Clone)/CloseBtn";
-            const string next = Win + "ui_gameintrotext(Clone)/ContinueButton: button \"Next\"";
-            const string story = Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
-            for (int i = 0; i < 200; i++)
-            {
-                List<string> screen = Game.Screen();
-                bool tipShown = screen.Any(l => l.StartsWith(tip));
-                bool introShown = screen.Any(l => l.StartsWith(Win + "ui_gameintrotext(Clone)/"));
-                bool storyShown = screen.Any(l => l.StartsWith(story + "/ChoiceText"));
-                if (!tipShown && !introShown && !storyShown) break;
-                if (tipShown) Game.Do("click " + tip);
-                else if (screen.Contains(next)) Game.Do("click " + next.Substring(0, next.IndexOf(':')));
-                else if (storyShown) Game.Do("click " + story);
-                GameHost.Frames(10);
-            }
+            Game.CloseIntro();
             Game.Do("click " + HUD + "TopBar/GameSpeed/SpeedPause");
         }
 

@@ -16,13 +16,7 @@ namespace MercuryFallen.Tests
         public static void NewWorldReady()
         {
             Game.NewWorld();
-            Game.Do("frames 2");
-            for (int i = 0; i < 60 && Game.Line(Win + "ui_gameintrotext(Clone)/ContinueButton") == null; i++) Game.Do("frames 10");
-            Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
-            Game.Do("frames 60");
-            string choice = Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
-            for (int i = 0; i < 10 && Game.Line(choice) != null; i++) Game.Do("click " + choice);
-            if (Game.Line(Win + "ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click " + Win + "ui_tipwindow(Clone)/CloseBtn");
+            Game.CloseIntro();
         }
 
         // Clicks an entity in the world: the camera is moved over it with the W/A/S/D keys, then the mouse clicks it;

@@ -17,15 +17,7 @@ namespace MercuryFallen.Tests
         public static void Play(string seed = "mercury")
         {
             Game.NewWorld(seed);
-            WaitFor(Win + "ui_gameintrotext(Clone)/ContinueButton: button");
-            Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
-            WaitFor(StoryChoice);
-            while (Game.Line(StoryChoice) != null)
-            {
-                Game.Do("click " + StoryChoice);
-                GameHost.Frames(30);
-            }
-            CloseTips();
+            Game.CloseIntro();
         }
 
         // Closes the tip windows that pop up (they cover the middle of the screen).

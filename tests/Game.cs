@@ -56,5 +56,22 @@ namespace MercuryFallen.Tests
                 Assert.DoesNotContain("ignored", output);
             }
         }
+
+        // The windows a new game opens over the facility closed as a player does: the intro text (its button shows after a
+        // few seconds, once its Start has hidden it), the intro story it leads to and the tip window.
+        public static void CloseIntro()
+        {
+            const string intro = "Canvas/UIWinContainer/ui_gameintrotext(Clone)/ContinueButton";
+            const string story = "Canvas/UIWinContainer/ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
+            const string tip = "Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn";
+            for (int i = 0; i < 60 && Screen().Any(l => l.StartsWith("Canvas/UIWinContainer/")); i++)
+            {
+                GameHost.Frames(30);
+                if (Line(intro) is string next && !next.Contains("[disabled]")) Do("click " + intro);
+                else if (Line(story) != null) Do("click " + story);
+                else if (Line(tip) != null) Do("click " + tip);
+            }
+            Assert.Null(Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/")));
+        }
     }
 }

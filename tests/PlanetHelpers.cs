@@ -25,17 +25,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Game.NewGame + "StartGameButton");
             for (int i = 0; i < 3000 && GM.GameMgr.Mode != GameMode.GameWorld; i++) GameHost.Frames(1);
             Assert.Equal(GameMode.GameWorld, GM.GameMgr.Mode);
-            for (int i = 0; i < 300 && Game.Line(Win + "ui_gameintrotext(Clone)/ContinueButton") == null; i += 10) GameHost.Frames(10);
-            Game.Do("click " + Win + "ui_gameintrotext(Clone)/ContinueButton");
-            for (int i = 0; i < 100 && Game.Line(Win + "ui_storyplayer2(Clone)") == null; i += 5) GameHost.Frames(5);
-            for (int i = 0; i < 20; i++)
-            {
-                string choice = Game.Line(Win + "ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)");
-                if (Game.Line(Win + "ui_tipwindow(Clone)/CloseBtn") != null) Game.Do("click " + Win + "ui_tipwindow(Clone)/CloseBtn");
-                else if (choice != null) Game.Do("click " + choice.Substring(0, choice.IndexOf("/ChoiceText")).Replace("[0]", ""));
-                else break;
-                GameHost.Frames(5);
-            }
+            Game.CloseIntro();
         }
 
         // The developer's debug options window (F3): the named toggles switched on, then the window closed.

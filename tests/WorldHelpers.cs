@@ -47,17 +47,7 @@ namespace MercuryFallen.Tests
         // Reads the intro text and the intro story to their end and closes the tip window, as a player does before playing.
         public static void DismissIntro()
         {
-            const string intro = "Canvas/UIWinContainer/ui_gameintrotext(Clone)/ContinueButton";
-            const string story = "Canvas/UIWinContainer/ui_storyplayer2(Clone)/BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
-            const string tip = "Canvas/UIWinContainer/ui_tipwindow(Clone)/CloseBtn";
-            for (int i = 0; i < 60 && Game.Screen().Any(l => l.StartsWith("Canvas/UIWinContainer/")); i++)
-            {
-                GameHost.Frames(30);
-                if (Game.Line(intro) is string next && !next.Contains("[disabled]")) Game.Do("click " + intro);
-                else if (Game.Line(story) != null) Game.Do("click " + story);
-                else if (Game.Line(tip) != null) Game.Do("click " + tip);
-            }
-            Assert.Null(Game.Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/")));
+            Game.CloseIntro();
         }
 
         // A left click at a point of the world (the view must show it).
