@@ -228,5 +228,47 @@ namespace MercuryFallen.Tests
             Assert.True(crew.IsInFacility);
             Assert.NotNull(Game.Line(item + "ActionInfo/Text: text \"Docked\""));
         }
+
+        // Jobs 59 and 63: a crewed rover drives where the player clicks (Move), then explores the point of interest the
+        // player picks (Explore: the tile clicked, the right button ends the choice): it drives there, the POI's story
+        // plays with a risky choice whose result (success or failure) is told, the POI is gone and the rover heads home.
+        [Fact]
+        public void RoverDrivesToATileThenExploresAPointOfInterest()
+        {
+            Planet.NewWorld("mercury");
+            GDColonist crew;
+            ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
+            string actions = Planet.Map + "VehicleActionBar/ActionButtons/";
+            string vehicleBtn = Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/UISectionItemVehicle(Clone)/VehicleBtn";
+
+            Game.Do("click " + vehicleBtn);
+            PlanetMapTile target = Nearest(vehicle.ActiveTile, t => !t.IsWater && !t.IsMountain && t.Entities.Count == 0 && t.DistanceTo(vehicle.ActiveTile) == 3);
+            Game.Do("click " + Build.IconOwner(actions, "IconMove"));
+            Planet.Click(target);
+            for (int i = 0; i < 100 && vehicle.ActiveTile != target; i++) GameHost.Frames(30);
+            Assert.Same(target, vehicle.ActiveTile);
+
+            // The minimap's click deselects: the view is moved first, then the rover picked from the vehicle list.
+            ESurfacePOI poi = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().OrderBy(p => p.ActiveTile.DistanceTo(target)).First();
+            Planet.CenterOn(poi.ActiveTile);
+            Game.Do("click " + vehicleBtn);
+            Game.Do("click " + Build.IconOwner(actions, "IconExplore"));
+            Planet.Click(poi.ActiveTile);
+            Planet.Click(poi.ActiveTile, 1);
+            string story = Planet.Win + "ui_storyplayer2(Clone)/";
+            for (int i = 0; i < 100 && Game.Line(story) == null; i++) GameHost.Frames(30);
+            Assert.Same(poi.ActiveTile, vehicle.ActiveTile);
+            Assert.NotNull(Game.Line(story + "Header: text \"Crash Site\""));
+            string choices = story + "BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)";
+            Game.Do("click " + choices + "[0]");
+            GameHost.Frames(5);
+            Assert.Contains(Game.Line(story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone)"),
+                new[] { story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone): text \"The team pries loose plates and wiring.\"",
+                        story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone): text \"The wreck shifts and the team backs off empty handed.\"" });
+            Game.Do("click " + choices);
+            GameHost.Frames(60);
+            Assert.DoesNotContain(poi, GM.WorldMgr.FindFacilityEntities<ESurfacePOI>());
+            Assert.IsType<CVehicleActionDock>(vehicle.CurrentAction);
+        }
     }
 }
