@@ -128,7 +128,7 @@ namespace MercuryFallen.Tests
             PlanetMapTile bare = Nearest(land, t => !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
             Planet.Click(bare);
             Assert.False(map.SurfaceOutpostAtTile(bare));
-            ESurfaceResource ore = GM.WorldMgr.FindFacilityEntities<ESurfaceResource>().OrderBy(r => r.ActiveTile.DistanceTo(land)).First();
+            ESurfaceResource ore = GM.WorldMgr.FindFacilityEntities<ESurfaceResource>().Where(r => r.ActiveTile.Explored).OrderBy(r => r.ActiveTile.DistanceTo(land)).First();
             Planet.CenterOn(ore.ActiveTile);
             Planet.Click(ore.ActiveTile);
             Assert.IsType<EMiningPlatform>(map.SurfaceOutposts.Values.Single(o => o.ActiveTile == ore.ActiveTile));
@@ -265,10 +265,38 @@ namespace MercuryFallen.Tests
             Assert.Contains(Game.Line(story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone)"),
                 new[] { story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone): text \"The team pries loose plates and wiring.\"",
                         story + "TopSection/SectionContent/UISection(Clone)/Container/SectionItemText(Clone): text \"The wreck shifts and the team backs off empty handed.\"" });
-            Game.Do("click " + choices);
+            // A critical result tells one more line before the last choice.
+            for (int i = 0; i < 3 && Game.Line(choices) != null; i++) Game.Do("click " + choices);
             GameHost.Frames(60);
             Assert.DoesNotContain(poi, GM.WorldMgr.FindFacilityEntities<ESurfacePOI>());
             Assert.IsType<CVehicleActionDock>(vehicle.CurrentAction);
+        }
+
+        // Jobs 59 and 61: an ore harvester mines the surface deposit the player clicks (Mine Tile): it drives there,
+        // digs the deposit out down to the depth it reaches, then brings the ore home to the facility through the bay.
+        [Fact]
+        public void OreHarvesterMinesAResourceTileAndBringsTheOreHome()
+        {
+            Planet.NewWorld("mercury");
+            GDColonist crew;
+            ESurfaceVehicle vehicle = Planet.CrewedVehicle("Ore Harvester", out crew);
+            ESurfaceResource ore = GM.WorldMgr.FindFacilityEntities<ESurfaceResource>().OrderBy(r => r.ActiveTile.DistanceTo(vehicle.ActiveTile)).First();
+            CSurfaceHarvestable deposit = ore.Harvestable;
+            Enums.ESurfaceResDepth depth = vehicle.FindComponent<CVehicleActionMineTile>().MaxHarvestDepth;
+            float amount = deposit.ResourceAmountUpToDepth(depth);
+            Assert.True(amount > 0);
+
+            Planet.CenterOn(ore.ActiveTile);
+            Game.Do("click " + Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/UISectionItemVehicle(Clone)/VehicleBtn");
+            string mineTile = Planet.Map + "VehicleActionBar/ActionButtons/ActionButtonTemplate(Clone)[4]";
+            Assert.NotNull(Game.Line(mineTile + "/Icon: image IconMine"));
+            Game.Do("click " + mineTile);
+            Planet.Click(ore.ActiveTile);
+            for (int i = 0; i < 100 && vehicle.CurrentAction != null; i++) GameHost.Frames(30);
+            Assert.Null(vehicle.CurrentAction);
+            Assert.Equal(0, deposit.ResourceAmountUpToDepth(depth));
+            Assert.True(vehicle.Inventory.ItemInventory.Empty);
+            Assert.Equal((int)amount, GM.InventoryMgr.ItemQuantityInWorld(deposit.ResourceID));
         }
     }
 }
