@@ -229,11 +229,12 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(item + "ActionInfo/Text: text \"Docked\""));
         }
 
-        // Jobs 59 and 63: a crewed rover drives where the player clicks (Move), then explores the point of interest the
-        // player picks (Explore: the tile clicked, the right button ends the choice): it drives there, the POI's story
-        // plays with a risky choice whose result (success or failure) is told, the POI is gone and the rover heads home.
+        // Jobs 59, 60 and 63: a crewed rover drives where the player clicks (Move), scans the biome there (Biome Scan:
+        // the notice opens the results), then explores the point of interest the player picks (Explore: the tile
+        // clicked, the right button ends the choice): it drives there, the POI's story plays with a risky choice whose
+        // result (success or failure) is told, the POI is gone and the rover heads home.
         [Fact]
-        public void RoverDrivesToATileThenExploresAPointOfInterest()
+        public void RoverDrivesScansTheBiomeThenExploresAPointOfInterest()
         {
             Planet.NewWorld("mercury");
             GDColonist crew;
@@ -247,6 +248,16 @@ namespace MercuryFallen.Tests
             Planet.Click(target);
             for (int i = 0; i < 100 && vehicle.ActiveTile != target; i++) GameHost.Frames(30);
             Assert.Same(target, vehicle.ActiveTile);
+
+            // Job 60: the rover's Biome Scan tells the tile's biome (and finds one of its discoveries).
+            Assert.True(target.Biome.AvailableToScan());
+            Game.Do("click " + Build.IconOwner(actions, "IconScan"));
+            Assert.IsType<CVehicleActionBiomeScan>(vehicle.CurrentAction);
+            for (int i = 0; i < 100 && vehicle.CurrentAction != null; i++) GameHost.Frames(30);
+            Game.Do("click " + ColonistHelpers.PathOf("Canvas/ui_gamehud(Clone)/NoticePanel/", "/Text: text \"A biome scan is complete.\"").Replace("/Text", ""));
+            GameHost.Frames(5);
+            Assert.NotNull(Game.Line(Planet.Win + "ui_wincanistercontents(Clone)/Header: text \"Scan Results: " + target.Biome.DisplayName + "\""));
+            Game.Do("click " + Planet.Win + "ui_wincanistercontents(Clone)/OkButton");
 
             // The minimap's click deselects: the view is moved first, then the rover picked from the vehicle list.
             ESurfacePOI poi = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().OrderBy(p => p.ActiveTile.DistanceTo(target)).First();
