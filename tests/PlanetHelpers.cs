@@ -64,6 +64,29 @@ namespace MercuryFallen.Tests
             return GM.WorldMgr.FindFacilityEntities<EStructure>("elevator").FirstOrDefault(e => !e.IsBuildBlueprint);
         }
 
+        // A structure picked from the HUD's build menu (its category and entity icons), placed on the free spot nearest
+        // the middle of the view (the view moved to one if none is in sight); built at once with the debug Auto Build.
+        public static EStructure BuildInFacility(string category, string id)
+        {
+            Build.PickBuildItem(category, id);
+            GameEntity structure = (GameEntity)GM.DB.FindGameData(id);
+            var tried = new System.Collections.Generic.HashSet<Cell>();
+            for (int i = 0; i < 10 && Built(id) == null; i++)
+            {
+                Cell cell = Build.FindCell(c => !tried.Contains(c) && structure.IsValidPosition(c.WorldPosition));
+                tried.Add(cell);
+                Build.Click(cell);
+            }
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            return Built(id);
+        }
+
+        private static EStructure Built(string id)
+        {
+            return GM.WorldMgr.Entities.Values.OfType<EStructure>().FirstOrDefault(e => e.Name == id && !e.IsBuildBlueprint);
+        }
+
         // F3's Spawn Items: qty of the item (by its name in the list) dropped at the elevator.
         public static void SpawnItems(string type, string item, string qtyButton)
         {

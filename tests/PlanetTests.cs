@@ -309,5 +309,53 @@ namespace MercuryFallen.Tests
             Assert.True(vehicle.Inventory.ItemInventory.Empty);
             Assert.Equal((int)amount, GM.InventoryMgr.ItemQuantityInWorld(deposit.ResourceID));
         }
+
+        // Job 62: with a map table built, the planet map's Expeditions "+" puts together an expedition on foot: the
+        // points of interest picked on the map, a passenger and rations; the party packs, sets off and the POI's story
+        // plays on arrival; leaving ends the visit and sends the party home.
+        [Fact]
+        public void ExpeditionOnFootVisitsThePointsOfInterestPicked()
+        {
+            Planet.NewWorld("mercury");
+            Planet.DebugOptions("Ignore Required Research", "Auto Build");
+            Planet.BuildElevator();
+            Assert.NotNull(Planet.BuildInFacility("uisc_science", "map_table"));
+            GDColonist crew = Planet.WakeHauler();
+            Planet.SpawnItems("Food", "Ration Pack", "Spawn 10x");
+            Planet.OpenMap();
+            PlanetMap map = GM.PlanetMap;
+            Game.Do("click " + Planet.LeftPanel + "UISectionV2(Clone)[2]/Container/SectionItemButton(Clone)");
+            GameHost.Frames(5);
+
+            string destinations = Planet.Expedition + "ItemList/SectionContent/UISectionV2(Clone)[0]/Container/";
+            ESurfacePOI poi = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().OrderBy(p => p.ActiveTile.DistanceTo(map.FacilityTile)).First();
+            Game.Do("click " + destinations + "SectionItemButton(Clone)");
+            Planet.CenterOn(poi.ActiveTile);
+            Planet.Click(poi.ActiveTile);
+            Planet.Click(poi.ActiveTile, 1);
+            GameHost.Frames(5);
+            Assert.NotNull(Game.Line(destinations + "SectionItemIconText(Clone)[0]/Text: text \"Crash Site\""));
+            Game.Do("click " + Planet.Expedition + "Details/SectionContent/UISectionV2(Clone)/Container/SectionItemButton(Clone)");
+            Game.Do("click " + Planet.Win + "ModalBackground(Clone)/ui_wincolonistselector(Clone)/SectionContent/UISectionV2(Clone)/Container/UISectionItemColonistSelectItem(Clone)");
+            Game.Do("click " + Planet.Win + "ModalBackground(Clone)/ui_wincolonistselector(Clone)/Buttons/ApplyButton");
+            string ration = ColonistHelpers.PathOf(Planet.Expedition, "/Label: text \"Ration Pack\"").Replace("/Label", "");
+            Game.Do("click " + ration + "/IncrementBtn");
+            Game.Do("click " + ration + "/IncrementBtn");
+            Game.Do("click " + Planet.Expedition + "EmbarkButton");
+
+            ESurfaceVehicle party = map.SurfaceVehicles.Single();
+            Assert.Equal("pm_expedition", party.Name);
+            Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedHyper");
+            string story = Planet.Win + "ui_storyplayer2(Clone)/";
+            for (int i = 0; i < 200 && Game.Line(story) == null; i++) GameHost.Frames(30);
+            Assert.Same(poi.ActiveTile, party.ActiveTile);
+            Assert.Same(crew, party.FindComponent<CVehiclePassengers>().Passengers[0].Parent);
+            Assert.Equal(2, party.Inventory.ItemInventory.ItemQuantity("food_ration"));
+            Assert.NotNull(Game.Line(story + "Header: text \"Crash Site\""));
+            Game.Do("click " + story + "BottomSection/SectionContent/UISection(Clone)/Container/UISectionItemStoryChoiceBtn(Clone)[1]");
+            GameHost.Frames(60);
+            Assert.DoesNotContain(poi, GM.WorldMgr.FindFacilityEntities<ESurfacePOI>());
+            Assert.IsType<CVehicleActionDock>(party.CurrentAction);
+        }
     }
 }
