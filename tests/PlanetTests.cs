@@ -357,5 +357,33 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(poi, GM.WorldMgr.FindFacilityEntities<ESurfacePOI>());
             Assert.IsType<CVehicleActionDock>(party.CurrentAction);
         }
+
+        // Job 36: a surface power link built in the facility joins the power grid of a solar array placed next to the
+        // facility on the surface: by day the array's power shows on the HUD's power meter.
+        [Fact]
+        public void SolarArrayOnTheSurfacePowersTheFacilityThroughTheLink()
+        {
+            Planet.NewWorld("mercury");
+            Planet.DebugOptions("Ignore Required Research", "Auto Build");
+            Planet.BuildElevator();
+            EStructure link = Planet.BuildInFacility("uisc_power", "surface_power_link");
+            Assert.NotNull(link);
+            Planet.OpenMap();
+            PlanetMap map = GM.PlanetMap;
+            Game.Do("click " + Planet.Map + "BuildMenuButton");
+            Game.Do("click " + Build.IconOwner(Planet.Map + "BuildMenu/ListContent/", "sf_solar_array"));
+            PlanetMapTile beside = map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
+            Planet.Click(beside);
+            ESurfaceOutpost solar = map.GetSurfaceOutpost("sf_solar_array");
+            Assert.Same(beside, solar.ActiveTile);
+            Assert.NotNull(link.FindComponent<CElectricFacilityToSurfaceConnector>().PowerNetwork);
+            Assert.Same(link.FindComponent<CElectricFacilityToSurfaceConnector>().PowerNetwork, solar.FindComponent<CElectricSurfaceConnector>().PowerNetwork);
+
+            string meter = "Canvas/ui_gamehud(Clone)/TopBar/Meters/PowerMeter/InnerText: text ";
+            Assert.NotNull(Game.Line(meter + "\"0W / 0W\""));
+            Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 100 && GM.TimeMgr.CurrentTimeOfDayPercent < 0.5f; i++) GameHost.Frames(60);
+            Assert.Matches("\"0W / (59\\d|600)W\"$", Game.Line(meter));
+        }
     }
 }
