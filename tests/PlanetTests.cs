@@ -385,5 +385,68 @@ namespace MercuryFallen.Tests
             for (int i = 0; i < 100 && GM.TimeMgr.CurrentTimeOfDayPercent < 0.5f; i++) GameHost.Frames(60);
             Assert.Matches("\"0W / (59\\d|600)W\"$", Game.Line(meter));
         }
+
+        // The build menu's object (its category and entity icons) dragged from one cell to another.
+        private static void Place(string category, string entity, Cell from, Cell to)
+        {
+            Build.PickBuildItem(category, entity);
+            Utilities.Drag(from, to);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+        }
+
+        // Jobs 60 and 36: a comm station in the facility, powered by a solar array on the surface through the surface
+        // power link and a conduit, with a scientist at it, scans the surface for sub-surface resources tile by tile
+        // from the facility outwards; its window tells the scan.
+        [Fact]
+        public void CommStationScientistScansTheSurfaceForResources()
+        {
+            Utilities.NewWorldAutoBuild();
+            Planet.BuildElevator();
+            EColonist scientist = Eco.WakeColonist();
+            Eco.SetJobRoles("Scientist", "None", "None");
+
+            // A free row of floor the scientist walks to, with rock or walls below: the comm station placed on it (the
+            // next row tried when something beside it takes the click), the link and the conduit under the station,
+            // then the row below, where the station's seat is, mined out.
+            System.Func<Cell, bool> free = c => c != null && c.IsWalkable() && c.GetCellLayer(Enums.ECellLayer.Structure).EntityCount == 0
+                && c.GetCellLayer(Enums.ECellLayer.Item).EntityCount == 0 && scientist.NavAgent.IsPathPossible(c.WorldPosition, false);
+            System.Func<Cell, bool> plain = c => c != null && c.GetCellLayer(Enums.ECellLayer.Item).EntityCount == 0 && c.FindGameEntity("floor_water") == null
+                && c.GetCellLayer(Enums.ECellLayer.Structure).Entities.All(e => e is EWall || e.FindComponent<CMineable>() != null);
+            Cell link = null;
+            foreach (Cell c in Utilities.Facility.CellsFlat.Where(c => Enumerable.Range(0, 5).All(i => free(Utilities.Offset(c, i, 0)) && plain(Utilities.Offset(c, i, -1))))
+                         .OrderBy(c => Vector3.Distance(c.WorldPosition, scientist.Transform.Position)).Take(10).ToList())
+            {
+                Place("uisc_science", "comm_station", Utilities.Offset(c, 2, 0), Utilities.Offset(c, 2, 0));
+                if (Utilities.Offset(c, 2, 0).FindGameEntity("comm_station") == null) continue;
+                link = c;
+                break;
+            }
+            Place("uisc_power", "surface_power_link", link, link);
+            Place("uisc_power", "power_conduit", Utilities.Offset(link, 1, 0), Utilities.Offset(link, 4, 0));
+            Utilities.Mine(Utilities.Offset(link, 0, -1), Utilities.Offset(link, 4, -1));
+            Utilities.Deconstruct("DeconStructure", Utilities.Offset(link, 0, -1), Utilities.Offset(link, 4, -1));
+            GameEntity comm = Utilities.Offset(link, 2, 0).FindGameEntity("comm_station");
+            Assert.NotNull(comm);
+
+            Planet.OpenMap();
+            PlanetMap map = GM.PlanetMap;
+            Game.Do("click " + Planet.Map + "BuildMenuButton");
+            Game.Do("click " + Build.IconOwner(Planet.Map + "BuildMenu/ListContent/", "sf_solar_array"));
+            Planet.Click(map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && !t.IsMountain && t.Entities.Count == 0));
+            Game.Do("click " + ColonistHelpers.Hud + "LeftButtons/PlanetMapButton");
+            PMResourceScanController scan = GM.PlanetMap.ResourceScanController;
+            Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 150 && !scan.IsScannedFor(Enums.ESurfaceResDepth.SubSurface, GM.PlanetMap.FacilityTile); i++) GameHost.Frames(60);
+            Assert.True(scan.IsScannedFor(Enums.ESurfaceResDepth.SubSurface, GM.PlanetMap.FacilityTile));
+            Assert.False(scan.IsScannedFor(Enums.ESurfaceResDepth.Deep, GM.PlanetMap.FacilityTile));
+            Assert.NotSame(GM.PlanetMap.FacilityTile, scan.ActiveScanTile);
+            Assert.True(GM.PlanetMap.FacilityTile.Neighbors.Contains(scan.ActiveScanTile));
+            Utilities.Click(Utilities.Offset(link, 2, 0));
+            string section = Utilities.EntityWindow + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/";
+            Assert.NotNull(Game.Line(section + "Header: button \"Surface Scan\""));
+            Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone)[2]: text \"Scanning\""));
+            Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone)[3]: text \"Scanning " + scan.ActiveScanTile.GPSCoordinates + "\""));
+        }
     }
 }
