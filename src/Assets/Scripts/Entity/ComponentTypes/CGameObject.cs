@@ -138,7 +138,8 @@ public class CGameObject : EntityComponent
         link.SetEntity(entity);
 
         // The interact points the entity's interact spots look up ("interact_<point name>"), at the spot's local
-        // position, else at its cell offset.
+        // position, else at its cell offset from the entity's primary cell (the model stands half a cell beyond it
+        // along an even side, as GameEntity.UpdateTransform places it).
         foreach (CInteractSpot spot in entity.GetInteractSpots())
         {
             if (!spot.UsePoint)
@@ -146,7 +147,8 @@ public class CGameObject : EntityComponent
                 continue;
             }
 
-            Vector2 local = spot.LocalPosition != Vector2.zero ? spot.LocalPosition : spot.CellOffset;
+            Vector2 local = spot.LocalPosition != Vector2.zero ? spot.LocalPosition
+                : spot.CellOffset - new Vector2(size.x % 2 == 0 ? 0.5f : 0f, size.y % 2 == 0 ? 0.5f : 0f);
             GameObject point = new GameObject("interact_" + spot.PointName);
             point.transform.SetParent(placeholder.transform, false);
             point.transform.localPosition = new Vector3(local.x, 0f, local.y);
