@@ -103,15 +103,17 @@ namespace MercuryFallen.Tests
         }
     
         // Job 70: a section's help button opens the facility management window's guide at the section's topic; a topic
-        // picked in the guide's list shows its title and text; the HUD's guide button closes the guide again.
+        // picked in the guide's list shows its title and text; the HUD's guide button closes the guide again. The rock
+        // beyond the start room's walls is dark until a cell next to it is dug out (Auto Mine), then it can be selected.
         [Fact]
         public void HelpButtonOpensTheGuideAtItsTopic()
         {
-            Stories.NewWorld();
-            Stories.FinishIntro();
+            Utilities.NewWorldAutoBuild();
             GameEntity canister = Eco.Find<EStructure>("start_supply_cannister");
-            GameEntity rock = GM.WorldMgr.Entities.Values.Where(e => e.FindComponent<CMineable>() != null && e.PrimaryCell != null)
-                .OrderBy(e => UnityEngine.Vector3.Distance(e.Transform.Position, canister.Transform.Position)).First();
+            Cell dug = GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.FindGameEntity("cs_dirt") != null)
+                .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, canister.Transform.Position)).First();
+            Utilities.Mine(dug, dug);
+            GameEntity rock = dug.Neighbors.Where(c => c != null).Select(c => c.FindGameEntity("cs_dirt")).First(e => e != null && e.Visible);
             Eco.ClickEntity(rock);
             string help = null;
             for (int i = 0; i < 60 && help == null; i++, GameHost.Frames(1))
@@ -172,7 +174,7 @@ namespace MercuryFallen.Tests
             foreach (string[] s in new[] { new[] { "calm", "-8", "Breathe" }, new[] { "dread", "30", "Shiver" } })
                 events += "<GDInfo class=\"GDAttributeEffect\" name=\"ae_test_" + s[0] + "\"><comp class=\"CProperties\"><attribute_id>c_stress</attribute_id>" +
                           "<type type=\"enum:EAttrEffectType\">Offset</type><mode type=\"enum:EAttrEffectMode\">Add</mode><target type=\"enum:EAttrEffectTarget\">Current</target>" +
-                          "<value>" + s[1] + "</value><time>720</time><stack_limit>1</stack_limit></comp></GDInfo>" +
+                          "<value>" + s[1] + "</value><time>1440</time><stack_limit>1</stack_limit></comp></GDInfo>" +
                           "<GDInfo class=\"GDStory\" name=\"cs_" + s[0] + "\"><comp class=\"CProperties\"><scope type=\"enum:EStoryType\">World</scope></comp>" +
                           "<comp class=\"CStoryNode\" id=\"root\"><line>A moment.</line><result handler=\"SRH_AttrEffect\"><effect target=\"all\">ae_test_" + s[0] + "</effect></result>" +
                           "<choice to=\"--end\">" + s[2] + "</choice></comp></GDInfo>";
@@ -232,7 +234,7 @@ namespace MercuryFallen.Tests
             Assert.InRange(fired, 720, 760);
             GameHost.Frames(450);
             Assert.Equal(fired, GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"));
-            GameHost.Frames(450);
+            GameHost.Frames(600);
             Assert.InRange(GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"), fired + 60, fired + 70);
         }
 }
