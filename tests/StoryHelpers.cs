@@ -89,6 +89,15 @@ namespace MercuryFallen.Tests
                 .Select(s => s.Id).ToArray();
         }
 
+        public const string Tutorial = Hud + "TutorialTasks/";
+
+        // The headers of the "Getting Started" tasks shown ticked off (their status icon the completed one).
+        public static string[] TickedTasks()
+        {
+            return Game.Screen().Where(l => l.StartsWith(Tutorial) && l.EndsWith("/StatusIcon: image IconTaskComplete"))
+                .Select(l => Text(l.Substring(0, l.IndexOf("/StatusIcon: ")) + "/HeaderText")).ToArray();
+        }
+
         public const string Notices = Hud + "NoticePanel/NoticeButtonTemplate(Clone)";
 
         // Runs frames (at most maxFrames) until a HUD notice shows the text; returns the notice button's path.

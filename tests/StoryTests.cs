@@ -133,6 +133,44 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(Stories.FacMgr));
         }
 
+        // Job 69: the HUD's "Getting Started" list ticks off its tasks as the player does them (open the supply canister,
+        // clear a wall); a saved game brings the ticks back; its close button, confirmed, skips the whole tutorial.
+        [Fact]
+        public void GettingStartedTasksTickOffSurviveALoadAndCanBeSkipped()
+        {
+            Eco.Play();
+            Assert.Equal(11, Stories.Texts(Stories.Tutorial + "TaskItemTemplate(Clone)[").Count(t => !t.EndsWith(".")));
+            Assert.Empty(Stories.TickedTasks());
+
+            Eco.OpenCanister(Eco.Find<EStructure>("start_supply_cannister"));
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            Game.Do("key F3"); // debug options: Enable Debug, Auto Deconstruct
+            foreach (int option in new[] { 0, 5 })
+                Game.Do("click " + Utilities.DebugOptions + "[" + option + "]");
+            Game.Do("key F3");
+            Cell wall = GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.FindGameEntity("wall_debris") != null && GM.WorldMgr.IsExplored(c))
+                .OrderBy(c => (c.WorldPosition - GM.FacilityCamera.transform.position).sqrMagnitude).First();
+            Utilities.Deconstruct("DeconStructure", wall, wall);
+            GameHost.Frames(2);
+            Assert.Equal(new[] { "Open the supply canister", "Clear a wall" }, Stories.TickedTasks());
+
+            Shell.Save("tutorial");
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
+            Game.Do("click " + Shell.LoadList + "/Toggle");
+            Game.Do("click " + Shell.LoadWin + "LoadButton");
+            Shell.RunUntilWorld();
+            GameHost.Frames(2);
+            Assert.Equal(new[] { "Open the supply canister", "Clear a wall" }, Stories.TickedTasks());
+
+            Game.Do("click " + Stories.Tutorial + "CloseButton");
+            Assert.Equal("Skip Getting Started Tutorial?", Stories.Text(Shell.OkCancel + "InfoText"));
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            GameHost.Frames(2);
+            Assert.Null(Game.Line(Stories.Tutorial));
+            Assert.Equal(11, GM.GameMgr.TutorialController.CompletedTasks.Count);
+        }
+
         // Job 72: the HUD's left buttons open the facility management window at their section and close it when pressed
         // again; its toggles switch sections; the management key (Tab) opens it at its first section and closes it.
         [Fact]
