@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using MercuryFallen.Host;
 using MF.Core;
+using UnityEngine;
 using Xunit;
 
 namespace MercuryFallen.Tests
@@ -110,6 +111,18 @@ namespace MercuryFallen.Tests
             }
             Assert.Fail("no notice \"" + text + "\"\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Hud + "NoticePanel"))));
             return null;
+        }
+
+        // A right click with the mouse on the middle of the UI object at the path.
+        public static void RightClick(string path)
+        {
+            Vector3[] corners = new Vector3[4];
+            ((RectTransform)GameObject.Find(path).transform).GetWorldCorners(corners);
+            Vector3 middle = (corners[0] + corners[2]) / 2f;
+            Game.Do(FormattableString.Invariant($"mouse {middle.x} {middle.y}"));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            GameHost.Frames(1);
         }
 
         // A mod in the user-data folder, enabled in mods.cfg, whose data file holds the given XML.

@@ -171,6 +171,32 @@ namespace MercuryFallen.Tests
             Assert.Equal(11, GM.GameMgr.TutorialController.CompletedTasks.Count);
         }
 
+        // Job 71: reaching the research cap pushes a notice naming the currency; while it shows, further pushes add none
+        // (unique); a right click dismisses it; it shows again only once its repeat time (3 s in this mod) has passed
+        // since it last showed.
+        [Fact]
+        public void NoticesAreUniqueDismissedByRightClickAndWaitTheirRepeatTime()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod("<GDInfo class=\"GDNotifyEvent\" name=\"notice_world_reachedresearchcap\"><comp class=\"CProperties\">" +
+                "<level type=\"enum:ENoticeLevel\">Warning</level><repeat_time>3</repeat_time><unique>true</unique></comp></GDInfo>"));
+            Stories.FinishIntro();
+            string[] capNotice = { "Research Points has reached its cap. Build data servers to store more." };
+            Eco.AddResearchPoints(13);
+            Assert.Equal(capNotice, Stories.Texts(Stories.Notices));
+
+            Stories.RightClick(Stories.Notices);
+            Assert.Empty(Stories.Texts(Stories.Notices));
+            Eco.AddResearchPoints(1);
+            Assert.Empty(Stories.Texts(Stories.Notices));
+
+            GameHost.Frames(200);
+            Eco.AddResearchPoints(1);
+            Assert.Equal(capNotice, Stories.Texts(Stories.Notices));
+            Stories.RightClick(Stories.Notices);
+            Eco.AddResearchPoints(1);
+            Assert.Empty(Stories.Texts(Stories.Notices));
+        }
+
         // Job 72: the HUD's left buttons open the facility management window at their section and close it when pressed
         // again; its toggles switch sections; the management key (Tab) opens it at its first section and closes it.
         [Fact]

@@ -529,8 +529,8 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
     UIEventNotification eventNotice = new UIEventNotification(noticeEventData, noticeIcon, clickCallback, args);
     _noticePanel.PushNotification(eventNotice);
     // track the time that this event was last shown
-    if(noticeEventData.RepeatTime > 0 && !_noticeLastShownTimes.ContainsKey(noticeEventData.Name)) {
-      _noticeLastShownTimes.Add(noticeEventData.Name, MF.Core.GM.TimeMgr.TotalTimeSecondsRaw);
+    if(noticeEventData.RepeatTime > 0) {
+      _noticeLastShownTimes[noticeEventData.Name] = MF.Core.GM.TimeMgr.TotalTimeSecondsRaw;
     }
   }
 
