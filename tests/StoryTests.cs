@@ -1,5 +1,6 @@
 // The story jobs (jobs.md section 2, L, 65-72): story player and editor, random facility events, missions, the
 // getting-started tasks, the guide, notifications and the facility management window, driven as the player does.
+using System;
 using System.Linq;
 using MercuryFallen.Host;
 using MF.Core;
@@ -195,6 +196,30 @@ namespace MercuryFallen.Tests
             Stories.RightClick(Stories.Notices);
             Eco.AddResearchPoints(1);
             Assert.Empty(Stories.Texts(Stories.Notices));
+        }
+
+        // Job 66 (editor only: the debug window's Editor button exists only in the Unity editor, so the window is spawned
+        // as that button does): a story picked in the story editor is drawn as its tree of nodes; a node clicked shows its
+        // lines, choices and redirects.
+        [Fact]
+        public void StoryEditorDrawsAStoryAndShowsTheClickedNode()
+        {
+            Stories.NewWorld();
+            Stories.FinishIntro();
+            GM.UIMgr.SpawnWindow("ui_winstoryeditorV2");
+            GameHost.Frames(2);
+            const string editor = Stories.Win + "ui_winstoryeditorV2(Clone)/";
+            const string sections = editor + "LeftContent/TabContents/TabContent_tab_story_editor_main/SectionContent/";
+            string dropdown = Game.Line(sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown: ");
+            string[] stories = dropdown.Substring(dropdown.IndexOf(" of [") + 5).TrimEnd(']').Split('|');
+            Game.Do("choose " + sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown " + Array.IndexOf(stories, "cs_intro_01"));
+            Assert.Equal(new[] { "root", "intro_2", "intro_3" }, Stories.Texts(editor + "GraphContainer/StoryNode(Clone)[").Where((t, i) => i % 2 == 0));
+
+            Game.Do("click " + editor + "GraphContainer/StoryNode(Clone)[0]/Button");
+            string[] node = Stories.Texts(sections + "UISectionV2(Clone)[2]/Container/SectionItemText(Clone)");
+            Assert.Equal("Node: root", node[0]);
+            Assert.StartsWith("Text 1: The lights flicker on.", node[1]);
+            Assert.Contains("Choice 1: Look around -> intro_2", node);
         }
 
         // Job 72: the HUD's left buttons open the facility management window at their section and close it when pressed
