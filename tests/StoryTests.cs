@@ -198,6 +198,22 @@ namespace MercuryFallen.Tests
             Assert.Empty(Stories.Texts(Stories.Notices));
         }
 
+        // Job 71, rule: the food-low monitor counts food only: a canister of 4 rations and 40 steel, opened with one
+        // colonist awake, leaves the "food low" notice on the HUD (it counted every item, the steel too).
+        [Fact]
+        public void FoodLowNoticeCountsOnlyFood()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod("<GDInfo class=\"GDLootTable\" name=\"ltable_start_supply\"><p num_rounds=\"1\" duplicates=\"true\" zero_probability=\"0\"/>" +
+                "<item id=\"food_ration\" count=\"4\" probability=\"0\" required=\"true\"/><item id=\"res_steel\" count=\"40\" probability=\"0\" required=\"true\"/></GDInfo>"));
+            Stories.FinishIntro();
+            ColonistHelpers.WakeColonist();
+            Eco.OpenCanister(Eco.Find<EStructure>("start_supply_cannister"));
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            GameHost.Frames(30);
+            Assert.Equal(40, GM.InventoryMgr.InventoryItemsCount["res_steel"]);
+            Assert.Equal(new[] { "Food stores are running low." }, Stories.Texts(Stories.Notices));
+        }
+
         // Job 66 (editor only: the debug window's Editor button exists only in the Unity editor, so the window is spawned
         // as that button does): a story picked in the story editor is drawn as its tree of nodes; a node clicked shows its
         // lines, choices and redirects.

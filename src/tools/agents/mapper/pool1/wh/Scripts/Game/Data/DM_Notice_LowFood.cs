@@ -8,7 +8,7 @@ public class DM_Notice_LowFood : IGameDataMonitor
 
     public void GameDataMonitorStart()
     {
-        _foodCounts = new Dictionary<string, int>(MF.Core.GM.InventoryMgr.InventoryItemsCount);
+        _foodCounts = MF.Core.GM.InventoryMgr.InventoryItemsCount.Where(kv => MF.Core.GM.DB.FindDataByType<GDItem>(kv.Key).IsEdible).ToDictionary(kv => kv.Key, kv => kv.Value);
         MF.Core.GM.InventoryMgr.CBItemCountChanged += OnItemCountChanged;
     }
 
