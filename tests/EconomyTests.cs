@@ -143,6 +143,70 @@ namespace MercuryFallen.Tests
             Assert.False(storage.ItemInventory.HasItem("food_ration"));
         }
 
+        private const string Contents = Eco.Win + "ui_wincanistercontents(Clone)/";
+        private const string DiscList = Eco.Win + "ui_facilitymanagement(Clone)/Mask/Sections/Discoveries/";
+        private const string DiscGroup = DiscList + "DiscoveryList/SectionContent/UISectionListGroup(Clone)[0]/";  // with debug on, every group shows
+
+        // Jobs 48 and 52: tech canisters, dug out of the rock, roll their loot table (two rounds among items, research points and the facility
+        // records discovery group); the contents window lists what was rolled, which lands on the floor, in the research
+        // points and in the discoveries. A discovery counts as new on the HUD until it is read in the discoveries window.
+        [Fact]
+        public void TechCanisterLootFindsADiscoveryThatStaysNewUntilRead()
+        {
+            Utilities.NewWorldAutoBuild();
+            Eco.WithDebugWindow(() => Game.Do("click " + Eco.Debug + "UISectionV2(Clone)[0]/Container/SectionItemButton(Clone)"));
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedNormal");
+            GDLootTable table = MF.Core.GM.DB.FindDataByType<GDLootTable>("ltable_tech_canister");
+            GDDiscoveryItem found = null;
+            int points = 0;
+            foreach (EStructure canister in MF.Core.GM.WorldMgr.Entities.Values.OfType<EStructure>().Where(e => e.Name == "tech_cannister")
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, MF.Core.GM.FacilityCamera.ViewPosition)).ToList())
+            {
+                var tech = MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech");
+                Utilities.Mine(Utilities.Offset(canister.PrimaryCell, -1, -1), Utilities.Offset(canister.PrimaryCell, 1, 1));  // canisters lie in the rock
+                Eco.OpenCanister(canister);
+                GameHost.Frames(5);  // the world's item counts take a frame an item
+                var rolled = Game.Screen().Where(l => l.StartsWith(Contents + "ItemGrid/Cells/") && l.Contains(": button \"x")).ToList();
+                Assert.InRange(rolled.Count, 1, 2);
+                foreach (string line in rolled)
+                {
+                    int count = int.Parse(line.Split('"')[1].Substring(1));
+                    string icon = Value(line.Substring(0, line.IndexOf(": ")) + "/Icon").Substring("image ".Length);
+                    GDLootTable.LootItem entry = table.Items.FirstOrDefault(e => MF.Core.GM.DB.FindGameData(e.ItemId).SpriteIcon.name == icon);
+                    if (entry == null)
+                    {
+                        // not an entry's own icon: a discovery of the facility records group
+                        found = MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(MF.Core.GM.DB.FindDataByType<GDDiscoveryGroup>("dgroup_facility")).Single(d => d.IsNew);
+                        Assert.Equal(icon, found.SpriteIcon.name);
+                        continue;
+                    }
+                    Assert.Equal(0, count % entry.Count);
+                    if (entry.ItemId == "currency_research") points += count;
+                    if (entry.ItemId == "res_tech") Assert.Equal(tech + count, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech"));
+                    else if (entry.ItemId != "currency_research") Assert.Equal(count, MF.Core.GM.InventoryMgr.ItemQuantityInWorld(entry.ItemId));
+                }
+                Assert.Equal("text \"" + points + "\"", Value(Points));
+                if (found != null) break;
+                Game.Do("click " + Contents + "OkButton");
+            }
+            Assert.True(found != null, "no tech canister held a discovery");
+            Assert.Equal("button \"1\"", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
+
+            // The contents window leads to the discoveries: the group shows the new find until it is read.
+            Game.Do("click " + Contents + "DiscoveriesButton");
+            Eco.WaitFor(DiscGroup + "Header");
+            Eco.CloseTips();
+            Assert.Null(Game.Line(Contents));
+            Game.Do("click " + DiscGroup + "Header");
+            string item = Eco.PathOf(DiscGroup + "Container/", "/Label: text \"" + found.DisplayName + "\"").Replace("/Label", "");
+            Assert.NotNull(Game.Line(item + "/NewIndicator"));
+            Game.Do("click " + item);
+            Assert.Equal("text \"" + found.DisplayName + "\"", Value(DiscList + "DiscoveryInfo/HeaderLabel"));
+            Assert.Null(Game.Line(item + "/NewIndicator"));
+            Assert.Equal("button", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
+            Assert.True(MF.Core.GM.DiscoveryMgr.IsFound(found));
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");
