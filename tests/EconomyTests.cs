@@ -207,6 +207,70 @@ namespace MercuryFallen.Tests
             Assert.True(MF.Core.GM.DiscoveryMgr.IsFound(found));
         }
 
+        // Job 53: research points stop at the starting cap (300); a powered data server raises the cap by 200, and the
+        // HUD shows no more than the starting cap again once its power goes.
+        [Fact]
+        public void PoweredDataServerRaisesTheResearchPointCap()
+        {
+            Utilities.NewWorldAutoBuild();
+            Eco.AddResearchPoints(13);
+            Assert.Equal("text \"300\"", Value(Points));
+
+            Cell vent = Utilities.Vent();
+            Cell next = Utilities.Offset(vent, 1, 0);
+            Utilities.Place("uisc_power", "geothermal_generator", vent, vent);
+            Utilities.Place("uisc_science", "data_server", next, next);
+            Utilities.Place("uisc_power", "power_conduit", vent, next);
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("frames 30");
+            Eco.AddResearchPoints(6);
+            Assert.Equal("text \"450\"", Value(Points));
+            Eco.AddResearchPoints(4);
+            Assert.Equal("text \"500\"", Value(Points));
+
+            Utilities.Deconstruct("DeconStructure", vent, vent);
+            Game.Do("frames 90");
+            Assert.Equal("text \"300\"", Value(Points));
+        }
+
+        private const string Tip = Eco.Win + "ui_tipwindow(Clone)/";
+        private const string FacMgr = Eco.Win + "ui_facilitymanagement(Clone)/";
+
+        // Job 54: the tips shown and "Hide All" on a tip window are kept as global facts (as are the stories played), saved
+        // with the game: loading a game brings back its facts and drops those set since.
+        [Fact]
+        public void LoadingAGameBringsBackItsTipFacts()
+        {
+            Eco.Play();
+            Game.Do("click " + Eco.Hud + "LeftButtons/ResearchButton");
+            Eco.WaitFor(Tip + "CloseBtn");
+            Game.Do("click " + Tip + "CloseBtn");
+            Game.Do("click " + FacMgr + "CloseButton");
+            Shell.Save("facts");
+
+            Game.Do("click " + Eco.Hud + "LeftButtons/DiscoveriesButton");
+            Eco.WaitFor(Tip + "CloseBtn");
+            Game.Do("click " + Tip + "HideAllToggle");
+            Game.Do("click " + Tip + "CloseBtn");
+            Game.Do("click " + FacMgr + "CloseButton");
+            Assert.True(MF.Core.GM.GameFacts.GetValue<bool>(GLookup.FACTID_HIDEALLTIPS));
+
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
+            Game.Do("click " + Shell.LoadList + "/Toggle");
+            Game.Do("click " + Shell.LoadWin + "LoadButton");
+            Shell.RunUntilWorld();
+            Assert.Equal(1, MF.Core.GM.GameFacts.GetValue<int>(GLookup.FACTID_PREFIX_STORYCOMPLETECOUNT + ".cs_intro_01"));
+
+            // the research tip was shown in the saved game; the discoveries tip was not, nor were tips hidden
+            Game.Do("click " + Eco.Hud + "LeftButtons/ResearchButton");
+            GameHost.Frames(30);
+            Assert.NotNull(Game.Line(FacMgr + "Mask/Sections/Research/"));
+            Assert.Null(Game.Line(Tip));
+            Game.Do("click " + Eco.Hud + "LeftButtons/DiscoveriesButton");
+            Assert.Equal("text \"Discoveries\"", Value(Tip + "HeaderLabel"));
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");

@@ -814,6 +814,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
         }
 
         if(_currencies != null) { _currencies.Refresh(); }
+        _gameFacts.FactsDict.Clear();
 
         _unloading = false;
         _facilityGenerator = null;
