@@ -271,6 +271,44 @@ namespace MercuryFallen.Tests
             Assert.Equal("text \"Discoveries\"", Value(Tip + "HeaderLabel"));
         }
 
+        private const string Order = Eco.Win + "ModalBackground(Clone)/ui_winmanagecraftqueueitemV2(Clone)/";
+        private const string OrderItems = Order + "SectionContent/UISectionV2(Clone)/Container/";
+
+        // Job 49: an order "craft until I have 1 repair kit" placed in a workbench's window is crafted by an engineer from
+        // the supply canister's steel and copper; with one kit in the facility the order stays queued and no more are made.
+        [Fact]
+        public void EngineerCraftsAWorkbenchOrderUntilTheFacilityHasTheAmount()
+        {
+            Eco.Play();
+            Eco.EnableAutoBuild();
+            EStructure canister = Eco.Find<EStructure>("start_supply_cannister");
+            Eco.OpenCanister(canister);
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            EStructure bench = Eco.BuildNear<EStructure>(canister, 4, 2, "workbench", 3);
+            Eco.ClickEntity(bench);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Assert.Equal("dropdown \"x1 Repair Kit\" of [x1 Repair Kit]", Value(OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown"));
+            Game.Do("choose " + OrderItems + "SectionItemDropdown(Clone)[2]/Dropdown 1");
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            Assert.Null(Game.Line(Order));
+            string queued = Eco.EntitySection("Crafting") + "UISectionCraftQueueItem(Clone)/";
+            Assert.Equal("image repair_kit", Value(queued + "OutputItemBtn/Icon"));
+
+            Eco.WakeColonist();
+            Eco.SetJobRoles("Engineer", "Hauler", "None");
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 90 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit") < 1; i++) GameHost.Frames(30);
+            Assert.Equal(1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
+            Assert.Equal(38, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+            Assert.Equal(9, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_copper"));
+
+            GameHost.Frames(300);
+            Assert.Equal(1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
+            Assert.Single(bench.FindComponent<CCraftQueue>().RecipeQueue);
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");
