@@ -309,6 +309,61 @@ namespace MercuryFallen.Tests
             Assert.Single(bench.FindComponent<CCraftQueue>().RecipeQueue);
         }
 
+        private const string Chooser = Eco.Win + "ModalBackground(Clone)[1]/ui_itemchooser(Clone)/";
+
+        // Jobs 50 and 49 (item chooser): each production station offers the recipes of its own group; the bio refiner's fish
+        // food takes organic matter or biowaste, chosen in the item chooser. The bio refiner needs power to craft: unpowered, it
+        // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none.
+        [Fact]
+        public void ProductionStationsOfferTheirRecipesAndTheBioRefinerNeedsPower()
+        {
+            Eco.Play();
+            Eco.EnableAutoBuild();
+            EStructure canister = Eco.Find<EStructure>("start_supply_cannister");
+            Eco.OpenCanister(canister);
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            ESmelter smelter = Eco.BuildNear<ESmelter>(canister, 4, 1, "smelter", 3);
+            EStructure refiner = Eco.BuildNear<EStructure>(canister, 4, 0, "bio_refiner", 5);
+
+            Eco.ClickEntity(smelter);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/CancelButton");
+            Assert.Equal("dropdown \"x1 Steel\" of [x1 Steel|x1 Copper|x1 Glass]", Value(OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown"));
+            Assert.True(GenUtil.IsEntityOperational(smelter), "the smelter works without power");
+            Game.Do("click " + Order + "Buttons/CancelButton");
+
+            Eco.ClickEntity(refiner);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Power")) && l.EndsWith("text \"Using 0W of 40W\""));
+            Assert.Contains("IconPower", Utilities.HoverIcons(refiner));
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Assert.Equal("dropdown \"x1 Resin\" of [x1 Resin|x2 Fish Food|x2 Bait]", Value(OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown"));
+            Game.Do("choose " + OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown 1");
+            string ingredient = OrderItems + "UISectionItemGrid(Clone)/Grid/UISectionItemEntityItemQty(Clone)";
+            Assert.Equal("image IconQuestionMark", Value(ingredient + "/Icon"));
+            Game.Do("click " + ingredient);
+            Eco.WaitFor(Chooser + "Buttons/CloseButton");
+            string choices = Chooser + "SectionContent/UISectionV2(Clone)/Container/UISectionItemGrid(Clone)/Grid/UISectionItemEntityItemQty(Clone)";
+            Assert.Equal("image res_organics", Value(choices + "[0]/Icon"));
+            Assert.Equal("image res_biowaste", Value(choices + "[1]/Icon"));
+            Game.Do("click " + choices + "[0]");
+            Assert.Null(Game.Line(Chooser));
+            Assert.Equal("image res_organics", Value(ingredient + "/Icon"));
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            string queued = Eco.EntitySection("Crafting") + "UISectionCraftQueueItem(Clone)/";
+            Assert.Equal("image res_fishfood", Value(queued + "OutputItemBtn/Icon"));
+            Assert.Equal("image res_organics", Value(queued + "Ingredients/UISectionItemEntityItemQty(Clone)/Icon"));
+
+            Eco.WakeColonist();
+            Eco.SetJobRoles("Engineer", "None", "None");
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            GameHost.Frames(600);
+            Assert.False(GenUtil.IsEntityOperational(refiner));
+            Assert.Equal(0, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
+            Assert.Equal(10, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_organics"));
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");
