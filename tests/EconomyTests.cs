@@ -173,11 +173,11 @@ namespace MercuryFallen.Tests
                     int count = int.Parse(line.Split('"')[1].Substring(1));
                     string icon = Value(line.Substring(0, line.IndexOf(": ")) + "/Icon").Substring("image ".Length);
                     GDLootTable.LootItem entry = table.Items.FirstOrDefault(e => MF.Core.GM.DB.FindGameData(e.ItemId).SpriteIcon.name == icon);
-                    if (entry == null)
+                    Assert.True(entry != null, icon + " is no entry of the table");
+                    if (MF.Core.GM.DB.FindGameData(entry.ItemId) is GDDiscoveryGroup group)
                     {
-                        // not an entry's own icon: a discovery of the facility records group
-                        found = MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(MF.Core.GM.DB.FindDataByType<GDDiscoveryGroup>("dgroup_facility")).Single(d => d.IsNew);
-                        Assert.Equal(icon, found.SpriteIcon.name);
+                        // a discovery of the group (shown with the group's icon), found and new
+                        found = MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(group).Single(d => d.IsNew);
                         continue;
                     }
                     Assert.Equal(0, count % entry.Count);
@@ -200,6 +200,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + DiscGroup + "Header");
             string item = Eco.PathOf(DiscGroup + "Container/", "/Label: text \"" + found.DisplayName + "\"").Replace("/Label", "");
             Assert.NotNull(Game.Line(item + "/NewIndicator"));
+            Assert.Equal("image IconDiscoveries", Value(item + "/Icon"));
             Game.Do("click " + item);
             Assert.Equal("text \"" + found.DisplayName + "\"", Value(DiscList + "DiscoveryInfo/HeaderLabel"));
             Assert.Null(Game.Line(item + "/NewIndicator"));
