@@ -208,7 +208,7 @@ namespace MercuryFallen.Tests
             Assert.True(MF.Core.GM.DiscoveryMgr.IsFound(found));
         }
 
-        // Job 53: research points stop at the starting cap (300); a powered data server raises the cap by 200, and the
+        // Job 53: research points stop at the starting cap (300), with a notice; a powered data server raises the cap by 200, and the
         // HUD shows no more than the starting cap again once its power goes.
         [Fact]
         public void PoweredDataServerRaisesTheResearchPointCap()
@@ -216,6 +216,7 @@ namespace MercuryFallen.Tests
             Utilities.NewWorldAutoBuild();
             Eco.AddResearchPoints(13);
             Assert.Equal("text \"300\"", Value(Points));
+            Assert.Equal("text \"Research Points has reached its cap. Build data servers to store more.\"", Value(Eco.Hud + "NoticePanel/NoticeButtonTemplate(Clone)/Text"));
 
             Cell vent = Utilities.Vent();
             Cell next = Utilities.Offset(vent, 1, 0);
