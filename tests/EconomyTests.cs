@@ -278,6 +278,7 @@ namespace MercuryFallen.Tests
 
         // Job 49: an order "craft until I have 1 repair kit" placed in a workbench's window is crafted by an engineer from
         // the supply canister's steel and copper; with one kit in the facility the order stays queued and no more are made.
+        // An order of an amount is crafted and then removed, with a notice.
         [Fact]
         public void EngineerCraftsAWorkbenchOrderUntilTheFacilityHasTheAmount()
         {
@@ -309,6 +310,20 @@ namespace MercuryFallen.Tests
             GameHost.Frames(300);
             Assert.Equal(1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
             Assert.Single(bench.FindComponent<CCraftQueue>().RecipeQueue);
+
+            // An order of an amount (one more kit) is crafted, then leaves the queue with a notice.
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedPause");
+            Eco.ClickEntity(bench);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            Assert.Equal(2, bench.FindComponent<CCraftQueue>().RecipeQueue.Count);
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 90 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit") < 2; i++) GameHost.Frames(30);
+            Assert.Equal(2, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
+            Assert.Equal(CraftQueueItemType.CraftIfBelow, Assert.Single(bench.FindComponent<CCraftQueue>().RecipeQueue).Type);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.Hud + "NoticePanel/") && l.EndsWith("text \"Workbench finished crafting Repair Kit.\""));
         }
 
         private const string Chooser = Eco.Win + "ModalBackground(Clone)[1]/ui_itemchooser(Clone)/";
