@@ -162,7 +162,7 @@ namespace MercuryFallen.Tests
             foreach (EStructure canister in MF.Core.GM.WorldMgr.Entities.Values.OfType<EStructure>().Where(e => e.Name == "tech_cannister")
                 .OrderBy(e => Vector3.Distance(e.Transform.Position, MF.Core.GM.FacilityCamera.ViewPosition)).ToList())
             {
-                var tech = MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech");
+                var before = table.Items.ToDictionary(e => e.ItemId, e => MF.Core.GM.InventoryMgr.ItemQuantityInWorld(e.ItemId));
                 Utilities.Mine(Utilities.Offset(canister.PrimaryCell, -1, -1), Utilities.Offset(canister.PrimaryCell, 1, 1));  // canisters lie in the rock
                 Eco.OpenCanister(canister);
                 GameHost.Frames(5);  // the world's item counts take a frame an item
@@ -176,21 +176,23 @@ namespace MercuryFallen.Tests
                     Assert.True(entry != null, icon + " is no entry of the table");
                     if (MF.Core.GM.DB.FindGameData(entry.ItemId) is GDDiscoveryGroup group)
                     {
-                        // a discovery of the group (shown with the group's icon), found and new
-                        found = MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(group).Single(d => d.IsNew);
+                        // a discovery of the group (shown with the group's icon), found and new (two when the group is rolled twice)
+                        var news = MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(group).Where(d => d.IsNew).ToList();
+                        Assert.Equal(news.Count, rolled.Count(r => Value(r.Substring(0, r.IndexOf(": ")) + "/Icon") == "image " + icon));
+                        found = news[0];
                         continue;
                     }
                     Assert.Equal(0, count % entry.Count);
                     if (entry.ItemId == "currency_research") points += count;
-                    if (entry.ItemId == "res_tech") Assert.Equal(tech + count, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech"));
-                    else if (entry.ItemId != "currency_research") Assert.Equal(count, MF.Core.GM.InventoryMgr.ItemQuantityInWorld(entry.ItemId));
+                    else Assert.Equal(before[entry.ItemId] + count, MF.Core.GM.InventoryMgr.ItemQuantityInWorld(entry.ItemId));
                 }
                 Assert.Equal("text \"" + points + "\"", Value(Points));
                 if (found != null) break;
                 Game.Do("click " + Contents + "OkButton");
             }
             Assert.True(found != null, "no tech canister held a discovery");
-            Assert.Equal("button \"1\"", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
+            int newCount = MF.Core.GM.DiscoveryMgr.DiscoveryGroups.Sum(g => MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(g).Count(d => d.IsNew));
+            Assert.Equal("button \"" + newCount + "\"", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
 
             // The contents window leads to the discoveries: the group shows the new find until it is read.
             Game.Do("click " + Contents + "DiscoveriesButton");
@@ -204,7 +206,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + item);
             Assert.Equal("text \"" + found.DisplayName + "\"", Value(DiscList + "DiscoveryInfo/HeaderLabel"));
             Assert.Null(Game.Line(item + "/NewIndicator"));
-            Assert.Equal("button", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
+            Assert.Equal(newCount == 1 ? "button" : "button \"" + (newCount - 1) + "\"", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
             Assert.True(MF.Core.GM.DiscoveryMgr.IsFound(found));
         }
 
