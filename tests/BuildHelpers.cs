@@ -162,11 +162,17 @@ namespace MercuryFallen.Tests
         // are closed afterwards.
         public static void MakeBuilder(GDColonist colonist)
         {
+            MakeJobRole(colonist, "prof_builder");
+        }
+
+        // The colonist's first job slot set to the job role in its window, as MakeBuilder does.
+        public static void MakeJobRole(GDColonist colonist, string jobRole)
+        {
             ColonistHelpers.ClickEntity(colonist.ColonistEntity);
             GameHost.Frames(20);
             Game.Do("click " + ColonistHelpers.PathOf(Win + "ui_entitywindowV2(Clone)", "SectionItemButton(Clone)[0]: button"));
-            Game.Do("click " + IconOwner(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "prof_builder"));
-            Assert.Equal("prof_builder", colonist.JobRolesController.AssignedJobRoles[0].Name);
+            Game.Do("click " + IconOwner(Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", jobRole));
+            Assert.Equal(jobRole, colonist.JobRolesController.AssignedJobRoles[0].Name);
             for (int i = 0; i < 3 && EntityWindows().Count > 0; i++) { Game.Do("key Escape"); GameHost.Frames(20); }
         }
     
@@ -177,6 +183,15 @@ namespace MercuryFallen.Tests
             Click(FindCell(c => c.Layers.Any(l => l.Entities.Any(e => e.Name == "start_supply_cannister"))));
             Game.Do("click " + Eco.WaitFor(Eco.NewestEntityWin() + "TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/SectionItemButton(Clone): button \"Open\"").Split(':')[0]);
             Game.Do("click " + Eco.WaitFor(Win + "ui_wincanistercontents(Clone)/OkButton").Split(':')[0]);
+        }
+    
+        // The whole facility explored with the F3 debug window's "Explore All" (debug enabled first).
+        public static void ExploreAll()
+        {
+            Game.Do("key F3");
+            Game.Do("click " + Utilities.DebugOptions + "[0]");
+            Game.Do("click " + ColonistHelpers.PathOf(Win + "ui_debugoptionsV2(Clone)/", "\"Explore All\""));
+            Game.Do("key F3");
         }
     }
 }

@@ -164,5 +164,34 @@ namespace MercuryFallen.Tests
             Assert.Empty(Build.EntityWindows());
             Assert.Null(Game.Line(win));
         }
+    
+    
+        // Job 29: rock marked with the HUD's mine button (mining filter on rock) is mined out by a colonist made a miner:
+        // the cell opens up and the mark is gone.
+        [Fact]
+        public void MinerMinesTheRockMarkedForMining()
+        {
+            ColonistHelpers.NewWorldReady();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeJobRole(colonist, "prof_miner");
+            Build.ExploreAll();
+            CNavAgent nav = colonist.ColonistEntity.FindComponent<CNavAgent>();
+            Cell cell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "cs_dirt")
+                && c.NeighborsCardinal.Any(n => n != null && n.IsWalkable() && nav.IsPathPossible(n.WorldPosition)));
+            GameEntity rock = Build.Structures(cell).Single();
+
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+            Assert.Equal(Build.HUD + "MiningFilter/Toggles/MineStructure: toggle on", Game.Line(Build.HUD + "MiningFilter/Toggles/MineStructure"));
+            Build.Click(cell);
+            Assert.True(MF.Core.GM.SelectionMgr.IsEntitySelectedFor(rock, SelectionManager.EMultiSelectType.Mining));
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && !rock.Destroyed; i++) GameHost.Frames(50);
+            Assert.True(rock.Destroyed);
+            Assert.True(cell.IsWalkable());
+            Assert.Empty(MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Mining));
+        }
     }
 }
