@@ -193,5 +193,40 @@ namespace MercuryFallen.Tests
             Assert.True(cell.IsWalkable());
             Assert.Empty(MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Mining));
         }
+    
+    
+        // Job 28: with the HUD's deconstruct button, the filter on structures marks a debris wall, the filter on floors
+        // marks only the floor under the inactive robot; a colonist made a builder takes both down: the wall's steel is
+        // dropped, the robot stays.
+        [Fact]
+        public void BuilderDeconstructsWhatIsMarkedOnTheFilteredLayer()
+        {
+            ColonistHelpers.NewWorldReady();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeBuilder(colonist);
+            CNavAgent nav = colonist.ColonistEntity.FindComponent<CNavAgent>();
+            Cell wallCell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "wall_debris")
+                && c.NeighborsCardinal.Any(n => n != null && n.IsWalkable() && nav.IsPathPossible(n.WorldPosition)));
+            GameEntity wall = Build.Structures(wallCell).Single();
+            Cell robotCell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "inactive_robot"));
+            GameEntity robot = Build.Structures(robotCell).Single();
+            GameEntity floor = robotCell.GetCellLayer(Enums.ECellLayer.Floor).Entities.Single();
+
+            Game.Do("click " + Build.HUD + "BottomBar/DeconstructButton");
+            Build.Click(wallCell);
+            Game.Do("click " + Build.HUD + "DeconstructFilter/Toggles/DeconFloor");
+            Build.Click(robotCell);
+            Game.Do("click " + Build.HUD + "BottomBar/DeconstructButton");
+            var marked = MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Deconstruction);
+            Assert.Equal(new[] { wall, floor }, marked);
+
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 60 && marked.Count > 0; i++) GameHost.Frames(50);
+            Assert.True(wall.Destroyed && floor.Destroyed);
+            Assert.True(wallCell.IsWalkable());
+            Assert.False(robot.Destroyed);
+            Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel") > 0);
+        }
     }
 }
