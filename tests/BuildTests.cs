@@ -228,5 +228,32 @@ namespace MercuryFallen.Tests
             Assert.False(robot.Destroyed);
             Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel") > 0);
         }
+    
+    
+        // Job 30: a research computer worn below its repair level (wear stands in for time) shows its durability in its
+        // window and is repaired to full by a colonist made a technician; its Reliability section's Inspect Now puts it
+        // on the list of objects due for inspection.
+        [Fact]
+        public void TechnicianRepairsAWornMachineAndInspectNowMakesItDue()
+        {
+            ColonistHelpers.NewWorldReady();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeJobRole(colonist, "prof_technician");
+            EStructure bench = (EStructure)ColonistHelpers.PlaceBuilt("research_bench", colonist);
+            bench.TakeDamagePercent(0.6f);
+            Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectRepairList);
+
+            ColonistHelpers.ClickEntity(bench);
+            GameHost.Frames(5);
+            Assert.Contains("text \"Durability 39%\"", Game.Line(Eco.EntitySection("Info") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
+            Game.Do("click " + Eco.EntitySection("Reliability") + "SectionItemButton(Clone)");
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && bench.Durability.CurrentPercent < 1f; i++) GameHost.Frames(50);
+            Assert.Equal(1f, bench.Durability.CurrentPercent);
+            Assert.DoesNotContain(bench, MF.Core.GM.WorldMgr.ObjectRepairList);
+            Assert.Contains("text \"Durability 100%\"", Game.Line(Eco.EntitySection("Info") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
+            Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectInspectList);
+        }
     }
 }
