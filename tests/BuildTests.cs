@@ -255,5 +255,61 @@ namespace MercuryFallen.Tests
             Assert.Contains("text \"Durability 100%\"", Game.Line(Eco.EntitySection("Info") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
             Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectInspectList);
         }
+    
+    
+        // Job 31 (built at once with the debug option Auto Build): a lamp's Light Colour button opens the colour chooser,
+        // a colour picked there lights the lamp in it; a hologram emitter's window picks the hologram and its colour; a
+        // door between two walls is locked from its window (no longer walkable) and unlocked again.
+        [Fact]
+        public void LampColourHologramAndDoorLockAreSetFromTheirWindows()
+        {
+            Utilities.NewWorldAutoBuild();
+            Game.Do("key Home");
+            const string colours = Build.Win + "ui_wincolorchooser(Clone)/SectionContent/UISectionV2(Clone)/Container/UISectionItemGrid(Clone)/Grid/";
+
+            Cell lampCell = Build.FindCell(c => Build.Open(c) && c.Neighbors.All(Build.Open));
+            Build.PickBuildItem("uisc_living", "lamp");
+            Build.Click(lampCell);
+            Build.Click(lampCell, 1);
+            CLightSource light = Build.Structures(lampCell).Single().FindComponent<CLightSource>();
+            UnityEngine.Color before = light.LightColor;
+            Eco.ClickEntity(light.ParentAsEntity);
+            Game.Do("click " + Eco.EntitySection("Light Colour") + "UISectionItemColorButton(Clone)/ColorButton");
+            Game.Do("click " + Eco.WaitFor(colours + "UISectionItemColorButton(Clone)[3]/ColorButton").Split(':')[0]);
+            Assert.NotEqual(before, light.LightColor);
+            Assert.Null(Game.Line(Build.Win + "ui_wincolorchooser"));
+            Game.Do("key Escape");
+
+            Cell holoCell = Build.FindCell(c => Build.Open(c) && c.Neighbors.All(Build.Open));
+            Build.PickBuildItem("uisc_living", "hologram_emitter");
+            Build.Click(holoCell);
+            Build.Click(holoCell, 1);
+            CHologramEmitter emitter = Build.Structures(holoCell).Single().FindComponent<CHologramEmitter>();
+            Eco.ClickEntity(emitter.ParentAsEntity);
+            Game.Do("choose " + Eco.EntitySection("Hologram") + "SectionItemDropdown(Clone)/Dropdown 1");
+            Assert.Equal("holo_sun", emitter.HologramEntityId);
+            Game.Do("click " + Eco.EntitySection("Hologram") + "UISectionItemColorButton(Clone)/ColorButton");
+            Game.Do("click " + Eco.WaitFor(colours + "UISectionItemColorButton(Clone)[5]/ColorButton").Split(':')[0]);
+            Assert.NotEqual(UnityEngine.Color.white, emitter.Color);
+            Game.Do("key Escape");
+
+            Cell doorCell = Build.FindCell(c => Enumerable.Range(-1, 3).All(i => Build.Open(Build.At(c.GridPosition.x + i, c.GridPosition.y))));
+            Build.PickBuildItem("uisc_structure", "wall_metal");
+            Build.Click(Build.At(doorCell.GridPosition.x - 1, doorCell.GridPosition.y));
+            Build.Click(Build.At(doorCell.GridPosition.x + 1, doorCell.GridPosition.y));
+            Build.Click(doorCell, 1);
+            Build.PickBuildItem("uisc_structure", "door_single");
+            Build.Click(doorCell);
+            Build.Click(doorCell, 1);
+            EDoor door = Assert.IsType<EDoor>(Build.Structures(doorCell).Single());
+            Eco.ClickEntity(door);
+            Game.Do("click " + Eco.EntitySection("Door") + "SectionItemButton(Clone)");
+            Assert.True(door.Locked);
+            Assert.False(doorCell.IsWalkable());
+            Assert.EndsWith("button \"Unlock\"", Game.Line(Eco.EntitySection("Door") + "SectionItemButton(Clone)"));
+            Game.Do("click " + Eco.EntitySection("Door") + "SectionItemButton(Clone)");
+            Assert.False(door.Locked);
+            Assert.True(doorCell.IsWalkable());
+        }
     }
 }
