@@ -195,6 +195,33 @@ namespace MercuryFallen.Tests
         }
     
     
+        // Job 29, deep mining: in a world with ore seams (the Ruins generator), a seam laid bare (its rock mined with
+        // Auto Mine) is marked for deep mining with the mining filter's floor toggle (SelectionManager filters the
+        // ground layer).
+        [Fact]
+        public void MiningFilterOnFloorMarksABareOreSeamForDeepMining()
+        {
+            Game.Boot();
+            WorldHelpers.EnableDebug();
+            WorldHelpers.StartNewGame("mercury", generator: 0);
+            WorldHelpers.DismissIntro();
+            Game.Do("key F3");
+            Game.Do("click " + Utilities.DebugOptions + "[6]");
+            Game.Do("click " + ColonistHelpers.PathOf(Build.Win + "ui_debugoptionsV2(Clone)/", "\"Explore All\""));
+            Game.Do("key F3");
+            Cell seam = Utilities.Facility.CellsFlat.First(c => c.GridPosition.x > 3 && c.GridPosition.y > 3 && c.GridPosition.x < Utilities.Facility.Size.x - 4
+                && c.GridPosition.y < Utilities.Facility.Size.y - 4 && c.GetCellLayer(Enums.ECellLayer.Ground).Entities.Any(e => e.FindComponent<CMineable>() != null));
+            GameEntity ore = seam.GetCellLayer(Enums.ECellLayer.Ground).Entities.Single();
+            Utilities.Mine(Utilities.Offset(seam, -1, -2), Utilities.Offset(seam, 1, 1));
+            Assert.True(seam.IsWalkable());
+
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+            Game.Do("click " + Build.HUD + "MiningFilter/Toggles/MineFloor");
+            Utilities.Click(seam);
+            Assert.True(MF.Core.GM.SelectionMgr.IsEntitySelectedFor(ore, SelectionManager.EMultiSelectType.DeepMining));
+            Assert.True(ore.FindComponent<CMineable>().DeepMining);
+        }
+    
         // Job 28: with the HUD's deconstruct button, the filter on structures marks a debris wall, the filter on floors
         // marks only the floor under the inactive robot; a colonist made a builder takes both down: the wall's steel is
         // dropped, the robot stays.

@@ -467,7 +467,7 @@ public class SelectionManager : IManager, IManagerUpdate
                     break;
 
                 case EMultiSelectType.DeepMining:
-                    if (layer.LayerType == Enums.ECellLayer.Floor && e.FindComponent<CMineable>() != null && c.IsWalkable() && c.GetCellLayer(Enums.ECellLayer.Floor).EntityCount == 0)
+                    if (layer.LayerType == Enums.ECellLayer.Ground && e.FindComponent<CMineable>() != null && c.IsWalkable() && c.GetCellLayer(Enums.ECellLayer.Floor).EntityCount == 0)
                     {
                         allow = true;
                     }
