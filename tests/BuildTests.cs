@@ -165,7 +165,6 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(win));
         }
     
-    
         // Job 29: rock marked with the HUD's mine button (mining filter on rock) is mined out by a colonist made a miner:
         // the cell opens up and the mark is gone.
         [Fact]
@@ -194,7 +193,6 @@ namespace MercuryFallen.Tests
             Assert.Empty(MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Mining));
         }
     
-    
         // Job 29, deep mining: in a world with ore seams (the Ruins generator), a seam laid bare (its rock mined with
         // Auto Mine) is marked for deep mining with the mining filter's floor toggle (SelectionManager filters the
         // ground layer).
@@ -222,9 +220,9 @@ namespace MercuryFallen.Tests
             Assert.True(ore.FindComponent<CMineable>().DeepMining);
         }
     
-        // Job 28: with the HUD's deconstruct button, the filter on structures marks a debris wall, the filter on floors
-        // marks only the floor under the inactive robot; a colonist made a builder takes both down: the wall's steel is
-        // dropped, the robot stays.
+        // Job 28: the deconstruct key (ink_toggledeconstructmode, Z) opens the deconstruct filter on structures, which marks
+        // a debris wall; pressed again it turns the filter to floors, which marks only the floor under the inactive robot;
+        // a colonist made a builder takes both down: the wall's steel is dropped, the robot stays.
         [Fact]
         public void BuilderDeconstructsWhatIsMarkedOnTheFilteredLayer()
         {
@@ -240,9 +238,10 @@ namespace MercuryFallen.Tests
             GameEntity robot = Build.Structures(robotCell).Single();
             GameEntity floor = robotCell.GetCellLayer(Enums.ECellLayer.Floor).Entities.Single();
 
-            Game.Do("click " + Build.HUD + "BottomBar/DeconstructButton");
+            Game.Do("key Z");
             Build.Click(wallCell);
-            Game.Do("click " + Build.HUD + "DeconstructFilter/Toggles/DeconFloor");
+            Game.Do("key Z");
+            Assert.Equal(Build.HUD + "DeconstructFilter/Toggles/DeconFloor: toggle on", Game.Line(Build.HUD + "DeconstructFilter/Toggles/DeconFloor"));
             Build.Click(robotCell);
             Game.Do("click " + Build.HUD + "BottomBar/DeconstructButton");
             var marked = MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Deconstruction);
@@ -255,7 +254,6 @@ namespace MercuryFallen.Tests
             Assert.False(robot.Destroyed);
             Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel") > 0);
         }
-    
     
         // Job 30: a research computer worn below its repair level (wear stands in for time) shows its durability in its
         // window and is repaired to full by a colonist made a technician; its Reliability section's Inspect Now puts it
@@ -282,7 +280,6 @@ namespace MercuryFallen.Tests
             Assert.Contains("text \"Durability 100%\"", Game.Line(Eco.EntitySection("Info") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
             Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectInspectList);
         }
-    
     
         // Job 31 (built at once with the debug option Auto Build): a lamp's Light Colour button opens the colour chooser,
         // a colour picked there lights the lamp in it; a hologram emitter's window picks the hologram and its colour; a
