@@ -504,5 +504,45 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(Game.MainMenu + "ContinueBtn"));
             Assert.Null(Game.Line(Shell.Hud));
         }
+
+        // Job 73: the HUD's speed toggles and the hot-keys (Space pauses and resumes, 1/2/3 normal/fast/hyper) set how
+        // fast game time runs; the pause border frames the screen while paused; the minimap's clock and day/night icon
+        // follow the time of day (night until sunrise).
+        [Fact]
+        public void GameSpeedTogglesAndKeysRunTimeWithPauseBorderAndClock()
+        {
+            Game.NewWorld();
+            Game.CloseIntro();
+            TimeManager time = MF.Core.GM.TimeMgr;
+            const string border = Shell.Hud + "PauseBorder";
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedPause");
+            Assert.Equal("image PauseBorder", Game.Line(border).Substring(border.Length + 2));
+            float before = time.TotalTimeSeconds;
+            Game.Do("frames 60");
+            Assert.Equal(before, time.TotalTimeSeconds);
+            foreach (var (key, rate) in new[] { ("Alpha1", 1f), ("Alpha2", 2f), ("Alpha3", 4f) })
+            {
+                Game.Do("key " + key);
+                before = time.TotalTimeSeconds;
+                Game.Do("frames 60");
+                Assert.Equal(rate, time.TotalTimeSeconds - before, 2);
+            }
+            Assert.Null(Game.Line(border));
+            Game.Do("key Space");
+            Assert.Equal(EGameSpeedMode.Paused, time.GameSpeedMode);
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "TopBar/GameSpeed/SpeedPause"));
+            Assert.NotNull(Game.Line(border));
+            Game.Do("key Space");
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "TopBar/GameSpeed/SpeedHyper"));
+            Assert.Null(Game.Line(border));
+
+            Assert.EndsWith("image IconMoon", Game.Line(Shell.Hud + "Minimap/TimeOfDayIcon"));
+            for (int i = 0; i < 60 && Game.Line(Shell.Hud + "Minimap/TimeOfDayIcon").EndsWith("IconMoon"); i++)
+                Game.Do("frames 60");
+            Assert.EndsWith("image IconSun", Game.Line(Shell.Hud + "Minimap/TimeOfDayIcon"));
+            Assert.InRange(time.CurrentTimeOfDayPercent, TimeManager.SunRiseStart, TimeManager.SunRiseStart + 0.01f);
+            Assert.EndsWith("text \"Day 1\"", Game.Line(Shell.Hud + "Minimap/DayText"));
+            Assert.Matches("text \"5:3\\d\"$", Game.Line(Shell.Hud + "Minimap/TimeText"));
+        }
     }
 }
