@@ -544,5 +544,57 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("text \"Day 1\"", Game.Line(Shell.Hud + "Minimap/DayText"));
             Assert.Matches("text \"5:3\\d\"$", Game.Line(Shell.Hud + "Minimap/TimeText"));
         }
+
+        // Job 74: the facility camera moves (W), turns (E) and zooms out (mouse wheel); F6-F9 switch to the power, water,
+        // decor and room overlays (their camera or layer shown, the HUD's overlay toggle on), the same key or F5 back to
+        // the facility view; with object tracking on (the default), the camera follows the colonist selected.
+        [Fact]
+        public void CameraMovesSwitchesOverlaysByKeyAndFollowsTheSelectedColonist()
+        {
+            Game.NewWorld();
+            Game.CloseIntro();
+            CameraManager cameras = MF.Core.GM.CameraMgr;
+            CameraController camera = cameras.FacilityCamController;
+            UnityEngine.Vector3 view = camera.ViewPosition;
+            float zoom = camera.ZoomPercent;
+            for (int i = 0; i < 20; i++) Game.Do("key W");
+            for (int i = 0; i < 30; i++) Game.Do("key E");
+            Engine.SetScroll(new UnityEngine.Vector2(0f, -2f));
+            Game.Do("frames 1");
+            Assert.True(camera.ViewPosition.z > view.z + 3f && camera.ViewPosition.x == view.x);
+            Assert.Equal(45f, camera.transform.eulerAngles.y, 1);
+            Assert.True(camera.ZoomPercent > zoom);
+
+            int moodVis = 1 << UnityEngine.LayerMask.NameToLayer("MoodVis");
+            string toggles = Shell.Hud + "Minimap/OverlayToggles/Overlay";
+            Game.Do("key F6");
+            Assert.True(camera.PowerCamera.gameObject.activeSelf && !camera.WaterCamera.gameObject.activeSelf);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "Power"));
+            Game.Do("key F6");
+            Assert.Equal(CameraManager.CameraMode.Facility, cameras.Mode);
+            Assert.False(camera.PowerCamera.gameObject.activeSelf);
+            Game.Do("key F7");
+            Assert.True(camera.WaterCamera.gameObject.activeSelf);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "Water"));
+            Game.Do("key F8");
+            Assert.True(!camera.WaterCamera.gameObject.activeSelf && (camera.MainCamera.cullingMask & moodVis) != 0);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "Decor"));
+            Game.Do("key F9");
+            Assert.Equal(CameraManager.CameraMode.RoomAreas, cameras.Mode);
+            Assert.True((camera.MainCamera.cullingMask & moodVis) == 0);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "RoomAreas"));
+            Game.Do("key F5");
+            Assert.Equal(CameraManager.CameraMode.Facility, cameras.Mode);
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith(toggles) && l.EndsWith("toggle on"));
+
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            ColonistHelpers.ClickEntity(colonist.ColonistEntity);
+            UnityEngine.Vector3 clickedAt = colonist.ColonistEntity.Transform.Position;
+            for (int i = 0; i < 60 && UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) < 2f; i++)
+                Game.Do("frames 10");
+            Assert.True(UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) >= 2f);
+            Assert.Equal(colonist.ColonistEntity.Transform.Position.x, camera.ViewPosition.x, 2);
+            Assert.Equal(colonist.ColonistEntity.Transform.Position.z, camera.ViewPosition.z, 2);
+        }
     }
 }
