@@ -596,5 +596,60 @@ namespace MercuryFallen.Tests
             Assert.Equal(colonist.ColonistEntity.Transform.Position.x, camera.ViewPosition.x, 2);
             Assert.Equal(colonist.ColonistEntity.Transform.Position.z, camera.ViewPosition.z, 2);
         }
+
+        // Job 75: the HUD's hover info names the entity under the mouse; in deconstruct mode a drag marks every wall in
+        // the dragged rectangle and a drag starting on a marked one unmarks it; a right-click leaves the mode, and
+        // deselects and closes an entity window; Escape closes the newest window first (entity window, tip, management
+        // screen), then opens the game menu.
+        [Fact]
+        public void HoverDragSelectRightClickAndTheEscapeStack()
+        {
+            Build.NewGame();
+            Build.CloseIntro();
+            System.Func<Cell, bool> debris = c => c != null && Build.Shown(c) && Build.Structures(c).Any(e => e.Name == "wall_debris");
+            Cell a = Build.FindCell(c => debris(c) && debris(Build.At(c.GridPosition.x + 1, c.GridPosition.y))
+                                         && debris(Build.At(c.GridPosition.x + 2, c.GridPosition.y + 1)));
+            Cell b = Build.At(a.GridPosition.x + 2, a.GridPosition.y + 1);
+            Build.MouseTo(a);
+            Assert.EndsWith("text \"Wall Debris\"", Game.Line(Shell.Hud + "EntityHoverInfo/Header:"));
+            Game.Do("click " + Shell.Hud + "BottomBar/DeconstructButton");
+            Build.Drag(a, b);
+            var inRect = MF.Core.GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.GridPosition.x >= a.GridPosition.x && c.GridPosition.x <= b.GridPosition.x
+                    && c.GridPosition.y >= a.GridPosition.y && c.GridPosition.y <= b.GridPosition.y && debris(c))
+                .Select(c => Build.Structures(c).First(e => e.Name == "wall_debris")).ToList();
+            var marked = MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Deconstruction);
+            Assert.Equal(3, inRect.Count);
+            Assert.Equal(inRect.OrderBy(e => e.InstanceID), marked.OrderBy(e => e.InstanceID));
+            Build.Drag(b, b);
+            Assert.Equal(inRect.Where(e => e.PrimaryCell != b).OrderBy(e => e.InstanceID), marked.OrderBy(e => e.InstanceID));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Assert.Null(Game.Line(Shell.Hud + "DeconstructFilter"));
+
+            const string entityWin = Shell.Win + "ui_entitywindowV2(Clone)/";
+            Cell machine = Build.FindCell(c => Build.Structures(c).Any(Build.Machine));
+            Build.Click(machine);
+            Assert.NotNull(Game.Line(entityWin));
+            Build.Click(machine, 1);
+            GameHost.Frames(30);
+            Assert.Null(MF.Core.GM.SelectionMgr.SelectedEntity);
+            Assert.Null(Game.Line(entityWin));
+
+            Game.Do("click " + Shell.Hud + "LeftButtons/ResearchButton");
+            GameHost.Frames(5);
+            Build.Click(Build.FindCell(c => Build.Structures(c).Any(Build.Machine)));
+            string[] newestFirst = { entityWin, Shell.Win + "ui_tipwindow(Clone)/", Shell.Win + "ui_facilitymanagement(Clone)/" };
+            Assert.All(newestFirst, w => Assert.NotNull(Game.Line(w)));
+            for (int i = 0; i < newestFirst.Length; i++)
+            {
+                Game.Do("key Escape");
+                GameHost.Frames(120);
+                Assert.Equal(i + 1, newestFirst.Count(w => Game.Line(w) == null));
+                Assert.Null(Game.Line(newestFirst[i]));
+            }
+            Assert.Null(Game.Line(Shell.GameMenu));
+            Game.Do("key Escape");
+            Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
+        }
     }
 }
