@@ -651,5 +651,48 @@ namespace MercuryFallen.Tests
             Game.Do("key Escape");
             Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
         }
+
+        // Job 76: the HUD's meters start empty (no power, water or research); B opens the build menu and steps through its
+        // categories, Z the deconstruct filter (again: its next layer), H the mining filter, the Mine button too; F2
+        // hides the whole UI and shows it again; the FPS counter shows only in debug mode.
+        [Fact]
+        public void HudMetersHotKeysHideUiAndFpsInDebug()
+        {
+            Game.NewWorld();
+            Game.CloseIntro();
+            string meters = Shell.Hud + "TopBar/Meters/";
+            Assert.EndsWith("text \"0W / 0W\"", Game.Line(meters + "PowerMeter/InnerText"));
+            Assert.EndsWith("text \"0L / 0L\"", Game.Line(meters + "WaterMeter/InnerText"));
+            Assert.EndsWith("text \"No active research\"", Game.Line(meters + "ResearchMeter/InnerText"));
+
+            Game.Do("key B");
+            Assert.EndsWith("text \"Structure\"", Game.Line(Shell.Hud + "BuildMenu/Header"));
+            Game.Do("key B");
+            Assert.EndsWith("text \"Floors\"", Game.Line(Shell.Hud + "BuildMenu/Header"));
+            Game.Do("key Z");
+            Assert.Null(Game.Line(Shell.Hud + "BuildMenu/Header"));
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "DeconstructFilter/Toggles/DeconStructure"));
+            Game.Do("key Z");
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "DeconstructFilter/Toggles/DeconFloor"));
+            Game.Do("key H");
+            Assert.Null(Game.Line(Shell.Hud + "DeconstructFilter"));
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "MiningFilter/Toggles/MineStructure"));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Assert.Null(Game.Line(Shell.Hud + "MiningFilter"));
+            Game.Do("click " + Shell.Hud + "BottomBar/MineButton");
+            Assert.NotNull(Game.Line(Shell.Hud + "MiningFilter/Toggles/MineStructure"));
+
+            Game.Do("key F2");
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith("Canvas/"));
+            Game.Do("key F2");
+            Assert.NotNull(Game.Line(Shell.Hud + "TopBar/GameSpeed"));
+
+            GameHost.Frames(120);
+            Assert.Null(Game.Line(Shell.Hud + "TopBar/FPSText"));
+            WorldHelpers.EnableDebug();
+            GameHost.Frames(120);
+            Assert.EndsWith("text \"FPS 60\"", Game.Line(Shell.Hud + "TopBar/FPSText"));
+        }
     }
 }
