@@ -694,5 +694,33 @@ namespace MercuryFallen.Tests
             GameHost.Frames(120);
             Assert.EndsWith("text \"FPS 60\"", Game.Line(Shell.Hud + "TopBar/FPSText"));
         }
+
+        // Job 77: a key remapped in the main menu's settings (the key button waits for the next key) is saved; at the next
+        // start the game takes it: the build preview's hint shows it and it rotates the object, the old key does nothing.
+        [Fact]
+        public void RemappedKeyIsSavedAndUsedAtTheNextStart()
+        {
+            string userData = Shell.Boot();
+            Game.Do("click " + Game.MainMenu + "SettingsBtn");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_keys");
+            string rotate = Shell.SettingsTab("keys") + "UISectionItemKeyRemap(Clone)[4]/";
+            Assert.EndsWith("text \"Rotate Object\"", Game.Line(rotate + "Label"));
+            Game.Do("click " + rotate + "KeyButton");
+            Assert.EndsWith("button \"?\"", Game.Line(rotate + "KeyButton"));
+            Game.Do("key T");
+            Assert.EndsWith("button \"T\"", Game.Line(rotate + "KeyButton"));
+            Game.Do("click " + Shell.Settings + "ApplyBtn");
+            Assert.Equal(((int)UnityEngine.KeyCode.T).ToString(), Shell.SettingsFile(userData)["gs_key_rotobject"]);
+
+            Shell.Boot(userData);
+            Shell.StartNewGame("keys");
+            Game.CloseIntro();
+            Build.PickBuildItem("uisc_living", "bed_basic");
+            Assert.EndsWith("text \"T\"", Game.Line(Shell.Hud + "ConstructionControlInfo/RotateControlInfo"));
+            Game.Do("key R");
+            Assert.Equal(Enums.EFacingDirection.North, Shell.Field<Enums.EFacingDirection>(MF.Core.GM.ConstructionMgr, "_activeFacingDirection"));
+            Game.Do("key T");
+            Assert.Equal(Enums.EFacingDirection.East, Shell.Field<Enums.EFacingDirection>(MF.Core.GM.ConstructionMgr, "_activeFacingDirection"));
+        }
     }
 }
