@@ -722,5 +722,58 @@ namespace MercuryFallen.Tests
             Game.Do("key T");
             Assert.Equal(Enums.EFacingDirection.East, Shell.Field<Enums.EFacingDirection>(MF.Core.GM.ConstructionMgr, "_activeFacingDirection"));
         }
+
+        // Job 78: in the world the ambient music plays one of its tracks at the music volume; the audio manager plays the
+        // UI one-shots of the player's actions (the management screen sliding open, a tutorial task done, selecting an
+        // entity, a colonist's voice) at their volume times the UI and master volumes; a builder deconstructing a wall plays the looping
+        // deconstruct sound on an effect audio object while it works, gone when the wall is.
+        [Fact]
+        public void MusicUiOneShotsAndActionLoopsPlayAtTheirVolumes()
+        {
+            ColonistHelpers.NewWorldReady();
+            AudioManager audio = MF.Core.GM.AudioMgr;
+            float master = Shell.Field<float>(audio, "_masterVolume"), ui = Shell.Field<float>(audio, "_uiVolume");
+            UnityEngine.AudioSource music = UnityEngine.Object.FindObjectOfType<AmbientMusicController>().GetComponent<UnityEngine.AudioSource>();
+            Assert.True(music.isPlaying);
+            Assert.StartsWith("mus_ambient_0", music.clip.name);
+            Assert.Equal(Shell.Field<float>(audio, "_musicVolume") * master, music.volume, 4);
+
+            UnityEngine.AudioSource uiSource = Shell.Field<UnityEngine.AudioSource>(audio, "_uiAudioSrc");
+            void Played(string clip, float volume)
+            {
+                Assert.Equal(clip, Shell.Field<UnityEngine.AudioClip>(uiSource, "_lastOneShot")?.name);
+                Assert.Equal(volume * ui * master, uiSource.volume, 4);
+            }
+            Game.Do("click " + Shell.Hud + "LeftButtons/ResearchButton");
+            Played("sfx_SlideOpen", 0.5f);
+            Game.Do("click " + Shell.Hud + "LeftButtons/ResearchButton");
+            GameHost.Frames(120);
+            Build.OpenSupplyCanister();
+            Played("sfx_UITutorialTaskComplete", 0.05f);
+            Build.Click(Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "stasis_capsule")));
+            Played("sfx_SelectItemDefault", 0.6f);
+            Build.Click(Build.At(0, 0), 1);
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Build.MakeBuilder(colonist);
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedPause");
+            ColonistHelpers.ClickEntity(colonist.ColonistEntity);
+            Played(colonist.Gender == Enums.EGender.Male ? "sfx_male_select_01" : "sfx_female_select_01", 1f);
+            Game.Do("key Escape");
+
+            Cell wall = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "wall_debris"));
+            Game.Do("click " + Shell.Hud + "BottomBar/DeconstructButton");
+            Build.Click(wall);
+            Build.Click(wall, 1);
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
+            System.Func<UnityEngine.AudioSource> loop = () => UnityEngine.Object.FindObjectsOfType<UnityEngine.AudioSource>()
+                .FirstOrDefault(a => a.gameObject.name == "FXAudio" && a.clip?.name == "sndfx_loop_deconstruct");
+            for (int i = 0; i < 60 && loop() == null; i++) GameHost.Frames(30);
+            Assert.True(loop().isPlaying && loop().loop);
+            Assert.Equal(0.25f, loop().volume, 4);
+            for (int i = 0; i < 60 && Build.Structures(wall).Any(e => e.Name == "wall_debris"); i++) GameHost.Frames(30);
+            Assert.DoesNotContain(Build.Structures(wall), e => e.Name == "wall_debris");
+            GameHost.Frames(2);
+            Assert.Null(loop());
+        }
     }
 }
