@@ -202,5 +202,22 @@ namespace MercuryFallen.Tests
             return File.ReadAllLines(Path.Combine(userData, "settings.cfg")).Where(l => l.Contains("="))
                 .ToDictionary(l => l.Substring(0, l.IndexOf('=')), l => l.Substring(l.IndexOf('=') + 1));
         }
+
+        // A cell of the start room (the cells a woken colonist can walk to) with the w x h cells from it free, and the two
+        // rows in front of them (towards the camera) free too, so the mouse points at them past anything standing there.
+        public static Cell FreeStartRoomBlock(int w, int h)
+        {
+            FaciltyData facility = MF.Core.GM.WorldMgr.GetFacility();
+            Cell start = facility.CellsFlat.First(c => c.IsWalkable() && c.Neighbors.Any(n => n != null && n.Layers.Any(l => l.Entities.Any(e => e.Name == "stasis_capsule"))));
+            var room = new HashSet<Cell> { start };
+            var queue = new Queue<Cell>(room);
+            while (queue.Count > 0)
+                foreach (Cell n in queue.Dequeue().NeighborsCardinal)
+                    if (n != null && n.IsWalkable() && room.Add(n)) queue.Enqueue(n);
+            Func<int, int, bool> free = (x, y) => facility[x, y] is Cell c && room.Contains(c) && c.GetCellLayer(Enums.ECellLayer.Structure).EntityCount == 0
+                                                  && c.GetCellLayer(Enums.ECellLayer.Item).EntityCount == 0;
+            return room.OrderBy(c => c.GridPosition.x + c.GridPosition.y * 1000).First(c =>
+                Enumerable.Range(0, w).All(dx => Enumerable.Range(-2, h + 2).All(dy => free(c.GridPosition.x + dx, c.GridPosition.y + dy))));
+        }
     }
 }

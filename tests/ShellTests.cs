@@ -775,5 +775,44 @@ namespace MercuryFallen.Tests
             GameHost.Frames(2);
             Assert.Null(loop());
         }
+
+        // Job 22: a med bed powered by a solar panel (placed with the debug options' auto build) takes in a colonist who has
+        // an ailment (a treatment's critical failure, dmg_critfail_patient, which hurts when it strikes) once the sun gives
+        // power; the colonist made a doctor in its window treats the patient: the ailment is cured and the health restored.
+        [Fact]
+        public void DoctorTreatsAPatientInAPoweredMedBed()
+        {
+            Utilities.NewWorldAutoBuild();
+            Cell panel = Shell.FreeStartRoomBlock(3, 2);
+            Cell bedCell = Utilities.Offset(panel, 1, 0);
+            Utilities.Place("uisc_power", "solar_panel", panel, panel);
+            Utilities.Place("uisc_medical", "med_bed", bedCell, bedCell);
+            Utilities.Place("uisc_power", "power_conduit", panel, bedCell);
+            EMedBed bed = Assert.Single(MF.Core.GM.WorldMgr.FindFacilityEntities<EMedBed>());
+            Game.Do("key Home");
+            EColonist doctor = Eco.WakeColonist(), patient = Eco.WakeColonist();
+            ColonistHelpers.ClickEntity(doctor);
+            GameHost.Frames(20);
+            Game.Do("click " + ColonistHelpers.PathOf(Build.Win + "ui_entitywindowV2(Clone)", "SectionItemButton(Clone)[0]: button"));
+            Game.Do("click " + Build.IconOwner(Build.Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "prof_doctor"));
+            Game.Do("key Escape");
+
+            GDColonist hurt = patient.ColonistData;
+            Assert.True(hurt.AddAttributeEffect("dmg_critfail_patient"));
+            Assert.Equal(0.9f, hurt.Health.CurrentPercent, 3);
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 600 && !bed.HasNeededResources(); i++) Engine.Step(0.1f);
+            Assert.Equal(EGameSpeedMode.Hyper, MF.Core.GM.TimeMgr.GameSpeedMode);
+            bool lay = false, treated = false;
+            for (int i = 0; i < 100 && (hurt.Ailments().Count > 0 || hurt.Health.Current < hurt.Health.Max); i++)
+            {
+                GameHost.Frames(30);
+                lay |= bed.PatientSpot.Occupant == patient && patient.GOAPAgent.CurrentAction?.Action.Name == "action_Patient";
+                treated |= bed.DoctorSpot.Occupant == doctor && doctor.GOAPAgent.CurrentAction?.Action.Name == "action_TreatPatient";
+            }
+            Assert.True(lay && treated);
+            Assert.Empty(hurt.Ailments());
+            Assert.Equal(hurt.Health.Max, hurt.Health.Current);
+        }
     }
 }

@@ -386,6 +386,11 @@ public class GDColonist: GameData
 		MF.Core.GM.ColonistMgr.RemoveColonist(this);
 	}
 
+	protected override void 		OnAttributeEffectAdded(GDAttribute attribute, GDAttributeEffect effect)
+	{
+		effect.OnAddedToAttribute(attribute, ColonistEntity);
+	}
+
 	public EColonist 				SpawnColonistEntity(Cell location)
 	{
 		// If We Already Have An Entity, Just Return it
