@@ -547,7 +547,8 @@ namespace MercuryFallen.Tests
 
         // Job 74: the facility camera moves (W), turns (E) and zooms out (mouse wheel); F6-F9 switch to the power, water,
         // decor and room overlays (their camera or layer shown, the HUD's overlay toggle on), the same key or F5 back to
-        // the facility view; with object tracking on (the default), the camera follows the colonist selected.
+        // the facility view; with object tracking on (the default), the camera follows the colonist selected; Home centres
+        // it on the facility's elevator once one is built.
         [Fact]
         public void CameraMovesSwitchesOverlaysByKeyAndFollowsTheSelectedColonist()
         {
@@ -595,6 +596,14 @@ namespace MercuryFallen.Tests
             Assert.True(UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) >= 2f);
             Assert.Equal(colonist.ColonistEntity.Transform.Position.x, camera.ViewPosition.x, 2);
             Assert.Equal(colonist.ColonistEntity.Transform.Position.z, camera.ViewPosition.z, 2);
+
+            Planet.DebugOptions("Auto Build");
+            EStructure elevator = Planet.BuildElevator();
+            for (int i = 0; i < 30; i++) Game.Do("key D");
+            Assert.True(UnityEngine.Vector3.Distance(camera.ViewPosition, elevator.Transform.Position) > 3f);
+            Game.Do("key Home");
+            Assert.Equal(elevator.Transform.Position.x, camera.ViewPosition.x, 2);
+            Assert.Equal(elevator.Transform.Position.z, camera.ViewPosition.z, 2);
         }
 
         // Job 75: the HUD's hover info names the entity under the mouse; in deconstruct mode a drag marks every wall in
