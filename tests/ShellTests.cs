@@ -548,7 +548,7 @@ namespace MercuryFallen.Tests
         // Job 74: the facility camera moves (W), turns (E) and zooms out (mouse wheel); F6-F9 switch to the power, water,
         // decor and room overlays (their camera or layer shown, the HUD's overlay toggle on), the same key or F5 back to
         // the facility view; with object tracking on (the default), the camera follows the colonist selected; Home centres
-        // it on the facility's elevator once one is built.
+        // it on the facility's elevator once one is built, and the planet map's camera on the facility's tile.
         [Fact]
         public void CameraMovesSwitchesOverlaysByKeyAndFollowsTheSelectedColonist()
         {
@@ -604,6 +604,16 @@ namespace MercuryFallen.Tests
             Game.Do("key Home");
             Assert.Equal(elevator.Transform.Position.x, camera.ViewPosition.x, 2);
             Assert.Equal(elevator.Transform.Position.z, camera.ViewPosition.z, 2);
+
+            Planet.OpenMap();
+            Assert.Equal(CameraManager.CameraMode.PlanetMap, cameras.Mode);
+            Assert.True(cameras.PlanetCamController.enabled && !camera.enabled);
+            PlanetMapTile home = MF.Core.GM.WorldMgr.GetPlanetMap().FacilityTile;
+            for (int i = 0; i < 30; i++) Game.Do("key W");
+            Assert.True(UnityEngine.Vector3.Distance(cameras.PlanetCamController.ViewPosition, home.WorldCoords3) > 3f);
+            Game.Do("key Home");
+            Assert.Equal(home.WorldCoords3.x, cameras.PlanetCamController.ViewPosition.x, 2);
+            Assert.Equal(home.WorldCoords3.z, cameras.PlanetCamController.ViewPosition.z, 2);
         }
 
         // Job 75: the HUD's hover info names the entity under the mouse; in deconstruct mode a drag marks every wall in
