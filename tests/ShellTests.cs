@@ -771,7 +771,8 @@ namespace MercuryFallen.Tests
             Played("sfx_UITutorialTaskComplete", 0.05f);
             Build.Click(Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "stasis_capsule")));
             Played("sfx_SelectItemDefault", 0.6f);
-            Build.Click(Build.At(0, 0), 1);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
             GDColonist colonist = ColonistHelpers.WakeColonist();
             Build.MakeBuilder(colonist);
             Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedPause");
