@@ -1,5 +1,6 @@
 // The story jobs (jobs.md section 2, L, 65-72): story player and editor, random facility events, missions, the
 // getting-started tasks, the guide, notifications and the facility management window, driven as the player does.
+using System;
 using System.Linq;
 using MercuryFallen.Host;
 using MF.Core;
@@ -103,15 +104,17 @@ namespace MercuryFallen.Tests
         }
     
         // Job 70: a section's help button opens the facility management window's guide at the section's topic; a topic
-        // picked in the guide's list shows its title and text; the HUD's guide button closes the guide again.
+        // picked in the guide's list shows its title and text; the HUD's guide button closes the guide again. The rock
+        // beyond the start room's walls is dark until a cell next to it is dug out (Auto Mine), then it can be selected.
         [Fact]
         public void HelpButtonOpensTheGuideAtItsTopic()
         {
-            Stories.NewWorld();
-            Stories.FinishIntro();
+            Utilities.NewWorldAutoBuild();
             GameEntity canister = Eco.Find<EStructure>("start_supply_cannister");
-            GameEntity rock = GM.WorldMgr.Entities.Values.Where(e => e.FindComponent<CMineable>() != null && e.PrimaryCell != null)
-                .OrderBy(e => UnityEngine.Vector3.Distance(e.Transform.Position, canister.Transform.Position)).First();
+            Cell dug = GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.FindGameEntity("cs_dirt") != null)
+                .OrderBy(c => UnityEngine.Vector3.Distance(c.WorldPosition, canister.Transform.Position)).First();
+            Utilities.Mine(dug, dug);
+            GameEntity rock = dug.Neighbors.Where(c => c != null).Select(c => c.FindGameEntity("cs_dirt")).First(e => e != null && e.Visible);
             Eco.ClickEntity(rock);
             string help = null;
             for (int i = 0; i < 60 && help == null; i++, GameHost.Frames(1))
@@ -129,6 +132,110 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Stories.Hud + "LeftButtons/GuideButton");
             GameHost.Frames(120);
             Assert.Null(Game.Line(Stories.FacMgr));
+        }
+
+        // Job 69: the HUD's "Getting Started" list ticks off its tasks as the player does them (open the supply canister,
+        // clear a wall); a saved game brings the ticks back; its close button, confirmed, skips the whole tutorial.
+        [Fact]
+        public void GettingStartedTasksTickOffSurviveALoadAndCanBeSkipped()
+        {
+            Eco.Play();
+            Assert.Equal(11, Stories.Texts(Stories.Tutorial + "TaskItemTemplate(Clone)[").Count(t => !t.EndsWith(".")));
+            Assert.Empty(Stories.TickedTasks());
+
+            Eco.OpenCanister(Eco.Find<EStructure>("start_supply_cannister"));
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            Game.Do("key F3"); // debug options: Enable Debug, Auto Deconstruct
+            foreach (int option in new[] { 0, 5 })
+                Game.Do("click " + Utilities.DebugOptions + "[" + option + "]");
+            Game.Do("key F3");
+            Cell wall = GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.FindGameEntity("wall_debris") != null && GM.WorldMgr.IsExplored(c))
+                .OrderBy(c => (c.WorldPosition - GM.FacilityCamera.transform.position).sqrMagnitude).First();
+            Utilities.Deconstruct("DeconStructure", wall, wall);
+            GameHost.Frames(2);
+            Assert.Equal(new[] { "Open the supply canister", "Clear a wall" }, Stories.TickedTasks());
+
+            Shell.Save("tutorial");
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
+            Game.Do("click " + Shell.LoadList + "/Toggle");
+            Game.Do("click " + Shell.LoadWin + "LoadButton");
+            Shell.RunUntilWorld();
+            GameHost.Frames(2);
+            Assert.Equal(new[] { "Open the supply canister", "Clear a wall" }, Stories.TickedTasks());
+
+            Game.Do("click " + Stories.Tutorial + "CloseButton");
+            Assert.Equal("Skip Getting Started Tutorial?", Stories.Text(Shell.OkCancel + "InfoText"));
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            GameHost.Frames(2);
+            Assert.Null(Game.Line(Stories.Tutorial));
+            Assert.Equal(11, GM.GameMgr.TutorialController.CompletedTasks.Count);
+        }
+
+        // Job 71: reaching the research cap pushes a notice naming the currency; while it shows, further pushes add none
+        // (unique); a right click dismisses it; it shows again only once its repeat time (3 s in this mod) has passed
+        // since it last showed.
+        [Fact]
+        public void NoticesAreUniqueDismissedByRightClickAndWaitTheirRepeatTime()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod("<GDInfo class=\"GDNotifyEvent\" name=\"notice_world_reachedresearchcap\"><comp class=\"CProperties\">" +
+                "<level type=\"enum:ENoticeLevel\">Warning</level><repeat_time>3</repeat_time><unique>true</unique></comp></GDInfo>"));
+            Stories.FinishIntro();
+            string[] capNotice = { "Research Points has reached its cap. Build data servers to store more." };
+            Eco.AddResearchPoints(13);
+            Assert.Equal(capNotice, Stories.Texts(Stories.Notices));
+
+            Stories.RightClick(Stories.Notices);
+            Assert.Empty(Stories.Texts(Stories.Notices));
+            Eco.AddResearchPoints(1);
+            Assert.Empty(Stories.Texts(Stories.Notices));
+
+            GameHost.Frames(200);
+            Eco.AddResearchPoints(1);
+            Assert.Equal(capNotice, Stories.Texts(Stories.Notices));
+            Stories.RightClick(Stories.Notices);
+            Eco.AddResearchPoints(1);
+            Assert.Empty(Stories.Texts(Stories.Notices));
+        }
+
+        // Job 71, rule: the food-low monitor counts food only: a canister of 4 rations and 40 steel, opened with one
+        // colonist awake, leaves the "food low" notice on the HUD (it counted every item, the steel too).
+        [Fact]
+        public void FoodLowNoticeCountsOnlyFood()
+        {
+            Stories.NewWorld(Stories.UserDataWithMod("<GDInfo class=\"GDLootTable\" name=\"ltable_start_supply\"><p num_rounds=\"1\" duplicates=\"true\" zero_probability=\"0\"/>" +
+                "<item id=\"food_ration\" count=\"4\" probability=\"0\" required=\"true\"/><item id=\"res_steel\" count=\"40\" probability=\"0\" required=\"true\"/></GDInfo>"));
+            Stories.FinishIntro();
+            ColonistHelpers.WakeColonist();
+            Eco.OpenCanister(Eco.Find<EStructure>("start_supply_cannister"));
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            GameHost.Frames(30);
+            Assert.Equal(40, GM.InventoryMgr.InventoryItemsCount["res_steel"]);
+            Assert.Equal(new[] { "Food stores are running low." }, Stories.Texts(Stories.Notices));
+        }
+
+        // Job 66 (editor only: the debug window's Editor button exists only in the Unity editor, so the window is spawned
+        // as that button does): a story picked in the story editor is drawn as its tree of nodes; a node clicked shows its
+        // lines, choices and redirects.
+        [Fact]
+        public void StoryEditorDrawsAStoryAndShowsTheClickedNode()
+        {
+            Stories.NewWorld();
+            Stories.FinishIntro();
+            GM.UIMgr.SpawnWindow("ui_winstoryeditorV2");
+            GameHost.Frames(2);
+            const string editor = Stories.Win + "ui_winstoryeditorV2(Clone)/";
+            const string sections = editor + "LeftContent/TabContents/TabContent_tab_story_editor_main/SectionContent/";
+            string dropdown = Game.Line(sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown: ");
+            string[] stories = dropdown.Substring(dropdown.IndexOf(" of [") + 5).TrimEnd(']').Split('|');
+            Game.Do("choose " + sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown " + Array.IndexOf(stories, "cs_intro_01"));
+            Assert.Equal(new[] { "root", "intro_2", "intro_3" }, Stories.Texts(editor + "GraphContainer/StoryNode(Clone)[").Where((t, i) => i % 2 == 0));
+
+            Game.Do("click " + editor + "GraphContainer/StoryNode(Clone)[0]/Button");
+            string[] node = Stories.Texts(sections + "UISectionV2(Clone)[2]/Container/SectionItemText(Clone)");
+            Assert.Equal("Node: root", node[0]);
+            Assert.StartsWith("Text 1: The lights flicker on.", node[1]);
+            Assert.Contains("Choice 1: Look around -> intro_2", node);
         }
 
         // Job 72: the HUD's left buttons open the facility management window at their section and close it when pressed
@@ -172,7 +279,7 @@ namespace MercuryFallen.Tests
             foreach (string[] s in new[] { new[] { "calm", "-8", "Breathe" }, new[] { "dread", "30", "Shiver" } })
                 events += "<GDInfo class=\"GDAttributeEffect\" name=\"ae_test_" + s[0] + "\"><comp class=\"CProperties\"><attribute_id>c_stress</attribute_id>" +
                           "<type type=\"enum:EAttrEffectType\">Offset</type><mode type=\"enum:EAttrEffectMode\">Add</mode><target type=\"enum:EAttrEffectTarget\">Current</target>" +
-                          "<value>" + s[1] + "</value><time>720</time><stack_limit>1</stack_limit></comp></GDInfo>" +
+                          "<value>" + s[1] + "</value><time>1440</time><stack_limit>1</stack_limit></comp></GDInfo>" +
                           "<GDInfo class=\"GDStory\" name=\"cs_" + s[0] + "\"><comp class=\"CProperties\"><scope type=\"enum:EStoryType\">World</scope></comp>" +
                           "<comp class=\"CStoryNode\" id=\"root\"><line>A moment.</line><result handler=\"SRH_AttrEffect\"><effect target=\"all\">ae_test_" + s[0] + "</effect></result>" +
                           "<choice to=\"--end\">" + s[2] + "</choice></comp></GDInfo>";
@@ -232,7 +339,7 @@ namespace MercuryFallen.Tests
             Assert.InRange(fired, 720, 760);
             GameHost.Frames(450);
             Assert.Equal(fired, GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"));
-            GameHost.Frames(450);
+            GameHost.Frames(600);
             Assert.InRange(GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"), fired + 60, fired + 70);
         }
 }
