@@ -504,5 +504,335 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(Game.MainMenu + "ContinueBtn"));
             Assert.Null(Game.Line(Shell.Hud));
         }
+
+        // Job 73: the HUD's speed toggles and the hot-keys (Space pauses and resumes, 1/2/3 normal/fast/hyper) set how
+        // fast game time runs; the pause border frames the screen while paused; the minimap's clock and day/night icon
+        // follow the time of day (night until sunrise).
+        [Fact]
+        public void GameSpeedTogglesAndKeysRunTimeWithPauseBorderAndClock()
+        {
+            Game.NewWorld();
+            Game.CloseIntro();
+            TimeManager time = MF.Core.GM.TimeMgr;
+            const string border = Shell.Hud + "PauseBorder";
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedPause");
+            Assert.Equal("image PauseBorder", Game.Line(border).Substring(border.Length + 2));
+            float before = time.TotalTimeSeconds;
+            Game.Do("frames 60");
+            Assert.Equal(before, time.TotalTimeSeconds);
+            foreach (var (key, rate) in new[] { ("Alpha1", 1f), ("Alpha2", 2f), ("Alpha3", 4f) })
+            {
+                Game.Do("key " + key);
+                before = time.TotalTimeSeconds;
+                Game.Do("frames 60");
+                Assert.Equal(rate, time.TotalTimeSeconds - before, 2);
+            }
+            Assert.Null(Game.Line(border));
+            Game.Do("key Space");
+            Assert.Equal(EGameSpeedMode.Paused, time.GameSpeedMode);
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "TopBar/GameSpeed/SpeedPause"));
+            Assert.NotNull(Game.Line(border));
+            Game.Do("key Space");
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "TopBar/GameSpeed/SpeedHyper"));
+            Assert.Null(Game.Line(border));
+
+            Assert.EndsWith("image IconMoon", Game.Line(Shell.Hud + "Minimap/TimeOfDayIcon"));
+            for (int i = 0; i < 60 && Game.Line(Shell.Hud + "Minimap/TimeOfDayIcon").EndsWith("IconMoon"); i++)
+                Game.Do("frames 60");
+            Assert.EndsWith("image IconSun", Game.Line(Shell.Hud + "Minimap/TimeOfDayIcon"));
+            Assert.InRange(time.CurrentTimeOfDayPercent, TimeManager.SunRiseStart, TimeManager.SunRiseStart + 0.01f);
+            Assert.EndsWith("text \"Day 1\"", Game.Line(Shell.Hud + "Minimap/DayText"));
+            Assert.Matches("text \"5:3\\d\"$", Game.Line(Shell.Hud + "Minimap/TimeText"));
+        }
+
+        // Job 74: the facility camera moves (W), turns (E) and zooms out (mouse wheel); F6-F9 switch to the power, water,
+        // decor and room overlays (their camera or layer shown, the HUD's overlay toggle on), the same key or F5 back to
+        // the facility view; with object tracking on (the default), the camera follows the colonist selected; Home centres
+        // it on the facility's elevator once one is built, and the planet map's camera on the facility's tile.
+        [Fact]
+        public void CameraMovesSwitchesOverlaysByKeyAndFollowsTheSelectedColonist()
+        {
+            Game.NewWorld();
+            Game.CloseIntro();
+            CameraManager cameras = MF.Core.GM.CameraMgr;
+            CameraController camera = cameras.FacilityCamController;
+            UnityEngine.Vector3 view = camera.ViewPosition;
+            float zoom = camera.ZoomPercent;
+            for (int i = 0; i < 20; i++) Game.Do("key W");
+            for (int i = 0; i < 30; i++) Game.Do("key E");
+            Engine.SetScroll(new UnityEngine.Vector2(0f, -2f));
+            Game.Do("frames 1");
+            Assert.True(camera.ViewPosition.z > view.z + 3f && camera.ViewPosition.x == view.x);
+            Assert.Equal(45f, camera.transform.eulerAngles.y, 1);
+            Assert.True(camera.ZoomPercent > zoom);
+
+            int moodVis = 1 << UnityEngine.LayerMask.NameToLayer("MoodVis");
+            string toggles = Shell.Hud + "Minimap/OverlayToggles/Overlay";
+            Game.Do("key F6");
+            Assert.True(camera.PowerCamera.gameObject.activeSelf && !camera.WaterCamera.gameObject.activeSelf);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "Power"));
+            Game.Do("key F6");
+            Assert.Equal(CameraManager.CameraMode.Facility, cameras.Mode);
+            Assert.False(camera.PowerCamera.gameObject.activeSelf);
+            Game.Do("key F7");
+            Assert.True(camera.WaterCamera.gameObject.activeSelf);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "Water"));
+            Game.Do("key F8");
+            Assert.True(!camera.WaterCamera.gameObject.activeSelf && (camera.MainCamera.cullingMask & moodVis) != 0);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "Decor"));
+            Game.Do("key F9");
+            Assert.Equal(CameraManager.CameraMode.RoomAreas, cameras.Mode);
+            Assert.True((camera.MainCamera.cullingMask & moodVis) == 0);
+            Assert.EndsWith("toggle on", Game.Line(toggles + "RoomAreas"));
+            Game.Do("key F5");
+            Assert.Equal(CameraManager.CameraMode.Facility, cameras.Mode);
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith(toggles) && l.EndsWith("toggle on"));
+
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            ColonistHelpers.ClickEntity(colonist.ColonistEntity);
+            UnityEngine.Vector3 clickedAt = colonist.ColonistEntity.Transform.Position;
+            for (int i = 0; i < 60 && UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) < 2f; i++)
+                Game.Do("frames 10");
+            Assert.True(UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) >= 2f);
+            Assert.Equal(colonist.ColonistEntity.Transform.Position.x, camera.ViewPosition.x, 2);
+            Assert.Equal(colonist.ColonistEntity.Transform.Position.z, camera.ViewPosition.z, 2);
+
+            Planet.DebugOptions("Auto Build");
+            EStructure elevator = Planet.BuildElevator();
+            for (int i = 0; i < 30; i++) Game.Do("key D");
+            Assert.True(UnityEngine.Vector3.Distance(camera.ViewPosition, elevator.Transform.Position) > 3f);
+            Game.Do("key Home");
+            Assert.Equal(elevator.Transform.Position.x, camera.ViewPosition.x, 2);
+            Assert.Equal(elevator.Transform.Position.z, camera.ViewPosition.z, 2);
+
+            Planet.OpenMap();
+            Assert.Equal(CameraManager.CameraMode.PlanetMap, cameras.Mode);
+            Assert.True(cameras.PlanetCamController.enabled && !camera.enabled);
+            PlanetMapTile home = MF.Core.GM.WorldMgr.GetPlanetMap().FacilityTile;
+            for (int i = 0; i < 30; i++) Game.Do("key W");
+            Assert.True(UnityEngine.Vector3.Distance(cameras.PlanetCamController.ViewPosition, home.WorldCoords3) > 3f);
+            Game.Do("key Home");
+            Assert.Equal(home.WorldCoords3.x, cameras.PlanetCamController.ViewPosition.x, 2);
+            Assert.Equal(home.WorldCoords3.z, cameras.PlanetCamController.ViewPosition.z, 2);
+        }
+
+        // Job 75: the HUD's hover info names the entity under the mouse; in deconstruct mode a drag marks every wall in
+        // the dragged rectangle and a drag starting on a marked one unmarks it; a right-click leaves the mode, and
+        // deselects and closes an entity window; Escape closes the newest window first (entity window, tip, management
+        // screen), then opens the game menu.
+        [Fact]
+        public void HoverDragSelectRightClickAndTheEscapeStack()
+        {
+            Build.NewGame();
+            Build.CloseIntro();
+            System.Func<Cell, bool> debris = c => c != null && Build.Shown(c) && Build.Structures(c).Any(e => e.Name == "wall_debris");
+            Cell a = Build.FindCell(c => debris(c) && debris(Build.At(c.GridPosition.x + 1, c.GridPosition.y))
+                                         && debris(Build.At(c.GridPosition.x + 2, c.GridPosition.y + 1)));
+            Cell b = Build.At(a.GridPosition.x + 2, a.GridPosition.y + 1);
+            Build.MouseTo(a);
+            Assert.EndsWith("text \"Wall Debris\"", Game.Line(Shell.Hud + "EntityHoverInfo/Header:"));
+            Game.Do("click " + Shell.Hud + "BottomBar/DeconstructButton");
+            Build.Drag(a, b);
+            var inRect = MF.Core.GM.WorldMgr.GetFacility().CellsFlat.Where(c => c.GridPosition.x >= a.GridPosition.x && c.GridPosition.x <= b.GridPosition.x
+                    && c.GridPosition.y >= a.GridPosition.y && c.GridPosition.y <= b.GridPosition.y && debris(c))
+                .Select(c => Build.Structures(c).First(e => e.Name == "wall_debris")).ToList();
+            var marked = MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Deconstruction);
+            Assert.Equal(3, inRect.Count);
+            Assert.Equal(inRect.OrderBy(e => e.InstanceID), marked.OrderBy(e => e.InstanceID));
+            Build.Drag(b, b);
+            Assert.Equal(inRect.Where(e => e.PrimaryCell != b).OrderBy(e => e.InstanceID), marked.OrderBy(e => e.InstanceID));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Assert.Null(Game.Line(Shell.Hud + "DeconstructFilter"));
+
+            const string entityWin = Shell.Win + "ui_entitywindowV2(Clone)/";
+            Cell machine = Build.FindCell(c => Build.Structures(c).Any(Build.Machine));
+            Build.Click(machine);
+            Assert.NotNull(Game.Line(entityWin));
+            Build.Click(machine, 1);
+            GameHost.Frames(30);
+            Assert.Null(MF.Core.GM.SelectionMgr.SelectedEntity);
+            Assert.Null(Game.Line(entityWin));
+
+            Game.Do("click " + Shell.Hud + "LeftButtons/ResearchButton");
+            GameHost.Frames(5);
+            Build.Click(Build.FindCell(c => Build.Structures(c).Any(Build.Machine)));
+            string[] newestFirst = { entityWin, Shell.Win + "ui_tipwindow(Clone)/", Shell.Win + "ui_facilitymanagement(Clone)/" };
+            Assert.All(newestFirst, w => Assert.NotNull(Game.Line(w)));
+            for (int i = 0; i < newestFirst.Length; i++)
+            {
+                Game.Do("key Escape");
+                GameHost.Frames(120);
+                Assert.Equal(i + 1, newestFirst.Count(w => Game.Line(w) == null));
+                Assert.Null(Game.Line(newestFirst[i]));
+            }
+            Assert.Null(Game.Line(Shell.GameMenu));
+            Game.Do("key Escape");
+            Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
+        }
+
+        // Job 76: the HUD's meters start empty (no power, water or research); B opens the build menu and steps through its
+        // categories, Z the deconstruct filter (again: its next layer), H the mining filter, the Mine button too; F2
+        // hides the whole UI and shows it again; the FPS counter shows only in debug mode.
+        [Fact]
+        public void HudMetersHotKeysHideUiAndFpsInDebug()
+        {
+            Game.NewWorld();
+            Game.CloseIntro();
+            string meters = Shell.Hud + "TopBar/Meters/";
+            Assert.EndsWith("text \"0W / 0W\"", Game.Line(meters + "PowerMeter/InnerText"));
+            Assert.EndsWith("text \"0L / 0L\"", Game.Line(meters + "WaterMeter/InnerText"));
+            Assert.EndsWith("text \"No active research\"", Game.Line(meters + "ResearchMeter/InnerText"));
+
+            Game.Do("key B");
+            Assert.EndsWith("text \"Structure\"", Game.Line(Shell.Hud + "BuildMenu/Header"));
+            Game.Do("key B");
+            Assert.EndsWith("text \"Floors\"", Game.Line(Shell.Hud + "BuildMenu/Header"));
+            Game.Do("key Z");
+            Assert.Null(Game.Line(Shell.Hud + "BuildMenu/Header"));
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "DeconstructFilter/Toggles/DeconStructure"));
+            Game.Do("key Z");
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "DeconstructFilter/Toggles/DeconFloor"));
+            Game.Do("key H");
+            Assert.Null(Game.Line(Shell.Hud + "DeconstructFilter"));
+            Assert.EndsWith("toggle on", Game.Line(Shell.Hud + "MiningFilter/Toggles/MineStructure"));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Assert.Null(Game.Line(Shell.Hud + "MiningFilter"));
+            Game.Do("click " + Shell.Hud + "BottomBar/MineButton");
+            Assert.NotNull(Game.Line(Shell.Hud + "MiningFilter/Toggles/MineStructure"));
+
+            Game.Do("key F2");
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith("Canvas/"));
+            Game.Do("key F2");
+            Assert.NotNull(Game.Line(Shell.Hud + "TopBar/GameSpeed"));
+
+            GameHost.Frames(120);
+            Assert.Null(Game.Line(Shell.Hud + "TopBar/FPSText"));
+            WorldHelpers.EnableDebug();
+            GameHost.Frames(120);
+            Assert.EndsWith("text \"FPS 60\"", Game.Line(Shell.Hud + "TopBar/FPSText"));
+        }
+
+        // Job 77: a key remapped in the main menu's settings (the key button waits for the next key) is saved; at the next
+        // start the game takes it: the build preview's hint shows it and it rotates the object, the old key does nothing.
+        [Fact]
+        public void RemappedKeyIsSavedAndUsedAtTheNextStart()
+        {
+            string userData = Shell.Boot();
+            Game.Do("click " + Game.MainMenu + "SettingsBtn");
+            Game.Do("click " + Shell.Settings + "TabButtons/TabButton_tab_settings_keys");
+            string rotate = Shell.SettingsTab("keys") + "UISectionItemKeyRemap(Clone)[4]/";
+            Assert.EndsWith("text \"Rotate Object\"", Game.Line(rotate + "Label"));
+            Game.Do("click " + rotate + "KeyButton");
+            Assert.EndsWith("button \"?\"", Game.Line(rotate + "KeyButton"));
+            Game.Do("key T");
+            Assert.EndsWith("button \"T\"", Game.Line(rotate + "KeyButton"));
+            Game.Do("click " + Shell.Settings + "ApplyBtn");
+            Assert.Equal(((int)UnityEngine.KeyCode.T).ToString(), Shell.SettingsFile(userData)["gs_key_rotobject"]);
+
+            Shell.Boot(userData);
+            Shell.StartNewGame("keys");
+            Game.CloseIntro();
+            Build.PickBuildItem("uisc_living", "bed_basic");
+            Assert.EndsWith("text \"T\"", Game.Line(Shell.Hud + "ConstructionControlInfo/RotateControlInfo"));
+            Game.Do("key R");
+            Assert.Equal(Enums.EFacingDirection.North, Shell.Field<Enums.EFacingDirection>(MF.Core.GM.ConstructionMgr, "_activeFacingDirection"));
+            Game.Do("key T");
+            Assert.Equal(Enums.EFacingDirection.East, Shell.Field<Enums.EFacingDirection>(MF.Core.GM.ConstructionMgr, "_activeFacingDirection"));
+        }
+
+        // Job 78: in the world the ambient music plays one of its tracks at the music volume; the audio manager plays the
+        // UI one-shots of the player's actions (the management screen sliding open, a tutorial task done, selecting an
+        // entity, a colonist's voice) at their volume times the UI and master volumes; a builder deconstructing a wall plays the looping
+        // deconstruct sound on an effect audio object while it works, gone when the wall is.
+        [Fact]
+        public void MusicUiOneShotsAndActionLoopsPlayAtTheirVolumes()
+        {
+            ColonistHelpers.NewWorldReady();
+            AudioManager audio = MF.Core.GM.AudioMgr;
+            float master = Shell.Field<float>(audio, "_masterVolume"), ui = Shell.Field<float>(audio, "_uiVolume");
+            UnityEngine.AudioSource music = UnityEngine.Object.FindObjectOfType<AmbientMusicController>().GetComponent<UnityEngine.AudioSource>();
+            Assert.True(music.isPlaying);
+            Assert.StartsWith("mus_ambient_0", music.clip.name);
+            Assert.Equal(Shell.Field<float>(audio, "_musicVolume") * master, music.volume, 4);
+
+            UnityEngine.AudioSource uiSource = Shell.Field<UnityEngine.AudioSource>(audio, "_uiAudioSrc");
+            void Played(string clip, float volume)
+            {
+                Assert.Equal(clip, Shell.Field<UnityEngine.AudioClip>(uiSource, "_lastOneShot")?.name);
+                Assert.Equal(volume * ui * master, uiSource.volume, 4);
+            }
+            Game.Do("click " + Shell.Hud + "LeftButtons/ResearchButton");
+            Played("sfx_SlideOpen", 0.5f);
+            Game.Do("click " + Shell.Hud + "LeftButtons/ResearchButton");
+            GameHost.Frames(120);
+            Build.OpenSupplyCanister();
+            Played("sfx_UITutorialTaskComplete", 0.05f);
+            Build.Click(Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "stasis_capsule")));
+            Played("sfx_SelectItemDefault", 0.6f);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Build.MakeBuilder(colonist);
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedPause");
+            ColonistHelpers.ClickEntity(colonist.ColonistEntity);
+            Played(colonist.Gender == Enums.EGender.Male ? "sfx_male_select_01" : "sfx_female_select_01", 1f);
+            Game.Do("key Escape");
+
+            Cell wall = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "wall_debris"));
+            Game.Do("click " + Shell.Hud + "BottomBar/DeconstructButton");
+            Build.Click(wall);
+            Build.Click(wall, 1);
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
+            System.Func<UnityEngine.AudioSource> loop = () => UnityEngine.Object.FindObjectsOfType<UnityEngine.AudioSource>()
+                .FirstOrDefault(a => a.gameObject.name == "FXAudio" && a.clip?.name == "sndfx_loop_deconstruct");
+            for (int i = 0; i < 60 && loop() == null; i++) GameHost.Frames(30);
+            Assert.True(loop().isPlaying && loop().loop);
+            Assert.Equal(0.25f, loop().volume, 4);
+            for (int i = 0; i < 60 && Build.Structures(wall).Any(e => e.Name == "wall_debris"); i++) GameHost.Frames(30);
+            Assert.DoesNotContain(Build.Structures(wall), e => e.Name == "wall_debris");
+            GameHost.Frames(2);
+            Assert.Null(loop());
+        }
+
+        // Job 22: a med bed powered by a solar panel (placed with the debug options' auto build) takes in a colonist who has
+        // an ailment (a treatment's critical failure, dmg_critfail_patient, which hurts when it strikes) once the sun gives
+        // power; the colonist made a doctor in its window treats the patient: the ailment is cured and the health restored.
+        [Fact]
+        public void DoctorTreatsAPatientInAPoweredMedBed()
+        {
+            Utilities.NewWorldAutoBuild();
+            Cell panel = Shell.FreeStartRoomBlock(3, 2);
+            Cell bedCell = Utilities.Offset(panel, 1, 0);
+            Utilities.Place("uisc_power", "solar_panel", panel, panel);
+            Utilities.Place("uisc_medical", "med_bed", bedCell, bedCell);
+            Utilities.Place("uisc_power", "power_conduit", panel, bedCell);
+            EMedBed bed = Assert.Single(MF.Core.GM.WorldMgr.FindFacilityEntities<EMedBed>());
+            Game.Do("key Home");
+            EColonist doctor = Eco.WakeColonist(), patient = Eco.WakeColonist();
+            ColonistHelpers.ClickEntity(doctor);
+            GameHost.Frames(20);
+            Game.Do("click " + ColonistHelpers.PathOf(Build.Win + "ui_entitywindowV2(Clone)", "SectionItemButton(Clone)[0]: button"));
+            Game.Do("click " + Build.IconOwner(Build.Win + "ModalBackground(Clone)/ui_winjobroleselectV2(Clone)/", "prof_doctor"));
+            Game.Do("key Escape");
+
+            GDColonist hurt = patient.ColonistData;
+            Assert.True(hurt.AddAttributeEffect("dmg_critfail_patient"));
+            Assert.Equal(0.9f, hurt.Health.CurrentPercent, 3);
+            Game.Do("click " + Shell.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 600 && !bed.HasNeededResources(); i++) Engine.Step(0.1f);
+            Assert.Equal(EGameSpeedMode.Hyper, MF.Core.GM.TimeMgr.GameSpeedMode);
+            bool lay = false, treated = false;
+            for (int i = 0; i < 100 && (hurt.Ailments().Count > 0 || hurt.Health.Current < hurt.Health.Max); i++)
+            {
+                GameHost.Frames(30);
+                lay |= bed.PatientSpot.Occupant == patient && patient.GOAPAgent.CurrentAction?.Action.Name == "action_Patient";
+                treated |= bed.DoctorSpot.Occupant == doctor && doctor.GOAPAgent.CurrentAction?.Action.Name == "action_TreatPatient";
+            }
+            Assert.True(lay && treated);
+            Assert.Empty(hurt.Ailments());
+            Assert.Equal(hurt.Health.Max, hurt.Health.Current);
+        }
     }
 }
