@@ -448,5 +448,33 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone)[2]: text \"Scanning\""));
             Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone)[3]: text \"Scanning " + scan.ActiveScanTile.GPSCoordinates + "\""));
         }
+
+        // Job 59, auto-explore: the rover's Explore Automatically scans the biome where it stands, then drives out to
+        // unexplored land on its own, which its sight uncovers, until the player clicks the action again.
+        [Fact]
+        public void RoverExploresOnItsOwn()
+        {
+            Planet.NewWorld("mercury");
+            GDColonist crew;
+            ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
+            PlanetMap map = GM.PlanetMap;
+            int explored = map.TilesList.Count(t => t.Explored);
+            PlanetMapTile start = vehicle.ActiveTile;
+            Assert.True(start.Biome.AvailableToScan());
+            Game.Do("click " + Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/UISectionItemVehicle(Clone)/VehicleBtn");
+            string auto = Build.IconOwner(Planet.Map + "VehicleActionBar/ActionButtons/", "IconAutoExplore");
+            Game.Do("click " + auto);
+            Assert.IsType<CVehicleAutoExplore>(vehicle.CurrentAction);
+            for (int i = 0; i < 60 && map.TilesList.Count(t => t.Explored) < explored + 50; i++) GameHost.Frames(30);
+            Assert.NotNull(ColonistHelpers.PathOf("Canvas/ui_gamehud(Clone)/NoticePanel/", "/Text: text \"A biome scan is complete.\""));
+            Assert.True(map.TilesList.Count(t => t.Explored) >= explored + 50);
+            Assert.True(vehicle.ActiveTile.DistanceTo(start) > 3);
+
+            Game.Do("click " + auto);
+            Assert.Null(vehicle.CurrentAction);
+            PlanetMapTile stop = vehicle.ActiveTile;
+            GameHost.Frames(300);
+            Assert.True(vehicle.ActiveTile.DistanceTo(stop) <= 1);
+        }
     }
 }
