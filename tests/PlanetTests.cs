@@ -476,5 +476,31 @@ namespace MercuryFallen.Tests
             GameHost.Frames(300);
             Assert.True(vehicle.ActiveTile.DistanceTo(stop) <= 1);
         }
+
+        // Job 59, investigate: a rover driven onto a point of interest (Move) investigates it there (Investigate): the
+        // POI's story plays at once.
+        [Fact]
+        public void RoverInvestigatesThePointOfInterestItStandsOn()
+        {
+            Planet.NewWorld("mercury");
+            GDColonist crew;
+            ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
+            string actions = Planet.Map + "VehicleActionBar/ActionButtons/";
+            string vehicleBtn = Planet.LeftPanel + "UISectionV2(Clone)[1]/Container/UISectionItemVehicle(Clone)/VehicleBtn";
+            ESurfacePOI poi = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().OrderBy(p => p.ActiveTile.DistanceTo(vehicle.ActiveTile)).First();
+            Planet.CenterOn(poi.ActiveTile);
+            Game.Do("click " + vehicleBtn);
+            string investigate = Build.IconOwner(actions, "IconInvestigate");
+            Game.Do("click " + investigate);
+            Assert.Null(vehicle.CurrentAction);
+            Game.Do("click " + Build.IconOwner(actions, "IconMove"));
+            Planet.Click(poi.ActiveTile);
+            for (int i = 0; i < 100 && vehicle.ActiveTile != poi.ActiveTile; i++) GameHost.Frames(30);
+            Assert.Same(poi.ActiveTile, vehicle.ActiveTile);
+            GameHost.Frames(60);
+            Game.Do("click " + investigate);
+            GameHost.Frames(5);
+            Assert.NotNull(Game.Line(Planet.Win + "ui_storyplayer2(Clone)/Header: text \"Crash Site\""));
+        }
     }
 }
