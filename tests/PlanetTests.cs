@@ -284,7 +284,8 @@ namespace MercuryFallen.Tests
         }
 
         // Jobs 59 and 61: an ore harvester mines the surface deposit the player clicks (Mine Tile): it drives there,
-        // digs the deposit out down to the depth it reaches, then brings the ore home to the facility through the bay.
+        // digs the deposit out down to the depth it reaches (the spent deposit is gone), then brings the ore home to the
+        // facility through the bay.
         [Fact]
         public void OreHarvesterMinesAResourceTileAndBringsTheOreHome()
         {
@@ -308,6 +309,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(0, deposit.ResourceAmountUpToDepth(depth));
             Assert.True(vehicle.Inventory.ItemInventory.Empty);
             Assert.Equal((int)amount, GM.InventoryMgr.ItemQuantityInWorld(deposit.ResourceID));
+            Assert.DoesNotContain(ore, GM.WorldMgr.FindFacilityEntities<ESurfaceResource>());
         }
 
         // Job 62: with a map table built, the planet map's Expeditions "+" puts together an expedition on foot: the
