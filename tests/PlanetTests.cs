@@ -259,6 +259,13 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(Planet.Win + "ui_wincanistercontents(Clone)/Header: text \"Scan Results: " + target.Biome.DisplayName + "\""));
             Game.Do("click " + Planet.Win + "ui_wincanistercontents(Clone)/OkButton");
 
+            // Job 63: the points of interest were spawned by their data: so many of each, on the biomes allowed (the
+            // signal's Lua condition holds in a new game).
+            var spawned = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().Select(p => new { p.FindComponent<CPOIData>().Data.Name, Biome = p.ActiveTile.Biome.Name }).ToList();
+            Assert.Equal(new[] { "poi_cache", "poi_cache", "poi_signal", "poi_wreckage", "poi_wreckage", "poi_wreckage" }, spawned.Select(p => p.Name).OrderBy(n => n));
+            Assert.DoesNotContain(spawned, p => p.Biome == "biome_ocean" || p.Biome == "biome_lake");
+            Assert.All(spawned.Where(p => p.Name == "poi_cache"), p => Assert.Contains(p.Biome, new[] { "biome_plains", "biome_desert", "biome_tundra" }));
+
             // The minimap's click deselects: the view is moved first, then the rover picked from the vehicle list.
             ESurfacePOI poi = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().OrderBy(p => p.ActiveTile.DistanceTo(target)).First();
             Planet.CenterOn(poi.ActiveTile);
