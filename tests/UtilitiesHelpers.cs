@@ -27,6 +27,42 @@ namespace MercuryFallen.Tests
             Game.Do("key F3");
         }
 
+        // Runs the game at the speed (SpeedPause, SpeedNormal, SpeedFast, SpeedHyper).
+        public static void Speed(string speed)
+        {
+            Game.Do("click " + Hud + "TopBar/GameSpeed/" + speed);
+        }
+
+        // A new world with the debug build options on, the supply canister opened (its loot on the floor and counted)
+        // and a colonist woken with the one job role given; the game is paused.
+        public static EColonist NewWorldWithColonist(string jobRole)
+        {
+            NewWorldAutoBuild();
+            Speed("SpeedNormal");
+            Eco.OpenCanister(Eco.Find<EStructure>("start_supply_cannister"));
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            Game.Do("frames 30");
+            EColonist colonist = Eco.WakeColonist();
+            Eco.SetJobRoles(jobRole, "None", "None");
+            return colonist;
+        }
+
+        // Runs the game at hyper speed until done holds (at most about 60 s of frames), then pauses it.
+        public static void RunUntil(System.Func<bool> done)
+        {
+            Speed("SpeedHyper");
+            for (int i = 0; i < 120 && !done(); i++) Game.Do("frames 30");
+            Game.Do("frames 10");
+            Speed("SpeedPause");
+        }
+
+        // Clicks a button of a section of the entity's window (the entity clicked in the world first).
+        public static void ClickSectionButton(GameEntity entity, string section, string button)
+        {
+            Eco.ClickEntity(entity);
+            Game.Do("click " + Eco.PathOf(Eco.EntitySection(section), "button \"" + button + "\""));
+        }
+
         public static FaciltyData Facility { get { return GM.WorldMgr.GetFacility(); } }
 
         public const string EntityWindow = "Canvas/UIWinContainer/ui_entitywindowV2(Clone)/";
@@ -70,8 +106,8 @@ namespace MercuryFallen.Tests
         }
 
         // The lower left cell of a w x h block of clear floor away from the map's edges (a block of rock, mined out
-        // with Auto Mine, when no open block is found).
-        public static Cell OpenArea(int w, int h)
+        // with Auto Mine, when no open block is found); only where the player has explored, if explored.
+        public static Cell OpenArea(int w, int h, bool explored = false)
         {
             foreach (bool mineRock in new[] { false, true })
             {
@@ -82,7 +118,7 @@ namespace MercuryFallen.Tests
                         bool clear = true;
                         for (int i = 0; i < w && clear; i++)
                             for (int j = 0; j < h && clear; j++)
-                                clear = Clear(CellAt(x + i, y + j), mineRock);
+                                clear = Clear(CellAt(x + i, y + j), mineRock) && (!explored || GM.WorldMgr.IsExplored(CellAt(x + i, y + j)));
                         if (!clear) continue;
                         if (mineRock) Mine(CellAt(x, y), CellAt(x + w - 1, y + h - 1));
                         return CellAt(x, y);

@@ -230,5 +230,38 @@ namespace MercuryFallen.Tests
             GDZonePlantCrop crops = Assert.IsType<GDZonePlantCrop>(GM.ZonesMgr.Zones.Last());
             Assert.Equal(2, crops.NumCellsNeedPlanting());
         }
+
+        // Job 40: a crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
+        // canister; grown to full (the debug button), it is harvested onto the floor, as its toggle asks, and starts over.
+        [Fact]
+        public void BotanistPlantsAndHarvestsTheCropChosenForAField()
+        {
+            NewWorldWithColonist("Botanist");
+            Cell cell = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_food", "crop_field", cell, cell);
+            GameEntity field = cell.FindGameEntity("crop_field");
+            CCropGrower grower = field.FindComponent<CCropGrower>();
+            Eco.ClickEntity(field);
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_potato").Replace("/Icon", ""));
+            Assert.Equal("crop_potato", grower.CurrentCrop.Name);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Botanist to plant Potatoes.\""));
+
+            RunUntil(() => grower.CurrentCrop.Active);
+            Assert.True(grower.CurrentCrop.Active, "the botanist planted the field");
+            Assert.Equal(5, GM.InventoryMgr.ItemQuantityInWorld("seed_potato"));
+
+            ClickSectionButton(field, "Crop", "Grow to full");
+            Assert.True(grower.ReadyForHarvest());
+            Assert.EndsWith("text \"100%\"", Game.Line(Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/GrowthProgress/Slider/InnerText"));
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemToggle(Clone)");
+            Assert.True(grower.DropHarvestOnGround);
+
+            RunUntil(() => GM.InventoryMgr.ItemQuantityInWorld("food_potato") > 0);
+            Assert.True(grower.GrowProgressPercent < 1f, "the field was harvested");
+            Assert.Equal("crop_potato", grower.CurrentCrop.Name);
+            Assert.InRange(GM.InventoryMgr.ItemQuantityInWorld("food_potato"), 4, 6);
+            Assert.Contains(field.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_potato"));
+        }
     }
 }
