@@ -263,5 +263,34 @@ namespace MercuryFallen.Tests
             Assert.InRange(GM.InventoryMgr.ItemQuantityInWorld("food_potato"), 4, 6);
             Assert.Contains(field.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_potato"));
         }
+
+        // Job 43: a crop bin offers only food and seeds in its allowed-items window; with all of them ticked, a hauler fills it
+        // with the supply canister's food and seeds (not its steel), and the bin's model shows it part filled.
+        [Fact]
+        public void HaulerFillsACropBinWithFoodAndSeedsOnly()
+        {
+            NewWorldWithColonist("Hauler");
+            Cell cell = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_storage", "crop_bin", cell, cell);
+            ECropBin bin = Assert.IsType<ECropBin>(cell.FindGameEntity("crop_bin"));
+            CInventory storage = bin.FindComponent<CInventory>();
+            const string Filter = Eco.Win + "ModalBackground(Clone)/ui_winitemfilterV2(Clone)/";
+            ClickSectionButton(bin, "Inventory", "Allowed Items");
+            Eco.WaitFor(Filter + "Buttons/ApplyButton");
+            string[] groups = Game.Screen().Where(l => l.StartsWith(Filter) && l.Contains("/Header: button")).Select(l => l.Substring(l.IndexOf('"'))).ToArray();
+            Assert.Equal(new[] { "\"Food\"", "\"Seeds\"" }, groups);
+            Game.Do("click " + Filter + "Buttons/SelectAllButton");
+            Game.Do("click " + Filter + "Buttons/ApplyButton");
+
+            RunUntil(() => storage.ItemInventory.TotalNumItems >= 28);
+            Assert.Equal(12, storage.ItemInventory.ItemQuantity("meal_simple"));
+            Assert.Equal(10, storage.ItemInventory.ItemQuantity("food_ration"));
+            Assert.Equal(6, storage.ItemInventory.ItemQuantity("seed_potato"));
+            Assert.False(storage.ItemInventory.HasItem("res_steel"));
+            Assert.True(bin.GameObjectComp.GameObject.transform.Find("mesh_cropfill_02").gameObject.activeSelf);
+            Assert.False(bin.GameObjectComp.GameObject.transform.Find("mesh_cropfill_04").gameObject.activeSelf);
+            Eco.ClickEntity(bin);
+            Assert.EndsWith("text \"28/80\"", Game.Line(Eco.EntitySection("Inventory") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
+        }
     }
 }
