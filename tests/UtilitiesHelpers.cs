@@ -47,6 +47,14 @@ namespace MercuryFallen.Tests
             return colonist;
         }
 
+        // The debug options' Explore All: every cell of the facility shown.
+        public static void ExploreAll()
+        {
+            Game.Do("key F3");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ui_debugoptionsV2(Clone)/", "button \"Explore All\""));
+            Game.Do("key F3");
+        }
+
         // Runs the game at hyper speed until done holds (at most about 60 s of frames), then pauses it.
         public static void RunUntil(System.Func<bool> done)
         {

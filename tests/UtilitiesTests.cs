@@ -292,5 +292,34 @@ namespace MercuryFallen.Tests
             Eco.ClickEntity(bin);
             Assert.EndsWith("text \"28/80\"", Game.Line(Eco.EntitySection("Inventory") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
         }
+
+        // Job 44: a water trap placed on the water of the facility (only there) catches from its loot table, which its window
+        // shows, and a biologist gathers the catch from it.
+        [Fact]
+        public void BiologistGathersTheCatchOfAWaterTrap()
+        {
+            EColonist biologist = NewWorldWithColonist("Biologist");
+            ExploreAll();
+            Cell water = Facility.CellsFlat.First(c => c.FindGameEntity("floor_water") != null && Offset(c, 0, 1).IsWalkable()
+                && CNavAgent.IsPathPossible(biologist.Transform.Position, Offset(c, 0, 1).WorldPosition, 0));
+            Cell dry = Offset(water, 0, 1);
+            Place("uisc_food", "water_trap", dry, dry);
+            Assert.Null(dry.FindGameEntity("water_trap"));
+            Place("uisc_food", "water_trap", water, water);
+            GameEntity trapEntity = water.FindGameEntity("water_trap");
+            CWaterTrap trap = trapEntity.FindComponent<CWaterTrap>();
+            Eco.ClickEntity(trapEntity);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap")) && l.EndsWith("text \"Status: working\""));
+
+            RunUntil(() => !trap.TrapInventory.Empty);
+            string caught = trap.TrapInventory.Items.Single().Key;
+            Assert.Contains(caught, new[] { "food_fish", "res_organics", "res_biowaste" });
+            Eco.ClickEntity(trapEntity);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap") + "UISectionItemInventory(Clone)/ItemContainer/") && l.EndsWith("image " + caught));
+
+            RunUntil(() => trap.TrapInventory.Empty);
+            Assert.True(trap.TrapInventory.Empty);
+            Assert.True(biologist.FindComponent<CGOAPAgent>().Inventory.ItemInventory.HasItem(caught), "the biologist carries the catch");
+        }
     }
 }
