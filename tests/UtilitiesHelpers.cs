@@ -34,8 +34,8 @@ namespace MercuryFallen.Tests
         }
 
         // A new world with the debug build options on, the supply canister opened (its loot on the floor and counted)
-        // and a colonist woken with the one job role given; the game is paused.
-        public static EColonist NewWorldWithColonist(string jobRole)
+        // and a colonist woken with the job roles given; the game is paused.
+        public static EColonist NewWorldWithColonist(params string[] jobRoles)
         {
             NewWorldAutoBuild();
             Speed("SpeedNormal");
@@ -43,7 +43,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
             Game.Do("frames 30");
             EColonist colonist = Eco.WakeColonist();
-            Eco.SetJobRoles(jobRole, "None", "None");
+            Eco.SetJobRoles(jobRoles.Concat(new[] { "None", "None" }).Take(3).ToArray());
             return colonist;
         }
 

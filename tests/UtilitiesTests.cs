@@ -264,6 +264,43 @@ namespace MercuryFallen.Tests
             Assert.Contains(field.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_potato"));
         }
 
+        // Job 41: a fish tank powered by a solar panel (once the sun is up) is stocked by a biologist with the tilapia eggs chosen
+        // in its window (eggs spawned at a new elevator from the debug window); grown to full, it is harvested onto the floor.
+        [Fact]
+        public void BiologistStocksAndHarvestsASolarPoweredFishTank()
+        {
+            NewWorldWithColonist("Biologist");
+            Planet.BuildElevator();
+            Planet.SpawnItems("Seeds", "Tilapia Eggs", "Spawn 1x");
+            Cell area = OpenArea(4, 3, explored: true);
+            Place("uisc_power", "solar_panel", Offset(area, 0, 1), Offset(area, 0, 1));
+            Place("uisc_food", "fish_tank", Offset(area, 2, 1), Offset(area, 2, 1));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 1), Offset(area, 3, 1));
+            GameEntity tank = Offset(area, 2, 1).FindGameEntity("fish_tank");
+            CCropGrower grower = tank.FindComponent<CCropGrower>();
+            Speed("SpeedNormal");
+            Game.Do("frames 30");
+            Speed("SpeedPause");
+            Eco.ClickEntity(tank);
+            Game.Do("click " + Eco.EntitySection("Fish") + "UISectionItemFishCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_tilapia").Replace("/Icon", ""));
+            Assert.Equal("crop_tilapia", grower.CurrentCrop.Name);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Biologist to stock Tilapia.\""));
+
+            RunUntil(() => grower.CurrentCrop.Active);
+            Assert.True(grower.CurrentCrop.Active, "the biologist stocked the tank");
+            Assert.True(GM.PowerMgr.GetNetworkAtCell(tank.PrimaryCell).TotalOutput >= 15);
+            Assert.Equal(0, GM.InventoryMgr.ItemQuantityInWorld("seed_tilapia"));
+
+            ClickSectionButton(tank, "Fish", "Grow to full");
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Fish")) && l.Contains("/SectionItemIconText(Clone)/Text: text \"Food: "));
+            Game.Do("click " + Eco.EntitySection("Fish") + "UISectionItemToggle(Clone)");
+            RunUntil(() => GM.InventoryMgr.ItemQuantityInWorld("food_fish") > 0);
+            Assert.True(grower.GrowProgressPercent < 1f, "the tank was harvested");
+            Assert.Equal(3, GM.InventoryMgr.ItemQuantityInWorld("food_fish"));
+            Assert.Contains(tank.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_fish"));
+        }
+
         // Job 43: a crop bin offers only food and seeds in its allowed-items window; with all of them ticked, a hauler fills it
         // with the supply canister's food and seeds (not its steel), and the bin's model shows it part filled.
         [Fact]

@@ -320,7 +320,9 @@ public class CCropGrower : EntityComponent
             return false;
         }
 
-        if (!string.IsNullOrEmpty(_currentCrop.SeedItemID) && !MF.Core.GM.InventoryMgr.ItemExistsInWorld(_currentCrop.SeedItemID))
+        // seeds in storage or on the floor, or carried by the colonist who plants (carried items are not counted in the world)
+        if (!string.IsNullOrEmpty(_currentCrop.SeedItemID) && !MF.Core.GM.InventoryMgr.ItemExistsInWorld(_currentCrop.SeedItemID)
+            && (agent == null || !agent.Inventory.ItemInventory.HasItem(_currentCrop.SeedItemID)))
         {
             return false;
         }
