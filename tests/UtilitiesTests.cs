@@ -301,6 +301,45 @@ namespace MercuryFallen.Tests
             Assert.Contains(tank.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_fish"));
         }
 
+        // Job 42: an algae farm fed by a water pump and powered by solar panels grows the green algae chosen in its window from a
+        // culture (spawned at a new elevator from the debug window), planted by a botanist; grown to full, it yields algae paste.
+        [Fact]
+        public void BotanistPlantsAndHarvestsAnAlgaeFarmWithWaterAndPower()
+        {
+            NewWorldWithColonist("Botanist");
+            Planet.BuildElevator();
+            Planet.SpawnItems("Seeds", "Algae Culture", "Spawn 1x");
+            Cell area = OpenArea(3, 3, explored: true);
+            Place("uisc_power", "solar_panel", Offset(area, 0, 2), Offset(area, 0, 2));
+            Place("uisc_power", "solar_panel", Offset(area, 1, 2), Offset(area, 1, 2));
+            Place("uisc_food", "algae_farm", Offset(area, 1, 1), Offset(area, 1, 1));
+            Place("uisc_water", "water_pump", Offset(area, 0, 1), Offset(area, 0, 1));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 2), Offset(area, 1, 2));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 1), Offset(area, 2, 1));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 2), Offset(area, 0, 1));
+            Place("uisc_water", "water_conduit", Offset(area, 0, 1), Offset(area, 2, 1));
+            GameEntity farm = Offset(area, 1, 1).FindGameEntity("algae_farm");
+            CCropGrower grower = farm.FindComponent<CCropGrower>();
+            Speed("SpeedNormal");
+            Game.Do("frames 30");
+            Speed("SpeedPause");
+            Eco.ClickEntity(farm);
+            Game.Do("click " + Eco.EntitySection("Algae") + "UISectionItemPlantCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_algae").Replace("/Icon", ""));
+            Assert.Equal("crop_greenalgae", grower.CurrentCrop.Name);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Botanist to plant Green Algae.\""));
+
+            RunUntil(() => grower.CurrentCrop.Active);
+            Assert.True(grower.CurrentCrop.Active, "the botanist planted the farm");
+            Assert.Same(Offset(area, 0, 1).FindGameEntity("water_pump").FindComponent<CResourceGen>(), farm.FindComponent<CResourceConsumer>().Provider);
+
+            ClickSectionButton(farm, "Algae", "Grow to full");
+            Game.Do("click " + Eco.EntitySection("Algae") + "UISectionItemToggle(Clone)");
+            RunUntil(() => GM.InventoryMgr.ItemQuantityInWorld("food_algae") > 0);
+            Assert.True(grower.GrowProgressPercent < 1f, "the farm was harvested");
+            Assert.Equal(3, GM.InventoryMgr.ItemQuantityInWorld("food_algae"));
+        }
+
         // Job 43: a crop bin offers only food and seeds in its allowed-items window; with all of them ticked, a hauler fills it
         // with the supply canister's food and seeds (not its steel), and the bin's model shows it part filled.
         [Fact]
