@@ -370,11 +370,12 @@ namespace MercuryFallen.Tests
         }
 
         // Job 44: a water trap placed on the water of the facility (only there) catches from its loot table, which its window
-        // shows, and a biologist gathers the catch from it.
+        // shows; a biologist gathers the catch from it, and baits it.
         [Fact]
         public void BiologistGathersTheCatchOfAWaterTrap()
         {
             EColonist biologist = NewWorldWithColonist("Biologist");
+            Planet.BuildElevator();
             ExploreAll();
             Cell water = Facility.CellsFlat.First(c => c.FindGameEntity("floor_water") != null && Offset(c, 0, 1).IsWalkable()
                 && CNavAgent.IsPathPossible(biologist.Transform.Position, Offset(c, 0, 1).WorldPosition, 0));
@@ -396,6 +397,16 @@ namespace MercuryFallen.Tests
             RunUntil(() => trap.TrapInventory.Empty);
             Assert.True(trap.TrapInventory.Empty);
             Assert.True(biologist.FindComponent<CGOAPAgent>().Inventory.ItemInventory.HasItem(caught), "the biologist carries the catch");
+
+            // Bait (spawned at the elevator from the debug window) is carried to the trap, which then catches faster.
+            Planet.SpawnItems("Resources", "Bait", "Spawn 1x");
+            RunUntil(() => trap.HasBait);
+            Assert.Equal("res_bait", trap.BaitItem.Name);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Eco.ClickEntity(trapEntity);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap")) && l.EndsWith("text \"Efficiency: 190%\""));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap")) && l.Contains("text \"Bait: "));
         }
     }
 }
