@@ -254,6 +254,7 @@ namespace MercuryFallen.Tests
             ClickSectionButton(field, "Crop", "Grow to full");
             Assert.True(grower.ReadyForHarvest());
             Assert.EndsWith("text \"100%\"", Game.Line(Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/GrowthProgress/Slider/InnerText"));
+            Assert.EndsWith("image IconSickle", Game.Line(Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/StateInfo/StateIcon"));
             Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemToggle(Clone)");
             Assert.True(grower.DropHarvestOnGround);
 
