@@ -251,6 +251,20 @@ namespace MercuryFallen.Tests
             Assert.True(grower.CurrentCrop.Active, "the botanist planted the field");
             Assert.Equal(5, GM.InventoryMgr.ItemQuantityInWorld("seed_potato"));
 
+            // Fertilizer (spawned at a new elevator from the debug window) chosen for the field is brought by the botanist.
+            Planet.BuildElevator();
+            Planet.SpawnItems("Resources", "Fertilizer", "Spawn 1x");
+            GDCropPlant potato = (GDCropPlant)grower.CurrentCrop;
+            Eco.ClickEntity(field);
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/FertilizerSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image res_fertilizer").Replace("/Icon", ""));
+            Assert.Equal("res_fertilizer", potato.AssignedNutrientItem.Name);
+            RunUntil(() => potato.NutrientItemApplied != null);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Eco.ClickEntity(field);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Crop")) && l.EndsWith("text \"Growth speed 150%\""));
+
             ClickSectionButton(field, "Crop", "Grow to full");
             Assert.True(grower.ReadyForHarvest());
             Assert.EndsWith("text \"100%\"", Game.Line(Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/GrowthProgress/Slider/InnerText"));
