@@ -64,6 +64,12 @@ namespace MercuryFallen.Tests
             Speed("SpeedPause");
         }
 
+        // Whether the colonist stands at least two cells from the entity (not in the way of a click on it).
+        public static bool Away(EColonist colonist, GameEntity entity)
+        {
+            return Vector3.Distance(colonist.Transform.Position, entity.Transform.Position) >= 2f;
+        }
+
         // Clicks a button of a section of the entity's window (the entity clicked in the world first).
         public static void ClickSectionButton(GameEntity entity, string section, string button)
         {

@@ -232,11 +232,12 @@ namespace MercuryFallen.Tests
         }
 
         // Job 40: a crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
-        // canister; grown to full (the debug button), it is harvested onto the floor, as its toggle asks, and starts over.
+        // canister; fertilized and grown to full (the debug button), it is harvested onto the floor, as its toggle asks, and starts over; a
+        // decorative planter shows the plant chosen for it.
         [Fact]
         public void BotanistPlantsAndHarvestsTheCropChosenForAField()
         {
-            NewWorldWithColonist("Botanist");
+            EColonist botanist = NewWorldWithColonist("Botanist");
             Cell cell = Offset(OpenArea(3, 3, explored: true), 1, 1);
             Place("uisc_food", "crop_field", cell, cell);
             GameEntity field = cell.FindGameEntity("crop_field");
@@ -247,7 +248,7 @@ namespace MercuryFallen.Tests
             Assert.Equal("crop_potato", grower.CurrentCrop.Name);
             Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Botanist to plant Potatoes.\""));
 
-            RunUntil(() => grower.CurrentCrop.Active);
+            RunUntil(() => grower.CurrentCrop.Active && Away(botanist, field));
             Assert.True(grower.CurrentCrop.Active, "the botanist planted the field");
             Assert.Equal(5, GM.InventoryMgr.ItemQuantityInWorld("seed_potato"));
 
@@ -259,7 +260,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/FertilizerSelectBtn");
             Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image res_fertilizer").Replace("/Icon", ""));
             Assert.Equal("res_fertilizer", potato.AssignedNutrientItem.Name);
-            RunUntil(() => potato.NutrientItemApplied != null);
+            RunUntil(() => potato.NutrientItemApplied != null && Away(botanist, field));
             Game.Do("mousedown 1");
             Game.Do("mouseup 1");
             Eco.ClickEntity(field);
@@ -277,6 +278,20 @@ namespace MercuryFallen.Tests
             Assert.Equal("crop_potato", grower.CurrentCrop.Name);
             Assert.InRange(GM.InventoryMgr.ItemQuantityInWorld("food_potato"), 4, 6);
             Assert.Contains(field.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_potato"));
+
+            // A decorative planter shows the plant chosen in its window.
+            Cell pot = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_living", "decor_planter", pot, pot);
+            GameEntity planter = pot.FindGameEntity("decor_planter");
+            Eco.ClickEntity(planter);
+            Game.Do("choose " + Eco.EntitySection("Planter") + "SectionItemDropdown(Clone)/Dropdown 1");
+            Assert.Equal("plant_potato", planter.FindComponent<CPlanter>().CurrentPlant.Name);
+            Assert.NotNull(planter.GameObjectComp.GameObject.transform.Find("plantspot_01/plant_potato"));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Eco.ClickEntity(planter);
+            Assert.EndsWith("text \"Planted: Potato Plant\"", Game.Line(Eco.EntitySection("Planter") + "SectionItemText(Clone)"));
+            Assert.Contains("dropdown \"Potatoes\"", Game.Line(Eco.EntitySection("Planter") + "SectionItemDropdown(Clone)/Dropdown"));
         }
 
         // Job 41: a fish tank powered by a solar panel (once the sun is up) is stocked by a biologist with the tilapia eggs chosen

@@ -48,7 +48,7 @@ public class UISectionPlanter : UISectionContainer
 
             _dropDown.AddOption(cropPlant.DisplayName, cropPlant.SpriteIcon, cropPlant.Name);
 
-            if (_planter.CurrentPlant != null && _planter.CurrentPlant.Name == cropPlant.Name)
+            if (_planter.CurrentPlant != null && _planter.CurrentPlant.Name == cropPlant.EntityID)
             {
                 selectedOptionIdx = curIdx;
             }
