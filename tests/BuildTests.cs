@@ -164,5 +164,176 @@ namespace MercuryFallen.Tests
             Assert.Empty(Build.EntityWindows());
             Assert.Null(Game.Line(win));
         }
+    
+        // Job 29: rock marked with the HUD's mine button (mining filter on rock) is mined out by a colonist made a miner:
+        // the cell opens up and the mark is gone.
+        [Fact]
+        public void MinerMinesTheRockMarkedForMining()
+        {
+            ColonistHelpers.NewWorldReady();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeJobRole(colonist, "prof_miner");
+            Build.ExploreAll();
+            CNavAgent nav = colonist.ColonistEntity.FindComponent<CNavAgent>();
+            Cell cell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "cs_dirt")
+                && c.NeighborsCardinal.Any(n => n != null && n.IsWalkable() && nav.IsPathPossible(n.WorldPosition)));
+            GameEntity rock = Build.Structures(cell).Single();
+
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+            Assert.Equal(Build.HUD + "MiningFilter/Toggles/MineStructure: toggle on", Game.Line(Build.HUD + "MiningFilter/Toggles/MineStructure"));
+            Build.Click(cell);
+            Assert.True(MF.Core.GM.SelectionMgr.IsEntitySelectedFor(rock, SelectionManager.EMultiSelectType.Mining));
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && !rock.Destroyed; i++) GameHost.Frames(50);
+            Assert.True(rock.Destroyed);
+            Assert.True(cell.IsWalkable());
+            Assert.Empty(MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Mining));
+        }
+    
+        // Job 29, deep mining: in a world with ore seams (the Ruins generator), a seam laid bare (its rock mined with
+        // Auto Mine) is marked for deep mining with the mining filter's floor toggle (SelectionManager filters the
+        // ground layer).
+        [Fact]
+        public void MiningFilterOnFloorMarksABareOreSeamForDeepMining()
+        {
+            Game.Boot();
+            WorldHelpers.EnableDebug();
+            WorldHelpers.StartNewGame("mercury", generator: 0);
+            WorldHelpers.DismissIntro();
+            Game.Do("key F3");
+            Game.Do("click " + Utilities.DebugOptions + "[6]");
+            Game.Do("click " + ColonistHelpers.PathOf(Build.Win + "ui_debugoptionsV2(Clone)/", "\"Explore All\""));
+            Game.Do("key F3");
+            Cell seam = Utilities.Facility.CellsFlat.First(c => c.GridPosition.x > 3 && c.GridPosition.y > 3 && c.GridPosition.x < Utilities.Facility.Size.x - 4
+                && c.GridPosition.y < Utilities.Facility.Size.y - 4 && c.GetCellLayer(Enums.ECellLayer.Ground).Entities.Any(e => e.FindComponent<CMineable>() != null));
+            GameEntity ore = seam.GetCellLayer(Enums.ECellLayer.Ground).Entities.Single();
+            Utilities.Mine(Utilities.Offset(seam, -1, -2), Utilities.Offset(seam, 1, 1));
+            Assert.True(seam.IsWalkable());
+
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+            Game.Do("click " + Build.HUD + "MiningFilter/Toggles/MineFloor");
+            Utilities.Click(seam);
+            Assert.True(MF.Core.GM.SelectionMgr.IsEntitySelectedFor(ore, SelectionManager.EMultiSelectType.DeepMining));
+            Assert.True(ore.FindComponent<CMineable>().DeepMining);
+        }
+    
+        // Job 28: the deconstruct key (ink_toggledeconstructmode, Z) opens the deconstruct filter on structures, which marks
+        // a debris wall; pressed again it turns the filter to floors, which marks only the floor under the inactive robot;
+        // a colonist made a builder takes both down: the wall's steel is dropped, the robot stays.
+        [Fact]
+        public void BuilderDeconstructsWhatIsMarkedOnTheFilteredLayer()
+        {
+            ColonistHelpers.NewWorldReady();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeBuilder(colonist);
+            CNavAgent nav = colonist.ColonistEntity.FindComponent<CNavAgent>();
+            Cell wallCell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "wall_debris")
+                && c.NeighborsCardinal.Any(n => n != null && n.IsWalkable() && nav.IsPathPossible(n.WorldPosition)));
+            GameEntity wall = Build.Structures(wallCell).Single();
+            Cell robotCell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "inactive_robot"));
+            GameEntity robot = Build.Structures(robotCell).Single();
+            GameEntity floor = robotCell.GetCellLayer(Enums.ECellLayer.Floor).Entities.Single();
+
+            Game.Do("key Z");
+            Build.Click(wallCell);
+            Game.Do("key Z");
+            Assert.Equal(Build.HUD + "DeconstructFilter/Toggles/DeconFloor: toggle on", Game.Line(Build.HUD + "DeconstructFilter/Toggles/DeconFloor"));
+            Build.Click(robotCell);
+            Game.Do("click " + Build.HUD + "BottomBar/DeconstructButton");
+            var marked = MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Deconstruction);
+            Assert.Equal(new[] { wall, floor }, marked);
+
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 60 && marked.Count > 0; i++) GameHost.Frames(50);
+            Assert.True(wall.Destroyed && floor.Destroyed);
+            Assert.True(wallCell.IsWalkable());
+            Assert.False(robot.Destroyed);
+            Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel") > 0);
+        }
+    
+        // Job 30: a research computer worn below its repair level (wear stands in for time) shows its durability in its
+        // window and is repaired to full by a colonist made a technician; its Reliability section's Inspect Now puts it
+        // on the list of objects due for inspection.
+        [Fact]
+        public void TechnicianRepairsAWornMachineAndInspectNowMakesItDue()
+        {
+            ColonistHelpers.NewWorldReady();
+            GDColonist colonist = ColonistHelpers.WakeColonist();
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedPause");
+            Build.MakeJobRole(colonist, "prof_technician");
+            EStructure bench = (EStructure)ColonistHelpers.PlaceBuilt("research_bench", colonist);
+            bench.TakeDamagePercent(0.6f);
+            Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectRepairList);
+
+            ColonistHelpers.ClickEntity(bench);
+            GameHost.Frames(5);
+            Assert.Contains("text \"Durability 39%\"", Game.Line(Eco.EntitySection("Info") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
+            Game.Do("click " + Eco.EntitySection("Reliability") + "SectionItemButton(Clone)");
+            Game.Do("click " + Build.HUD + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 40 && bench.Durability.CurrentPercent < 1f; i++) GameHost.Frames(50);
+            Assert.Equal(1f, bench.Durability.CurrentPercent);
+            Assert.DoesNotContain(bench, MF.Core.GM.WorldMgr.ObjectRepairList);
+            Assert.Contains("text \"Durability 100%\"", Game.Line(Eco.EntitySection("Info") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
+            Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectInspectList);
+        }
+    
+        // Job 31 (built at once with the debug option Auto Build): a lamp's Light Colour button opens the colour chooser,
+        // a colour picked there lights the lamp in it; a hologram emitter's window picks the hologram and its colour; a
+        // door between two walls is locked from its window (no longer walkable) and unlocked again.
+        [Fact]
+        public void LampColourHologramAndDoorLockAreSetFromTheirWindows()
+        {
+            Utilities.NewWorldAutoBuild();
+            Game.Do("key Home");
+            const string colours = Build.Win + "ui_wincolorchooser(Clone)/SectionContent/UISectionV2(Clone)/Container/UISectionItemGrid(Clone)/Grid/";
+
+            Cell lampCell = Build.FindCell(c => Build.Open(c) && c.Neighbors.All(Build.Open));
+            Build.PickBuildItem("uisc_living", "lamp");
+            Build.Click(lampCell);
+            Build.Click(lampCell, 1);
+            CLightSource light = Build.Structures(lampCell).Single().FindComponent<CLightSource>();
+            UnityEngine.Color before = light.LightColor;
+            Eco.ClickEntity(light.ParentAsEntity);
+            Game.Do("click " + Eco.EntitySection("Light Colour") + "UISectionItemColorButton(Clone)/ColorButton");
+            Game.Do("click " + Eco.WaitFor(colours + "UISectionItemColorButton(Clone)[3]/ColorButton").Split(':')[0]);
+            Assert.NotEqual(before, light.LightColor);
+            Assert.Null(Game.Line(Build.Win + "ui_wincolorchooser"));
+            Game.Do("key Escape");
+
+            Cell holoCell = Build.FindCell(c => Build.Open(c) && c.Neighbors.All(Build.Open));
+            Build.PickBuildItem("uisc_living", "hologram_emitter");
+            Build.Click(holoCell);
+            Build.Click(holoCell, 1);
+            CHologramEmitter emitter = Build.Structures(holoCell).Single().FindComponent<CHologramEmitter>();
+            Eco.ClickEntity(emitter.ParentAsEntity);
+            Game.Do("choose " + Eco.EntitySection("Hologram") + "SectionItemDropdown(Clone)/Dropdown 1");
+            Assert.Equal("holo_sun", emitter.HologramEntityId);
+            Game.Do("click " + Eco.EntitySection("Hologram") + "UISectionItemColorButton(Clone)/ColorButton");
+            Game.Do("click " + Eco.WaitFor(colours + "UISectionItemColorButton(Clone)[5]/ColorButton").Split(':')[0]);
+            Assert.NotEqual(UnityEngine.Color.white, emitter.Color);
+            Game.Do("key Escape");
+
+            Cell doorCell = Build.FindCell(c => Enumerable.Range(-1, 3).All(i => Build.Open(Build.At(c.GridPosition.x + i, c.GridPosition.y))));
+            Build.PickBuildItem("uisc_structure", "wall_metal");
+            Build.Click(Build.At(doorCell.GridPosition.x - 1, doorCell.GridPosition.y));
+            Build.Click(Build.At(doorCell.GridPosition.x + 1, doorCell.GridPosition.y));
+            Build.Click(doorCell, 1);
+            Build.PickBuildItem("uisc_structure", "door_single");
+            Build.Click(doorCell);
+            Build.Click(doorCell, 1);
+            EDoor door = Assert.IsType<EDoor>(Build.Structures(doorCell).Single());
+            Eco.ClickEntity(door);
+            Game.Do("click " + Eco.EntitySection("Door") + "SectionItemButton(Clone)");
+            Assert.True(door.Locked);
+            Assert.False(doorCell.IsWalkable());
+            Assert.EndsWith("button \"Unlock\"", Game.Line(Eco.EntitySection("Door") + "SectionItemButton(Clone)"));
+            Game.Do("click " + Eco.EntitySection("Door") + "SectionItemButton(Clone)");
+            Assert.False(door.Locked);
+            Assert.True(doorCell.IsWalkable());
+        }
     }
 }

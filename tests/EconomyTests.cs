@@ -143,6 +143,246 @@ namespace MercuryFallen.Tests
             Assert.False(storage.ItemInventory.HasItem("food_ration"));
         }
 
+        private const string Contents = Eco.Win + "ui_wincanistercontents(Clone)/";
+        private const string DiscList = Eco.Win + "ui_facilitymanagement(Clone)/Mask/Sections/Discoveries/";
+        private const string DiscGroup = DiscList + "DiscoveryList/SectionContent/UISectionListGroup(Clone)[0]/";  // with debug on, every group shows
+
+        // Jobs 48 and 52: tech canisters, dug out of the rock, roll their loot table (two rounds among items, research points and the facility
+        // records discovery group); the contents window lists what was rolled, which lands on the floor, in the research
+        // points and in the discoveries. A discovery counts as new on the HUD until it is read in the discoveries window.
+        [Fact]
+        public void TechCanisterLootFindsADiscoveryThatStaysNewUntilRead()
+        {
+            Utilities.NewWorldAutoBuild();
+            Eco.WithDebugWindow(() => Game.Do("click " + Eco.Debug + "UISectionV2(Clone)[0]/Container/SectionItemButton(Clone)"));
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedNormal");
+            GDLootTable table = MF.Core.GM.DB.FindDataByType<GDLootTable>("ltable_tech_canister");
+            GDDiscoveryItem found = null;
+            int points = 0;
+            foreach (EStructure canister in MF.Core.GM.WorldMgr.Entities.Values.OfType<EStructure>().Where(e => e.Name == "tech_cannister")
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, MF.Core.GM.FacilityCamera.ViewPosition)).ToList())
+            {
+                var before = table.Items.ToDictionary(e => e.ItemId, e => MF.Core.GM.InventoryMgr.ItemQuantityInWorld(e.ItemId));
+                Utilities.Mine(Utilities.Offset(canister.PrimaryCell, -1, -1), Utilities.Offset(canister.PrimaryCell, 1, 1));  // canisters lie in the rock
+                Eco.OpenCanister(canister);
+                GameHost.Frames(5);  // the world's item counts take a frame an item
+                var rolled = Game.Screen().Where(l => l.StartsWith(Contents + "ItemGrid/Cells/") && l.Contains(": button \"x")).ToList();
+                Assert.InRange(rolled.Count, 1, 2);
+                foreach (string line in rolled)
+                {
+                    int count = int.Parse(line.Split('"')[1].Substring(1));
+                    string icon = Value(line.Substring(0, line.IndexOf(": ")) + "/Icon").Substring("image ".Length);
+                    GDLootTable.LootItem entry = table.Items.FirstOrDefault(e => MF.Core.GM.DB.FindGameData(e.ItemId).SpriteIcon.name == icon);
+                    Assert.True(entry != null, icon + " is no entry of the table");
+                    if (MF.Core.GM.DB.FindGameData(entry.ItemId) is GDDiscoveryGroup group)
+                    {
+                        // a discovery of the group (shown with the group's icon), found and new (two when the group is rolled twice)
+                        var news = MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(group).Where(d => d.IsNew).ToList();
+                        Assert.Equal(news.Count, rolled.Count(r => Value(r.Substring(0, r.IndexOf(": ")) + "/Icon") == "image " + icon));
+                        found = news[0];
+                        continue;
+                    }
+                    Assert.Equal(0, count % entry.Count);
+                    if (entry.ItemId == "currency_research") points += count;
+                    else Assert.Equal(before[entry.ItemId] + count, MF.Core.GM.InventoryMgr.ItemQuantityInWorld(entry.ItemId));
+                }
+                Assert.Equal("text \"" + points + "\"", Value(Points));
+                if (found != null) break;
+                Game.Do("click " + Contents + "OkButton");
+            }
+            Assert.True(found != null, "no tech canister held a discovery");
+            int newCount = MF.Core.GM.DiscoveryMgr.DiscoveryGroups.Sum(g => MF.Core.GM.DiscoveryMgr.GetDiscoveryItemsInGroup(g).Count(d => d.IsNew));
+            Assert.Equal("button \"" + newCount + "\"", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
+
+            // The contents window leads to the discoveries: the group shows the new find until it is read.
+            Game.Do("click " + Contents + "DiscoveriesButton");
+            Eco.WaitFor(DiscGroup + "Header");
+            Eco.CloseTips();
+            Assert.Null(Game.Line(Contents));
+            Game.Do("click " + DiscGroup + "Header");
+            string item = Eco.PathOf(DiscGroup + "Container/", "/Label: text \"" + found.DisplayName + "\"").Replace("/Label", "");
+            Assert.NotNull(Game.Line(item + "/NewIndicator"));
+            Assert.Equal("image IconDiscoveries", Value(item + "/Icon"));
+            Game.Do("click " + item);
+            Assert.Equal("text \"" + found.DisplayName + "\"", Value(DiscList + "DiscoveryInfo/HeaderLabel"));
+            Assert.Null(Game.Line(item + "/NewIndicator"));
+            Assert.Equal(newCount == 1 ? "button" : "button \"" + (newCount - 1) + "\"", Value(Eco.Hud + "LeftButtons/DiscoveriesButton"));
+            Assert.True(MF.Core.GM.DiscoveryMgr.IsFound(found));
+        }
+
+        // Job 53: research points stop at the starting cap (300), with a notice; a powered data server raises the cap by 200, and the
+        // HUD shows no more than the starting cap again once its power goes.
+        [Fact]
+        public void PoweredDataServerRaisesTheResearchPointCap()
+        {
+            Utilities.NewWorldAutoBuild();
+            Eco.AddResearchPoints(13);
+            Assert.Equal("text \"300\"", Value(Points));
+            Assert.Equal("text \"Research Points has reached its cap. Build data servers to store more.\"", Value(Eco.Hud + "NoticePanel/NoticeButtonTemplate(Clone)/Text"));
+
+            Cell vent = Utilities.Vent();
+            Cell next = Utilities.Offset(vent, 1, 0);
+            Utilities.Place("uisc_power", "geothermal_generator", vent, vent);
+            Utilities.Place("uisc_science", "data_server", next, next);
+            Utilities.Place("uisc_power", "power_conduit", vent, next);
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedNormal");
+            Game.Do("frames 30");
+            Eco.AddResearchPoints(6);
+            Assert.Equal("text \"450\"", Value(Points));
+            Eco.AddResearchPoints(4);
+            Assert.Equal("text \"500\"", Value(Points));
+
+            Utilities.Deconstruct("DeconStructure", vent, vent);
+            Game.Do("frames 90");
+            Assert.Equal("text \"300\"", Value(Points));
+        }
+
+        private const string Tip = Eco.Win + "ui_tipwindow(Clone)/";
+        private const string FacMgr = Eco.Win + "ui_facilitymanagement(Clone)/";
+
+        // Job 54: the tips shown and "Hide All" on a tip window are kept as global facts (as are the stories played), saved
+        // with the game: loading a game brings back its facts and drops those set since.
+        [Fact]
+        public void LoadingAGameBringsBackItsTipFacts()
+        {
+            Eco.Play();
+            Game.Do("click " + Eco.Hud + "LeftButtons/ResearchButton");
+            Eco.WaitFor(Tip + "CloseBtn");
+            Game.Do("click " + Tip + "CloseBtn");
+            Game.Do("click " + FacMgr + "CloseButton");
+            Shell.Save("facts");
+
+            Game.Do("click " + Eco.Hud + "LeftButtons/DiscoveriesButton");
+            Eco.WaitFor(Tip + "CloseBtn");
+            Game.Do("click " + Tip + "HideAllToggle");
+            Game.Do("click " + Tip + "CloseBtn");
+            Game.Do("click " + FacMgr + "CloseButton");
+            Assert.True(MF.Core.GM.GameFacts.GetValue<bool>(GLookup.FACTID_HIDEALLTIPS));
+
+            Shell.OpenGameMenu();
+            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
+            Game.Do("click " + Shell.LoadList + "/Toggle");
+            Game.Do("click " + Shell.LoadWin + "LoadButton");
+            Shell.RunUntilWorld();
+            Assert.Equal(1, MF.Core.GM.GameFacts.GetValue<int>(GLookup.FACTID_PREFIX_STORYCOMPLETECOUNT + ".cs_intro_01"));
+
+            // the research tip was shown in the saved game; the discoveries tip was not, nor were tips hidden
+            Game.Do("click " + Eco.Hud + "LeftButtons/ResearchButton");
+            GameHost.Frames(30);
+            Assert.NotNull(Game.Line(FacMgr + "Mask/Sections/Research/"));
+            Assert.Null(Game.Line(Tip));
+            Game.Do("click " + Eco.Hud + "LeftButtons/DiscoveriesButton");
+            Assert.Equal("text \"Discoveries\"", Value(Tip + "HeaderLabel"));
+        }
+
+        private const string Order = Eco.Win + "ModalBackground(Clone)/ui_winmanagecraftqueueitemV2(Clone)/";
+        private const string OrderItems = Order + "SectionContent/UISectionV2(Clone)/Container/";
+
+        // Job 49: an order "craft until I have 1 repair kit" placed in a workbench's window is crafted by an engineer from
+        // the supply canister's steel and copper; with one kit in the facility the order stays queued and no more are made.
+        // An order of an amount is crafted and then removed, with a notice.
+        [Fact]
+        public void EngineerCraftsAWorkbenchOrderUntilTheFacilityHasTheAmount()
+        {
+            Eco.Play();
+            Eco.EnableAutoBuild();
+            EStructure canister = Eco.Find<EStructure>("start_supply_cannister");
+            Eco.OpenCanister(canister);
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            EStructure bench = Eco.BuildNear<EStructure>(canister, 4, 2, "workbench", 3);
+            Eco.ClickEntity(bench);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Assert.Equal("dropdown \"x1 Repair Kit\" of [x1 Repair Kit]", Value(OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown"));
+            Game.Do("choose " + OrderItems + "SectionItemDropdown(Clone)[2]/Dropdown 1");
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            Assert.Null(Game.Line(Order));
+            string queued = Eco.EntitySection("Crafting") + "UISectionCraftQueueItem(Clone)/";
+            Assert.Equal("image repair_kit", Value(queued + "OutputItemBtn/Icon"));
+
+            Eco.WakeColonist();
+            Eco.SetJobRoles("Engineer", "Hauler", "None");
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 90 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit") < 1; i++) GameHost.Frames(30);
+            Assert.Equal(1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
+            Assert.Equal(38, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+            Assert.Equal(9, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_copper"));
+
+            GameHost.Frames(300);
+            Assert.Equal(1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
+            Assert.Single(bench.FindComponent<CCraftQueue>().RecipeQueue);
+
+            // An order of an amount (one more kit) is crafted, then leaves the queue with a notice.
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedPause");
+            Eco.ClickEntity(bench);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            Assert.Equal(2, bench.FindComponent<CCraftQueue>().RecipeQueue.Count);
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 90 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit") < 2; i++) GameHost.Frames(30);
+            Assert.Equal(2, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("repair_kit"));
+            Assert.Equal(CraftQueueItemType.CraftIfBelow, Assert.Single(bench.FindComponent<CCraftQueue>().RecipeQueue).Type);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.Hud + "NoticePanel/") && l.EndsWith("text \"Workbench finished crafting Repair Kit.\""));
+        }
+
+        private const string Chooser = Eco.Win + "ModalBackground(Clone)[1]/ui_itemchooser(Clone)/";
+
+        // Jobs 50 and 49 (item chooser): each production station offers the recipes of its own group; the bio refiner's fish
+        // food takes organic matter or biowaste, chosen in the item chooser. The bio refiner needs power to craft: unpowered, it
+        // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none.
+        [Fact]
+        public void ProductionStationsOfferTheirRecipesAndTheBioRefinerNeedsPower()
+        {
+            Eco.Play();
+            Eco.EnableAutoBuild();
+            EStructure canister = Eco.Find<EStructure>("start_supply_cannister");
+            Eco.OpenCanister(canister);
+            Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
+            ESmelter smelter = Eco.BuildNear<ESmelter>(canister, 4, 1, "smelter", 3);
+            EStructure refiner = Eco.BuildNear<EStructure>(canister, 4, 0, "bio_refiner", 5);
+
+            Eco.ClickEntity(smelter);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/CancelButton");
+            Assert.Equal("dropdown \"x1 Steel\" of [x1 Steel|x1 Copper|x1 Glass]", Value(OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown"));
+            Assert.True(GenUtil.IsEntityOperational(smelter), "the smelter works without power");
+            Game.Do("click " + Order + "Buttons/CancelButton");
+
+            Eco.ClickEntity(refiner);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Power")) && l.EndsWith("text \"Using 0W of 40W\""));
+            Assert.Contains("IconPower", Utilities.HoverIcons(refiner));
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Assert.Equal("dropdown \"x1 Resin\" of [x1 Resin|x2 Fish Food|x2 Bait]", Value(OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown"));
+            Game.Do("choose " + OrderItems + "SectionItemDropdown(Clone)[1]/Dropdown 1");
+            string ingredient = OrderItems + "UISectionItemGrid(Clone)/Grid/UISectionItemEntityItemQty(Clone)";
+            Assert.Equal("image IconQuestionMark", Value(ingredient + "/Icon"));
+            Game.Do("click " + ingredient);
+            Eco.WaitFor(Chooser + "Buttons/CloseButton");
+            string choices = Chooser + "SectionContent/UISectionV2(Clone)/Container/UISectionItemGrid(Clone)/Grid/UISectionItemEntityItemQty(Clone)";
+            Assert.Equal("image res_organics", Value(choices + "[0]/Icon"));
+            Assert.Equal("image res_biowaste", Value(choices + "[1]/Icon"));
+            Game.Do("click " + choices + "[0]");
+            Assert.Null(Game.Line(Chooser));
+            Assert.Equal("image res_organics", Value(ingredient + "/Icon"));
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            string queued = Eco.EntitySection("Crafting") + "UISectionCraftQueueItem(Clone)/";
+            Assert.Equal("image res_fishfood", Value(queued + "OutputItemBtn/Icon"));
+            Assert.Equal("image res_organics", Value(queued + "Ingredients/UISectionItemEntityItemQty(Clone)/Icon"));
+
+            Eco.WakeColonist();
+            Eco.SetJobRoles("Engineer", "None", "None");
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            GameHost.Frames(600);
+            Assert.False(GenUtil.IsEntityOperational(refiner));
+            Assert.Equal(0, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
+            Assert.Equal(10, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_organics"));
+        }
+
         private static string Value(string path)
         {
             string line = Game.Line(path + ": ");
