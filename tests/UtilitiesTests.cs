@@ -233,7 +233,7 @@ namespace MercuryFallen.Tests
 
         // Job 40: a crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
         // canister; fertilized and grown to full (the debug button), it is harvested onto the floor, as its toggle asks, and starts over; a
-        // decorative planter shows the plant chosen for it.
+        // decorative planter shows the plant chosen for it; a wild plant marked for harvest is picked.
         [Fact]
         public void BotanistPlantsAndHarvestsTheCropChosenForAField()
         {
@@ -292,6 +292,18 @@ namespace MercuryFallen.Tests
             Eco.ClickEntity(planter);
             Assert.EndsWith("text \"Planted: Potato Plant\"", Game.Line(Eco.EntitySection("Planter") + "SectionItemText(Clone)"));
             Assert.Contains("dropdown \"Potatoes\"", Game.Line(Eco.EntitySection("Planter") + "SectionItemDropdown(Clone)/Dropdown"));
+
+            // A wild fungus marked in harvest mode (H, the mining filter's Harvest toggle, a drag over it) is picked by the botanist.
+            GameEntity fungus = GM.WorldMgr.Entities.Values.Where(e => e.Name == "cs_harvestable_arrowhead_fungus" && GM.WorldMgr.IsExplored(e.PrimaryCell)
+                && CNavAgent.IsPathPossible(botanist.Transform.Position, e.PrimaryCell.WorldPosition, 0)).First();
+            Game.Do("key H");
+            Game.Do("click " + Hud + "MiningFilter/Toggles/Harvest");
+            Drag(fungus.PrimaryCell, fungus.PrimaryCell);
+            Game.Do("click " + Hud + "BottomBar/MineButton");
+            Assert.True(GM.SelectionMgr.IsEntitySelectedFor(fungus, SelectionManager.EMultiSelectType.HarvestPlant));
+            RunUntil(() => fungus.Destroyed);
+            Assert.True(fungus.Destroyed, "the botanist harvested the wild fungus");
+            Assert.True(botanist.ColonistData.Inventory.ItemInventory.ItemQuantity("food_fungus") >= 2);
         }
 
         // Job 41: a fish tank powered by a solar panel (once the sun is up) is stocked by a biologist with the tilapia eggs chosen
