@@ -47,7 +47,7 @@ namespace MercuryFallen.Tests
             return colonist;
         }
 
-        // The debug options' Explore All: every cell of the facility shown.
+        // The debug options' Explore All: every cell of the facility shown (debug already on, unlike Build.ExploreAll).
         public static void ExploreAll()
         {
             Game.Do("key F3");
