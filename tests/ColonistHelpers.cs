@@ -50,9 +50,7 @@ namespace MercuryFallen.Tests
         // The path of the first line on screen that starts with pathStart and contains text.
         public static string PathOf(string pathStart, string text)
         {
-            string line = Game.Screen().FirstOrDefault(l => l.StartsWith(pathStart) && l.Contains(text));
-            Assert.True(line != null, "on screen: " + pathStart + " ... " + text + "\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win))));
-            return line.Substring(0, line.IndexOf(": "));
+            return Game.PathOf(pathStart, text);
         }
 
         // Wakes the colonist of the stasis capsule nearest the camera: its window, then Open Capsule; runs until it stands in the world.

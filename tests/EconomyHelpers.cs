@@ -240,9 +240,7 @@ namespace MercuryFallen.Tests
         // The path of the first line on screen that starts with pathStart and contains text.
         public static string PathOf(string pathStart, string text)
         {
-            string line = Game.Screen().FirstOrDefault(l => l.StartsWith(pathStart) && l.Contains(text));
-            Assert.True(line != null, "not on screen: " + pathStart + " ... " + text);
-            return line.Substring(0, line.IndexOf(": "));
+            return Game.PathOf(pathStart, text);
         }
 
         // The first facility entity of that data id (as the player finds it on screen).

@@ -73,5 +73,13 @@ namespace MercuryFallen.Tests
             }
             Assert.Null(Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/")));
         }
+
+        // The path of the first line on screen that starts with pathStart and contains text.
+        public static string PathOf(string pathStart, string text)
+        {
+            string line = Screen().FirstOrDefault(l => l.StartsWith(pathStart) && l.Contains(text));
+            Assert.True(line != null, "not on screen: " + pathStart + " ... " + text + "\n" + string.Join("\n", Screen().Where(l => l.StartsWith("Canvas/UIWinContainer/"))));
+            return line.Substring(0, line.IndexOf(": "));
+        }
     }
 }

@@ -52,9 +52,7 @@ namespace MercuryFallen.Tests
         // The path of the line under pathStart that shows the text.
         public static string PathOf(string pathStart, string text)
         {
-            string line = Game.Screen().FirstOrDefault(l => l.StartsWith(pathStart) && l.Contains("\"" + text + "\""));
-            Assert.True(line != null, "not on screen: " + pathStart + " \"" + text + "\"\n" + string.Join("\n", Game.Screen().Where(l => l.StartsWith(Win))));
-            return line.Substring(0, line.IndexOf(": "));
+            return Game.PathOf(pathStart, "\"" + text + "\"");
         }
 
         // The story line shown by the newest story player.
