@@ -230,5 +230,225 @@ namespace MercuryFallen.Tests
             GDZonePlantCrop crops = Assert.IsType<GDZonePlantCrop>(GM.ZonesMgr.Zones.Last());
             Assert.Equal(2, crops.NumCellsNeedPlanting());
         }
+
+        // Job 40: a crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
+        // canister; fertilized and grown to full (the debug button), it is harvested onto the floor, as its toggle asks, and starts over; a
+        // decorative planter shows the plant chosen for it; a wild plant marked for harvest is picked.
+        [Fact]
+        public void BotanistPlantsAndHarvestsTheCropChosenForAField()
+        {
+            EColonist botanist = NewWorldWithColonist("Botanist");
+            Cell cell = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_food", "crop_field", cell, cell);
+            GameEntity field = cell.FindGameEntity("crop_field");
+            CCropGrower grower = field.FindComponent<CCropGrower>();
+            Eco.ClickEntity(field);
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_potato").Replace("/Icon", ""));
+            Assert.Equal("crop_potato", grower.CurrentCrop.Name);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Botanist to plant Potatoes.\""));
+
+            RunUntil(() => grower.CurrentCrop.Active && Away(botanist, field));
+            Assert.True(grower.CurrentCrop.Active, "the botanist planted the field");
+            Assert.Equal(5, GM.InventoryMgr.ItemQuantityInWorld("seed_potato"));
+
+            // Fertilizer (spawned at a new elevator from the debug window) chosen for the field is brought by the botanist.
+            Planet.BuildElevator();
+            Planet.SpawnItems("Resources", "Fertilizer", "Spawn 1x");
+            GDCropPlant potato = (GDCropPlant)grower.CurrentCrop;
+            Eco.ClickEntity(field);
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/FertilizerSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image res_fertilizer").Replace("/Icon", ""));
+            Assert.Equal("res_fertilizer", potato.AssignedNutrientItem.Name);
+            RunUntil(() => potato.NutrientItemApplied != null && Away(botanist, field));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Eco.ClickEntity(field);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Crop")) && l.EndsWith("text \"Growth speed 150%\""));
+
+            ClickSectionButton(field, "Crop", "Grow to full");
+            Assert.True(grower.ReadyForHarvest());
+            Assert.EndsWith("text \"100%\"", Game.Line(Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/GrowthProgress/Slider/InnerText"));
+            Assert.EndsWith("image IconSickle", Game.Line(Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/StateInfo/StateIcon"));
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemToggle(Clone)");
+            Assert.True(grower.DropHarvestOnGround);
+
+            RunUntil(() => GM.InventoryMgr.ItemQuantityInWorld("food_potato") > 0);
+            Assert.True(grower.GrowProgressPercent < 1f, "the field was harvested");
+            Assert.Equal("crop_potato", grower.CurrentCrop.Name);
+            Assert.InRange(GM.InventoryMgr.ItemQuantityInWorld("food_potato"), 4, 6);
+            Assert.Contains(field.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_potato"));
+
+            // A decorative planter shows the plant chosen in its window.
+            Cell pot = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_living", "decor_planter", pot, pot);
+            GameEntity planter = pot.FindGameEntity("decor_planter");
+            Eco.ClickEntity(planter);
+            Game.Do("choose " + Eco.EntitySection("Planter") + "SectionItemDropdown(Clone)/Dropdown 1");
+            Assert.Equal("plant_potato", planter.FindComponent<CPlanter>().CurrentPlant.Name);
+            Assert.NotNull(planter.GameObjectComp.GameObject.transform.Find("plantspot_01/plant_potato"));
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Eco.ClickEntity(planter);
+            Assert.EndsWith("text \"Planted: Potato Plant\"", Game.Line(Eco.EntitySection("Planter") + "SectionItemText(Clone)"));
+            Assert.Contains("dropdown \"Potatoes\"", Game.Line(Eco.EntitySection("Planter") + "SectionItemDropdown(Clone)/Dropdown"));
+
+            // A wild fungus marked in harvest mode (H, the mining filter's Harvest toggle, a drag over it) is picked by the botanist.
+            GameEntity fungus = GM.WorldMgr.Entities.Values.Where(e => e.Name == "cs_harvestable_arrowhead_fungus" && GM.WorldMgr.IsExplored(e.PrimaryCell)
+                && CNavAgent.IsPathPossible(botanist.Transform.Position, e.PrimaryCell.WorldPosition, 0)).First();
+            Game.Do("key H");
+            Game.Do("click " + Hud + "MiningFilter/Toggles/Harvest");
+            Drag(fungus.PrimaryCell, fungus.PrimaryCell);
+            Game.Do("click " + Hud + "BottomBar/MineButton");
+            Assert.True(GM.SelectionMgr.IsEntitySelectedFor(fungus, SelectionManager.EMultiSelectType.HarvestPlant));
+            RunUntil(() => fungus.Destroyed);
+            Assert.True(fungus.Destroyed, "the botanist harvested the wild fungus");
+            Assert.True(botanist.ColonistData.Inventory.ItemInventory.ItemQuantity("food_fungus") >= 2);
+        }
+
+        // Job 41: a fish tank powered by a solar panel (once the sun is up) is stocked by a biologist with the tilapia eggs chosen
+        // in its window (eggs spawned at a new elevator from the debug window); grown to full, it is harvested onto the floor.
+        [Fact]
+        public void BiologistStocksAndHarvestsASolarPoweredFishTank()
+        {
+            NewWorldWithColonist("Biologist");
+            Planet.BuildElevator();
+            Planet.SpawnItems("Seeds", "Tilapia Eggs", "Spawn 1x");
+            Cell area = OpenArea(4, 3, explored: true);
+            Place("uisc_power", "solar_panel", Offset(area, 0, 1), Offset(area, 0, 1));
+            Place("uisc_food", "fish_tank", Offset(area, 2, 1), Offset(area, 2, 1));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 1), Offset(area, 3, 1));
+            GameEntity tank = Offset(area, 2, 1).FindGameEntity("fish_tank");
+            CCropGrower grower = tank.FindComponent<CCropGrower>();
+            Speed("SpeedNormal");
+            Game.Do("frames 30");
+            Speed("SpeedPause");
+            Eco.ClickEntity(tank);
+            Game.Do("click " + Eco.EntitySection("Fish") + "UISectionItemFishCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_tilapia").Replace("/Icon", ""));
+            Assert.Equal("crop_tilapia", grower.CurrentCrop.Name);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Biologist to stock Tilapia.\""));
+
+            RunUntil(() => grower.CurrentCrop.Active);
+            Assert.True(grower.CurrentCrop.Active, "the biologist stocked the tank");
+            Assert.True(GM.PowerMgr.GetNetworkAtCell(tank.PrimaryCell).TotalOutput >= 15);
+            Assert.Equal(0, GM.InventoryMgr.ItemQuantityInWorld("seed_tilapia"));
+
+            ClickSectionButton(tank, "Fish", "Grow to full");
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Fish")) && l.Contains("/SectionItemIconText(Clone)/Text: text \"Food: "));
+            Game.Do("click " + Eco.EntitySection("Fish") + "UISectionItemToggle(Clone)");
+            RunUntil(() => GM.InventoryMgr.ItemQuantityInWorld("food_fish") > 0);
+            Assert.True(grower.GrowProgressPercent < 1f, "the tank was harvested");
+            Assert.Equal(3, GM.InventoryMgr.ItemQuantityInWorld("food_fish"));
+            Assert.Contains(tank.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_fish"));
+        }
+
+        // Job 42: an algae farm fed by a water pump and powered by solar panels grows the green algae chosen in its window from a
+        // culture (spawned at a new elevator from the debug window), planted by a botanist; grown to full, it yields algae paste.
+        [Fact]
+        public void BotanistPlantsAndHarvestsAnAlgaeFarmWithWaterAndPower()
+        {
+            NewWorldWithColonist("Botanist");
+            Planet.BuildElevator();
+            Planet.SpawnItems("Seeds", "Algae Culture", "Spawn 1x");
+            Cell area = OpenArea(3, 3, explored: true);
+            Place("uisc_power", "solar_panel", Offset(area, 0, 2), Offset(area, 0, 2));
+            Place("uisc_power", "solar_panel", Offset(area, 1, 2), Offset(area, 1, 2));
+            Place("uisc_food", "algae_farm", Offset(area, 1, 1), Offset(area, 1, 1));
+            Place("uisc_water", "water_pump", Offset(area, 0, 1), Offset(area, 0, 1));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 2), Offset(area, 1, 2));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 1), Offset(area, 2, 1));
+            Place("uisc_power", "power_conduit", Offset(area, 0, 2), Offset(area, 0, 1));
+            Place("uisc_water", "water_conduit", Offset(area, 0, 1), Offset(area, 2, 1));
+            GameEntity farm = Offset(area, 1, 1).FindGameEntity("algae_farm");
+            CCropGrower grower = farm.FindComponent<CCropGrower>();
+            Speed("SpeedNormal");
+            Game.Do("frames 30");
+            Speed("SpeedPause");
+            Eco.ClickEntity(farm);
+            Game.Do("click " + Eco.EntitySection("Algae") + "UISectionItemPlantCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_algae").Replace("/Icon", ""));
+            Assert.Equal("crop_greenalgae", grower.CurrentCrop.Name);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.NewestEntityWin()) && l.EndsWith("text \"Waiting for a Botanist to plant Green Algae.\""));
+
+            RunUntil(() => grower.CurrentCrop.Active);
+            Assert.True(grower.CurrentCrop.Active, "the botanist planted the farm");
+            Assert.Same(Offset(area, 0, 1).FindGameEntity("water_pump").FindComponent<CResourceGen>(), farm.FindComponent<CResourceConsumer>().Provider);
+
+            ClickSectionButton(farm, "Algae", "Grow to full");
+            Game.Do("click " + Eco.EntitySection("Algae") + "UISectionItemToggle(Clone)");
+            RunUntil(() => GM.InventoryMgr.ItemQuantityInWorld("food_algae") > 0);
+            Assert.True(grower.GrowProgressPercent < 1f, "the farm was harvested");
+            Assert.Equal(3, GM.InventoryMgr.ItemQuantityInWorld("food_algae"));
+        }
+
+        // Job 43: a crop bin offers only food and seeds in its allowed-items window; with all of them ticked, a hauler fills it
+        // with the supply canister's food and seeds (not its steel), and the bin's model shows it part filled.
+        [Fact]
+        public void HaulerFillsACropBinWithFoodAndSeedsOnly()
+        {
+            NewWorldWithColonist("Hauler");
+            Cell cell = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_storage", "crop_bin", cell, cell);
+            ECropBin bin = Assert.IsType<ECropBin>(cell.FindGameEntity("crop_bin"));
+            CInventory storage = bin.FindComponent<CInventory>();
+            const string Filter = Eco.Win + "ModalBackground(Clone)/ui_winitemfilterV2(Clone)/";
+            ClickSectionButton(bin, "Inventory", "Allowed Items");
+            Eco.WaitFor(Filter + "Buttons/ApplyButton");
+            string[] groups = Game.Screen().Where(l => l.StartsWith(Filter) && l.Contains("/Header: button")).Select(l => l.Substring(l.IndexOf('"'))).ToArray();
+            Assert.Equal(new[] { "\"Food\"", "\"Seeds\"" }, groups);
+            Game.Do("click " + Filter + "Buttons/SelectAllButton");
+            Game.Do("click " + Filter + "Buttons/ApplyButton");
+
+            RunUntil(() => storage.ItemInventory.TotalNumItems >= 28);
+            Assert.Equal(12, storage.ItemInventory.ItemQuantity("meal_simple"));
+            Assert.Equal(10, storage.ItemInventory.ItemQuantity("food_ration"));
+            Assert.Equal(6, storage.ItemInventory.ItemQuantity("seed_potato"));
+            Assert.False(storage.ItemInventory.HasItem("res_steel"));
+            Assert.True(bin.GameObjectComp.GameObject.transform.Find("mesh_cropfill_02").gameObject.activeSelf);
+            Assert.False(bin.GameObjectComp.GameObject.transform.Find("mesh_cropfill_04").gameObject.activeSelf);
+            Eco.ClickEntity(bin);
+            Assert.EndsWith("text \"28/80\"", Game.Line(Eco.EntitySection("Inventory") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
+        }
+
+        // Job 44: a water trap placed on the water of the facility (only there) catches from its loot table, which its window
+        // shows; a biologist gathers the catch from it, and baits it.
+        [Fact]
+        public void BiologistGathersTheCatchOfAWaterTrap()
+        {
+            EColonist biologist = NewWorldWithColonist("Biologist");
+            Planet.BuildElevator();
+            ExploreAll();
+            Cell water = Facility.CellsFlat.First(c => c.FindGameEntity("floor_water") != null && Offset(c, 0, 1).IsWalkable()
+                && CNavAgent.IsPathPossible(biologist.Transform.Position, Offset(c, 0, 1).WorldPosition, 0));
+            Cell dry = Offset(water, 0, 1);
+            Place("uisc_food", "water_trap", dry, dry);
+            Assert.Null(dry.FindGameEntity("water_trap"));
+            Place("uisc_food", "water_trap", water, water);
+            GameEntity trapEntity = water.FindGameEntity("water_trap");
+            CWaterTrap trap = trapEntity.FindComponent<CWaterTrap>();
+            Eco.ClickEntity(trapEntity);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap")) && l.EndsWith("text \"Status: working\""));
+
+            RunUntil(() => !trap.TrapInventory.Empty);
+            string caught = trap.TrapInventory.Items.Single().Key;
+            Assert.Contains(caught, new[] { "food_fish", "res_organics", "res_biowaste" });
+            Eco.ClickEntity(trapEntity);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap") + "UISectionItemInventory(Clone)/ItemContainer/") && l.EndsWith("image " + caught));
+
+            RunUntil(() => trap.TrapInventory.Empty);
+            Assert.True(trap.TrapInventory.Empty);
+            Assert.True(biologist.FindComponent<CGOAPAgent>().Inventory.ItemInventory.HasItem(caught), "the biologist carries the catch");
+
+            // Bait (spawned at the elevator from the debug window) is carried to the trap, which then catches faster.
+            Planet.SpawnItems("Resources", "Bait", "Spawn 1x");
+            RunUntil(() => trap.HasBait);
+            Assert.Equal("res_bait", trap.BaitItem.Name);
+            Game.Do("mousedown 1");
+            Game.Do("mouseup 1");
+            Eco.ClickEntity(trapEntity);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap")) && l.EndsWith("text \"Efficiency: 190%\""));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Water Trap")) && l.Contains("text \"Bait: "));
+        }
     }
 }
