@@ -329,6 +329,38 @@ namespace MercuryFallen.Tests
             Assert.NotEmpty(done);
         }
 
+        // Job 21: a robot assembler (a solar panel and a charge pad wired to it) is set to assemble a worker robot in its window;
+        // the technician brings the materials and, once the sun powers the assembler, a robot colonist is built; low on
+        // power, the robot recharges on the charge pad (action_Recharge) and its power rises.
+        [Fact]
+        public void TechnicianAssemblesARobotThatRechargesOnAChargePad()
+        {
+            Utilities.NewWorldWithColonist("Technician");
+            Planet.BuildElevator();
+            Planet.SpawnItems("Components", "Tech Components", "Spawn 10x");
+            Cell area = Utilities.OpenArea(4, 3, explored: true);
+            Utilities.Place("uisc_power", "solar_panel", Utilities.Offset(area, 0, 2), Utilities.Offset(area, 0, 2));
+            Utilities.Place("uisc_robotics", "charge_pad", Utilities.Offset(area, 3, 2), Utilities.Offset(area, 3, 2));
+            Utilities.Place("uisc_robotics", "robot_assembler", Utilities.Offset(area, 1, 1), Utilities.Offset(area, 1, 1));
+            Utilities.Place("uisc_power", "power_conduit", Utilities.Offset(area, 0, 2), Utilities.Offset(area, 3, 2));
+            GameEntity assembler = Utilities.Offset(area, 1, 1).FindGameEntity("robot_assembler");
+            ClickEntity(assembler);
+            Game.Do("click " + PathOf(Eco.EntitySection("Robot Assembly"), "button \"Assemble\""));
+            Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Robot Assembly")) && l.EndsWith("text \"Waiting for a Technician to bring the materials.\""));
+            int steel = GM.InventoryMgr.ItemQuantityInWorld("res_steel");
+
+            Utilities.Speed("SpeedHyper");
+            for (int i = 0; i < 500 && GM.ColonistMgr.Colonists.Count < 2; i++) Game.Do("frames 30");
+            GDColonistRobot robot = Assert.IsType<GDColonistRobot>(GM.ColonistMgr.Colonists.Last());
+            Assert.Equal("bot_walker", robot.Name);
+            Assert.Equal(steel - 20, GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+
+            robot.Power.SetCurrentValue(10f);
+            for (int i = 0; i < 100 && robot.Power.Current < 30f; i++) Game.Do("frames 30");
+            Assert.Equal("action_Recharge", robot.ColonistEntity.FindComponent<CGOAPAgent>().CurrentAction?.Action.Name);
+            Assert.True(robot.Power.Current >= 30f, "power " + robot.Power.Current);
+        }
+
         // Job 23: a building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
         // opens the colonist selector, the colonist picked is on the roster and listed in the window.
         [Fact]
