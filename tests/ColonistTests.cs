@@ -331,7 +331,7 @@ namespace MercuryFallen.Tests
 
         // Job 21: a robot assembler (a solar panel and a charge pad wired to it) is set to assemble a worker robot in its window;
         // the technician brings the materials and, once the sun powers the assembler, a robot colonist is built; low on
-        // power, the robot recharges on the charge pad (action_Recharge) and its power rises.
+        // power, the robot walks to the charge pad, recharges there (action_Recharge) and its power rises.
         [Fact]
         public void TechnicianAssemblesARobotThatRechargesOnAChargePad()
         {
@@ -339,11 +339,12 @@ namespace MercuryFallen.Tests
             Planet.BuildElevator();
             Planet.SpawnItems("Components", "Tech Components", "Spawn 10x");
             Cell area = Utilities.OpenArea(4, 3, explored: true);
-            Utilities.Place("uisc_power", "solar_panel", Utilities.Offset(area, 0, 2), Utilities.Offset(area, 0, 2));
-            Utilities.Place("uisc_robotics", "charge_pad", Utilities.Offset(area, 3, 2), Utilities.Offset(area, 3, 2));
-            Utilities.Place("uisc_robotics", "robot_assembler", Utilities.Offset(area, 1, 1), Utilities.Offset(area, 1, 1));
+            Utilities.Place("uisc_power", "solar_panel", Utilities.Offset(area, 2, 2), Utilities.Offset(area, 2, 2));
+            Cell pad = Utilities.Offset(area, 3, 2);
+            Utilities.Place("uisc_robotics", "charge_pad", pad, pad);
+            Utilities.Place("uisc_robotics", "robot_assembler", Utilities.Offset(area, 0, 1), Utilities.Offset(area, 0, 1));
             Utilities.Place("uisc_power", "power_conduit", Utilities.Offset(area, 0, 2), Utilities.Offset(area, 3, 2));
-            GameEntity assembler = Utilities.Offset(area, 1, 1).FindGameEntity("robot_assembler");
+            GameEntity assembler = Utilities.Offset(area, 0, 1).FindGameEntity("robot_assembler");
             ClickEntity(assembler);
             Game.Do("click " + PathOf(Eco.EntitySection("Robot Assembly"), "button \"Assemble\""));
             Assert.Contains(Game.Screen(), l => l.StartsWith(Eco.EntitySection("Robot Assembly")) && l.EndsWith("text \"Waiting for a Technician to bring the materials.\""));
@@ -355,10 +356,12 @@ namespace MercuryFallen.Tests
             Assert.Equal("bot_walker", robot.Name);
             Assert.Equal(steel - 20, GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
 
+            Assert.NotSame(pad, robot.ColonistEntity.PrimaryCell);
             robot.Power.SetCurrentValue(10f);
             for (int i = 0; i < 100 && robot.Power.Current < 30f; i++) Game.Do("frames 30");
             Assert.Equal("action_Recharge", robot.ColonistEntity.FindComponent<CGOAPAgent>().CurrentAction?.Action.Name);
             Assert.True(robot.Power.Current >= 30f, "power " + robot.Power.Current);
+            Assert.Same(pad, robot.ColonistEntity.PrimaryCell);
         }
 
         // Job 23: a building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
