@@ -140,20 +140,8 @@ namespace MercuryFallen.Tests
             crew = WakeHauler();
             SpawnItems("Food", "Ration Pack", "Spawn 10x");
             DebugOptions("Enable Debug");
-            OpenMap();
+            string item = AssembledVehicle(vehicle);
             PlanetMap map = GM.PlanetMap;
-
-            Game.Do("click " + Map + "BuildMenuButton");
-            Game.Do("click " + Map + "BuildMenu/ListContent/BuildObjectListItem(Clone)[0]");
-            PlanetMapTile bayTile = map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
-            Click(bayTile);
-            Click(bayTile);
-            GameHost.Frames(5);
-            string assembly = EntityWindow("Vehicle Bay") + "/TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/";
-            Game.Do("choose " + assembly + "SectionItemDropdown(Clone)/Dropdown " + Options(assembly + "SectionItemDropdown(Clone)/Dropdown").IndexOf(vehicle));
-            Game.Do("click " + assembly + "SectionItemButton(Clone)");
-
-            string item = ColonistHelpers.PathOf(LeftPanel + "UISectionV2(Clone)[1]/Container/", "/Name: text \"" + vehicle + "\"").Replace("/Name", "");
             Game.Do("click " + item + "/EmbarkBtn");
             Game.Do("click " + Expedition + "Details/SectionContent/UISectionV2(Clone)/Container/SectionItemButton(Clone)");
             Game.Do("click " + Win + "ModalBackground(Clone)/ui_wincolonistselector(Clone)/SectionContent/UISectionV2(Clone)/Container/UISectionItemColonistSelectItem(Clone)");
@@ -168,6 +156,25 @@ namespace MercuryFallen.Tests
             for (int i = 0; i < 100 && !passengers.AllPassengersBoarded(); i++) GameHost.Frames(30);
             Assert.True(passengers.AllPassengersBoarded(), "the crew did not board; doing: " + (crew.ColonistEntity == null ? "-" : crew.ColonistEntity.AIController.GOAPAgent.CurrentAction == null ? "nothing" : crew.ColonistEntity.AIController.GOAPAgent.CurrentAction.Action.Name));
             return entity;
+        }
+
+        // A vehicle made at once (debug options enabled) at a vehicle bay built beside the facility from the planet map's
+        // build menu: the bay's Vehicle Assembly section, its vehicle chosen and Build clicked. Returns the path of the
+        // vehicle's item in the map's vehicle list.
+        public static string AssembledVehicle(string vehicle)
+        {
+            OpenMap();
+            PlanetMap map = GM.PlanetMap;
+            Game.Do("click " + Map + "BuildMenuButton");
+            Game.Do("click " + Map + "BuildMenu/ListContent/BuildObjectListItem(Clone)[0]");
+            PlanetMapTile bayTile = map.FacilityTile.Neighbors.First(t => t != null && !t.IsWater && !t.IsMountain && t.Entities.Count == 0);
+            Click(bayTile);
+            Click(bayTile);
+            GameHost.Frames(5);
+            string assembly = EntityWindow("Vehicle Bay") + "/TabContents/TabContent_tab_info/SectionContent/UISectionV2(Clone)[1]/Container/";
+            Game.Do("choose " + assembly + "SectionItemDropdown(Clone)/Dropdown " + Options(assembly + "SectionItemDropdown(Clone)/Dropdown").IndexOf(vehicle));
+            Game.Do("click " + assembly + "SectionItemButton(Clone)");
+            return ColonistHelpers.PathOf(LeftPanel + "UISectionV2(Clone)[1]/Container/", "/Name: text \"" + vehicle + "\"").Replace("/Name", "");
         }
 
         public const string Expedition = Win + "ui_wincreateexpedition(Clone)/";

@@ -196,6 +196,44 @@ namespace MercuryFallen.Tests
             Assert.Equal(steel + 40, GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
         }
 
+        // Job 57: a docked vehicle's equipment slot in the map's vehicle list opens the equipment chooser; the battery
+        // picked waits in the slot (the vehicle can't embark) until a technician, done with the start room's repairs,
+        // brings it from the elevator and installs it, raising the power store; removing it gives the battery back.
+        [Fact]
+        public void VehicleEquipmentIsPickedInTheVehicleListAndInstalledByATechnician()
+        {
+            Planet.NewWorld("mercury");
+            Planet.DebugOptions("Ignore Required Research", "Auto Build");
+            Planet.BuildElevator();
+            GDColonist technician = ColonistHelpers.WakeColonist();
+            Build.MakeJobRole(technician, "prof_technician");
+            Planet.SpawnItems("Equipment", "Vehicle Battery", "Spawn 1x");
+            Planet.DebugOptions("Enable Debug");
+            string item = Planet.AssembledVehicle("Rover");
+            GDVehicle rover = GM.PlanetMap.CreatedVehicles.Single();
+            float power = rover.Attributes["va_powerstore"].Max;
+
+            Game.Do("click " + item + "/Equipment/UISectionItemVehicleEquipmentSlot(Clone)[1]");
+            GameHost.Frames(5);
+            string battery = Game.PathOf(Planet.Win + "ModalBackground(Clone)/ui_equipmentchooserV2(Clone)/", "button \"1\"");
+            Game.Do("click " + battery);
+            CEquipment equipment = rover.Equipment;
+            Assert.Equal("eq_vehiclebattery", equipment.EquipmentToBeInstalledInSlot(1).Name);
+            Assert.Null(Game.Line(item + "/EmbarkBtn"));
+
+            Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 300 && equipment.EquipmentInSlot(1) == null; i++) GameHost.Frames(30);
+            Assert.Equal("eq_vehiclebattery", equipment.EquipmentInSlot(1).Name);
+            Assert.Equal(power + 250, rover.Attributes["va_powerstore"].Max);
+            Assert.NotNull(Game.Line(item + "/EmbarkBtn"));
+
+            Game.Do("click " + item + "/Equipment/UISectionItemVehicleEquipmentSlot(Clone)[1]");
+            Game.Do("click " + Shell.OkCancel + "OkBtn");
+            Assert.Null(equipment.EquipmentInSlot(1));
+            Assert.Equal(power, rover.Attributes["va_powerstore"].Max);
+            Assert.Equal(1, GM.InventoryMgr.ItemQuantityInWorld("eq_vehiclebattery"));
+        }
+
         // Job 58: a docked vehicle embarks from the vehicle list: the expedition window takes its passenger and supplies,
         // the vehicle comes out beside the facility and the hauler boards it; docking brings both back.
         [Fact]
