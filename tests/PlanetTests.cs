@@ -220,6 +220,7 @@ namespace MercuryFallen.Tests
             CEquipment equipment = rover.Equipment;
             Assert.Equal("eq_vehiclebattery", equipment.EquipmentToBeInstalledInSlot(1).Name);
             Assert.Null(Game.Line(item + "/EmbarkBtn"));
+            Assert.NotNull(Game.Line(item + "/Equipment/UISectionItemVehicleEquipmentSlot(Clone)[1]/IconContainer/Icon: image eq_vehiclebattery"));
 
             Game.Do("click " + ColonistHelpers.Hud + "TopBar/GameSpeed/SpeedHyper");
             for (int i = 0; i < 300 && equipment.EquipmentInSlot(1) == null; i++) GameHost.Frames(30);
@@ -232,6 +233,7 @@ namespace MercuryFallen.Tests
             Assert.Null(equipment.EquipmentInSlot(1));
             Assert.Equal(power, rover.Attributes["va_powerstore"].Max);
             Assert.Equal(1, GM.InventoryMgr.ItemQuantityInWorld("eq_vehiclebattery"));
+            Assert.Null(Game.Line(item + "/Equipment/UISectionItemVehicleEquipmentSlot(Clone)[1]/IconContainer/Icon"));
         }
 
         // Job 58: a docked vehicle embarks from the vehicle list: the expedition window takes its passenger and supplies,
