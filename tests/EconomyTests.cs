@@ -381,6 +381,20 @@ namespace MercuryFallen.Tests
             Assert.False(GenUtil.IsEntityOperational(refiner));
             Assert.Equal(0, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
             Assert.Equal(10, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_organics"));
+
+            // A solar panel two cells from the refiner (its model stands over the cell beside it) and a conduit to it: once
+            // the sun gives power, the engineer crafts the order and the refiner's queue empties.
+            Planet.DebugOptions("Ignore Required Research");
+            Cell at = refiner.PrimaryCell, panel = Utilities.Offset(at, -2, 0);
+            Utilities.Place("uisc_power", "solar_panel", panel, panel);
+            Utilities.Place("uisc_power", "power_conduit", panel, at);
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 600 && !GenUtil.IsEntityOperational(refiner); i++) UnityEngine.StandIn.Engine.Step(0.1f);
+            Assert.True(GenUtil.IsEntityOperational(refiner));
+            for (int i = 0; i < 100 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood") == 0; i++) GameHost.Frames(30);
+            Assert.Equal(2, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
+            Assert.Empty(refiner.FindComponent<CCraftQueue>().RecipeQueue);
+            Assert.DoesNotContain(Game.Screen(), l => l.StartsWith(queued));
         }
 
         private static string Value(string path)
