@@ -332,7 +332,8 @@ namespace MercuryFallen.Tests
 
         // Jobs 50 and 49 (item chooser): each production station offers the recipes of its own group; the bio refiner's fish
         // food takes organic matter or biowaste, chosen in the item chooser. The bio refiner needs power to craft: unpowered, it
-        // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none.
+        // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none; powered by a solar
+        // panel once the sun is up, it gets the order crafted.
         [Fact]
         public void ProductionStationsOfferTheirRecipesAndTheBioRefinerNeedsPower()
         {
