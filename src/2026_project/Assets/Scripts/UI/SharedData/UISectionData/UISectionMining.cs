@@ -42,7 +42,7 @@ public class UISectionMining : UISectionContainer
 
 
             // only add deep mine enable button if mineable is deep mineable and on the surface
-            if(_cm.DeepMining && _cm.ParentAsEntity.CellLayer == Enums.ECellLayer.Floor)
+            if(_cm.DeepMining && _cm.ParentAsEntity.CellLayer == Enums.ECellLayer.Ground)
             {
                 _selectDeepMineBtn = _parentWin.AddItem(UISectionItemType.Button, this) as UISectionItemButton;
                 _selectDeepMineBtn.OnButtonClick += OnSelectDeepMineBtnClicked;
