@@ -259,11 +259,7 @@ namespace MercuryFallen.Tests
             Game.Do("click " + FacMgr + "CloseButton");
             Assert.True(MF.Core.GM.GameFacts.GetValue<bool>(GLookup.FACTID_HIDEALLTIPS));
 
-            Shell.OpenGameMenu();
-            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
-            Game.Do("click " + Shell.LoadList + "/Toggle");
-            Game.Do("click " + Shell.LoadWin + "LoadButton");
-            Shell.RunUntilWorld();
+            Shell.LoadNewestSave();
             Assert.Equal(1, MF.Core.GM.GameFacts.GetValue<int>(GLookup.FACTID_PREFIX_STORYCOMPLETECOUNT + ".cs_intro_01"));
 
             // the research tip was shown in the saved game; the discoveries tip was not, nor were tips hidden

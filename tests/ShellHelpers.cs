@@ -75,6 +75,25 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(GameMenu + "ResumeGameBtn"));
         }
 
+        // In the world: game menu, Quit, OK; runs until the main menu shows.
+        public static void QuitToMainMenu()
+        {
+            OpenGameMenu();
+            Game.Do("click " + GameMenu + "QuitGameBtn");
+            Game.Do("click " + OkCancel + "OkBtn");
+            RunUntilMainMenu();
+        }
+
+        // In the world: game menu, Load, the newest save, Load; runs until the loaded world is shown.
+        public static void LoadNewestSave()
+        {
+            OpenGameMenu();
+            Game.Do("click " + GameMenu + "LoadGameBtn");
+            Game.Do("click " + LoadList + "/Toggle");
+            Game.Do("click " + LoadWin + "LoadButton");
+            RunUntilWorld();
+        }
+
         // In the world: game menu, Save, the list item (0 = create a new save), Save / Overwrite, the name, confirm.
         public static void Save(string name, int listItem = 0)
         {

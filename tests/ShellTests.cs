@@ -93,10 +93,7 @@ namespace MercuryFallen.Tests
         {
             string userData = Shell.World();
             Shell.Save("alpha");
-            Shell.OpenGameMenu();
-            Game.Do("click " + Shell.GameMenu + "QuitGameBtn");
-            Game.Do("click " + Shell.OkCancel + "OkBtn");
-            Shell.RunUntilMainMenu();
+            Shell.QuitToMainMenu();
 
             Game.Do("click " + Game.MainMenu + "ContinueBtn");
             Game.Do("click " + Shell.OkCancel + "OkBtn");
@@ -105,10 +102,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(80, MF.Core.GM.WorldMgr.GetFacility().Size.x);
             Assert.NotNull(Game.Line(Shell.Hud));
 
-            Shell.OpenGameMenu();
-            Game.Do("click " + Shell.GameMenu + "QuitGameBtn");
-            Game.Do("click " + Shell.OkCancel + "OkBtn");
-            Shell.RunUntilMainMenu();
+            Shell.QuitToMainMenu();
             Game.Do("click " + Game.MainMenu + "LoadGameBtn");
             Game.Do("click " + Shell.LoadList + "/Toggle");
             Game.Do("click " + Shell.LoadWin + "DeleteButton");
@@ -135,11 +129,7 @@ namespace MercuryFallen.Tests
             Assert.NotEmpty(MF.Core.GM.ColonistMgr.Colonists);
             Shell.Save("first");
 
-            Shell.OpenGameMenu();
-            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
-            Game.Do("click " + Shell.LoadList + "/Toggle");
-            Game.Do("click " + Shell.LoadWin + "LoadButton");
-            Shell.RunUntilWorld();
+            Shell.LoadNewestSave();
             Shell.Save("second");
 
             XElement first = Shell.SavedWorld(Shell.SavePath(userData, "first"));

@@ -156,11 +156,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(new[] { "Open the supply canister", "Clear a wall" }, Stories.TickedTasks());
 
             Shell.Save("tutorial");
-            Shell.OpenGameMenu();
-            Game.Do("click " + Shell.GameMenu + "LoadGameBtn");
-            Game.Do("click " + Shell.LoadList + "/Toggle");
-            Game.Do("click " + Shell.LoadWin + "LoadButton");
-            Shell.RunUntilWorld();
+            Shell.LoadNewestSave();
             GameHost.Frames(2);
             Assert.Equal(new[] { "Open the supply canister", "Clear a wall" }, Stories.TickedTasks());
 
@@ -315,10 +311,7 @@ namespace MercuryFallen.Tests
         public void EventsWaitForTheirMinimumDaysAndResetTime()
         {
             Stories.NewWorld(Stories.UserDataWithMod(EventMod(1, 2)));
-            Shell.OpenGameMenu();
-            Game.Do("click " + Shell.GameMenu + "QuitGameBtn");
-            Game.Do("click " + Shell.OkCancel + "OkBtn");
-            Shell.RunUntilMainMenu();
+            Shell.QuitToMainMenu();
             Shell.StartNewGame("second");
             Stories.ContinueIntroText();
             Assert.Null(Game.Line(Stories.Win + "ui_storyplayer2(Clone)["));
