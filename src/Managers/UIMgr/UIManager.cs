@@ -447,6 +447,13 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
   }
 
   private void OnSelectionChange(GameEntity entity) {
+    // a floor in a painted zone opens the zone's window, as a floor in a room opens the room's
+    GDZone zone = entity is EFloor ? MF.Core.GM.ZonesMgr.ZoneAt(entity.PrimaryCell) : null;
+    if(zone != null) {
+      MF.Core.GM.SelectionMgr.SetSelectedClickEntity(null);
+      ShowInfoPanelFor(zone);
+      return;
+    }
     if(entity is EFloor) {
       GDRoom room = MF.Core.GM.RoomMgr.GetRoomAtCell(entity.PrimaryCell);
       if(room != null) {

@@ -131,7 +131,10 @@ public class ZonesManager : IManager, IManagerSaveLoad
         }
     }
 
-    private GDZone ZoneAt(Cell c)
+    /// <summary>
+    /// The zone holding the cell, or null.
+    /// </summary>
+    public GDZone ZoneAt(Cell c)
     {
         foreach (GDZone zone in _zones)
         {
