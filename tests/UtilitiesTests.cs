@@ -197,15 +197,20 @@ namespace MercuryFallen.Tests
         }
 
         // Job 39: zones painted from the build menu: a room zone grows when cells next to it are painted and shrinks
-        // when cells are painted out with Ctrl held; a crop zone is a zone of its own, its cells waiting for planting.
+        // when cells are painted out with Ctrl held; filling a floored room with walls and a door (and a lamp), a click
+        // on it opens its window with its size and room, decor, light and efficiency; a crop zone is a zone of its own,
+        // its cells waiting for planting, and its window chooses its crop.
         [Fact]
         public void PaintedZoneCellsJoinTheirZoneAndCtrlPaintsThemOut()
         {
             NewWorldAutoBuild();
-            Cell area = OpenArea(7, 4);
+            Cell area = OpenArea(8, 7);
+            BuildRoom(area, "rm_floor_bedroom");
+            Deconstruct("DeconStructure", Offset(area, 3, 1), Offset(area, 3, 1));
+            Place("uisc_structure", "door_single", Offset(area, 3, 1), Offset(area, 3, 1));
             int zones = GM.ZonesMgr.Zones.Count;
 
-            Place("uisc_zones", "zone_room", Offset(area, 1, 1), Offset(area, 3, 2), keepPlacing: true);
+            Place("uisc_zones", "zone_room", Offset(area, 2, 2), Offset(area, 4, 3), keepPlacing: true);
             Assert.Equal(CameraManager.CameraMode.Zones, GM.CameraMgr.Mode);
             GDZone room = GM.ZonesMgr.Zones.Last();
             Assert.IsType<GDZoneRoom>(room);
@@ -215,20 +220,32 @@ namespace MercuryFallen.Tests
             Game.Do("mouseup 1");
             Assert.False(room.Visible);
 
-            Place("uisc_zones", "zone_room", Offset(area, 4, 1), Offset(area, 4, 2));
+            Place("uisc_zones", "zone_room", Offset(area, 5, 2), Offset(area, 5, 3));
             Assert.Equal(zones + 1, GM.ZonesMgr.Zones.Count);
             Assert.Equal(8, room.Cells.Count);
 
             Game.Do("keydown LeftControl");
-            Place("uisc_zones", "zone_room", Offset(area, 1, 1), Offset(area, 1, 2));
+            Place("uisc_zones", "zone_room", Offset(area, 2, 2), Offset(area, 2, 3));
             Game.Do("keyup LeftControl");
             Assert.Equal(6, room.Cells.Count);
-            Assert.DoesNotContain(Offset(area, 1, 1), room.Cells);
+            Assert.DoesNotContain(Offset(area, 2, 2), room.Cells);
 
-            Place("uisc_zones", "zone_crops", Offset(area, 5, 1), Offset(area, 5, 2));
+            Place("uisc_living", "lamp", Offset(area, 4, 4), Offset(area, 4, 4));
+            Place("uisc_zones", "zone_room", Offset(area, 2, 2), Offset(area, 5, 4));
+            Assert.Equal(12, room.Cells.Count);
+            Click(Offset(area, 3, 3));
+            string section = Eco.EntitySection("Small Room");
+            foreach (string line in new[] { "Decor: 20%", "Light Level: 0%", "Efficiency: 10%" })
+                Assert.Contains(Game.Screen(), l => l.StartsWith(section) && l.EndsWith("text \"" + line + "\""));
+
+            Place("uisc_zones", "zone_crops", Offset(area, 7, 2), Offset(area, 7, 3));
             Assert.Equal(zones + 2, GM.ZonesMgr.Zones.Count);
             GDZonePlantCrop crops = Assert.IsType<GDZonePlantCrop>(GM.ZonesMgr.Zones.Last());
             Assert.Equal(2, crops.NumCellsNeedPlanting());
+            Click(Offset(area, 7, 2));
+            Game.Do("click " + Eco.EntitySection("Crop") + "UISectionItemPlantCropGrowthInfo(Clone)/CropSelectBtn");
+            Game.Do("click " + Eco.PathOf(Eco.Win + "ModalBackground(Clone)/ui_itemchooser(Clone)/", "image seed_potato").Replace("/Icon", ""));
+            Assert.Equal("crop_potato", crops.FindComponent<CCropGrower>().CurrentCrop.Name);
         }
 
         // Job 40: a crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
