@@ -128,7 +128,7 @@ namespace MercuryFallen.Tests
             WaitFor(Win + "ui_wincanistercontents(Clone)/OkButton");
         }
 
-        public const string Debug = Win + "ui_debugoptionsV2(Clone)/SectionContent/";
+        public const string Debug = WorldHelpers.Debug;
         public const string Research = Win + "ui_facilitymanagement(Clone)/Mask/Sections/Research/";
 
         // Opens the debug options window (F3), runs the action on it and closes it again.
@@ -145,8 +145,9 @@ namespace MercuryFallen.Tests
         {
             WithDebugWindow(() =>
             {
+                string currencies = WorldHelpers.DebugSection("spawners", "Currencies");
                 for (int i = 0; i < clicks; i++)
-                    Game.Do("click " + Debug + "UISectionV2(Clone)[5]/Container/UISectionItemHGroup(Clone)/SectionItemButton(Clone)[2]");
+                    Game.Do("click " + currencies + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)[2]");
             });
         }
 

@@ -90,8 +90,8 @@ namespace MercuryFallen.Tests
         // F3's Spawn Items: qty of the item (by its name in the list) dropped at the elevator.
         public static void SpawnItems(string type, string item, string qtyButton)
         {
-            string section = Win + "ui_debugoptionsV2(Clone)/SectionContent/UISectionV2(Clone)[4]/Container/";
             Game.Do("key F3");
+            string section = WorldHelpers.DebugSection("spawners", "Spawn Items");
             Game.Do("choose " + section + "SectionItemDropdown(Clone)[0]/Dropdown " + Options(section + "SectionItemDropdown(Clone)[0]/Dropdown").IndexOf(type));
             Game.Do("choose " + section + "SectionItemDropdown(Clone)[1]/Dropdown " + Options(section + "SectionItemDropdown(Clone)[1]/Dropdown").IndexOf(item));
             Game.Do("click " + ColonistHelpers.PathOf(section + "UISectionItemHGroup(Clone)/", "button \"" + qtyButton + "\""));

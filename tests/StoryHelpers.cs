@@ -30,8 +30,6 @@ namespace MercuryFallen.Tests
         public const string MissionInfo = Missions + "MissionInfo/InfoPanel/SectionContent/UISectionV2(Clone)/Container/";
         public const string Tracked = Hud + "TrackedMissions/SectionContent/UISection_Clear(Clone)/Container/SectionItemText(Clone)";
         public const string Guide = FacMgr + "Mask/Sections/Guide/";
-        public const string Debug = Win + "ui_debugoptionsV2(Clone)/";
-        public const string DebugStories = Debug + "SectionContent/UISectionV2(Clone)[6]/Container/";
 
         // The text shown at a path ("text \"...\"" or "button \"...\"" lines give what is between the quotes), null when not on screen.
         public static string Text(string path)
@@ -72,11 +70,12 @@ namespace MercuryFallen.Tests
         public static void PlayFromDebugWindow(string storyId)
         {
             Game.Do("key F3");
-            string dropdown = Game.Line(DebugStories + "SectionItemDropdown(Clone)/Dropdown: ");
+            string stories = WorldHelpers.DebugSection("spawners", "Stories");
+            string dropdown = Game.Line(stories + "SectionItemDropdown(Clone)/Dropdown: ");
             Assert.NotNull(dropdown);
             string[] options = dropdown.Substring(dropdown.IndexOf(" of [") + 5).TrimEnd(']').Split('|');
-            Game.Do("choose " + DebugStories + "SectionItemDropdown(Clone)/Dropdown " + Array.IndexOf(options, storyId));
-            Game.Do("click " + DebugStories + "SectionItemButton(Clone)");
+            Game.Do("choose " + stories + "SectionItemDropdown(Clone)/Dropdown " + Array.IndexOf(options, storyId));
+            Game.Do("click " + stories + "SectionItemButton(Clone)");
             Game.Do("key F3");
         }
 

@@ -12,7 +12,7 @@ namespace MercuryFallen.Tests
     {
         public const string Hud = "Canvas/ui_gamehud(Clone)/";
         public const string Story = "Canvas/UIWinContainer/ui_storyplayer2(Clone)/";
-        public const string DebugOptions = "Canvas/UIWinContainer/ui_debugoptionsV2(Clone)/SectionContent/UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)";
+        public const string DebugOptions = WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)";
 
         // A new world with the intro closed and, in the F3 debug window, "Enable Debug", "Ignore Required Research",
         // "Auto Build", "Auto Deconstruct" and "Auto Mine" switched on: what the player places, marks for deconstruction

@@ -10,7 +10,9 @@ namespace MercuryFallen.Tests
 {
     public static class WorldHelpers
     {
-        public const string Debug = "Canvas/UIWinContainer/ui_debugoptionsV2(Clone)/SectionContent/";
+        public const string DebugWin = "Canvas/UIWinContainer/ui_debugoptionsV2(Clone)/";
+        // The sections of the debug window's options tab (the tab it opens on).
+        public const string Debug = DebugWin + "TabContents/TabContent_tab_debug_options/SectionContent/";
         public const string NewGameSection = Game.NewGame + "SidePanel/SectionContent/UISectionV2(Clone)/Container/";
         public const string SeedInput = NewGameSection + "UISectionItemHGroup(Clone)/UISectionItemInput(Clone)/InputField";
 
@@ -21,6 +23,22 @@ namespace MercuryFallen.Tests
             Game.Do("click " + Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[0]");
             Game.Do("key F3");
             Assert.True(GM.DebugMgr.DebugOn);
+        }
+
+        // Opens the tab of the open debug window (options, info, spawners) with its tab button; returns the path of its sections.
+        public static string DebugTab(string tab)
+        {
+            Game.Do("click " + DebugWin + "TabButtons/TabButton_tab_debug_" + tab);
+            return DebugWin + "TabContents/TabContent_tab_debug_" + tab + "/SectionContent/";
+        }
+
+        // The Container of the section whose header shows the title, in that tab of the open debug window (opened first).
+        public static string DebugSection(string tab, string title)
+        {
+            string tabPath = DebugTab(tab);
+            string header = Game.Screen().FirstOrDefault(l => l.StartsWith(tabPath) && l.EndsWith("/Header: button \"" + title + "\""));
+            Assert.True(header != null, "no debug section " + title + " in tab " + tab);
+            return header.Substring(0, header.LastIndexOf("/Header: ")) + "/Container/";
         }
 
         // The new-game drop-downs in order: map size, the generator (only with debug on), scenario.

@@ -282,9 +282,10 @@ namespace MercuryFallen.Tests
         }
 
         // Job 85: F3 opens the debug options (debug enabled in the main menu, a Ruins facility: the spawners need its
-        // elevator): its toggles set the debug flags, Spawn Items drops items at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on the X key
-        // blows up what is under the mouse (once time runs); F3 closes the window; with auto build a placed wall stands
-        // built at once.
+        // elevator) on three tabs holding twelve sections, one tab shown at a time: its toggles set the debug flags, Spawn
+        // Items drops items at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on
+        // the X key blows up what is under the mouse (once time runs); F3 closes the window; with auto build a placed wall
+        // stands built at once.
         [Fact]
         public void DebugOptionsWindowSetsFlagsSpawnsAndExplodes()
         {
@@ -294,32 +295,42 @@ namespace MercuryFallen.Tests
             WorldHelpers.DismissIntro();
 
             Game.Do("key F3");
-            string[] sections = { "Build Options", "Info", "Tile Info", "Spawn Colonist", "Spawn Items", "Currencies", "Stories" };
-            for (int i = 0; i < sections.Length; i++)
-                Assert.EndsWith(": button \"" + sections[i] + "\"", Game.Line(WorldHelpers.Debug + "UISectionV2(Clone)[" + i + "]/Header"));
+            string[][] tabs = { new[] { "options", "Build Options", "Resource Usage" },
+                new[] { "info", "Info", "Loot Tester", "Num Networks: ", "Calculate", "Tile Info" },
+                new[] { "spawners", "Currencies", "Spawn Colonist", "Spawn Items", "Stories", "Trigger Event" } };
+            foreach (string[] tab in tabs)
+            {
+                string tabSections = WorldHelpers.DebugTab(tab[0]);
+                List<string> shown = Game.Screen().Where(l => l.StartsWith(WorldHelpers.DebugWin + "TabContents/")).ToList();
+                Assert.All(shown, l => Assert.StartsWith(tabSections, l));
+                Assert.Equal(tab.Length - 1, shown.Count(l => l.Contains("/Header: ")));
+                Assert.All(tab.Skip(1), text => Assert.Contains(shown, l => l.Contains("\"" + text)));
+            }
+            WorldHelpers.DebugTab("options");
             for (int i = 1; i < 6; i++)
                 Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[" + i + "]");
             DebugManager debug = GM.DebugMgr;
             Assert.True(debug.DebugOn && debug.IgnoreRequiredResearch && debug.IgnoreFoundDiscoveries && debug.IgnoreRequiredFloor && debug.AutoBuild && debug.AutoDeconstruct);
 
-            string spawn = WorldHelpers.Debug + "UISectionV2(Clone)[4]/Container/";
+            string spawn = WorldHelpers.DebugSection("spawners", "Spawn Items");
             Game.Do("click " + spawn + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)[1]");
             GameEntity elevator = WorldHelpers.FacilityEntities("elevator")[0];
             Cell drop = elevator.Footprint.First(f => f.Value == EFootprintCellType.Walkable).Key;
             EItemContainer pile = (EItemContainer)drop.GetCellLayer(Enums.ECellLayer.Item).Entities.Single();
             Assert.Equal(10, pile.Inventory.ItemInventory.Items.Single(i => GM.DB.FindGameData(i.Key).DisplayName == "Stone").Value);
 
-            Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[5]/Container/UISectionItemHGroup(Clone)/SectionItemButton(Clone)[0]");
+            Game.Do("click " + WorldHelpers.DebugSection("spawners", "Currencies") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)[0]");
             Assert.Equal(5, GM.WorldMgr.Currencies.CurrencyAmount("currency_research"));
             Assert.StartsWith("Canvas/ui_gamehud(Clone)/TopBar/Currencies/List/CurrencyTemplate(Clone)/Count: text \"5\"", Game.Line("Canvas/ui_gamehud(Clone)/TopBar/Currencies/List/CurrencyTemplate(Clone)/Count"));
 
             Game.Do("click Canvas/ui_gamehud(Clone)/TopBar/GameSpeed/SpeedNormal");
             GameEntity refiner = WorldHelpers.FacilityEntities("bio_refiner")[0];
             Vector3 at = refiner.Transform.Position;
+            string tileInfo = WorldHelpers.DebugSection("info", "Tile Info");
             Game.Do("mouseworld " + at.x + " 0 " + at.z);
-            Assert.NotNull(Game.Screen().FirstOrDefault(l => l.StartsWith(WorldHelpers.Debug + "UISectionV2(Clone)[2]/Container/") && l.EndsWith("text \"Grid Coords: " + refiner.PrimaryCell.GridPosition.x + ", " + refiner.PrimaryCell.GridPosition.y + "\"")));
+            Assert.NotNull(Game.Screen().FirstOrDefault(l => l.StartsWith(tileInfo) && l.EndsWith("text \"Grid Coords: " + refiner.PrimaryCell.GridPosition.x + ", " + refiner.PrimaryCell.GridPosition.y + "\"")));
             Game.Do("key F3");
-            Assert.Null(Game.Line(WorldHelpers.Debug));
+            Assert.Null(Game.Line(WorldHelpers.DebugWin));
 
             float before = ((EStructure)refiner).Durability.Current;
             Game.Do("key X");
@@ -350,7 +361,7 @@ namespace MercuryFallen.Tests
             Assert.True(GM.GameFacts.GetValue<bool>("intro_read"));
 
             Game.Do("key F3");
-            string stories = WorldHelpers.Debug + "UISectionV2(Clone)[6]/Container/";
+            string stories = WorldHelpers.DebugSection("spawners", "Stories");
             Assert.Contains("dropdown \"cs_intro_01\"", Game.Line(stories + "SectionItemDropdown(Clone)/Dropdown"));
             Game.Do("click " + stories + "SectionItemButton(Clone)");
             Assert.NotNull(Game.Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/ui_storyplayer2(Clone)/") && l.EndsWith("text \"Open the supply canister, find the stasis capsules and wake the survivors.\"")));
