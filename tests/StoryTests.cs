@@ -306,7 +306,8 @@ namespace MercuryFallen.Tests
         }
 
         // Job 67, rules: in a second game of the session (whose intro story shows once) the events roll too: an event does
-        // not fire before its minimum days, fires at its first hourly roll after them, then waits its reset time.
+        // not fire before its minimum days, fires at its first hourly roll after them, then waits its reset time; the debug
+        // window's Triggers fires one at once.
         [Fact]
         public void EventsWaitForTheirMinimumDaysAndResetTime()
         {
@@ -334,6 +335,21 @@ namespace MercuryFallen.Tests
             Assert.Equal(fired, GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"));
             GameHost.Frames(600);
             Assert.InRange(GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_motivated"), fired + 60, fired + 70);
+
+            // the debug window's Triggers fires an event at once, with time paused (no roll): the stressed colonist gets depressed
+            Stories.PlayFromDebugWindow("cs_dread");
+            Stories.Choose("Shiver");
+            Game.Do("click " + Stories.Hud + "TopBar/GameSpeed/SpeedPause");
+            Game.Do("key F3");
+            string trigger = Game.PathOf(WorldHelpers.DebugTab("spawners"), "button \"Trigger Event\"");
+            string events = trigger.Substring(0, trigger.LastIndexOf('/') + 1) + "SectionItemDropdown(Clone)/Dropdown";
+            Game.Do("choose " + events + " " + Planet.Options(events).IndexOf("Low Spirits"));
+            Game.Do("click " + trigger);
+            Game.Do("key F3");
+            Stories.WaitForNotice(colonist.ColonistName + " is feeling depressed and works slower.", 60);
+            Assert.True(colonist.HasAttributeEffect("ge_depressed"));
+            Assert.Equal((int)GM.TimeMgr.TotalTimeSeconds, GM.GameEventMgr.LastTriggerTimeForEvent("ev_depressed"));
+            Assert.Equal(0, GM.GameEventMgr.LastTriggerTimeForEvent("ev_test_depressed"));
         }
 }
 }
