@@ -364,6 +364,44 @@ namespace MercuryFallen.Tests
             Assert.Same(pad, robot.ColonistEntity.PrimaryCell);
         }
 
+        // Job 24: the debug window's spawners tab lists the wild creature (a GOAP agent that is no colonist) and spawns it at
+        // the built elevator; beside it a storage crate holds rations (spawned at the elevator, hauled in by a hauler): the
+        // creature finds the food within 4 cells, goes there and eats one ration of the crate.
+        [Fact]
+        public void WildCreatureFindsFoodNearbyAndEatsOne()
+        {
+            Utilities.NewWorldAutoBuild();
+            EStructure elevator = Planet.BuildElevator();
+            Cell spawn = elevator.BorderCells[0];
+            GameEntity crateData = (GameEntity)GM.DB.FindGameData("storage_crate");
+            Cell spot = Utilities.Facility.CellsFlat.Where(c => GM.WorldMgr.IsExplored(c) && crateData.IsValidPosition(c.WorldPosition) && c.NeighborsCardinal.All(n => n != null && n.IsWalkable()))
+                .OrderBy(c => Mathf.Abs(Vector3.Distance(c.WorldPosition, spawn.WorldPosition) - 3f)).First();
+            Utilities.Place("uisc_storage", "storage_crate", spot, spot);
+            CInventory crate = spot.FindGameEntity("storage_crate").FindComponent<CInventory>();
+            const string Filter = Eco.Win + "ModalBackground(Clone)/ui_winitemfilterV2(Clone)/";
+            Utilities.ClickSectionButton(crate.ParentAsEntity, "Inventory", "Allowed Items");
+            Eco.WaitFor(Filter + "Buttons/ApplyButton");
+            Game.Do("click " + Filter + "Buttons/SelectAllButton");
+            Game.Do("click " + Filter + "Buttons/ApplyButton");
+            Planet.SpawnItems("Food", "Ration Pack", "Spawn 10x");
+            Planet.WakeHauler();
+            Utilities.RunUntil(() => crate.ItemInventory.ItemQuantity("food_ration") == 10);
+            Assert.Equal(10, crate.ItemInventory.ItemQuantity("food_ration"));
+
+            Game.Do("key F3");
+            string spawner = WorldHelpers.DebugSection("spawners", "Spawn Colonist");
+            Assert.Contains("dropdown \"Cave Bug\" of [Cave Bug]", Game.Line(spawner + "SectionItemDropdown(Clone)/Dropdown"));
+            Game.Do("click " + spawner + "SectionItemButton(Clone)");
+            Game.Do("key F3");
+            GameEntity bug = GM.WorldMgr.Entities.Values.Single(e => e.Name == "creature_bug");
+            Assert.Equal(spawn.WorldPosition, bug.Transform.Position);
+
+            Utilities.Speed("SpeedNormal");
+            for (int i = 0; i < 120 && crate.ItemInventory.ItemQuantity("food_ration") == 10; i++) Game.Do("frames 10");
+            Assert.Equal(9, crate.ItemInventory.ItemQuantity("food_ration"));
+            Assert.True(Vector3.Distance(crate.WorldPosition, bug.Transform.Position) < 1.5f, "the creature stands at " + bug.Transform.Position);
+        }
+
         // Job 23: a building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
         // opens the colonist selector, the colonist picked is on the roster and listed in the window.
         [Fact]

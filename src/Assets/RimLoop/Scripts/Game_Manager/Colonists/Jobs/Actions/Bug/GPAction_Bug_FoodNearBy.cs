@@ -71,7 +71,7 @@ public class GPAction_Bug_FoodNearBy : GDGOAPAction
 
         _settings.UseYieldPerform = true;
         _settings.RequireInRange = true;
-        _settings.TargetPosition = source.WorldPosition;
+        _settings.TargetPosition = source.ParentAsEntity.ClosestWalkableBorderCell(Agent.WorldPosition).WorldPosition;
 
         return base.GetSettings(goalState);
     }
