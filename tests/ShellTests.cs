@@ -1,5 +1,6 @@
 // The shell jobs (jobs.md section 2, A, N, O, P, R): menus, load screen, intro, dialogs, saves, settings, mods,
 // Steam, feedback, language and units, driven as the player does through the host.
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -237,8 +238,9 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("\"Welcome from ModB\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
         }
 
-        // Job 83: the mod manager lists the user mods (mods.cfg order), shows a mod's details, enables it, and on
-        // closing saves mods.cfg, reloads the mods and returns to the main menu, which shows the mod's data.
+        // Job 83: the mod manager lists the user mods (mods.cfg order), shows a mod's details, enables it, reorders
+        // them by a drag of a row, and on closing saves mods.cfg, reloads the mods and returns to the main menu, which
+        // shows the mods' data.
         [Fact]
         public void ModManagerListsShowsEnablesAndReloadsOnClose()
         {
@@ -262,10 +264,41 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("\"Welcome from A\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
             Assert.Equal(new[] { "ModB=False", "ModA=True" }, File.ReadAllLines(Path.Combine(userData, "mods.cfg")));
 
+            // Mod B enabled too, then Mod A dragged above it (dropped within its own row, it stays): the later mod's
+            // strings win.
             Game.Do("click " + Game.MainMenu + "ModsBtn");
+            Game.Do("click " + Shell.ModList + "[0]/UISectionItemModListItem(Clone)/EnabledToggle");
+            DragRow(1, 1, 0.2f);
+            Assert.EndsWith("\"Mod B\"", Game.Line(Shell.ModList + "[0]/UISectionItemModListItem(Clone)/ModName"));
+            DragRow(1, 0, 0.25f);
+            Assert.EndsWith("\"Mod A\"", Game.Line(Shell.ModList + "[0]/UISectionItemModListItem(Clone)/ModName"));
+            Assert.EndsWith("\"Mod B\"", Game.Line(Shell.ModList + "[1]/UISectionItemModListItem(Clone)/ModName"));
+            Game.Do("click " + Shell.ModWin + "CloseButton");
+            Assert.Equal(new[] { "ModA=True", "ModB=True" }, File.ReadAllLines(Path.Combine(userData, "mods.cfg")));
+            Assert.EndsWith("\"Welcome from B\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+
+            // The next start loads them in that order; disabling Mod B leaves Mod A's strings.
+            Shell.Boot(userData);
+            Assert.EndsWith("\"Welcome from B\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+            Game.Do("click " + Game.MainMenu + "ModsBtn");
+            Assert.EndsWith("\"Mod A\"", Game.Line(Shell.ModList + "[0]/UISectionItemModListItem(Clone)/ModName"));
             Game.Do("click " + Shell.ModList + "[1]/UISectionItemModListItem(Clone)/EnabledToggle");
             Game.Do("click " + Shell.ModWin + "CloseButton");
-            Assert.EndsWith("\"Welcome\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+            Assert.EndsWith("\"Welcome from A\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
+        }
+
+        // A drag of a mod list row by its middle to a point of another row (at a fraction of its height from the bottom).
+        private static void DragRow(int row, int toRow, float up)
+        {
+            foreach (string command in new[] { "mouse " + RowPoint(row, 0.5f), "mousedown 0", "mouse " + RowPoint(toRow, up), "mouseup 0" })
+                Game.Do(command);
+        }
+
+        private static string RowPoint(int row, float up)
+        {
+            UnityEngine.Vector3[] corners = new UnityEngine.Vector3[4];
+            ((UnityEngine.RectTransform)UIScreen.Find(Shell.ModList + "[" + row + "]").transform).GetWorldCorners(corners);
+            return string.Format(CultureInfo.InvariantCulture, "{0} {1}", (corners[0].x + corners[2].x) / 2f, UnityEngine.Mathf.Lerp(corners[0].y, corners[2].y, up));
         }
 
         // Job 84: Steam is not running, so the game behaves as for a player without Steam: no Workshop mods, no

@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop and object registry: scenes and their root objects, the life cycle of
 // MonoBehaviours (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy), Invoke timers, delayed and
-// end-of-frame Destroy, and scene loading. Per-frame work only touches behaviours that have Update/LateUpdate.
+// end-of-frame Destroy, scene loading, and the UI layout pass after LateUpdate. Per-frame work only touches behaviours that have Update/LateUpdate.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -657,6 +657,7 @@ namespace UnityEngine.StandIn
             Coroutines.RunFramePass();
             RunTimers();
             RunUpdates(s_LateUpdateList, true);
+            UnityEngine.UI.LayoutGroup.LayOutAll();
             Coroutines.RunEndOfFramePass();
             RunPendingDestroys();
             if (s_PendingSceneLoad >= 0)
