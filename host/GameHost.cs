@@ -106,6 +106,11 @@ namespace MercuryFallen.Host
                         output.Add("mouse at " + Input.mousePosition);
                         break;
                     case "mouseworld":
+                        if (Camera.main == null)
+                        {
+                            output.Add("mouseworld: no main camera");
+                            break;
+                        }
                         string[] xyz = line.Substring(words[0].Length).Trim().Split(' ');
                         Vector3 screen = Camera.main.WorldToScreenPoint(new Vector3(ParseFloat(xyz[0]), ParseFloat(xyz[1]), ParseFloat(xyz[2])));
                         Engine.SetMousePosition(new Vector3(screen.x, screen.y, 0f));

@@ -27,6 +27,7 @@ namespace MercuryFallen.Tests
             // No elevator yet: the surface is out of sight.
             Planet.OpenMap();
             Assert.True(GM.PlanetMapUI.VisibilityOfflineGO.activeInHierarchy);
+            Assert.Equal(new[] { "mouseworld: no main camera" }, GameHost.Run("mouseworld 0 0 0"));   // none while the map shows
             Assert.False(GM.PlanetMapCamera.InputEnabled);
             Assert.NotNull(Game.Line(Planet.Win + "ui_tipwindow(Clone)/HeaderLabel: text \"The Planet\""));
             Game.Do("click " + Planet.Win + "ui_tipwindow(Clone)/CloseBtn");
