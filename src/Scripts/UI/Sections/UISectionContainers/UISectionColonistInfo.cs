@@ -1,5 +1,6 @@
 /// <summary>
-/// General information about a colonist: name and gender, age, colonist group and what the colonist is doing.
+/// General information about a colonist: name and gender, age, colonist group and what the colonist is doing;
+/// a robot is marked here to be recycled.
 /// </summary>
 public class UISectionColonistInfo : UISectionContainer
 {
@@ -52,6 +53,20 @@ public class UISectionColonistInfo : UISectionContainer
         _actionLabel.SetLeftIcon(MF.Core.GM.UIMgr.GetSprite("GenUI", "IconWork"));
         _actionLabel.HideRightcon();
         _actionLabel.SetDescriptor(_colonist.CurrentActionDescription);
+
+        GDColonistRobot robot = _colonist as GDColonistRobot;
+        if (robot != null)
+        {
+            UISectionItemToggle recycleToggle = _parentWin.AddItem(UISectionItemType.Toggle, this) as UISectionItemToggle;
+            recycleToggle.SetDescriptor(ExtString.Translate("uiseccinfo.recycle.toggle"));
+            recycleToggle.SetValue(robot.ReadyForRecycle, true);
+            recycleToggle.OnValueChanged += OnRecycleToggleChanged;
+        }
+    }
+
+    void OnRecycleToggleChanged(UISectionItemToggle toggle)
+    {
+        (_colonist as GDColonistRobot).ReadyForRecycle = toggle.toggle.isOn;
     }
 
     GDColonist FindColonist()
