@@ -331,7 +331,8 @@ namespace MercuryFallen.Tests
 
         // Job 21: a robot assembler (a solar panel and a charge pad wired to it) is set to assemble a worker robot in its window;
         // the technician brings the materials and, once the sun powers the assembler, a robot colonist is built; low on
-        // power, the robot walks to the charge pad, recharges there (action_Recharge) and its power rises.
+        // power, the robot walks to the charge pad, recharges there (action_Recharge) and its power rises. Jobs 21 and 28: a
+        // robot marked for recycling in its window is taken apart by a robot recycler; the unmarked one is left alone.
         [Fact]
         public void TechnicianAssemblesARobotThatRechargesOnAChargePad()
         {
@@ -362,6 +363,27 @@ namespace MercuryFallen.Tests
             Assert.Equal("action_Recharge", robot.ColonistEntity.FindComponent<CGOAPAgent>().CurrentAction?.Action.Name);
             Assert.True(robot.Power.Current >= 30f, "power " + robot.Power.Current);
             Assert.Same(pad, robot.ColonistEntity.PrimaryCell);
+
+            // A robot recycler (powered by a second solar panel) is built; an inactive robot is switched on and marked in its
+            // window (Recycle): it walks into the recycler's open cell and is taken apart (it leaves the colony), half of its
+            // steel (20 from its recipe, one per muscle level) dropped there. The assembled robot, not marked, is left alone.
+            Cell bay = Utilities.OpenArea(4, 3, explored: true);
+            Cell spot = Utilities.Offset(bay, 1, 1);
+            Utilities.Place("uisc_power", "solar_panel", Utilities.Offset(bay, 3, 2), Utilities.Offset(bay, 3, 2));
+            Utilities.Place("uisc_robotics", "robot_recycler", spot, spot);
+            Utilities.Place("uisc_power", "power_conduit", Utilities.Offset(bay, 2, 2), Utilities.Offset(bay, 3, 2));
+            ClickEntity(GM.WorldMgr.Entities.Values.Where(e => e.FindComponent<CInactiveRobot>() != null && GM.WorldMgr.IsExplored(e.PrimaryCell))
+                .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First());
+            Game.Do("click " + PathOf(Win, "button \"Activate\""));
+            GDColonistRobot scrapped = Assert.IsType<GDColonistRobot>(GM.ColonistMgr.Colonists.Last());
+            Game.Do("click " + PathOf(Win, "toggle \"Recycle\""));
+            Assert.True(scrapped.ReadyForRecycle);
+            int share = (20 + (int)scrapped.Muscles.CurrentRaw) / 2;
+            Utilities.RunUntil(() => !GM.ColonistMgr.Colonists.Contains(scrapped));
+            Assert.DoesNotContain(scrapped, GM.ColonistMgr.Colonists);
+            Assert.Contains(robot, GM.ColonistMgr.Colonists);
+            Assert.True(spot.IsWalkable());
+            Assert.Equal(share, GM.WorldMgr.Entities.Values.OfType<EItemContainer>().Single(c => c.PrimaryCell == spot).Inventory.ItemInventory.ItemQuantity("res_steel"));
         }
 
         // Job 23: a building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
