@@ -165,8 +165,8 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(win));
         }
     
-        // Job 29: rock marked with the HUD's mine button (mining filter on rock) is mined out by a colonist made a miner:
-        // the cell opens up and the mark is gone.
+        // Job 29: rock marked with the HUD's mine button (mining filter on rock), here an ore seam's, is mined out by a colonist
+        // made a miner: the cell opens up, the mark is gone and the ore is dropped.
         [Fact]
         public void MinerMinesTheRockMarkedForMining()
         {
@@ -176,9 +176,11 @@ namespace MercuryFallen.Tests
             Build.MakeJobRole(colonist, "prof_miner");
             Build.ExploreAll();
             CNavAgent nav = colonist.ColonistEntity.FindComponent<CNavAgent>();
-            Cell cell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "cs_dirt")
+            Cell cell = Build.FindCell(c => Build.Structures(c).Any(e => e.Name == "cs_ironore" || e.Name == "cs_coalore" || e.Name == "cs_copperore")
                 && c.NeighborsCardinal.Any(n => n != null && n.IsWalkable() && nav.IsPathPossible(n.WorldPosition)));
             GameEntity rock = Build.Structures(cell).Single();
+            string ore = rock.FindComponent<CMineable>().ResourceDroppedID;
+            int ores = MF.Core.GM.InventoryMgr.ItemQuantityInWorld(ore);
 
             Game.Do("click " + Build.HUD + "BottomBar/MineButton");
             Assert.Equal(Build.HUD + "MiningFilter/Toggles/MineStructure: toggle on", Game.Line(Build.HUD + "MiningFilter/Toggles/MineStructure"));
@@ -191,24 +193,20 @@ namespace MercuryFallen.Tests
             Assert.True(rock.Destroyed);
             Assert.True(cell.IsWalkable());
             Assert.Empty(MF.Core.GM.SelectionMgr.GetSelectedEntities(SelectionManager.EMultiSelectType.Mining));
+            Assert.Equal(ores + 3, MF.Core.GM.InventoryMgr.ItemQuantityInWorld(ore));
         }
     
-        // Job 29, deep mining: in a world with ore seams (the Ruins generator), a seam laid bare (its rock mined with
-        // Auto Mine) is marked for deep mining with the mining filter's floor toggle (SelectionManager filters the
-        // ground layer).
+        // Job 29, deep mining: the default facility holds iron, coal and copper seams; one laid bare (its rock mined with
+        // Auto Mine) is marked for deep mining with the mining filter's floor toggle (SelectionManager filters the ground
+        // layer), and a deep driller robot made a miner works it, the iron ore coming out.
         [Fact]
         public void MiningFilterOnFloorMarksABareOreSeamForDeepMining()
         {
-            Game.Boot();
-            WorldHelpers.EnableDebug();
-            WorldHelpers.StartNewGame("mercury", generator: 0);
-            WorldHelpers.DismissIntro();
-            Game.Do("key F3");
-            Game.Do("click " + Utilities.DebugOptions + "[6]");
-            Game.Do("click " + ColonistHelpers.PathOf(Build.Win + "ui_debugoptionsV2(Clone)/", "\"Explore All\""));
-            Game.Do("key F3");
+            Utilities.NewWorldAutoBuild();
+            Utilities.ExploreAll();
+            Assert.All(new[] { "floor_ironore", "floor_coal", "floor_copperore" }, id => Assert.NotEmpty(WorldHelpers.FacilityEntities(id)));
             Cell seam = Utilities.Facility.CellsFlat.First(c => c.GridPosition.x > 3 && c.GridPosition.y > 3 && c.GridPosition.x < Utilities.Facility.Size.x - 4
-                && c.GridPosition.y < Utilities.Facility.Size.y - 4 && c.GetCellLayer(Enums.ECellLayer.Ground).Entities.Any(e => e.FindComponent<CMineable>() != null));
+                && c.GridPosition.y < Utilities.Facility.Size.y - 4 && c.GetCellLayer(Enums.ECellLayer.Ground).Entities.Any(e => e.Name == "floor_ironore"));
             GameEntity ore = seam.GetCellLayer(Enums.ECellLayer.Ground).Entities.Single();
             Utilities.Mine(Utilities.Offset(seam, -1, -2), Utilities.Offset(seam, 1, 1));
             Assert.True(seam.IsWalkable());
@@ -218,6 +216,15 @@ namespace MercuryFallen.Tests
             Utilities.Click(seam);
             Assert.True(MF.Core.GM.SelectionMgr.IsEntitySelectedFor(ore, SelectionManager.EMultiSelectType.DeepMining));
             Assert.True(ore.FindComponent<CMineable>().DeepMining);
+            Game.Do("click " + Build.HUD + "BottomBar/MineButton");
+
+            // the robot spawned as the robot assembler makes it (its recipe waits for the deep driller research)
+            GDColonist robot = MF.Core.GM.ColonistMgr.SpawnColonist(Utilities.Offset(seam, 0, -1), EColonistSpawnSource.RobotAssembler, "bot_deepdriller");
+            Build.MakeJobRole(robot, "prof_miner");
+            int ironOre = MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_ironore");
+            Utilities.RunUntil(() => ore.FindComponent<CMineable>().WorkProgress >= 8);
+            Assert.Equal("action_Mine", robot.ColonistEntity.FindComponent<CGOAPAgent>().CurrentAction?.Action.Name);
+            Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_ironore") > ironOre);
         }
     
         // Job 28: the deconstruct key (ink_toggledeconstructmode, Z) opens the deconstruct filter on structures, which marks

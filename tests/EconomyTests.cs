@@ -329,7 +329,7 @@ namespace MercuryFallen.Tests
         // Jobs 50 and 49 (item chooser): each production station offers the recipes of its own group; the bio refiner's fish
         // food takes organic matter or biowaste, chosen in the item chooser. The bio refiner needs power to craft: unpowered, it
         // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none; powered by a solar
-        // panel once the sun is up, it gets the order crafted.
+        // panel once the sun is up, it gets the order crafted. The smelter smelts iron ore into steel.
         [Fact]
         public void ProductionStationsOfferTheirRecipesAndTheBioRefinerNeedsPower()
         {
@@ -392,6 +392,23 @@ namespace MercuryFallen.Tests
             Assert.Equal(2, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
             Assert.Empty(refiner.FindComponent<CCraftQueue>().RecipeQueue);
             Assert.DoesNotContain(Game.Screen(), l => l.StartsWith(queued));
+
+            // Iron ore (F3's Spawn Items drops it at an elevator) and the canister's coal are smelted into steel on the
+            // smelter's order.
+            Planet.BuildElevator();
+            Planet.SpawnItems("Resources", "Iron Ore", "Spawn 10x");
+            int steel = MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel");
+            Eco.ClickEntity(smelter);
+            Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+            Eco.WaitFor(Order + "Buttons/ApplyButton");
+            Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+            Game.Do("click " + Order + "Buttons/ApplyButton");
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            for (int i = 0; i < 100 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel") == steel; i++) GameHost.Frames(30);
+            GameHost.Frames(30);
+            Assert.Equal(steel + 1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
+            Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_ironore") <= 8);
+            Assert.Empty(smelter.FindComponent<CCraftQueue>().RecipeQueue);
         }
 
         private static string Value(string path)

@@ -91,7 +91,7 @@ namespace MercuryFallen.Tests
         [Fact]
         public void SurfaceStructuresArePlacedFromTheBuildMenuOnTilesThatAllowThem()
         {
-            Planet.NewWorld("mercury");
+            Planet.NewWorld("artifact");
             Planet.DebugOptions("Auto Build");
             Planet.BuildElevator();
             Planet.OpenMap();
@@ -276,7 +276,7 @@ namespace MercuryFallen.Tests
         [Fact]
         public void RoverDrivesScansTheBiomeThenExploresAPointOfInterest()
         {
-            Planet.NewWorld("mercury");
+            Planet.NewWorld("artifact");
             GDColonist crew;
             ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
             string actions = Planet.Map + "VehicleActionBar/ActionButtons/";
@@ -531,7 +531,7 @@ namespace MercuryFallen.Tests
         [Fact]
         public void RoverInvestigatesThePointOfInterestItStandsOn()
         {
-            Planet.NewWorld("mercury");
+            Planet.NewWorld("artifact");
             GDColonist crew;
             ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
             string actions = Planet.Map + "VehicleActionBar/ActionButtons/";
