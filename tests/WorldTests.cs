@@ -47,6 +47,11 @@ namespace MercuryFallen.Tests
             foreach (GDColonist sleeper in sleepers)
                 foreach (GDJobRole role in roles)
                     Assert.Equal(role.MinSkills.All(s => sleeper.FindAttribute(s.Key).Current >= s.Value), role.CanBeAssignedTo(sleeper));
+
+            // and its research points stop at its research cap (200)
+            Eco.AddResearchPoints(13);
+            string points = Eco.Hud + "TopBar/Currencies/List/CurrencyTemplate(Clone)/Count";
+            Assert.Equal(points + ": text \"200\"", Game.Line(points));
         }
 
         // Job 6 rule: the seed and the size alone make the facility: the same seed gives the same map again, another

@@ -85,7 +85,7 @@ public class CurrencyController
     {
         foreach (GDCurrency gd in Currencies.Keys)
         {
-            _currencyCaps[gd] = gd.StartingCap;
+            _currencyCaps[gd] = gd.Name == "currency_research" ? WorldMgr.WorldSettings.StartingResearchCap : gd.StartingCap;
         }
 
         HashSet<EntityComponent> comps = ComponentsMgr.FindComponents<CCurrencyCapProvider>();
