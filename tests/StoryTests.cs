@@ -23,7 +23,7 @@ namespace MercuryFallen.Tests
             Stories.Choose("...");
             Assert.StartsWith("The facility is quiet.", Stories.StoryLine());
             Stories.Choose("Look around");
-            Assert.StartsWith("The elevator to the surface still has power.", Stories.StoryLine());
+            Assert.StartsWith("The elevator to the surface is gone;", Stories.StoryLine());
             Stories.Choose("...");
             Stories.Choose("What now?");
             Stories.Choose("...");
