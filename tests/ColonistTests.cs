@@ -367,11 +367,11 @@ namespace MercuryFallen.Tests
             // A robot recycler (powered by a second solar panel) is built; an inactive robot is switched on and marked in its
             // window (Recycle): it walks into the recycler's open cell and is taken apart (it leaves the colony), half of its
             // steel (20 from its recipe, one per muscle level) dropped there. The assembled robot, not marked, is left alone.
-            Cell bay = Utilities.OpenArea(4, 3, explored: true);
-            Cell spot = Utilities.Offset(bay, 1, 1);
-            Utilities.Place("uisc_power", "solar_panel", Utilities.Offset(bay, 3, 2), Utilities.Offset(bay, 3, 2));
+            Cell bay = Utilities.OpenArea(4, 2, explored: true);
+            Cell spot = Utilities.Offset(bay, 1, 0);
+            Utilities.Place("uisc_power", "solar_panel", Utilities.Offset(bay, 3, 1), Utilities.Offset(bay, 3, 1));
             Utilities.Place("uisc_robotics", "robot_recycler", spot, spot);
-            Utilities.Place("uisc_power", "power_conduit", Utilities.Offset(bay, 2, 2), Utilities.Offset(bay, 3, 2));
+            Utilities.Place("uisc_power", "power_conduit", Utilities.Offset(bay, 2, 1), Utilities.Offset(bay, 3, 1));
             ClickEntity(GM.WorldMgr.Entities.Values.Where(e => e.FindComponent<CInactiveRobot>() != null && GM.WorldMgr.IsExplored(e.PrimaryCell))
                 .OrderBy(e => Vector3.Distance(e.Transform.Position, GM.FacilityCamera.ViewPosition)).First());
             Game.Do("click " + PathOf(Win, "button \"Activate\""));

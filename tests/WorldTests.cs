@@ -25,8 +25,8 @@ namespace MercuryFallen.Tests
             Vector3[] corners = new Vector3[4];
             window.MapImage.rectTransform.GetWorldCorners(corners);
             Vector3 marker = window.StartPositionMarker.transform.position;
-            Assert.Equal(previewed.CameraStartPosition.x / previewed.MapData.Size.x, (marker.x - corners[0].x) / (corners[2].x - corners[0].x), 3);
-            Assert.Equal(previewed.CameraStartPosition.z / previewed.MapData.Size.y, (marker.y - corners[0].y) / (corners[2].y - corners[0].y), 3);
+            Assert.Equal(previewed.CameraStartPosition.x / previewed.MapData.Size.x, (marker.x - corners[0].x) / (corners[2].x - corners[0].x), 0.001);
+            Assert.Equal(previewed.CameraStartPosition.z / previewed.MapData.Size.y, (marker.y - corners[0].y) / (corners[2].y - corners[0].y), 0.001);
             string word = Game.Line(WorldHelpers.SeedInput);
             Game.Do("click " + WorldHelpers.NewGameSection + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
             Assert.NotEqual(word, Game.Line(WorldHelpers.SeedInput));
