@@ -9,6 +9,9 @@ using UnityEngine;
 /// become open conditions in turn, until every open condition holds in the agent's world state (its memory).
 /// The goal gets the plan's tail node (OnGoalPlanComplete), whose parents give the actions in the order they are
 /// performed, or OnGoalPlanFailed when there is no plan.
+/// Every candidate is asked with the agent's blackboard as its node's actions left it. What the candidates not in
+/// the plan reserved or stored is released by their own cleanup, and the blackboard is left as the plan's actions
+/// left it.
 /// </summary>
 public class GOAPManager : IManager, IManagerUpdate
 {
@@ -20,11 +23,15 @@ public class GOAPManager : IManager, IManagerUpdate
     private Queue<GDGOAPGoal> _goalQueue;
     private int _nodeOrder;
 
+    // Cleans up candidates not in the plan: they hold no interact spot, which only PostPlanSetup reserves.
+    private GOAPActionSettings _unplannedSettings;
+
     public GOAPManager()
     {
         GOAPState.Warmup(STATE_POOL_SIZE);
         _goalQueue = new Queue<GDGOAPGoal>();
         _nodeOrder = 0;
+        _unplannedSettings = new GOAPActionSettings();
     }
 
     /// <summary>
@@ -83,11 +90,13 @@ public class GOAPManager : IManager, IManagerUpdate
         List<GDGOAPAction> actions = new List<GDGOAPAction>(agent.AllowableActions);
 
         List<GOAPPlanNode> nodes = new List<GOAPPlanNode>();
+        List<KeyValuePair<GDGOAPAction, GOAPState>> askings = new List<KeyValuePair<GDGOAPAction, GOAPState>>();
+        GOAPState rootBoard = GOAPState.Instantiate(agent.Blackboard);
         GOAPPlanNode tail = null;
 
         try
         {
-            tail = Search(goal.State, worldState, actions, nodes);
+            tail = Search(goal.State, worldState, agent.Blackboard, rootBoard, actions, nodes, askings);
         }
         catch (Exception e)
         {
@@ -97,6 +106,8 @@ public class GOAPManager : IManager, IManagerUpdate
 
         try
         {
+            ReleaseUnplanned(agent.Blackboard, rootBoard, tail, askings);
+
             if (tail != null)
             {
                 goal.OnGoalPlanComplete(tail);
@@ -112,11 +123,55 @@ public class GOAPManager : IManager, IManagerUpdate
             {
                 node.OpenState.Recycle();
             }
+            foreach (KeyValuePair<GDGOAPAction, GOAPState> asking in askings)
+            {
+                asking.Value.Recycle();
+            }
+            rootBoard.Recycle();
         }
     }
 
+    // Each asking not in the plan is cleaned up as its action cleans up after itself, with the blackboard as the
+    // asking left it. A planned action cleaned up so has its settings made again as its node left the blackboard.
+    private void ReleaseUnplanned(GOAPState blackboard, GOAPState rootBoard, GOAPPlanNode tail, List<KeyValuePair<GDGOAPAction, GOAPState>> askings)
+    {
+        HashSet<GOAPState> planned = new HashSet<GOAPState>();
+        for (GOAPPlanNode node = tail; node != null; node = node.Parent)
+        {
+            planned.Add(node.Board);
+        }
+
+        HashSet<GDGOAPAction> cleaned = new HashSet<GDGOAPAction>();
+        foreach (KeyValuePair<GDGOAPAction, GOAPState> asking in askings)
+        {
+            if (!planned.Contains(asking.Value))
+            {
+                SetBoard(blackboard, asking.Value);
+                asking.Key.ExitReset(_unplannedSettings);
+                cleaned.Add(asking.Key);
+            }
+        }
+
+        for (GOAPPlanNode node = tail; node != null && node.Parent != null; node = node.Parent)
+        {
+            if (cleaned.Contains(node.Action))
+            {
+                SetBoard(blackboard, node.Board);
+                node.Action.GetSettings(node.Parent.OpenState);
+            }
+        }
+
+        SetBoard(blackboard, tail != null ? tail.Board : rootBoard);
+    }
+
+    private void SetBoard(GOAPState blackboard, GOAPState board)
+    {
+        blackboard.Clear();
+        blackboard.AddFromState(board);
+    }
+
     // A* from the goal's state back to the world state. Every node made is added to nodes.
-    private GOAPPlanNode Search(GOAPState goalState, GOAPState worldState, List<GDGOAPAction> actions, List<GOAPPlanNode> nodes)
+    private GOAPPlanNode Search(GOAPState goalState, GOAPState worldState, GOAPState blackboard, GOAPState rootBoard, List<GDGOAPAction> actions, List<GOAPPlanNode> nodes, List<KeyValuePair<GDGOAPAction, GOAPState>> askings)
     {
         GOAPState rootState = GOAPState.Instantiate();
         List<string> rootKeys = new List<string>();
@@ -125,7 +180,7 @@ public class GOAPManager : IManager, IManagerUpdate
             AddOpenCondition(rootState, rootKeys, condition.Key, condition.Value, worldState);
         }
 
-        GOAPPlanNode root = new GOAPPlanNode(null, null, null, 0f, rootState, rootKeys, _nodeOrder++);
+        GOAPPlanNode root = new GOAPPlanNode(null, null, null, 0f, rootState, rootKeys, _nodeOrder++, rootBoard);
         nodes.Add(root);
 
         List<GOAPPlanNode> frontier = new List<GOAPPlanNode>();
@@ -146,7 +201,7 @@ public class GOAPManager : IManager, IManagerUpdate
             }
             expanded++;
 
-            Expand(node, worldState, actions, frontier, nodes);
+            Expand(node, worldState, blackboard, actions, frontier, nodes, askings);
         }
 
         return null;
@@ -155,7 +210,7 @@ public class GOAPManager : IManager, IManagerUpdate
     // Children of node: one per action that brings about its last open condition (the one needed last before
     // node's action; an action's preconditions are worked back from the last listed, so they are brought about
     // in the order the action lists them).
-    private void Expand(GOAPPlanNode node, GOAPState worldState, List<GDGOAPAction> actions, List<GOAPPlanNode> frontier, List<GOAPPlanNode> nodes)
+    private void Expand(GOAPPlanNode node, GOAPState worldState, GOAPState blackboard, List<GDGOAPAction> actions, List<GOAPPlanNode> frontier, List<GOAPPlanNode> nodes, List<KeyValuePair<GDGOAPAction, GOAPState>> askings)
     {
         string key = node.OpenKeys[node.OpenKeys.Count - 1];
         object wanted = node.OpenState.Get(key);
@@ -183,13 +238,18 @@ public class GOAPManager : IManager, IManagerUpdate
             // Copy before the action is asked anything else: it reuses its effect and precondition states.
             List<KeyValuePair<string, object>> effectList = new List<KeyValuePair<string, object>>(effects.Values);
 
+            // Asked as this node's actions left the blackboard, not as the candidate asked before it left it.
+            SetBoard(blackboard, node.Board);
             action.Preconditions.Clear();
             GOAPState preconditions = action.GeneratePreconditions(node.OpenState);
             List<KeyValuePair<string, object>> preconditionList = preconditions != null
                 ? new List<KeyValuePair<string, object>>(preconditions.Values)
                 : new List<KeyValuePair<string, object>>();
 
-            if (!action.CheckProceduralPreconditions(node.OpenState))
+            bool usable = action.CheckProceduralPreconditions(node.OpenState);
+            GOAPState board = GOAPState.Instantiate(blackboard);
+            askings.Add(new KeyValuePair<GDGOAPAction, GOAPState>(action, board));
+            if (!usable)
             {
                 continue;
             }
@@ -232,7 +292,7 @@ public class GOAPManager : IManager, IManagerUpdate
             GOAPActionSettings settings = action.GetSettings(node.OpenState);
             float cost = node.TotalCost + action.GetBaseCost();
 
-            GOAPPlanNode child = new GOAPPlanNode(node, action, settings, cost, childState, childKeys, _nodeOrder++);
+            GOAPPlanNode child = new GOAPPlanNode(node, action, settings, cost, childState, childKeys, _nodeOrder++, board);
             nodes.Add(child);
             frontier.Add(child);
         }

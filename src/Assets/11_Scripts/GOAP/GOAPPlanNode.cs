@@ -19,7 +19,10 @@ public class GOAPPlanNode
     private List<string> _openKeys;
     private int _order;
 
-    internal GOAPPlanNode(GOAPPlanNode parent, GDGOAPAction action, GOAPActionSettings actionSettings, float totalCost, GOAPState openState, List<string> openKeys, int order)
+    // The agent's blackboard as this node's actions left it when they were asked.
+    private GOAPState _board;
+
+    internal GOAPPlanNode(GOAPPlanNode parent, GDGOAPAction action, GOAPActionSettings actionSettings, float totalCost, GOAPState openState, List<string> openKeys, int order, GOAPState board)
     {
         _parent = parent;
         _action = action;
@@ -28,6 +31,7 @@ public class GOAPPlanNode
         _openState = openState;
         _openKeys = openKeys;
         _order = order;
+        _board = board;
     }
 
     public GOAPPlanNode Parent { get { return _parent; } }
@@ -45,6 +49,8 @@ public class GOAPPlanNode
 
     // Order in which the node was made, for ties between nodes of equal cost.
     internal int Order { get { return _order; } }
+
+    internal GOAPState Board { get { return _board; } }
 
     internal bool UsesAction(GDGOAPAction action)
     {
