@@ -55,11 +55,11 @@ namespace MercuryFallen.Tests
             Game.Do("key F3");
         }
 
-        // Runs the game at hyper speed until done holds (at most about 60 s of frames), then pauses it.
-        public static void RunUntil(System.Func<bool> done)
+        // Runs the game at hyper speed until done holds (at most steps times 30 frames, about 60 s by default), then pauses it.
+        public static void RunUntil(System.Func<bool> done, int steps = 120)
         {
             Speed("SpeedHyper");
-            for (int i = 0; i < 120 && !done(); i++) Game.Do("frames 30");
+            for (int i = 0; i < steps && !done(); i++) Game.Do("frames 30");
             Game.Do("frames 10");
             Speed("SpeedPause");
         }

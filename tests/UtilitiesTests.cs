@@ -69,6 +69,34 @@ namespace MercuryFallen.Tests
             Assert.Contains("\"0W / 0W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
         }
 
+        // Job 34: a coal generator placed while the technician repairs the start's damaged doors asks for coal at once; she
+        // brings it from the supply canister's coal once she is free and the generator powers up; a second coal generator
+        // placed later is fuelled too.
+        [Fact]
+        public void TechnicianFuelsCoalGeneratorsPlacedWhileSheIsBusy()
+        {
+            EColonist technician = NewWorldWithColonist("Technician");
+            Cell first = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_power", "power_generator", first, first);
+            CElectricCreatorSolidFuel generator = first.FindGameEntity("power_generator").FindComponent<CElectricCreatorSolidFuel>();
+            Speed("SpeedHyper");
+            Game.Do("frames 30");
+            Assert.NotNull(generator.HaulItemsRequest);
+            Assert.Equal("action_RepairObject", technician.AIController.GOAPAgent.CurrentAction.Action.Name);
+
+            RunUntil(() => generator.FuelStored > 0, 240);
+            Assert.InRange(generator.FuelStored, 90f, 100f);
+            Assert.Equal(300, generator.OutputAmount());
+            Click(first);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Output: 300W\""));
+
+            Cell second = Offset(OpenArea(3, 3, explored: true), 1, 1);
+            Place("uisc_power", "power_generator", second, second);
+            CElectricCreatorSolidFuel other = second.FindGameEntity("power_generator").FindComponent<CElectricCreatorSolidFuel>();
+            RunUntil(() => other.FuelStored > 0);
+            Assert.Equal(300, other.OutputAmount());
+        }
+
         // Job 33, storage: a battery on the network stores what the generator makes beyond what is used, and keeps a
         // water pump running once the generator is gone, until it runs empty.
         [Fact]
