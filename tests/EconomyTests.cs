@@ -329,7 +329,8 @@ namespace MercuryFallen.Tests
         // Jobs 50 and 49 (item chooser): each production station offers the recipes of its own group; the bio refiner's fish
         // food takes organic matter or biowaste, chosen in the item chooser. The bio refiner needs power to craft: unpowered, it
         // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none; powered by a solar
-        // panel once the sun is up, it gets the order crafted. The smelter smelts iron ore into steel.
+        // panel once the sun is up, it gets the order crafted, as does a tech printer on the panel (issue 20: by a colonist
+        // whose roles are Engineer, Hauler and Cook). The smelter smelts iron ore into steel.
         [Fact]
         public void ProductionStationsOfferTheirRecipesAndTheBioRefinerNeedsPower()
         {
@@ -371,26 +372,44 @@ namespace MercuryFallen.Tests
             Assert.Equal("image res_fishfood", Value(queued + "OutputItemBtn/Icon"));
             Assert.Equal("image res_organics", Value(queued + "Ingredients/UISectionItemEntityItemQty(Clone)/Icon"));
 
+            // Issue 20: a tech printer south-east of the refiner with an order of tech (the canister's copper and resin), and an
+            // order of that resin at the refiner, for a colonist whose roles are Engineer, Hauler and Cook.
+            Planet.DebugOptions("Ignore Required Research");
+            Cell at = refiner.PrimaryCell, panel = Utilities.Offset(at, -2, 0), printerAt = Utilities.Offset(at, 2, -1);
+            Utilities.Place("uisc_production", "tech_printer", printerAt, printerAt);
+            GameEntity printer = printerAt.FindGameEntity("tech_printer");
+            foreach (GameEntity station in new[] { refiner, printer })
+            {
+                Eco.ClickEntity(station);
+                Game.Do("click " + Eco.EntitySection("Crafting") + "UISectionItemHGroup(Clone)/SectionItemButton(Clone)");
+                Eco.WaitFor(Order + "Buttons/ApplyButton");
+                Game.Do("click " + OrderItems + "UISectionItemSpinner(Clone)/IncrementBtn");
+                Game.Do("click " + Order + "Buttons/ApplyButton");
+            }
+            int tech = MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech");
+
             Eco.WakeColonist();
-            Eco.SetJobRoles("Engineer", "None", "None");
+            Eco.SetJobRoles("Engineer", "Hauler", "Cook");
             Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
             GameHost.Frames(600);
-            Assert.False(GenUtil.IsEntityOperational(refiner));
+            Assert.False(GenUtil.IsEntityOperational(refiner) || GenUtil.IsEntityOperational(printer));
             Assert.Equal(0, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
             Assert.Equal(10, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_organics"));
 
-            // A solar panel two cells from the refiner (its model stands over the cell beside it) and a conduit to it: once
-            // the sun gives power, the engineer crafts the order and the refiner's queue empties.
-            Planet.DebugOptions("Ignore Required Research");
-            Cell at = refiner.PrimaryCell, panel = Utilities.Offset(at, -2, 0);
+            // A solar panel two cells from the refiner (its model stands over the cell beside it) and conduits to the refiner
+            // and the printer: while the sun gives power, the colonist crafts the three orders (the slow tech may take into the
+            // next day) and the queues empty.
             Utilities.Place("uisc_power", "solar_panel", panel, panel);
-            Utilities.Place("uisc_power", "power_conduit", panel, at);
+            Utilities.Place("uisc_power", "power_conduit", panel, Utilities.Offset(at, 2, 0));
+            Utilities.Place("uisc_power", "power_conduit", printerAt, printerAt);
             Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
             for (int i = 0; i < 600 && !GenUtil.IsEntityOperational(refiner); i++) UnityEngine.StandIn.Engine.Step(0.1f);
             Assert.True(GenUtil.IsEntityOperational(refiner));
-            for (int i = 0; i < 100 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood") == 0; i++) GameHost.Frames(30);
+            for (int i = 0; i < 600 && MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech") == tech; i++) GameHost.Frames(30);
             Assert.Equal(2, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_fishfood"));
+            Assert.Equal(tech + 1, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_tech"));
             Assert.Empty(refiner.FindComponent<CCraftQueue>().RecipeQueue);
+            Assert.Empty(printer.FindComponent<CCraftQueue>().RecipeQueue);
             Assert.DoesNotContain(Game.Screen(), l => l.StartsWith(queued));
 
             // Iron ore (F3's Spawn Items drops it at an elevator) and the canister's coal are smelted into steel on the
