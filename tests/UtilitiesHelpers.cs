@@ -192,6 +192,11 @@ namespace MercuryFallen.Tests
             FieldInfo data = typeof(UIHUDBuildObjectListItem).GetField("_gameData", BindingFlags.NonPublic | BindingFlags.Instance);
             int item = Object.FindObjectsOfType<UIHUDBuildObjectListItem>().First(i => ((GameData)data.GetValue(i)).Name == entity).transform.GetSiblingIndex();
             Game.Do("click " + Hud + "BuildMenu/ListContent/BuildObjectListItem(Clone)[" + item + "]");
+            // An object placed alone goes to the cell of the entity under the mouse: a colonist walking in front of the
+            // cell would take it, so the player waits until none is there.
+            LookAt(to);
+            Game.Do("mouseworld " + to.GridPosition.x + " 0 " + to.GridPosition.y);
+            for (int i = 0; i < 30 && GM.MouseController.EntityUnderMouse is EColonist; i++) Game.Do("frames 5");
             Drag(from, to);
             if (keepPlacing) return;
             Game.Do("mousedown 1");
