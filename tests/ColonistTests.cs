@@ -20,7 +20,7 @@ namespace MercuryFallen.Tests
             Vector3 start = colonist.ColonistEntity.Transform.Position;
 
             Game.Do("click " + Hud + "TopBar/GameSpeed/SpeedHyper");
-            for (int i = 0; i < 40 && done.Count < 2; i++) Game.Do("frames 30");
+            for (int i = 0; i < 40 && (done.Count < 2 || colonist.ColonistEntity.Transform.Position == start); i++) Game.Do("frames 30");
 
             CGOAPAgent agent = colonist.ColonistEntity.FindComponent<CGOAPAgent>();
             Assert.Equal("gl_stayalive", agent.CurrentGoal.Name);
