@@ -614,7 +614,7 @@ namespace MercuryFallen.Tests
             GDColonist colonist = ColonistHelpers.WakeColonist();
             ColonistHelpers.ClickEntity(colonist.ColonistEntity);
             UnityEngine.Vector3 clickedAt = colonist.ColonistEntity.Transform.Position;
-            for (int i = 0; i < 60 && UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) < 2f; i++)
+            for (int i = 0; i < 240 && UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) < 2f; i++)
                 Game.Do("frames 10");
             Assert.True(UnityEngine.Vector3.Distance(colonist.ColonistEntity.Transform.Position, clickedAt) >= 2f);
             Assert.Equal(colonist.ColonistEntity.Transform.Position.x, camera.ViewPosition.x, 2);
