@@ -188,7 +188,7 @@ public class GOAPState
         {
             object otherVal;
             otherState.Values.TryGetValue(value.Key, out otherVal);
-            if (Equals(value.Value, otherVal))
+            if (!Equals(value.Value, otherVal))
             {
                 count++;
                 if (count >= maxMissing)
