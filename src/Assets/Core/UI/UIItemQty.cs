@@ -15,7 +15,7 @@ public class UIItemQty : UIElementBase
     }
 
     public void SetItem(GDItem item, int qty) {
-        this._qty = 0;
+        this._qty = qty;
         this.UpdateQtyText();
         this.Icon.sprite = item.SpriteIcon;
         this.TooltipData.Type = ToolTipType.WordWrap;
