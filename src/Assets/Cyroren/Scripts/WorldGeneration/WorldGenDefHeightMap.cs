@@ -112,6 +112,8 @@ namespace WorldGen
                 2.5,
                 UnityEngine.Random.Range(0, Int32.MaxValue));
 
+            _worldGenData.Max = float.MinValue;
+            _worldGenData.Min = float.MaxValue;
             for (int x = 0; x < sizeX; x++)
             {
                 for (int y = 0; y < sizeY; y++)
@@ -232,11 +234,18 @@ namespace WorldGen
             }
 
             count = 0;
-            foreach (var tile in _tileGroups[maskType].Tiles)
+            for (int x = 0; x < _worldGenData.Size.x; x++)
             {
-                if (newCells[count] == true)
-                    tile.Type = aliveType;
-                count++;
+                for (int y = 0; y < _worldGenData.Size.y; y++)
+                {
+                    WorldGenTile tile = _worldGenData[x, y];
+                    if (tile.Type != maskType && tile.Type != aliveType)
+                        continue;
+
+                    if (newCells[count] == true && tile.Type == maskType)
+                        tile.Type = aliveType;
+                    count++;
+                }
             }
 
             List<WorldGenTile> tilesToMove = _tileGroups[maskType].Tiles.Where(t => t.Type == aliveType).ToList();
