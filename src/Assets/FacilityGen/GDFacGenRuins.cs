@@ -131,12 +131,12 @@ public class GDFacGenRuins : GDFacilityGen
 
         if (HasPropertyValue("min_floor_wear"))
         {
-            minRuinsFloorWear = GetPropertyValue<int>("min_floor_wear");
+            minRuinsFloorWear = GetPropertyValue<float>("min_floor_wear");
         }
 
         if (HasPropertyValue("max_floor_wear"))
         {
-            maxRuinsFloorWear = GetPropertyValue<int>("max_floor_wear");
+            maxRuinsFloorWear = GetPropertyValue<float>("max_floor_wear");
         }
 
         if (HasPropertyValue("itemchest_count_multiplier"))
@@ -363,7 +363,8 @@ public class GDFacGenRuins : GDFacilityGen
             for (int y = 0; y < _mapData.Size.y; y++)
             {
                 var coalOreTile = coalOreTiles[x, y];
-                if (coalOreTile.Type == WorldGen.WorldGenTile.TileType.Coal)
+                if (_mapData[x, y].Type == WorldGen.WorldGenTile.TileType.DirtSolid &&
+                    coalOreTile.Type == WorldGen.WorldGenTile.TileType.Coal)
                 {
                     _mapData[x, y].Type = WorldGen.WorldGenTile.TileType.Coal;
                 }
@@ -378,7 +379,8 @@ public class GDFacGenRuins : GDFacilityGen
             for (int y = 0; y < _mapData.Size.y; y++)
             {
                 var copperOreTile = copperOreTiles[x, y];
-                if (copperOreTile.Type == WorldGen.WorldGenTile.TileType.CopperOre)
+                if (_mapData[x, y].Type == WorldGen.WorldGenTile.TileType.DirtSolid &&
+                    copperOreTile.Type == WorldGen.WorldGenTile.TileType.CopperOre)
                 {
                     _mapData[x, y].Type = WorldGen.WorldGenTile.TileType.CopperOre;
                 }

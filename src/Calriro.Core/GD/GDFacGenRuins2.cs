@@ -363,7 +363,8 @@ public class GDFacGenRuins2 : GDFacilityGen
             {
                 var tile = coalTiles[x, y];
 
-                if (tile.Type != WorldGenTile.TileType.Coal)
+                var dTile = _mapData[x, y];
+                if (dTile.Type != WorldGenTile.TileType.DirtSolid || tile.Type != WorldGenTile.TileType.Coal)
                     continue;
                 
                 _mapData[x, y].Type = WorldGenTile.TileType.Coal;
@@ -401,7 +402,8 @@ public class GDFacGenRuins2 : GDFacilityGen
             {
                 var tile = copperTiles[x, y];
 
-                if (tile.Type != WorldGenTile.TileType.CopperOre)
+                var dTile = _mapData[x, y];
+                if (dTile.Type != WorldGenTile.TileType.DirtSolid || tile.Type != WorldGenTile.TileType.CopperOre)
                     continue;
                 
                 _mapData[x, y].Type = WorldGenTile.TileType.CopperOre;
