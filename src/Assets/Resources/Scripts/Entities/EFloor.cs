@@ -90,7 +90,7 @@ public class EFloor : EStructure
     private void UpdateDecorColors()
     {
         if (_primaryCell.DecorLevel < 0)
-            _gameObject.SetMaterialHighlight(true, Color.Lerp(Color.red, Color.white, Mathf.Abs(_primaryCell.DecorLevel)));
+            _gameObject.SetMaterialHighlight(true, Color.Lerp(Color.white, Color.red, Mathf.Abs(_primaryCell.DecorLevel)));
         else
             _gameObject.SetMaterialHighlight(true, Color.Lerp(Color.white, Color.green, _primaryCell.DecorLevel));
     }
