@@ -11,8 +11,8 @@ public class GDZoneRoom : GDZone
     float _decorAverage;
     float _lightLevel;
     float _efficiency;
-    List<GameEntity> _borderEntities;
-    List<GameEntity> _cellEntities;
+    List<GameEntity> _borderEntities = new List<GameEntity>();
+    List<GameEntity> _cellEntities = new List<GameEntity>();
 
     /// We use our own DisplayName because the Room Type can change and we can just use that type for our name.
     public override string DisplayName
@@ -267,7 +267,8 @@ public class GDZoneRoom : GDZone
 
     public override bool IsValidPlacementCell(Cell c)
     {
-        base.IsValidPlacementCell(c);
+        if (!base.IsValidPlacementCell(c))
+            return false;
 
         // Dont Allow Placement of Room Cell if it is being used at a Wall, that's invalid
         if (c.GetCellLayer(Enums.ECellLayer.Structure).Entities.Where(e => e is EWall).Any())
