@@ -803,7 +803,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
         _unloading = true;
         _facility.Destroy();
         _facility = null;
-        _planetMap.Destroy();
+        _planetMap?.Destroy();
         _planetMap = null;
 
         List<GameEntity> ents = new List<GameEntity>(_facilityEntities.Values);
@@ -874,7 +874,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
 
             if (_cellSpawnY == _facility.Size.y)
             {
-                return true;
+                break;
             }
 
             Cell c = _facility[_cellSpawnX, _cellSpawnY];
@@ -920,7 +920,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
 
             if (_cellSpawnY == _facility.Size.y)
             {
-                return true;
+                break;
             }
 
             WorldGen.WorldGenTile tweakTile = _facilityGenerator.MapData[_cellSpawnX, _cellSpawnY];
@@ -945,7 +945,7 @@ public class WorldManager : IManager, IManagerUpdate, IManagerSaveLoad
                 }
             }
 
-            if (tweakTile.FOWVisible)
+            if (tweakTile != null && tweakTile.FOWVisible)
             {
                 AddExploredCell(c);
             }
