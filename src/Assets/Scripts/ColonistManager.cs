@@ -241,7 +241,7 @@ public class ColonistManager : IManager, IManagerUpdate, IManagerSaveLoad, IMana
 			{
 				int numToLose = numCols - pair.Value - NumColonistsWithOxygenDeprivation(pair.Key);
 				if(numToLose <= 0)
-					return;
+					continue;
 
 				List<GDColonist> potentialCols = _colonists.Where(c => c.IsDead == false && c.IsInFacility).ToList();
 				potentialCols.Shuffle();
@@ -266,7 +266,8 @@ public class ColonistManager : IManager, IManagerUpdate, IManagerSaveLoad, IMana
 				{
 					foreach(GDColonist col in _colonists)
 					{
-						col.RemoveAttributeEffect("oxygen_deprivation");
+						if (col.Group.Name == pair.Key.Name)
+							col.RemoveAttributeEffect("oxygen_deprivation");
 					}
 				}
 			}
