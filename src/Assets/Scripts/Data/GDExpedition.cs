@@ -197,6 +197,11 @@ public class GDExpedition : GameData
             {
                 Debug.LogError(this + " :: Error Loading Party Vehicle With Instance Id: " + vehicleInstanceId);
             }
+            else
+            {
+                _surfaceVehicle = _partyVehicle.VehicleEntity;
+                _onFoot = _partyVehicle.Name == "pmvd_onfoot";
+            }
         }
         else
         {
