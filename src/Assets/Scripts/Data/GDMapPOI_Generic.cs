@@ -37,6 +37,7 @@ public class GDMapPOI_General : GDMapPOI
                 Debug.LogError(_name + " :: Error Loading Min Job Role Value. '" + pair.Key + "' not a valid job role");
                 continue;
             }
+            _requiredJobLevel[role] = System.Convert.ToInt32(pair.Value);
         }
     }
 
