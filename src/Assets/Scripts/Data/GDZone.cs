@@ -18,6 +18,7 @@ public class GDZone : GameData
     private CGraphicModel _graphic;
     private CTransform _transform;
     private CGameObject _gameObject;
+    private List<GameObject> _cellGraphics = new List<GameObject>();
 
     private bool _zoneIsValid;
 
@@ -230,7 +231,7 @@ public class GDZone : GameData
 
     private void InitVisuals()
     {
-        if (_primaryCell != null)
+        if (_primaryCell != null || Cells.Count == 0)
             return;
 
         _graphic = this.FindComponent<CGraphicModel>();
@@ -263,9 +264,15 @@ public class GDZone : GameData
         if (_graphic != null)
         {
             Debug.Log(this + " :: UpdateVisuals. Cell Count: " + _cells.Count);
+            foreach (GameObject old in _cellGraphics)
+            {
+                GameObject.Destroy(old);
+            }
+            _cellGraphics.Clear();
             foreach (Cell c in _cells)
             {
                 GameObject graphic = _graphic.GetInstance(0);
+                _cellGraphics.Add(graphic);
                 graphic.transform.SetParent(_gameObject.transform);
                 graphic.transform.position = c.WorldPosition;
             }
@@ -325,7 +332,7 @@ public class GDZone : GameData
             }
         }
 
-        SetCells(cells);
+        SetCells(cells.Where(cell => cell != null).ToArray());
     }
     #endregion ISerializeXml
 
