@@ -595,10 +595,10 @@ public class CGOAPAgent : EntityComponent
 		{
 			if(_currentAction.Settings.RequireInRange && Vector3.Distance(this.ParentAsEntity.Transform.Position, _currentAction.Settings.TargetPosition) > 0.1f)
             {
-				EColonist c = this.Parent as EColonist;
-				if (c.AIController.NavAgent.EndPosition != _currentAction.Settings.TargetPosition)
+				CNavAgent navAgent = this.Parent.FindComponent<CNavAgent>();
+				if (navAgent != null && navAgent.EndPosition != _currentAction.Settings.TargetPosition)
 				{
-					c.AIController.NavAgent.BuildPath(_currentAction.Settings.TargetPosition, true);
+					navAgent.BuildPath(_currentAction.Settings.TargetPosition, true);
 					return;
 				}
 			}
