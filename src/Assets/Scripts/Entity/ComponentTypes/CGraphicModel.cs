@@ -106,6 +106,15 @@ public class CGraphicModel : EntityComponent
 					}
 					break;
 				}
+			case EConnectedType.SelectRnd:
+				{
+					// load sequential variations until one is missing.
+					for (int i = 0; Singleton<GameManager>.Instance.GameDataDB.GetResource<GameObject>(_resourcePath + "_" + i) != null; i++)
+					{
+						AttemptResourceLoad(_resourcePath + "_" + i);
+					}
+					break;
+				}
 		}
     }
 
