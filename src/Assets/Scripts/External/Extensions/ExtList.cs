@@ -24,7 +24,8 @@ public static class ExtList
         int n = list.Count;
         while (n > 1)
         {
-            int k = (rng.Next(0, n)) % n;
+            int k;
+            lock (rng) { k = (rng.Next(0, n)) % n; }
             n--;
             T value = list[k];
             list[k] = list[n];
