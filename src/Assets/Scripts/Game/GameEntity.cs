@@ -456,7 +456,7 @@ public class GameEntity : GameData
         } 
 
         foreach (KeyValuePair<Cell, EFootprintCellType> kvp in _footprintCells) {
-            if (c.IsNeighbor(kvp.Key) || kvp.Value == EFootprintCellType.Walkable) {
+            if (c.IsNeighbor(kvp.Key) || (kvp.Key == c && kvp.Value == EFootprintCellType.Walkable)) {
                 return true;
             }
         }
