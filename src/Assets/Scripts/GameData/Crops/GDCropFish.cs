@@ -145,6 +145,10 @@ public class GDCropFish : GDCrop
         _foodLevel.SetCurrentValue(_foodLevel.Max, null);        
         _foodHaulRequest = null;
         _outOfFoodStartTime = 0f;        
+        if(CropState.Name == CONDITION_STATE_HUNGRY_ID)
+        {
+            SetState(CONDITION_STATE_HEALTHY_ID);
+        }
         CBFoodItemApplied?.Invoke(this, _assignedFood);
     }
 
