@@ -32,7 +32,7 @@ public class GDFacGenDefault : GDFacilityGen
 		//Get Larger Caves Create Water
 		bool hasCave = false;
 		int caveSize = _minCaveSize;
-		while ( !hasCave )
+		while ( !hasCave && _caveTiles.Count > 0 )
 		{
 			foreach ( WorldGenTileGroup tGroup in _caveTiles )
 			{
