@@ -43,6 +43,10 @@ public class CSelectable : EntityComponent
 			GameEntity entity = (GameEntity)_parent;
 			entity.UnregisterUpdateVisualsCallback(OnEntityUpdatedVisuals);
 		}
+		if (_collider != null)
+		{
+			GameObject.Destroy(_collider.gameObject);
+		}
 		
 		_collider = null;
 	}
@@ -62,16 +66,21 @@ public class CSelectable : EntityComponent
 			{
 				if (!bFirst)
 				{
-					maxBounds = meshFilter.sharedMesh.bounds;
+					maxBounds = ToLocalBounds(meshFilter.sharedMesh.bounds, meshFilter.transform, graphicsObject.transform);
 					bFirst = true;
 				}
 				else
 				{
-					maxBounds.Encapsulate(meshFilter.sharedMesh.bounds);
+					maxBounds.Encapsulate(ToLocalBounds(meshFilter.sharedMesh.bounds, meshFilter.transform, graphicsObject.transform));
 				}
 			}
 			
 			// Create Select Collider
+			if (_collider != null)
+			{
+				GameObject.Destroy(_collider.gameObject);
+				_collider = null;
+			}
 			GameObject colliderObject = new GameObject("SelectCollider");
 			colliderObject.transform.SetParent(graphicsObject.transform);
 			colliderObject.transform.localPosition = Vector3.zero;
@@ -90,5 +99,16 @@ public class CSelectable : EntityComponent
 			_collider.center = maxBounds.center;
 			_collider.size = maxBounds.size;
 		}
+	}
+
+	private static Bounds ToLocalBounds(Bounds b, Transform from, Transform to)
+	{
+		Bounds result = new Bounds(to.InverseTransformPoint(from.TransformPoint(b.center)), Vector3.zero);
+		for (int i = 0; i < 8; i++)
+		{
+			Vector3 corner = b.center + Vector3.Scale(b.extents, new Vector3((i & 1) == 0 ? -1f : 1f, (i & 2) == 0 ? -1f : 1f, (i & 4) == 0 ? -1f : 1f));
+			result.Encapsulate(to.InverseTransformPoint(from.TransformPoint(corner)));
+		}
+		return result;
 	}
 }
