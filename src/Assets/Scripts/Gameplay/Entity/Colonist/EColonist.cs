@@ -378,7 +378,7 @@ public class EColonist : GameEntity
     _allowableActions.Clear();
     _allowableActions.AddRange(_defaultActions);
     _allowableActions.AddRange(_professionActions);
-    _aiController.GOAPAgent.SetAllowableActions(_professionActions);
+    _aiController.GOAPAgent.SetAllowableActions(_allowableActions);
   }
 
   private void UpdateProfessionActions(CJobRolesController JRC)
