@@ -33,6 +33,18 @@ namespace MercuryFallen.Tests
             Assert.NotSame(GM.PowerMgr.GetNetworkAtCell(left), GM.PowerMgr.GetNetworkAtCell(right));
             Assert.Equal(1, GM.PowerMgr.GetNetworkAtCell(left).NumConnectors);
 
+            // A loop: a second row joins the two ends and the middle closes it; taking the middle out again leaves
+            // one network (a neighbour already reached is not flood-filled into a network of its own).
+            Place("uisc_power", "power_conduit", Offset(area, 0, 0), Offset(area, 2, 0));
+            Place("uisc_power", "power_conduit", middle, middle);
+            Assert.Equal(6, GM.PowerMgr.GetNetworkAtCell(left).NumConnectors);
+            Deconstruct("DeconPower", middle, middle);
+            Assert.Equal(networks + 1, GM.PowerMgr.NumNetworks);
+            network = GM.PowerMgr.GetNetworkAtCell(left);
+            Assert.Equal(5, network.NumConnectors);
+            Assert.Same(network, GM.PowerMgr.GetNetworkAtCell(right));
+            Assert.Same(network, GM.PowerMgr.GetNetworkAtCell(Offset(area, 1, 0)));
+
             Game.Do("click " + Hud + "Minimap/OverlayToggles/OverlayPower");
             Assert.Equal(CameraManager.CameraMode.Power, GM.CameraMgr.Mode);
             Assert.EndsWith("toggle on", Game.Line(Hud + "Minimap/OverlayToggles/OverlayPower"));

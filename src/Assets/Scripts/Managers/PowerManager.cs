@@ -83,7 +83,7 @@ public class PowerManager : IManager, IGameInitNotifier {
         // Iterate through neighbors in each direction.  Create a new group and add it to the
         // groups list.
         foreach( CElectricConnector conn in startConnector.Neighbors ){
-            if ( conn == null || !ValidFFConnector( conn )) continue;
+            if ( conn == null || !ValidFFConnector( conn ) || checkedConnectors.Contains( conn )) continue;
             List<CElectricConnector> group = FloodFillConnectors( conn, ref checkedConnectors );
             if ( group.Count > 0 )
                 newNetworks.Add( group );
