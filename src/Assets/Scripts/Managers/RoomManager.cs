@@ -126,6 +126,7 @@ public class RoomManager : IManager {
 
     private bool FFValidator( Cell c ){
         CellLayer structLayer = c.GetCellLayer( Enums.ECellLayer.Structure );
+        if ( structLayer == null ) return false;
         foreach( GameEntity e in structLayer.Entities ){
             if ( e.Footprint.ContainsKey( c ) && e.Footprint[c] == EFootprintCellType.Occupied && e.HasTag( TAG_ROOMBOUNDARY )){
                 return false;
