@@ -53,6 +53,13 @@ internal class CSurfaceUnitWaypoints : EntityComponent
     public override void OnRemovedFromEntity(GameData OldParent)
     {
         base.OnRemovedFromEntity(OldParent);
+        if (_selectionMode)
+        {
+            _selectionMode = false;
+            MF.Core.GM.PlanetMapUI.CBMapTileClicked -= OnMapTileClicked;
+            MF.Core.GM.PlanetMapUI.CBHoverTileChanged -= OnMapHoverTileChanged;
+            MF.Core.GM.MouseController.CBMouseClick -= OnMouseClick;
+        }
         if (_pathPreview != null)
         {
             _pathPreview.Destroy();
@@ -150,6 +157,7 @@ internal class CSurfaceUnitWaypoints : EntityComponent
 
     private void FinishSelection()
     {
+        _selectionMode = false;
         _selectionHighlight.ClearHighlightTiles();
 
         MF.Core.GM.PlanetMapUI.SetHoverCursor(ESurfaceHoverTileCursor.Normal);
