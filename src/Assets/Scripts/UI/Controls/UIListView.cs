@@ -24,6 +24,7 @@ public class UIListView : MonoBehaviour {
 	
 	public void Clear() {
 		GenUtil.DestroyChildren(ContentArea.transform);
+		Items.Clear();
 	}
 	
 	public void SpawnAndAddItem(GameObject ItemPrefab) {
