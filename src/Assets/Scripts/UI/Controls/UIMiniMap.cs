@@ -82,6 +82,10 @@ public class UIMiniMap : MonoBehaviour {
 		}
 
 		GM.WorldMgr.OnEntityAddedCB -= OnEntityAdded;		
+
+		if (_cameraMetrics != null) {
+			_cameraMetrics.CBCameraMoved -= OnCameraMoved;
+		}
 	}
 	
 	public void RefreshTexture() {
