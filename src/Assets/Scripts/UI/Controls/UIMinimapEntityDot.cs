@@ -58,6 +58,22 @@ public class UIMinimapEntityDot : UIElementBase {
 	
 	public override void OnDestroy() {
 		base.OnDestroy();
+		if (_trackEntity != null) {
+			_trackEntity.CBDestroyed -= OnEntityDestroyed;
+			if (_trackEntity is EColonist) {
+				EColonist colonist = _trackEntity as EColonist;
+				colonist.CBColonistDataSet -= OnColonistEntityDataSet;
+				if (colonist.ColonistData != null) {
+					colonist.ColonistData.CBNameChanged -= OnColonistNameChanged;
+				}
+			}
+			else if (_trackEntity is ESurfaceVehicle) {
+				ESurfaceVehicle vehicle = _trackEntity as ESurfaceVehicle;
+				if (vehicle.VehicleData != null) {
+					vehicle.VehicleData.CBCustomNameChanged -= OnVehicleNameChanged;
+				}
+			}
+		}
 		_trackEntity = null;
 		if (_minimapEntityUpdate != null) {
 			_minimapEntityUpdate.Cancel();
