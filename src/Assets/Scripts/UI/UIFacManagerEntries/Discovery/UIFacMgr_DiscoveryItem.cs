@@ -42,6 +42,12 @@ public class UIFacMgr_DiscoveryItem : UIElementBase, IPointerClickHandler
         Singleton<GameManager>.Instance.DiscoveryMgr.CBItemDiscovered += OnItemDiscovered;
     }
 
+    public override void OnDestroy()
+    {
+        base.OnDestroy();
+        Singleton<GameManager>.Instance.DiscoveryMgr.CBItemDiscovered -= OnItemDiscovered;
+    }
+
     private void OnItemDiscovered(GDDiscoveryItem item)
     {
         if (item == _item)
