@@ -133,7 +133,7 @@ class UIFacMgrPMap_VehicleActionButton : UIElementBase, IPointerClickHandler
         }
         else
         {
-            if (_action.Running)
+            if (_action != null && _action.Running)
             {
                 ButtonImage.sprite = ButtonHover;
                 Color color = IconImage.color;
