@@ -436,7 +436,10 @@ public class UIFacManagerSectionPlanetMap : UIWindowPanel
 
                     iconGroup.AddHoverIcon(data.Entity, data.HoverIconId, data.IconOverrideSprite);
 
-                    EntityHoverIcons.Add(iconGroup);
+                    if (!EntityHoverIcons.Contains(iconGroup))
+                    {
+                        EntityHoverIcons.Add(iconGroup);
+                    }
 
                     if (_entityHoverIconsToSpawn.Count == 0)
                     {
