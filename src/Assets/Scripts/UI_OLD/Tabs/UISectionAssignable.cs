@@ -22,12 +22,12 @@ public class UISectionAssignable : UISectionContainer
         List<GameData> potentials = MF.Core.GM.DB.GameDataInstances.Values.Where(gd => { return _assignable.AssignableBy(gd); }).ToList();
         if (potentials == null || potentials.Count == 0)
         {
-            return;
+            potentials = new List<GameData>();
         }
 
         potentials = potentials.OrderBy(e => e is GDColonist ? (e as GDColonist).ColonistName : e.DisplayName).ToList();
 
-        if (_assignable.NumAssigned < _assignable.MaxAssignable)
+        if (potentials.Count > 0 && _assignable.NumAssigned < _assignable.MaxAssignable)
         {
             _chooserDropDown = _parentWin.AddItem(UISectionItemType.Dropdown, this) as UISectionItemDropdown;
             _chooserDropDown.SetDescriptor(ExtString.Translate("uisecassignable.add.label"));
