@@ -25,6 +25,18 @@ public class CSurfUnitRadiusDisplay : EntityComponent
     public override void OnRemovedFromEntity(GameData OldParent)
     {            
         ((GameEntity)OldParent).UnregisterUpdateVisualsCallback(OnParentUpdateVisuals);
+        ((GameEntity)OldParent).CBSelected -= OnParentSelected;
+        ((GameEntity)OldParent).CBDeselected -= OnParentDeselected;
+        PlanetEntity oldPlanet = OldParent as PlanetEntity;
+        if (oldPlanet != null)
+        {
+            oldPlanet.CBActiveTileChanged -= OnActiveTileChanged;
+        }
+        if (_radialTilesContainerGO != null)
+        {
+            GameObject.Destroy(_radialTilesContainerGO);
+            _radialTilesContainerGO = null;
+        }
     }
 
     public override void OnParentEntityCreated()
