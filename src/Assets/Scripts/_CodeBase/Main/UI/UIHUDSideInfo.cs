@@ -40,12 +40,15 @@ class UIHUDSideInfo : MonoBehaviour
 
   void OnDestroy()
   {
+    MF.Core.GM.GameMgr.CBGameModeChanged -= OnGameModeChanged;
+
     foreach(var windowGroup in WindowGroups)
     {
       windowGroup.Toggle.OnValueChanged -= OnToggleValueChanged;
 
       windowGroup.Toggle.Destroy();
-      windowGroup.WinPanel.Destroy();
+      if(windowGroup.WinPanel != null)
+        windowGroup.WinPanel.Destroy();
     }
   }
 
