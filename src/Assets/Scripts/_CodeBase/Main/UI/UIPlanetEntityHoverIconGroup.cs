@@ -115,6 +115,7 @@ public class UIPlanetEntityHoverIconGroup : MonoBehaviour
       return;
     }
 
+    EntityToTrack.Transform.CBPositionChanged -= OnTrackEntityPositionChanged;
     EntityToTrack.Transform.CBPositionChanged += OnTrackEntityPositionChanged;
     
     if(_icons == null)
@@ -172,10 +173,10 @@ public class UIPlanetEntityHoverIconGroup : MonoBehaviour
     {
       EntityToTrack.Transform.CBPositionChanged -= OnTrackEntityPositionChanged;
     }
-    EntityToTrack = null;
 
     MF.Core.GM.PlanetMapCamera.CBCameraMoved -= OnPlanetMapCameraMoved;
-    MF.Core.GM.UIMgr.RemoveEntityHoverIconGroup(EntityToTrack);
+    MF.Core.GM.PlanetMapUI.RemoveEntityHoverIconGroup(EntityToTrack);
+    EntityToTrack = null;
 
     Destroy(gameObject);
   }

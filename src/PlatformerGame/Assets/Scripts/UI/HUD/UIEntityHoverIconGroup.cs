@@ -165,9 +165,9 @@ public class UIEntityHoverIconGroup : MonoBehaviour {
 			EntityToTrack.CBDestroyed -= OnTrackEntityDestroyed;
 		}
 
+		GameManager.Instance.UIMgr.RemoveEntityHoverIconGroup(EntityToTrack);
 		EntityToTrack = null;
 
-		GameManager.Instance.UIMgr.RemoveEntityHoverIconGroup(EntityToTrack);
 		Destroy(gameObject);
 	}
 
