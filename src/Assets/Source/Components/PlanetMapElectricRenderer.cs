@@ -36,6 +36,14 @@ public class PlanetMapElectricRenderer
 
             _surfaceConnections.Remove(surfaceConnector);
             _processedConnectors.Remove(surfaceConnector);
+
+            List<GameObject> lines;
+            if (_connectionLines.TryGetValue(surfaceConnector, out lines))
+            {
+                foreach (var oldLine in lines)
+                    GameObject.Destroy(oldLine);
+                _connectionLines.Remove(surfaceConnector);
+            }
         }
     }
 
@@ -54,6 +62,19 @@ public class PlanetMapElectricRenderer
         Vector3 offset = new Vector3(0f, 0.5f, 0f);
         Vector3 parentPos = connector.ParentAsEntity.GameObjectComp.transform.position + offset;
 
+        List<GameObject> lines;
+        if (_connectionLines.TryGetValue(connector, out lines))
+        {
+            foreach (var oldLine in lines)
+                GameObject.Destroy(oldLine);
+            lines.Clear();
+        }
+        else
+        {
+            lines = new List<GameObject>();
+            _connectionLines[connector] = lines;
+        }
+
         foreach (var neighbor in connector.Neighbors)
         {
             if (!(neighbor.Parent is PlanetEntity))
@@ -61,6 +82,7 @@ public class PlanetMapElectricRenderer
 
             var line = GameObject.Instantiate(_powerLinePrefab, GM.PlanetMap.ChunksContainer.transform);
             line.layer = GLookup.CAMERA_LAYER_PLANET;
+            lines.Add(line);
 
             LineRenderer lineRenderer = line.GetComponent<LineRenderer>();
             lineRenderer.positionCount = 2;
@@ -73,4 +95,5 @@ public class PlanetMapElectricRenderer
     List<CElectricSurfaceConnector> _surfaceConnections;
     private GameObject _powerLinePrefab;
     private HashSet<CElectricConnector> _processedConnectors;
+    private Dictionary<CElectricConnector, List<GameObject>> _connectionLines = new Dictionary<CElectricConnector, List<GameObject>>();
 }
