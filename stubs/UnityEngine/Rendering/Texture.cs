@@ -83,6 +83,24 @@ namespace UnityEngine
             return (Color[])m_Pixels.Clone();
         }
 
+        // Unity's ImageConversion.LoadImage: decodes PNG or JPG data (StbImageSharp) into this texture's size and pixels.
+        public bool LoadImage(byte[] data)
+        {
+            StbImageSharp.ImageResult image;
+            try { image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (Exception) { return false; }
+            m_Width = image.Width;
+            m_Height = image.Height;
+            m_Pixels = new Color[image.Width * image.Height];
+            for (int y = 0; y < image.Height; y++)
+                for (int x = 0; x < image.Width; x++)
+                {
+                    int i = ((image.Height - 1 - y) * image.Width + x) * 4;
+                    m_Pixels[y * image.Width + x] = new Color(image.Data[i] / 255f, image.Data[i + 1] / 255f, image.Data[i + 2] / 255f, image.Data[i + 3] / 255f);
+                }
+            return true;
+        }
+
         // Uploads the pixels to the graphics card in Unity; there is no graphics card here and the pixels are already kept.
         public void Apply() { }
 

@@ -107,6 +107,7 @@ public class GameMod
         int height = (header[20] << 24) | (header[21] << 16) | (header[22] << 8) | header[23];
         Texture2D tex = new Texture2D(width, height);
         tex.name = _id + "_preview";
+        tex.LoadImage(File.ReadAllBytes(PreviewImagePath));
         return tex;
     }
 
