@@ -366,7 +366,7 @@ namespace MercuryFallen.Tests
         [Fact]
         public void ExpeditionOnFootVisitsThePointsOfInterestPicked()
         {
-            Planet.NewWorld("mercury");
+            Planet.NewWorld("basalt");
             Planet.DebugOptions("Ignore Required Research", "Auto Build");
             Planet.BuildElevator();
             Assert.NotNull(Planet.BuildInFacility("uisc_science", "map_table"));

@@ -156,7 +156,7 @@ public class PlanetMapTile : IFloodFillableGroups<PlanetMapTile>
         {
             float x = (Mathf.Abs(X - facilityTile.X) / GM.PlanetMap.MapIndexWidth);
             float y = (Mathf.Abs(Y - facilityTile.Y) / GM.PlanetMap.MapIndexHeight);
-            float distance = Vector3.Distance(WorldCoords3, facilityTile.WorldCoords);
+            float distance = Vector3.Distance(WorldCoords3, facilityTile.WorldCoords3);
             float normalized_distance = x > y ? distance / GM.PlanetMap.MapPhysicalHeight : distance / GM.PlanetMap.MapPhysicalWidth;
             _facilityDistanceModifier = Mathf.Clamp01(1f - normalized_distance);
         }
