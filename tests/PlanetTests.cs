@@ -277,7 +277,7 @@ namespace MercuryFallen.Tests
         [Fact]
         public void RoverDrivesScansTheBiomeThenExploresAPointOfInterest()
         {
-            Planet.NewWorld("artifact");
+            Planet.NewWorld("hermes");
             GDColonist crew;
             ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
             string actions = Planet.Map + "VehicleActionBar/ActionButtons/";
@@ -532,7 +532,7 @@ namespace MercuryFallen.Tests
         [Fact]
         public void RoverInvestigatesThePointOfInterestItStandsOn()
         {
-            Planet.NewWorld("artifact");
+            Planet.NewWorld("hermes");
             GDColonist crew;
             ESurfaceVehicle vehicle = Planet.CrewedVehicle("Rover", out crew);
             string actions = Planet.Map + "VehicleActionBar/ActionButtons/";

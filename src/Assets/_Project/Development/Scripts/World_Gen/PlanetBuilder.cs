@@ -412,10 +412,11 @@ public class PlanetBuilder{
             return;
         }
 
-        List<PlanetMapTile> group = _landGroups.OrderByDescending(lg => lg.Count).First();
-        while (true) {
+        List<PlanetMapTile> group = _landGroups.OrderByDescending(lg => lg.Count).First().ToList();
+        while (group.Count > 0) {
             int index = UnityEngine.Random.Range(0, group.Count);
             PlanetMapTile t = group[index];
+            group.RemoveAt(index);
             if (t == null) {
                 continue;
             }
@@ -432,6 +433,10 @@ public class PlanetBuilder{
                 _facilityTile = t;
                 break;
             }
+        }
+
+        if (_facilityTile == null) {
+            return;
         }
 
         foreach (PlanetMapTile tile in GM.PlanetMap.TilesList) {
@@ -472,10 +477,10 @@ public class PlanetBuilder{
             int instanceCount = 0;
             int iterCount = 0;
 
-            Enums.ESurfaceResDepth spawnDepth = (Enums.ESurfaceResDepth)type;
-            Enums.ESurfaceResDepth deepDepth = (Enums.ESurfaceResDepth)type;
-
             while (instanceCount < count && iterCount < iters) {
+                Enums.ESurfaceResDepth spawnDepth = (Enums.ESurfaceResDepth)type;
+                Enums.ESurfaceResDepth deepDepth = (Enums.ESurfaceResDepth)type;
+
                 int x = UnityEngine.Random.Range(0, _map.MapIndexWidth);
                 int y = UnityEngine.Random.Range(0, _map.MapIndexHeight);
 
