@@ -50,6 +50,14 @@ using TMPro;
             base.Destroy();
             MF.Core.GM.MissionMgr.CBTrackedMissionAdded -= OnTrackedMissionsChanged;
             MF.Core.GM.MissionMgr.CBTrackedMissionRemoved -= OnTrackedMissionsChanged;
+
+            foreach (GDMission mission in MF.Core.GM.MissionMgr.TrackedMissions)
+            {
+                if (mission == null)
+                    continue;
+
+                mission.CBMissionObjectiveProgressChanged -= OnMissionObjectiveProgressChanged;
+            }
         }
 
         private void OnTrackedMissionsChanged(GDMission obj)
