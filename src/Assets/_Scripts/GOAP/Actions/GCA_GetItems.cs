@@ -7,7 +7,7 @@ public class GPActionGetItems : GDGOAPAction
 {
     
     private static string orderListID = "ACTGetItems_OrdersList";
-    private static string orderListOptionalID = "ACTGetItems_OrdersList";
+    private static string orderListOptionalID = "ACTGetItems_OptionalOrdersList";
 
     // To allow the handling of optional movements, we need to track wether
     // the agent moved to a place where an item they're taking no longer exists.
@@ -196,7 +196,7 @@ public class GPActionGetItems : GDGOAPAction
         // Optional Items processing...
         orders = Agent.Blackboard.Get(orderListOptionalID) as List<ItemMoveOrder>;
 
-        if (orders != null || orders.Count > 0)
+        if (orders != null && orders.Count > 0)
         {
             foreach (ItemMoveOrder currentOrder in orders)
             {
