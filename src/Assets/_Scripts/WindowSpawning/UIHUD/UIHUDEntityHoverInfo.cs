@@ -57,6 +57,11 @@ public class UIHUDEntityHoverInfo : UIWindowPanel
                 var agent = colonistEnt.FindComponent<CGOAPAgent>();
                 InfoText.text += agent.CurrentAction == null ? "uigen.idle".Translate() : "uihudtt.colonist.action".Translate(agent.CurrentAction.Action.ActionDescription());   
             }
+            else
+            {
+                SetHeaderText(_entity.DisplayName);
+                InfoText.text = _entity.Description;
+            }
         }
         else
         {
