@@ -550,7 +550,7 @@ public class HexChunkData {
 		_chunkMesh.Clear();
 		_chunkMesh.vertices = vertices;
 		_chunkMesh.uv = uvs;
-		_chunkMesh.uv2 = uvs;
+		_chunkMesh.uv2 = uv2s;
 		_chunkMesh.colors = colors;
         _chunkMesh.subMeshCount = 2;
         _chunkMesh.SetTriangles(landTriangles.ToArray(), 0);
