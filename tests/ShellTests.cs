@@ -131,6 +131,10 @@ namespace MercuryFallen.Tests
             Shell.Save("first");
 
             Shell.LoadNewestSave();
+            // the loaded colonists wear their saved skin colours
+            var colours = typeof(CGameObject).GetField("_materialColors", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Assert.All(MF.Core.GM.ColonistMgr.Colonists, c => Assert.Equal(GenUtil.HexStrToColor(c.SkinHexColor, 1f),
+                ((System.Collections.Generic.Dictionary<string, UnityEngine.Color>)colours.GetValue(c.ColonistEntity.GameObjectComp))["_SkinColor"]));
             Shell.Save("second");
 
             XElement first = Shell.SavedWorld(Shell.SavePath(userData, "first"));

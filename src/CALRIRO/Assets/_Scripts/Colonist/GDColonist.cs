@@ -744,7 +744,6 @@ public class GDColonist: GameData
 			if(_colonistEntity != null)
 			{
 				_colonistEntity.SafeSetPosition(loadLoc);
-				_colonistEntity.UpdateVisuals();
 			}
 		}
 
@@ -767,6 +766,9 @@ public class GDColonist: GameData
 					_accessoryIds[i] = accIds[i];
 			}
 		}
+		if(_colonistEntity != null)
+			_colonistEntity.UpdateVisuals();
+
 		// Colonist name 
 		var nCName = e.SelectSingleNode("cn").ToXElement();
 		_colonistName = nCName.Value;
