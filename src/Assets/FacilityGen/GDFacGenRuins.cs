@@ -585,6 +585,7 @@ public class GDFacGenRuins : GDFacilityGen
         List<WorldGen.WorldGenTile> spawnedTiles = new List<WorldGen.WorldGenTile>();
         while (currSpawned < numToSpawn && attempts < maxSpawnAttempts)
         {
+            attempts++;
             int x = UnityEngine.Random.Range(2, _mapData.Size.x - 2);
             int y = UnityEngine.Random.Range(2, _mapData.Size.y - 2);
 
@@ -631,8 +632,6 @@ public class GDFacGenRuins : GDFacilityGen
                 spawnedTiles.Add(tile);
                 currSpawned += 1;
             }
-
-            attempts++;
         }
     }
 

@@ -146,10 +146,10 @@ public class GDFacGenRuins2 : GDFacilityGen
             maxRoomSize = GetPropertyValue<int>("max_room_size");
 
         if (HasPropertyValue("min_floor_wear"))
-            minRuinsFloorWear = GetPropertyValue<int>("min_floor_wear");
+            minRuinsFloorWear = GetPropertyValue<float>("min_floor_wear");
 
         if (HasPropertyValue("max_floor_wear"))
-            maxRuinsFloorWear = GetPropertyValue<int>("max_floor_wear");
+            maxRuinsFloorWear = GetPropertyValue<float>("max_floor_wear");
 
         
         if (HasPropertyValue("itemchest_count_multiplier"))
@@ -615,6 +615,8 @@ public class GDFacGenRuins2 : GDFacilityGen
             if (guard >= guardTotal)
                 break;
             
+            guard++;
+            
             int rndX = Random.Range(2, _mapData.Size.x - 2);
             int rndY = Random.Range(2, _mapData.Size.y - 2);
             var tile = _mapData[rndX, rndY];
@@ -655,8 +657,6 @@ public class GDFacGenRuins2 : GDFacilityGen
                 spawnedTiles.Add(tile);
                 spotsSpawned++;
             }
-
-            guard++;
         }
     }
 
