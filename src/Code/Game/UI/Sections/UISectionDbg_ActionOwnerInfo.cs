@@ -17,7 +17,8 @@ public class UISectionDbg_ActionOwnerInfo : UISectionContainer
 		if(_ownerInfo == null)
 		{
 			_ownerInfo = _dataObject as CActionOwner;
-			_ownerInfo.OwnerAgent.CBStateChanged += OnActionStateChanged;
+			if(_ownerInfo.OwnerAgent != null)
+				_ownerInfo.OwnerAgent.CBStateChanged += OnActionStateChanged;
 			_ownerAgent = _ownerInfo.OwnerAgent;
 		}
 		
@@ -34,6 +35,8 @@ public class UISectionDbg_ActionOwnerInfo : UISectionContainer
 	{
 		base.Destroy();
 
+		if(_ownerAgent != null)
+			_ownerAgent.CBStateChanged -= OnActionStateChanged;
 		_ownerAgent = null;
 	}
 
