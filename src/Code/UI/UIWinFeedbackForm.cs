@@ -20,7 +20,14 @@ public class UIWinFeedbackForm : UIWindowPanel
 
     public void SendBtnClicked()
     {
-        SendMailMessage();
+        try
+        {
+            SendMailMessage();
+        }
+        catch(Exception e)
+        {
+            Debug.LogError("Error Mailing Feedback Form :: " + e.ToString());
+        }
         Destroy();
     }
 
