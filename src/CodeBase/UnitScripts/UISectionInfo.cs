@@ -174,6 +174,21 @@ public class UISectionInfo : UISectionContainer
 			_durability.CBValueChanged -= OnDurabilityChanged;
         }
 
+        if(_gameData != null)
+        {
+			CAIController controller = _gameData.FindComponent<CAIController>();
+			if(controller != null && controller.GOAPAgent != null)
+			{
+				controller.GOAPAgent.CBActionChanged -= OnAIActionChanged;
+			}
+
+			EStructure structEntity = _gameData as EStructure;
+			if(structEntity != null && structEntity.Durability != null)
+			{
+				structEntity.Durability.CBValueChanged -= OnHealthValueChanged;
+			}
+        }
+
         if(_picker != null)
         {
 			_picker.Destroy();
