@@ -78,6 +78,7 @@ public class SaveGameManager : IManager, IManagerUpdate
 	public string GenerateValidFileName()
 	{
 		string name = MF.Core.GM.WorldMgr.GetFacility().FacilityName + " - Day " + (MF.Core.GM.TimeMgr.CurrentDay+1);
+		name = Path.GetInvalidFileNameChars().Aggregate(name, (current, c) => current.Replace(c.ToString(), string.Empty));
 		string fileName = name;
 
 		string dateFileName = string.Format("{0}.sav", name);
@@ -355,6 +356,10 @@ public class SaveGameManager : IManager, IManagerUpdate
         if (mode == GameMode.GameWorld)
         {
             UpdateNextAutosaveTime();
+        }
+        else
+        {
+            _nextAutosaveTime = 0;
         }
 	}
 
