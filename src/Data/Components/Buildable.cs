@@ -828,7 +828,7 @@ public class CBuildable : EntityComponent
                 break;
             case "work_amt":
 
-                if (!float.TryParse(node.InnerXml.Trim(), out _workAmount))
+                if (!float.TryParse(node.InnerXml.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _workAmount))
                 {
                     Debug.LogError(this + " :: Error Getting Work Amount. Unable to convert value '" + 
                                    node.InnerXml + "' to an integer.");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -65,7 +66,8 @@ public static class XmlUtil
     {
         string text;
         value = 0f;
-        return ChildText(node, name, out text) && float.TryParse(text, out value);
+        return ChildText(node, name, out text) && (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)
+            || float.TryParse(text, out value));
     }
 
     // "True"/"False" (bool.ToString) or "1"/"0" (as planet map tiles write it)

@@ -105,7 +105,7 @@ public class GDJobRole : GameData
                 {
                     string sAttrKey = attrVals[0];
                     float fAttrVal;
-                    if (float.TryParse(attrVals[1], out fAttrVal))
+                    if (float.TryParse(attrVals[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fAttrVal))
                     {
                         _minSkills.Add(sAttrKey, fAttrVal);
                     }
@@ -734,7 +734,7 @@ public class GDLootTable : GameData
                 string itemId = child.GetAttribute("id");
                 float prob = 0;
 
-                if (!float.TryParse(child.GetAttribute("probability"), out prob)) { continue; }
+                if (!float.TryParse(child.GetAttribute("probability"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out prob)) { continue; }
 
                 int qty = 0;
                 if (!int.TryParse(child.GetAttribute("count"), out qty)) { continue; }
@@ -746,7 +746,7 @@ public class GDLootTable : GameData
                 if (!bool.TryParse(child.GetAttribute("required"), out required)) { required = false; }
 
                 float bonus = 0;
-                if (!float.TryParse(child.GetAttribute("bonus"), out bonus)) { bonus = 0; }
+                if (!float.TryParse(child.GetAttribute("bonus"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out bonus)) { bonus = 0; }
 
 
                 string rarity = null;

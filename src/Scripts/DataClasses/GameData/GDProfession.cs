@@ -61,7 +61,7 @@ public class GDProfession : GameData
                 {
                     string sAttrKey = attrVals[0];
                     float fAttrVal;
-                    if (float.TryParse(attrVals[1], out fAttrVal)) 
+                    if (float.TryParse(attrVals[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fAttrVal)) 
                     {
                         _minSkills.Add(sAttrKey, fAttrVal);
                     }

@@ -290,13 +290,13 @@ public class CLightSource : EntityComponent
 
         // Range to the light source
         XmlElement rangeElement = element.SelectSingleNode("range") as XmlElement;
-        if(rangeElement != null && float.TryParse(rangeElement.InnerXml.Trim(), out _range) == false) {
+        if(rangeElement != null && float.TryParse(rangeElement.InnerXml.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _range) == false) {
             Debug.LogError(this + " :: Error parsing range value.");
         }
 
         // Light intensity
         XmlElement intensityElement = element.SelectSingleNode("intensity") as XmlElement;
-        if(intensityElement != null && float.TryParse(intensityElement.InnerXml.Trim(), out _intensity) == false) {
+        if(intensityElement != null && float.TryParse(intensityElement.InnerXml.Trim(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _intensity) == false) {
             Debug.LogError(this + " :: Error parsing intensity value.");
         }
 
@@ -321,19 +321,19 @@ public class CLightSource : EntityComponent
 
         // Light offset x
         XmlElement offsetXElement = element.SelectSingleNode("offset_x") as XmlElement;
-        if(offsetXElement != null && float.TryParse(offsetXElement.InnerXml, out _offsetX) == false) {
+        if(offsetXElement != null && float.TryParse(offsetXElement.InnerXml, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _offsetX) == false) {
             Debug.LogError(this + " :: Error parsing offset x value.");
         }
 
         // Light offset y
         XmlElement offsetYElement = element.SelectSingleNode("offset_y") as XmlElement;
-        if(offsetYElement != null && float.TryParse(offsetYElement.InnerXml, out _offsetY) == false) {
+        if(offsetYElement != null && float.TryParse(offsetYElement.InnerXml, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _offsetY) == false) {
             Debug.LogError(this + " :: Error parsing offset y value.");
         }
 
         // Light offset z
         XmlElement offsetZElement = element.SelectSingleNode("offset_z") as XmlElement;
-        if(offsetZElement != null && float.TryParse(offsetZElement.InnerXml, out _offsetZ) == false) {
+        if(offsetZElement != null && float.TryParse(offsetZElement.InnerXml, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _offsetZ) == false) {
             Debug.LogError(this + " :: Error parsing offset z value.");
         }
 

@@ -261,7 +261,7 @@ public class StoryAction
         {
             Enums.EStoryActionReqType requirementType = (Enums.EStoryActionReqType)System.Enum.Parse(typeof(Enums.EStoryActionReqType), reqNode.Attributes.GetNamedItem("type").Value);
             string id = reqNode.Attributes.GetNamedItem("id").Value;
-            float value = float.Parse(reqNode.InnerXml);
+            float value = float.Parse(reqNode.InnerXml, System.Globalization.CultureInfo.InvariantCulture);
             action.Requirements[i] = new ActionRequirement(requirementType, id, value);
             i++;
         }

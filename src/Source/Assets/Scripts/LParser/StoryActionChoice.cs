@@ -311,7 +311,7 @@ public class StoryActionChoice
             XmlNode reqNode = require_nodes[0];
             Enums.EStoryActionReqType requirementType = (Enums.EStoryActionReqType)System.Enum.Parse(typeof(Enums.EStoryActionReqType), reqNode.Attributes.GetNamedItem("type").Value);
             string id = reqNode.Attributes.GetNamedItem("id").Value;
-            float value = float.Parse(reqNode.InnerXml);
+            float value = float.Parse(reqNode.InnerXml, System.Globalization.CultureInfo.InvariantCulture);
             choice.Requirement = new StoryAction.ActionRequirement(requirementType, id, value);
         }
 
