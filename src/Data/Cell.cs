@@ -577,6 +577,8 @@ public class Cell : GameData, IFloodFillableGroups<Cell>
     _bounds.size = Vector3.zero;
 
     //reset neighbors
+    if (_neighborsToUpdate == null)
+      BuildNeighbors();
     for (int i = 0; i < _neighborsToUpdate.Length; i++)
       _neighborsToUpdate[i] = null;
 
@@ -780,7 +782,7 @@ public class Cell : GameData, IFloodFillableGroups<Cell>
   }
 
   #region FloodFillable
-  public Cell[] FFNeighbors() => _neighbors;
+  public Cell[] FFNeighbors() => Neighbors;
   public int FFArrayIndexX() => _position.x;
   public int FFArrayIndexY() => _position.y;
   #endregion
