@@ -115,6 +115,8 @@ public class CAttributes : EntityComponent {
 
     public bool HasAttributeEffectWithTargetAttribute(string targetAttribute) {
         GDAttribute attr = Get(targetAttribute);
+        if(attr == null)
+            return false;
         foreach(EffectItemData eid in attr.Effectors.Values) {
             if(eid.Effect is GDQuirk)
                 return true;
