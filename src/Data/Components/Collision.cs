@@ -143,19 +143,19 @@ public class CCollision : EntityComponent
 
 			if (ParentAsEntity.IsBuildBlueprint)
 			{
-				customCollider.layer = _ignoreRaycastLayer;
+				cc.gameObject.layer = _ignoreRaycastLayer;
 			}
 			else
 			{
-				customCollider.layer = _colliderLayer;
+				cc.gameObject.layer = _colliderLayer;
 				
 				if (_parent is PlanetEntity)
 				{
-					customCollider.layer = 17;
+					cc.gameObject.layer = 17;
 				}
 				else
 				{
-					customCollider.layer |= (ParentAsEntity.Walkable) ? _walkableLayer : _obstacleLayer;
+					cc.gameObject.layer |= (ParentAsEntity.Walkable) ? _walkableLayer : _obstacleLayer;
 				}
 			}
 		}
