@@ -195,6 +195,8 @@ public class GameDataDatabase : IManager
     public GDRecipe FindRecipeFor(string name)
     {
         List<GDRecipe> recipes = this.FindAllOfType<GDRecipe>();
+        if (recipes == null)
+            return null;
         foreach (GDRecipe recipe in recipes)
         {
             if (recipe.OutputItemID == name)

@@ -96,7 +96,7 @@ public class UISectionDbg_ResourceUsage : UISectionContainer
 		label.Text.fontStyle = FontStyles.Bold;
 		_recipeListItems.Add(label);
 
-		var recipes = GM.DB.FindAllOfType<GDRecipe>();
+		var recipes = GM.DB.FindAllOfType<GDRecipe>() ?? new List<GDRecipe>();
 
 		foreach(var r in recipes)
 		{
