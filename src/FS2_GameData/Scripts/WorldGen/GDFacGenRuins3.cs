@@ -265,6 +265,7 @@ class GDFacGenRuins3 : GDFacilityGen
 			if (noiseValue > threshold)
 			{
 				t.Type = tileType;
+				tilesToRemove.Add(t);
 			}
 		}
 		_availableTileForOre.RemoveWhere((t) => { return tilesToRemove.Contains(t); });
