@@ -130,6 +130,7 @@ public class UISectionItemEquipmentSlot : UISectionItem
         _equipmentItem = eItem;
         _waitingForInstall = true;
         _equipmentComp.CBEquipmentInstalled += OnEquipmentInstalled;
+        _equipmentComp.CBEquipmentRemoved -= OnEquipmentRemoved;
         _equipmentComp.CBEquipmentRemoved += OnEquipmentRemoved;
         
         UpdateElements();
