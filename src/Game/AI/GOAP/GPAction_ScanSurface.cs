@@ -116,6 +116,8 @@ public class GPActionScanSurface : GDGOAPAction
                         continue;
                     }
             }
+            if (successResult == Enums.EActionSuccessResult.CriticalFail)
+                break;
         }
         ActionComplete();
     }
