@@ -83,6 +83,18 @@ public class InventoryManager : IManager
             }
         }
         
+        if (_inventoriesOnSurface.ContainsValue(inv))
+        {
+            foreach (KeyValuePair<PlanetMapTile, CInventory> pair in _inventoriesOnSurface)
+            {
+                if (pair.Value == inv)
+                {
+                    _inventoriesOnSurface.Remove(pair.Key);
+                    break;
+                }
+            }
+        }
+
         UpdateInventoryItemCounts(inv.ItemInventory);
         inv.ItemInventory.UnregisterChangedCallBack(OnInventoryItemChanged);
     }
@@ -501,6 +513,10 @@ public class InventoryManager : IManager
     {
         _inventories.Clear();
         _inventoriesOnGround.Clear();
+        _inventoriesOnSurface.Clear();
+        _storageInventories.Clear();
+        _shippingInventories.Clear();
+        _itemMoveOrders.Clear();
         _inventoryItemsCount.Clear();
         _reservedEquipmentForInstall.Clear();
         _itemUpdateCountQueue.Clear();
