@@ -140,6 +140,7 @@ public class CStoryNode : EntityComponent
         ret._redirects = _redirects.Select(item => item.Clone()).ToList();
         ret._action = (_action == null) ? null : new StoryAction(_action);
         ret._choices = _choices.Select(item => item.Clone()).ToList();
+        ret._actionChoices = _actionChoices.Select(item => item.Clone()).ToList();
         ret._results = _results.Select(item => item.Clone()).ToList();
         return ret;
     }
