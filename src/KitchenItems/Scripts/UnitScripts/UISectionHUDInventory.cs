@@ -37,6 +37,7 @@ public class UISectionHUDInventory : UISectionContainer
 		_uiListItems = new Dictionary<UISectionItemIconText, int>();
 		
 		Singleton<GameManager>.Instance.InventoryMgr.CBItemCountChanged += OnInventoryCountChanged;
+		UpdateView();
     }
 
 	public override void Destroy()
