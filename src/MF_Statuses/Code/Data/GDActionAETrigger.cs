@@ -44,7 +44,7 @@ public class GDActionAETrigger : GDAttributeEffectTrigger
             return false;
         }
 
-        float f = (1f - (jLvl / ((float)_maxJobRoleLevel - (float)_minJobRoleLevel)));
+        float f = (1f - ((jLvl - (float)_minJobRoleLevel) / ((float)_maxJobRoleLevel - (float)_minJobRoleLevel)));
         float chance = _minChancePercent + (f * (_maxChancePercent - _minChancePercent));
         float rnd = UnityEngine.Random.value * 100f;
 
