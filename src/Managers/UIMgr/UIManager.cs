@@ -579,9 +579,13 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
       return;
     }
 
+    GameObject win = SpawnWindow("ui_tipwindow");
+    if(win == null) {
+      return;
+    }
+
     MF.Core.GM.GameFacts.AddOrUpdateValue(factKey, true);
 
-    GameObject win = SpawnWindow("ui_tipwindow");
     UIWinTipPopup tipWindow = win.GetComponent<UIWinTipPopup>();
     tipWindow.SetTipData(tipData);
   }
@@ -648,6 +652,10 @@ public class UIManager : IManager, IManagerUpdate, IManagerSaveLoad {
       story.SetActionTargets(actionTargets);
     }
     GameObject go = SpawnWindow("ui_storyplayer2");
+    if(go == null) {
+      Debug.LogError(String.Format("{0} :: Error Spawning Story '{1}'. Story player window could not be spawned.", this, storyID));
+      return null;
+    }
     UIWinStoryPlayer storyPlayer = go.GetComponent<UIWinStoryPlayer>();
     storyPlayer.Init(story);
     // pause the game when we spawn the story
