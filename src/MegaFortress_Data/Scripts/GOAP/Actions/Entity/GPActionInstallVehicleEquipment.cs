@@ -57,7 +57,11 @@ public class GPActionInstallVehicleEquipment : GDGOAPAction
             _settings.TargetEntity = shipContainer;
             _settings.ReservedEntity = shipContainer;
             CInteractSpot intSpot = shipContainer.GetInteractSpot("assemble");
-            _settings.TargetPosition = shipContainer.ClosestWalkableBorderCell(Agent.WorldPosition).WorldPosition;
+            var borderCell = shipContainer.ClosestWalkableBorderCell(Agent.WorldPosition);
+            if (borderCell != null)
+            {
+                _settings.TargetPosition = borderCell.WorldPosition;
+            }
 
             _settings.AnimationID = "InteractPanel";
         }
@@ -78,7 +82,8 @@ public class GPActionInstallVehicleEquipment : GDGOAPAction
         }
 
         EStructure shipContainer = MF.Core.GM.WorldMgr.FindClosestFacilityEntity<EStructure>(null, Agent.WorldPosition, e => (e.Name == "elevator" || e.Name == "shippingcontainer")
-                                                                                                         && e.IsBuildBlueprint == false && GenUtil.IsEntityBuilt(e) == true && GenUtil.IsEntityOperational(e) == true);
+                                                                                                         && e.IsBuildBlueprint == false && GenUtil.IsEntityBuilt(e) == true && GenUtil.IsEntityOperational(e) == true
+                                                                                                         && e.ClosestWalkableBorderCell(Agent.WorldPosition) != null);
 
         if (shipContainer == null)
         {
