@@ -93,6 +93,17 @@ public class GPActionPatient : GDGOAPAction
             // If the medbed isn't operational abort
             if(settings.TargetEntity != null && !GenUtil.IsEntityOperational(settings.TargetEntity)) 
             {
+                // Resume Colonist Need Change Rate
+                if (Agent.ParentColonist.ColonistData.Hunger != null)
+                {
+                    Agent.ParentColonist.ColonistData.Hunger.ResumeChangeRate();
+                }
+
+                if (Agent.ParentColonist.ColonistData.Fatigue != null)
+                {
+                    Agent.ParentColonist.ColonistData.Fatigue.ResumeChangeRate();
+                }
+
                 AbortAction();
                 yield break;
             }
