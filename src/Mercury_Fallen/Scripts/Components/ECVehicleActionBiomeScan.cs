@@ -153,13 +153,15 @@ public class CVehicleActionBiomeScan : CVehicleAction
 
         GM.PlanetMap.Renderer.UpdateForMapMode();
 
+        string biomeName = vehicle.ActiveTile.Biome.DisplayName;
+
         GM.UIMgr.PushNotification("notice_world_biomescan", (data, buttonHUD) => 
         {
             GameObject go = Singleton<GameManager>.Instance.UIMgr.SpawnWindow("ui_wincanistercontents");
             UIWinCanisterContents ui = go.GetComponent<UIWinCanisterContents>();
             ui.Show();
 
-            string topName = ExtString.Translate("uiwin.biomescanresults.header", vehicle.ActiveTile.Biome.DisplayName);
+            string topName = ExtString.Translate("uiwin.biomescanresults.header", biomeName);
             ui.SetContents(topName, scanResult);
         });
     }
