@@ -189,13 +189,13 @@ using UnityEngine.UI;
             RaycastHit hit;
             if (Physics.Raycast(ray, out hit))
             {
-                _dragStartPos = hit.point;
+                _prevDragPos = hit.point;
+
+                var distance = _prevDragPos - _dragStartPos;
+                var translate = new Vector3(-distance.x, 0.0f, -distance.z);
+
+                _imageCamera.transform.Translate(translate, Space.World);
             }
-
-            var distance = _imageCamera.ScreenToViewportPoint(ImageMouseCoords()) - _dragStartPos;
-            var translate = new Vector3(-distance.x * 2.0f, 0.0f, -distance.y * 2.0f);
-
-            _imageCamera.transform.Translate(translate, Space.World);
 
             ExtString.Log("Image Drag");
         }
