@@ -75,6 +75,7 @@ public class EVehicleAssembler : EStructure
 
 
         _vehicleMountPoint = _gameObject.GameObject.transform.Find("points/point_vehicle");
+        GenUtil.DestroyChildren(_vehicleMountPoint);
         GameObject vehicleModel = MF.Core.GM.DB.GetResource<GameObject>(entity.FindComponent<CGraphicModel>().ResourcePath);
         GameObject obj = GameObject.Instantiate(vehicleModel);
         obj.transform.SetParent(_vehicleMountPoint.transform);
