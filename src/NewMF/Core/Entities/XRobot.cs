@@ -171,6 +171,8 @@ public class ERobotRecycler : EStructure
         _activeRobot = r as GDColonistRobot;
 
         _animSequence.Play(ANIM_DOOROPEN, ANIM_GRINDERLOOP, ANIM_DOORCLOSE);
+        _animSequence.CBSequenceComplete -= OnAnimSequenceComplete;
+        _animSequence.CBLoopAnimationStarted -= OnLoopAnimStarted;
         _animSequence.CBSequenceComplete += OnAnimSequenceComplete;
         _animSequence.CBLoopAnimationStarted += OnLoopAnimStarted;
 
