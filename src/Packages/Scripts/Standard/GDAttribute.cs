@@ -604,7 +604,7 @@ public class GDAttribute : GameData
         }
         _removeList.Clear();
 
-        if(!_changeRatePaused  && _changeRateRawValue != 0.0f) {
+        if(!_changeRatePaused  && this.ChangeRate != 0.0f) {
             this.SetCurrentValue(_currentRawValue + this.ChangeRate * deltaTime, null);
         }
     }
