@@ -11,6 +11,7 @@ public class GPSensorClosestBuildTargets : GDGOAPSensor
     public override void InitSensor()
     {
         base.InitSensor();
+        Singleton<GameManager>.Instance.ConstructionMgr.CBStructurePlaced += OnBuildStructurePlaced;
         
         var buildables = Singleton<GameManager>.Instance.CompMgr.FindComponents<CBuildable>().Cast<CBuildable>().ToList();
         if(buildables == null)
@@ -20,11 +21,14 @@ public class GPSensorClosestBuildTargets : GDGOAPSensor
         }
 
         buildables = buildables.Where(b => !b.IsDoneWork()).ToList();
+        foreach (var b in buildables)
+            b.CBWorkDone += OnBuildWorkDone;
         Agent.Memory.State.Set("ClosestBuildTargets", buildables);
     }
 
     public override void Destroy()
     {
+        Singleton<GameManager>.Instance.ConstructionMgr.CBStructurePlaced -= OnBuildStructurePlaced;
         base.Destroy();
     }
 
@@ -69,9 +73,12 @@ public class GPSensorClosestBuildTargets : GDGOAPSensor
 
     void OnBuildWorkDone(CBuildable b)
     {
+        b.CBWorkDone -= OnBuildWorkDone;
+        if (Agent == null)
+            return;
+
         var closestBuildTargets = Agent.Memory.State.Get("ClosestBuildTargets") as List<CBuildable>;
         closestBuildTargets.Remove(b);
-        b.CBWorkDone -= OnBuildWorkDone;
 
         Agent.Memory.State.Set("ClosestBuildTargets", closestBuildTargets);
     }
