@@ -36,6 +36,11 @@ public class AmbientMusicController : MonoBehaviour
             _audioSource.clip = musicTracks[UnityEngine.Random.Range(0, musicTracks.Length)];
             _audioSource.Play();
 
+            if ( !_audioSource.isPlaying )
+            {
+                yield return new YTWaitForSeconds( 30.0f, true );
+            }
+
             while ( _audioSource.isPlaying )
             {
                 yield return new YTWaitForSeconds( 30.0f, true );     // Check every 30s to see if we're done playing. Should never have audio track that are 30 sec of less.
