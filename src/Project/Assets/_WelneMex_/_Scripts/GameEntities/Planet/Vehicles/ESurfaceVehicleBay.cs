@@ -51,6 +51,12 @@ public class ESurfaceVehicleBay : ESurfaceOutpost
             _assemblyComp.CBConstructionStopped -= OnConstructionStatusChanged;
             _assemblyComp.CBConstructionFinished -= OnConstructionStatusChanged;
         }
+
+        if (_lightFlickerRoutine != null)
+        {
+            _lightFlickerRoutine.Cancel();
+            _lightFlickerRoutine = null;
+        }
     }
 
     public override bool UpdateVisuals()
