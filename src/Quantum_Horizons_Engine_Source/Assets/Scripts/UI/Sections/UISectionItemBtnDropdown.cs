@@ -64,6 +64,18 @@ public class UISectionItemBtnDropdown : UISectionItem, IGameInitNotifier
         }
 
         _optionButtonItems[idx].toggle.isOn = true;
+        _selectedIndex = idx;
+        var selectedOption = GetSelectedOption();
+
+        if(ButtonText != null)
+        {
+            ButtonText.text = selectedOption.text;
+        }
+
+        if(ButtonIcon != null)
+        {
+            ButtonIcon.sprite = selectedOption.image;
+        }
     }
 
     public CustomDropDownOptionData GetSelectedOption()
@@ -148,7 +160,7 @@ public class UISectionItemBtnDropdown : UISectionItem, IGameInitNotifier
 
     private void OnOptionItemClicked(DropdownButtonItem btnItem)
     {
-        Toggle activeToggle = _toggleGroup.ActiveToggles().FirstOrDefault();
+        Toggle activeToggle = _toggleGroup.ActiveToggles().FirstOrDefault() ?? btnItem.toggle;
 
         // find the index of the selected toggle
         var selectedIndex = 0;
