@@ -187,7 +187,7 @@ public class CInventory : EntityComponent {
 		base.OnRemovedFromEntity( OldParent );
 
 		EStructure structureParent = OldParent as EStructure;
-		if ( structureParent != null ) {
+		if ( structureParent != null && !_useGlobal ) {
 			// drop all items at the first building or walkable footprint cell
 			// otherwise, drop the items at the first border cell without a structure on it
 			bool droppedItems = false;
@@ -269,7 +269,7 @@ public class CInventory : EntityComponent {
 	}
 	public bool OverCapacity {
 		get {
-			if ( InfiniteQty ) return false;
+			if ( InfiniteQty || _useGlobal ) return false;
 			return _inventory.TotalNumItems > MaxItems;
 		}
 	}
@@ -415,7 +415,7 @@ public class CInventory : EntityComponent {
 	}
 	public List<GDItem> FindItemsWithTag(string tag) {
 		List<GDItem> itemsWithTag = new List<GDItem>();
-		foreach (KeyValuePair<string, int> pair in _inventory.Items) {
+		foreach (KeyValuePair<string, int> pair in ItemInventory.Items) {
 			GDItem i = MF.Core.GM.DB.FindDataByType<GDItem>( pair.Key );
 			if ( i.HasTag( tag ) ) {
 				itemsWithTag.Add( i );
