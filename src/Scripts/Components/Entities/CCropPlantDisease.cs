@@ -62,7 +62,7 @@ public class CCropPlantDisease : EntityComponent
 					foreach (GameEntity e in cl.Entities)
 					{
 						CPlantGrower plantGrower = e.FindComponent<CPlantGrower>();
-						if (plantGrower != null && plantGrower.CropGrower != null && plantGrower.CropGrower.CurrentCrop != null)
+						if (plantGrower != null && plantGrower.CropGrower != null && plantGrower.CropGrower.CurrentCrop != null && plantGrower.Parent.FindComponent<CCropPlantDisease>() == null)
 						{
 							plantGrower.Parent.AddComponent(new CCropPlantDisease());
 							maxAdjacentReached = true;
