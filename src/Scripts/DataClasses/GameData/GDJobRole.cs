@@ -398,7 +398,7 @@ public class GDLootTable : GameData
             _numRounds = _items.Count;
         }
 
-        float totalProbability = CalcTotalProbability();
+        float totalProbability = CalcTotalProbability(multiplier);
 
         // Add required items
         foreach (LootItem item in _items)
