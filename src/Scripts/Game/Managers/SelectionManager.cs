@@ -166,6 +166,7 @@ public class SelectionManager : IManager, IManagerUpdate
         // to ensures we pass all the right callbacks to the listeners for adding the entity.
         StartMultiSelect(e.CellLayer, type);
         AddSelectedEntity(e);
+        OnMouseEndDragCB(new Cell[0]);
         StopMultiSelect();
     }
 
