@@ -79,7 +79,8 @@ public class GPActionHarvestCrop : GDGOAPAction
         bool allowedCrop = false;
         foreach (string cropType in _allowedCropTypes)
         {
-            if (cg.CurrentCrop.GetType().IsAssignableFrom(Type.GetType(cropType)))
+            Type allowedType = Type.GetType(cropType);
+            if (allowedType != null && allowedType.IsAssignableFrom(cg.CurrentCrop.GetType()))
             {
                 allowedCrop = true;
                 break;
