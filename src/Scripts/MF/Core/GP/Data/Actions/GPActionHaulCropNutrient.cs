@@ -64,7 +64,7 @@ public class GPActionHaulCropNutrient : GDGOAPAction
             bool allowedCrop = false;
             foreach (string cropType in _allowedCropTypes)
             {
-                if (cg.CurrentCrop.GetType().IsAssignableFrom(Type.GetType(cropType)))
+                if (Type.GetType(cropType)?.IsAssignableFrom(cg.CurrentCrop.GetType()) == true)
                 {
                     allowedCrop = true;
                     break;
