@@ -11,6 +11,7 @@ using UnityEngine;
 public class GPActionInspectObject : GDGOAPAction
 {
     private static string BB_OBJECTFORINSPECT_ID = "ACTInspectObject_ObjectToInspect";
+    private CReliability _pausedReliability;
 
     public GPActionInspectObject()
     {
@@ -51,6 +52,11 @@ public class GPActionInspectObject : GDGOAPAction
         EStructure objForInspect =
             Agent.Blackboard.Get(BB_OBJECTFORINSPECT_ID) as EStructure;
         GM.WorldMgr.AddObjectForInspection(objForInspect);
+        if (_pausedReliability != null)
+        {
+            _pausedReliability.ReliabilityAttribute.ResumeChangeRate();
+            _pausedReliability = null;
+        }
         base.AbortAction();
     }
 
@@ -109,6 +115,7 @@ public class GPActionInspectObject : GDGOAPAction
         float maxReliability = jobLvl / Agent.ParentColonist.ColonistData.JobLevelCap;
         
         durability.ReliabilityAttribute.PauseChangeRate();
+        _pausedReliability = durability;
         while (durability.ReliabilityPercent < maxReliability)
         {
             yield return new YTWaitForSeconds(Agent.ActionWorkTimeDelay(this));
@@ -136,6 +143,7 @@ public class GPActionInspectObject : GDGOAPAction
             
         }
         durability.ReliabilityAttribute.ResumeChangeRate();
+        _pausedReliability = null;
         //Update the Inspection Time once the Durability value is close to being maxed.
         durability.UpdateInspectionTime(); 
         
