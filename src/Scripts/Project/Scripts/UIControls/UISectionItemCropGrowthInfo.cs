@@ -194,7 +194,7 @@ public class UISectionItemCropGrowthInfo : UISectionItem
 
         if (CBCropTypeChosen != null)
         {
-            CBCropTypeChosen(item as GDCrop);
+            CBCropTypeChosen(_grower.CurrentCrop);
         }
 
         _itemChooserWin = null;
