@@ -82,13 +82,14 @@ public class UISectionRobotAssembly : UISectionContainer
             _colonistType.SetDescriptor(ExtString.Translate("uigen.type"));
 
             List<GDColonistRecipe> recipes = Singleton<GameManager>.Instance.GameDataDB.FindAllOfType<GDColonistRecipe>();
+            _selectedRecipe = null;
 
             for (int i = 0; i < recipes.Count; i++) {
                 GDColonist robo = Singleton<GameManager>.Instance.GameDataDB.FindDataByType<GDColonist>(recipes[i].OutputColonistID);
                 if (robo == null || recipes[i].NeedsResearchComplete) continue;
 
                 if (_colonistAssembly.ActiveRecipe == null) {
-                    if (i == 0) {
+                    if (_selectedRecipe == null) {
                         _selectedRecipe = recipes[i];
                     }
                 }
