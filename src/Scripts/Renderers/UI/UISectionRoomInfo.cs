@@ -61,6 +61,10 @@ public class UISectionRoomInfo : UISectionContainer
         if (_roomInfo != null && _roomInfo.Room != null) {
             _roomInfo.Room.CBDataChanged -= OnRoomDataChanged;
         }
+        _roomInfo = null;
+        _warnNotDefined = null;
+        _warnNotConstructed = null;
+        base.Refresh();
     }
 
     private void OnRoomDataChanged(GDRoom room)
