@@ -399,7 +399,7 @@ public class CJobRolesController : EntityComponent
     public float ExperienceToNextLevel(string JobRoleID) {
         float curExperience = _jobRoleExperience[JobRoleID];
         float curLevel = _jobRoleLevels[JobRoleID];
-        float nextLevel = (Mathf.Round(curLevel) + 1);
+        float nextLevel = (Mathf.Floor(curLevel) + 1);
         float nextExperience = ExperienceAtLevel(nextLevel);
         float diff = nextExperience - curExperience;
 
