@@ -133,7 +133,7 @@ public class GDRoom : GameData
         base.Destroy();
 
         ClearCellCallbacks(_cells);
-        ClearCellCallbacks(_borderCells);
+        ClearBorderCellCallbacks(_borderCells);
 
         foreach (GameEntity bordento in _cellEntities)
         {
@@ -263,10 +263,10 @@ public class GDRoom : GameData
             }
         }
 
-        ClearCellCallbacks(_borderCells);
+        ClearBorderCellCallbacks(_borderCells);
 
         _borderCells = _cells.SelectMany(c => c.Neighbors).Distinct().Where(nc => nc != null && !_cells.Contains(nc)).ToList();
-        RegisterCellCallbacks(_borderCells);
+        RegisterBorderCellCallbacks(_borderCells);
 
         _cellEntities = _cells.SelectMany(c => c.GetCellLayer(Enums.ECellLayer.Structure).Entities).Distinct().ToList();
         foreach (var cento in _cellEntities)
@@ -290,15 +290,26 @@ public class GDRoom : GameData
         if (_cells.Contains(c))
         {
             _cells.Remove(c);
+            ClearCellCallbacks(c);
         }
 
-        UpdateVisuals();
+        RefreshCells();
     }
 
     public void ClearCells()
     {
+        ClearCellCallbacks(_cells);
         _cells.Clear();
-        UpdateVisuals();
+        RefreshCells();
+    }
+
+    private void RefreshCells()
+    {
+        foreach (GameEntity ento in _cellEntities.Concat(_borderEntities).ToList())
+        {
+            RemoveEntityCallbacks(ento);
+        }
+        SetCells(new Cell[0]);
     }
 
     public void Hide()
@@ -362,6 +373,30 @@ public class GDRoom : GameData
         c.CBEntityAdded -= OnCellEntityAdded;
         c.CBEntityRemoved -= OnCellEntityRemoved;
         c.CBDecorLevelChanged -= OnDecorChanged;
+    }
+
+    private void RegisterBorderCellCallbacks(List<Cell> cells)
+    {
+        if (cells == null) { return; }
+
+        foreach (Cell c in cells)
+        {
+            if (c == null) { continue; }
+            c.CBEntityAdded += OnBorderCellEntityAdded;
+            c.CBEntityRemoved += OnBorderCellEntityRemoved;
+        }
+    }
+
+    private void ClearBorderCellCallbacks(List<Cell> cells)
+    {
+        if (cells == null) { return; }
+
+        foreach (Cell c in cells)
+        {
+            if (c == null) { continue; }
+            c.CBEntityAdded -= OnBorderCellEntityAdded;
+            c.CBEntityRemoved -= OnBorderCellEntityRemoved;
+        }
     }
 
     private void OnCellEntityAdded(Cell cell, GameEntity entity)
