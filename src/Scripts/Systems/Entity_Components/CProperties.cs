@@ -1,6 +1,7 @@
  using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using System.Globalization;
 using System;
 using UnityEngine;
 using System.Reflection;
@@ -93,7 +94,8 @@ public class CProperties : EntityComponent{
         }
         
         foreach(XmlNode n in pNodes){
-            XmlElement e = (XmlElement)n;
+            XmlElement e = n as XmlElement;
+            if(e == null) continue;
 
             string tagName = n.Name;
             string tagType = e.GetAttribute("type");
@@ -166,7 +168,7 @@ public class CProperties : EntityComponent{
 
     private void AutoDetect(string tagName, string tagValue, Dictionary<string, object> list){
         float val;
-        if(float.TryParse(tagValue, out val)){
+        if(float.TryParse(tagValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val)){
             this.AddValue(tagName, val, list);
             return;
         }
