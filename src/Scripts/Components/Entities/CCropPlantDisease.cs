@@ -50,7 +50,7 @@ public class CCropPlantDisease : EntityComponent
 
 			_grower.CurrentCrop.SetCropState("si_crop_diseased");
 
-			if (NumUtil.RandomChanceTriggerPercent(5))
+			if (ParentAsEntity != null && NumUtil.RandomChanceTriggerPercent(5))
 			{
 				bool maxAdjacentReached = false;
 				foreach (Cell bc in ParentAsEntity.BorderCells)

@@ -56,6 +56,10 @@ public class CPlantGrower : EntityComponent{
 	}
 
 	public override void OnRemovedFromEntity(GameData OldParent){
+		if(_graphicsUpdateRoutine != null){
+			_graphicsUpdateRoutine.Cancel();
+			_graphicsUpdateRoutine = null;
+		}
 		if(OldParent is GameEntity){
 			(OldParent as GameEntity).UnregisterUpdateVisualsCallback(OnParentUpdatedVisuals);
 		}
@@ -171,7 +175,7 @@ public class CPlantGrower : EntityComponent{
 		if(_grower.CurrentCrop == null) return;
 
 		if(_grower.CurrentCrop.CropState.Name == "si_crop_withered"){
-			List<GameObject> points = ParentAsEntity.GameObjectComp.GetPointsByID("crop");
+			List<GameObject> points = ParentAsEntity != null ? ParentAsEntity.GameObjectComp.GetPointsByID("crop") : new List<GameObject>();
 			if(_healthEffects == null){
 				_healthEffects = new EEffect[points.Count];
 			}
@@ -187,7 +191,7 @@ public class CPlantGrower : EntityComponent{
 		}
 
 		if(_grower.CurrentCrop.CropState.Name == "si_crop_diseased"){
-			List<GameObject> points = ParentAsEntity.GameObjectComp.GetPointsByID("crop");
+			List<GameObject> points = ParentAsEntity != null ? ParentAsEntity.GameObjectComp.GetPointsByID("crop") : new List<GameObject>();
 			if(_healthEffects == null){
 				_healthEffects = new EEffect[points.Count];
 			}
