@@ -27,6 +27,10 @@ public class UISectionCraftQueue : UISectionContainer
         base.Build();
 
 
+        if (_craftQueue != null) {
+            _craftQueue.OnRecipeCrafted -= OnRecipeCrafted;
+            _craftQueue.CBCraftItemRemoved -= OnCraftItemRemoved;
+        }
         _craftQueue = _dataObject as CCraftQueue;
         _craftQueue.OnRecipeCrafted += OnRecipeCrafted;
         _craftQueue.CBCraftItemRemoved += OnCraftItemRemoved;
@@ -223,6 +227,11 @@ public class UISectionCraftQueue : UISectionContainer
     public override void Destroy()
     {
         base.Destroy();
+
+        if (_craftQueue != null) {
+            _craftQueue.OnRecipeCrafted -= OnRecipeCrafted;
+            _craftQueue.CBCraftItemRemoved -= OnCraftItemRemoved;
+        }
 
         if(_winManageCraftItem != null) {
             _winManageCraftItem.Destroy();
