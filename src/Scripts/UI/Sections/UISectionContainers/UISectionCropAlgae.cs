@@ -61,6 +61,7 @@ public class UISectionCropAlgae: UISectionContainer
             _growthProgress.SetProgress(_grower.GrowProgressPercent);
             _growthProgress.SetDescriptor(_grower.CurrentCrop.DisplayName);
             _growthProgress.SetInnerText(ExtString.Translate("uiseccropfield.growth.label", new object[] { Math.Round(_grower.GrowProgressPercent * 100f, 1) }));
+            _grower.CBGrowthPercentChange -= OnGrowthPercentChange;
             _grower.CBGrowthPercentChange += OnGrowthPercentChange;
 
             // Debug only button - so not added to language files.
@@ -102,6 +103,7 @@ public class UISectionCropAlgae: UISectionContainer
         if (_grower != null) {
             _grower.CBCropPlanted -= OnCropPlanted;
             _grower.CBCropHarvested -= OnCropHarvested;
+            _grower.CBGrowthPercentChange -= OnGrowthPercentChange;
         }
     }
 
