@@ -144,6 +144,8 @@ public class UIGameHUD : UIWindowPanel
 
             GM.PowerMgr.CBPowerLevelsChanged -= OnPowerLevelsChanged;
 
+            GM.CameraMgr.CBModeChanged -= OnCameraModeChanged;
+
             GM.DiscoveryMgr.CBItemDiscovered -= OnItemDiscovered;
             GM.DiscoveryMgr.CBItemNoLongerNew -= OnItemNoLongerNew;
 
