@@ -23,7 +23,7 @@ class CFishGrower : EntityComponent
     public override void OnAddedToEntity()
     {
         base.OnAddedToEntity();
-        if (_parent == null && _parent.IsTemplateObject) return;
+        if (_parent == null || _parent.IsTemplateObject) return;
         _spawnedFish = new List<EFishEntity>();
     }
 

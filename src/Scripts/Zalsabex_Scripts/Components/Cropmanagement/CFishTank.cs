@@ -25,7 +25,7 @@ public class CFishTank : EntityComponent
     public override void OnAddedToEntity()
     {
         base.OnAddedToEntity();
-        if (_parent == null && _parent.IsTemplateObject) return;
+        if (_parent == null || _parent.IsTemplateObject) return;
         _spawnedFish = new List<EFishEntity>();
     }
 
