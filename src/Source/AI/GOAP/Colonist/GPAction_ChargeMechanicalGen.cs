@@ -29,6 +29,10 @@ public class GPActionChargeMechanicalGen : GDGOAPAction
         {
             Agent.Blackboard.Set(BB_TARGETGENERATOR_ID, generator);
         }
+        else
+        {
+            Agent.Blackboard.Set(BB_TARGETGENERATOR_ID, null);
+        }
 
         return base.GeneratePreconditions(goalState);
     }
