@@ -3,6 +3,7 @@
 public class UISectionElectricConsumer : UISectionContainer
 {
   CElectricConsumer   _consumer;
+  PowerNetwork        _network;
 
   UISectionItemIconText _powerLevelLabel;
   UISectionItemText _powerConsumptionEnabled;
@@ -25,6 +26,7 @@ public class UISectionElectricConsumer : UISectionContainer
 			_consumer.CBPowerReceivedChanged += OnPowerReceivedChanged;
 			_consumer.CBPowerConsumptionChanged += OnPowerConsumedChanged;
 			_consumer.CBPowerNetworkChanged += OnPowerNetworkChanged;
+			_network = _consumer.Network;
 
 			if (_consumer.Network != null)
 			{
@@ -49,15 +51,21 @@ public class UISectionElectricConsumer : UISectionContainer
 		{
 			_consumer.CBPowerReceivedChanged -= OnPowerReceivedChanged;
 			_consumer.CBPowerConsumptionChanged -= OnPowerConsumedChanged;
-			if (_consumer.Network != null)
+			_consumer.CBPowerNetworkChanged -= OnPowerNetworkChanged;
+			if (_network != null)
 			{
-				_consumer.Network.CBPowerLevelsChanged -= OnNetworkPowerLevelsChanged;
+				_network.CBPowerLevelsChanged -= OnNetworkPowerLevelsChanged;
 			}
 		}
   }
 	//-------------------------------------------------------
 	void OnPowerNetworkChanged(CElectricConsumer consumer, PowerNetwork network)
 	{
+		if (_network != null)
+		{
+			_network.CBPowerLevelsChanged -= OnNetworkPowerLevelsChanged;
+		}
+		_network = network;
 		if (network != null)
 		{
 			network.CBPowerLevelsChanged += OnNetworkPowerLevelsChanged;
