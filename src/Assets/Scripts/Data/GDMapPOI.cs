@@ -206,7 +206,7 @@ public class GDMapPOI : GameData
             // are any possible choices based on jobs?
             foreach(StoryActionChoice storyChoice in node.ActionChoices)
             {
-                if(storyChoice.Requirement.TargetType == Enums.EStoryActionReqType.Job)
+                if(storyChoice.Requirement != null && storyChoice.Requirement.TargetType == Enums.EStoryActionReqType.Job)
                 {
                     GDJobRole role = MF.Core.GM.DB.FindDataByType<GDJobRole>(storyChoice.Requirement.TargetId, false);
                     if(role != null && !jobsUsed.Contains(role))

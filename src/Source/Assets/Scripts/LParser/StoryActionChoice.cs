@@ -73,6 +73,8 @@ public class StoryActionChoice
                     ActionText = _langId.Translate();
                 }
             }
+            if (Requirement == null)
+                return ActionText;
             return string.Format("<b>[{0}:{1:0}]</b> {2}", Requirement.TargetString(), Requirement.Value.ToString(), ActionText);
         }
     }
@@ -100,6 +102,8 @@ public class StoryActionChoice
     public float BaseRiskPercent()
     {
         float riskPercent = 0.0f;
+        if (Requirement == null)
+            return riskPercent;
         if (Requirement.TargetType == Enums.EStoryActionReqType.Job)
         {
             riskPercent = Requirement.Value <= 0.0f ? 0.0f : Requirement.Value / 14.0f;
