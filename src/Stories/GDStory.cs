@@ -234,7 +234,9 @@ public class GDStory : GameData
     {
         if (_currNode.PreviousNode != null)
         {
-            EnterNode(_currNode.PreviousNode.NodeId);
+            _currNode = _currNode.PreviousNode;
+            _currNode.OnEnterNode(this);
+            if (CBEnterNode != null) CBEnterNode(this, _currNode);
         }
     }
 
