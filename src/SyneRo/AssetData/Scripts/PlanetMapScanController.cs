@@ -188,6 +188,7 @@ public class PlanetMapScanController
     {
         _scanProgress = 0f; 
         if(CBScanProgressChanged != null) CBScanProgressChanged(this, ScanProgressPercent);
+        if(CBScanProgressComplete != null) CBScanProgressComplete(this);
     }
 
     #endregion 
