@@ -64,14 +64,14 @@ public class ResearchTreeGraph : MF.Core.TreeGraph.TreeGraph
 				Debug.Log((object)("OutNode Not Found For: " + item2.Name));
 				continue;
 			}
-			if (_edges.Where((MF.Core.TreeGraph.TreeEdge e) => e.InNode == node && e.OutNode == node).Any())
+			if (_edges.Where((MF.Core.TreeGraph.TreeEdge e) => e.InNode == node && e.OutNode == researchTreeNode2).Any())
 			{
 				continue;
 			}
 			if (researchTreeNode2.Depth > node.Depth + 1)
 			{
 				ResearchTreeNode researchTreeNode3 = node;
-				for (int i = parentNode.Depth + 1; i < researchTreeNode2.Depth; i++)
+				for (int i = node.Depth + 1; i < researchTreeNode2.Depth; i++)
 				{
 					ResearchTreeNode researchTreeNode4 = new ResearchTreeNode(null);
 					researchTreeNode4.InEdges.Add(new MF.Core.TreeGraph.TreeEdge(researchTreeNode3, researchTreeNode4));
