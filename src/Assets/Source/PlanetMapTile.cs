@@ -528,6 +528,11 @@ public class PlanetMapTile : IFloodFillableGroups<PlanetMapTile>
                 if (!string.IsNullOrEmpty(id))
                 {
                     PlanetEntity entity = Singleton<GameManager>.Instance.GameDataDB.GetInstanceOf(id, iid, false) as PlanetEntity;
+                    if (entity == null)
+                    {
+                        Debug.LogError(this + " :: Unknown Entity Id In Save: " + id);
+                        continue;
+                    }
 
                     entity.OnLoadGame(child);
 

@@ -222,7 +222,10 @@ public class SaveGameManager : IManager, IManagerUpdate
         SaveGame saveGame = LoadActiveSavegame();
         try
         {
-            saveGame.LoadDocument();
+            if (!saveGame.LoadDocument())
+            {
+                throw new FileNotFoundException("Missing save file");
+            }
         }
         catch (Exception)
         {

@@ -97,7 +97,7 @@ using UnityEngine;
             if (!File.Exists(_saveFilePath))
             {
                 Debug.LogError(this + " :: Missing Load File: " + _saveFilePath);
-                return true;
+                return false;
             }
 
             var rdr = new StreamReader(_saveFilePath);
@@ -290,6 +290,11 @@ using UnityEngine;
             if (!string.IsNullOrEmpty(name))
             {
                 GameEntity entity = Singleton<GameManager>.Instance.GameDataDB.GetInstanceOf(name, instanceID, false) as GameEntity;
+                if (entity == null)
+                {
+                    Debug.LogError(this + " :: Unknown Entity Id In Save: " + name);
+                    return;
+                }
 
                 entity.SetPrimaryCell(c);
 
