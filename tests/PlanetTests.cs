@@ -170,6 +170,10 @@ namespace MercuryFallen.Tests
             Assert.Equal("rcp_vehicle_miner", assembly.ActiveRecipe.Name);
             Assert.False(assembly.HasMaterials);
             Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone): text \"Waiting for a Technician to bring the materials.\""));
+            // The section, rebuilt for the order, still collapses and opens from its header.
+            Game.Do("click " + section + "Header");
+            Assert.Null(Game.Line(section + "Container/SectionItemText(Clone): text \"Waiting for a Technician to bring the materials.\""));
+            Game.Do("click " + section + "Header");
             Game.Do("click " + section + "Container/SectionItemButton(Clone)");
             Assert.Null(assembly.ActiveRecipe);
             Assert.Empty(map.CreatedVehicles);

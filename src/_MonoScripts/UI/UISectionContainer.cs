@@ -245,12 +245,17 @@ public class UISectionContainer : MonoBehaviour, IPointerEnterHandler, IPointerE
     {
         if (_headerButton != null)
         {
-            _headerButton.onClick = null;
+            _headerButton.onClick.RemoveAllListeners();
+            _headerButton.onClick.AddListener(OnHeaderButtonClicked);
         }
 
         if (_helpBtn != null)
         {
-            _helpBtn.onClick = null;
+            _helpBtn.onClick.RemoveAllListeners();
+            if (!string.IsNullOrEmpty(_helpTopicID))
+            {
+                _helpBtn.onClick.AddListener(OnHeaderHelpClicked);
+            }
         }
         
         ClearItems();
