@@ -406,6 +406,7 @@ public abstract class UISectionPanel : UIWindowPanel
     private void UpdateVerticalSize()
     {
         float size = 0;
+        int activeCount = 0;
         foreach (var container in _sectionContainers)
         {
             if (!container.gameObject.activeSelf)
@@ -414,9 +415,10 @@ public abstract class UISectionPanel : UIWindowPanel
             }
 
             size += container.RectTransform.sizeDelta.y;
+            activeCount++;
         }
 
-        size += ((_sectionContainers.Count - 1) * _verticalItemSpacing) + (_sectionContainers.Count * _verticalItemPadding);
+        size += (Math.Max(activeCount - 1, 0) * _verticalItemSpacing) + _verticalItemPadding;
         
         if (size != _verticalSize)
         {
