@@ -97,13 +97,13 @@ public class CMineable : EntityComponent {
 			return 0;
 		}
 		int resPerWork = 0;
-		float prevWorkPercent = ((_workProgress - workAmt)/(float)_workTotal);
+		float prevWorkPercent = (_workProgress/(float)_workTotal);
 		int resPrev = Mathf.FloorToInt(prevWorkPercent * _resourceTotal);
+
+		_workProgress += Mathf.RoundToInt(workAmt);
 		if (resPrev < ResourceRemaining) {
 			resPerWork = ResourceRemaining - resPrev;
 		}
-
-		_workProgress += Mathf.RoundToInt(workAmt);
 		if (CBProgressChanged != null) {
 			CBProgressChanged(this);
 		}
