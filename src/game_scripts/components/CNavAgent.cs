@@ -263,15 +263,16 @@ public class CNavAgent : EntityComponent {
 			lineRenderer.positionCount = 0;
 			return;
 		}
-		if (_pathIndex == path.vectorPath.Count) {
+		int startIndex = path == _currentPath ? _pathIndex : 0;
+		if (startIndex == path.vectorPath.Count) {
 			lineRenderer.positionCount = 0;
 			return;
 		}
 
 		Vector3 vectorOffset = new Vector3(0f, 0.15f, 0f);
-		Vector3[] positions = new Vector3[path.vectorPath.Count - _pathIndex + 1];
+		Vector3[] positions = new Vector3[path.vectorPath.Count - startIndex + 1];
 		positions[0] = ParentAsEntity.Transform.Position + vectorOffset;
-		for (int i=_pathIndex, j=1; i < path.vectorPath.Count; i++,j++) {
+		for (int i=startIndex, j=1; i < path.vectorPath.Count; i++,j++) {
 			positions[j] = path.vectorPath[i] + vectorOffset;
 		}
 
@@ -454,6 +455,9 @@ public class CNavAgent : EntityComponent {
 		}
 
 		UpdateLinePath();
+		if (!_moveOnActivePath) {
+			return;
+		}
 		if (_pathPaused) {
 			if (_holdPositionUntil == 0f || Singleton<GameManager>.Instance.TimeMgr.TotalTimeSeconds < _holdPositionUntil) {
 				return;
