@@ -125,6 +125,7 @@ public class MissionManager : IManager, IManagerSaveLoad {
         }
         _activeMissions.Clear();
         _completeMissions.Clear();
+        Array.Clear(_trackedMissions, 0, _trackedMissions.Length);
     }
 
 
