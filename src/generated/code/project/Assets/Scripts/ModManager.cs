@@ -325,11 +325,11 @@ public class ModManager : IManager, IManagerSaveLoad {
             XmlElement geElement = node as XmlElement;
             if(geElement != null) {
                 string className = geElement.GetAttribute("class");
-                GameEntity entityInstance = (GameEntity)System.Activator.CreateInstance(System.Type.GetType(className));
-                if (entityInstance == null || entityInstance.SetFromXml(geElement)) {
+                GameEntity entityInstance = CreateFromClassName(className) as GameEntity;
+                if (entityInstance != null && entityInstance.SetFromXml(geElement)) {
                     gm.AddData(entityInstance);
                 } else {
-                    Debug.LogError(string.Format("{0} :: Error Loading Game Entity '{1}' From Xml", this, entityInstance.Name));
+                    Debug.LogError(string.Format("{0} :: Error Loading Game Entity '{1}' From Xml", this, entityInstance != null ? entityInstance.Name : className));
                     entityInstance = null;
                 }
             }
@@ -340,14 +340,25 @@ public class ModManager : IManager, IManagerSaveLoad {
             XmlElement geDataElement = node as XmlElement;
             if (geDataElement != null) {
                 string className = geDataElement.GetAttribute("class");
-                GameData dataInstance = (GameData)System.Activator.CreateInstance(System.Type.GetType(className));
-                if (dataInstance == null || dataInstance.SetFromXml(geDataElement)) {
+                GameData dataInstance = CreateFromClassName(className) as GameData;
+                if (dataInstance != null && dataInstance.SetFromXml(geDataElement)) {
                     gm.AddData(dataInstance);
                 } else {
-                    Debug.LogError(string.Format("{0} :: Error Loading Game Entity '{1}' From Xml", this, dataInstance.Name));
+                    Debug.LogError(string.Format("{0} :: Error Loading Game Entity '{1}' From Xml", this, dataInstance != null ? dataInstance.Name : className));
                     dataInstance = null;
                 }
             }
+        }
+    }
+
+    object CreateFromClassName(string className) {
+        System.Type type = System.Type.GetType(className);
+        if (type == null)
+            return null;
+        try {
+            return System.Activator.CreateInstance(type);
+        } catch (Exception) {
+            return null;
         }
     }
 
