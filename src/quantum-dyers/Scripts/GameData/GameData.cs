@@ -642,6 +642,12 @@ public class GameData
     public GameData Clone(bool runOnCreated = true)
     {
         GameData go = (GameData)this.MemberwiseClone();
+        go._attributes = null;
+        go.CBDestroyed = null;
+        go.CBEnabled = null;
+        go.CBDisabled = null;
+        go.CBComponentAdded = null;
+        go.CBComponentRemoved = null;
         go._isTemplate = false;
         go.OnCloned();
         go.ClearComponentReferences();
@@ -748,11 +754,14 @@ public class GameData
                 {
                     component.OnLoadGame(node);
                     WasFound = true;
+                    componentsRemoved.Remove(component);
+                    break;
                 }
             }
             if (WasFound == false)
             {
-                EntityComponent comp = (EntityComponent)Activator.CreateInstance(Type.GetType(compTypeName));
+                Type compType = Type.GetType(compTypeName);
+                EntityComponent comp = compType != null ? (EntityComponent)Activator.CreateInstance(compType) : null;
                 if (comp != null)
                 {
                     AddComponent(comp);
