@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 public class GDVehicleEquipment : GameData
 {
@@ -21,7 +22,7 @@ public class GDVehicleEquipment : GameData
             string[] bonus = bonusAlloc.Split(':');
             if (bonus.Length == 2)
             {
-                _bonuses.Add(bonus[0], float.Parse(bonus[1]));
+                _bonuses.Add(bonus[0], float.Parse(bonus[1], CultureInfo.InvariantCulture));
             }
         }
 
