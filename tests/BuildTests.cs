@@ -1,4 +1,4 @@
-// The Build group's jobs (jobs.md section 2, jobs 25-32 and 73-78), driven through the host as a player does.
+// The Build group's jobs, driven through the host as a player does.
 using System.Linq;
 using MercuryFallen.Host;
 using Xunit;
@@ -7,7 +7,7 @@ namespace MercuryFallen.Tests
 {
     public class BuildTests
     {
-        // Job 25: the HUD's build menu, a wall picked and dragged along a row of open cells: one wall blueprint per cell.
+        // The HUD's build menu, a wall picked and dragged along a row of open cells: one wall blueprint per cell.
         [Fact]
         public void BuildMenuDragPlacesARowOfWalls()
         {
@@ -24,7 +24,7 @@ namespace MercuryFallen.Tests
                 Assert.Contains(walls, w => w.PrimaryCell == Build.At(start.GridPosition.x + i, start.GridPosition.y) && Build.Structures(w.PrimaryCell).Contains(w));
         }
     
-        // Job 25's placement rules: nothing is placed on a cell taken by rock, nor a kitchen stove outside a kitchen;
+        // Placement rules: nothing is placed on a cell taken by rock, nor a kitchen stove outside a kitchen;
         // on a kitchen floor the stove is placed.
         [Fact]
         public void PlacementIsRefusedOnTakenCellsAndOutsideTheRequiredRoom()
@@ -51,7 +51,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(bare, Assert.Single(Build.Queued("kitchen_stove")).PrimaryCell);
         }
     
-        // Job 26: with the supply canister opened (steel in store) and a woken colonist made a builder in its window,
+        // With the supply canister opened (steel in store) and a woken colonist made a builder in its window,
         // two placed walls get their steel hauled and are built, and leave the construction queue.
         [Fact]
         public void BuilderHaulsTheMaterialsAndBuildsPlacedWalls()
@@ -77,7 +77,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(36, MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
         }
 
-        // Job 27: the construction queue window lists what waits to be built in order; an item's buttons (shown while
+        // The construction queue window lists what waits to be built in order; an item's buttons (shown while
         // the pointer is on it) move it to the top or cancel it; Cancel All, confirmed, empties the queue.
         [Fact]
         public void ConstructionQueueWindowReordersAndCancels()
@@ -116,7 +116,7 @@ namespace MercuryFallen.Tests
             Assert.All(Enumerable.Range(0, 3), i => Assert.Empty(Build.Structures(Build.At(start.GridPosition.x + i, start.GridPosition.y))));
         }
 
-        // Job 25, rotation: a bed (1x2) does not fit where the cell beyond its foot is rock; the rotate key (ink_rotobject,
+        // Rotation: a bed (1x2) does not fit where the cell beyond its foot is rock; the rotate key (ink_rotobject,
         // shown while placing) turns it along the row, where it fits.
         [Fact]
         public void RotateKeyTurnsTheFootprintOfTheObjectBeingPlaced()
@@ -136,7 +136,7 @@ namespace MercuryFallen.Tests
             Assert.Contains(Build.At(spot.GridPosition.x + 1, spot.GridPosition.y), bed.Footprint.Keys);
         }
     
-        // Job 32: a click on an entity opens its info window (info tab); its enable button turns the entity off; a click
+        // A click on an entity opens its info window (info tab); its enable button turns the entity off; a click
         // on another entity swaps the window (the closed one ends with its close animation, none piles up); Escape
         // closes it.
         [Fact]
@@ -165,7 +165,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(win));
         }
     
-        // Job 29: rock marked with the HUD's mine button (mining filter on rock), here an ore seam's, is mined out by a colonist
+        // Rock marked with the HUD's mine button (mining filter on rock), here an ore seam's, is mined out by a colonist
         // made a miner: the cell opens up, the mark is gone and the ore is dropped.
         [Fact]
         public void MinerMinesTheRockMarkedForMining()
@@ -196,7 +196,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(ores + 3, MF.Core.GM.InventoryMgr.ItemQuantityInWorld(ore));
         }
     
-        // Job 29, deep mining: the default facility holds iron, coal and copper seams; one laid bare (its rock mined with
+        // Deep mining: the default facility holds iron, coal and copper seams; one laid bare (its rock mined with
         // Auto Mine) is marked for deep mining with the mining filter's floor toggle (SelectionManager filters the ground
         // layer), and a deep driller robot made a miner works it, the iron ore coming out.
         [Fact]
@@ -227,7 +227,7 @@ namespace MercuryFallen.Tests
             Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_ironore") > ironOre);
         }
     
-        // Job 28: the deconstruct key (ink_toggledeconstructmode, Z) opens the deconstruct filter on structures, which marks
+        // The deconstruct key (ink_toggledeconstructmode, Z) opens the deconstruct filter on structures, which marks
         // a debris wall; pressed again it turns the filter to floors, which marks only the floor under the inactive robot;
         // a colonist made a builder takes both down: the wall's steel is dropped, the robot stays.
         [Fact]
@@ -262,7 +262,7 @@ namespace MercuryFallen.Tests
             Assert.True(MF.Core.GM.InventoryMgr.ItemQuantityInWorld("res_steel") > 0);
         }
     
-        // Job 30: a research computer worn below its repair level (wear stands in for time) shows its durability in its
+        // A research computer worn below its repair level (wear stands in for time) shows its durability in its
         // window and is repaired to full by a colonist made a technician; its Reliability section's Inspect Now puts it
         // on the list of objects due for inspection.
         [Fact]
@@ -288,7 +288,7 @@ namespace MercuryFallen.Tests
             Assert.Contains(bench, MF.Core.GM.WorldMgr.ObjectInspectList);
         }
     
-        // Job 31 (built at once with the debug option Auto Build): a lamp's Light Colour button opens the colour chooser,
+        // Built at once with the debug option Auto Build: a lamp's Light Colour button opens the colour chooser,
         // a colour picked there lights the lamp in it; a hologram emitter's window picks the hologram and its colour; a
         // door between two walls is locked from its window (no longer walkable) and unlocked again.
         [Fact]

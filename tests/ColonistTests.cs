@@ -9,7 +9,7 @@ namespace MercuryFallen.Tests
 {
     public class ColonistTests
     {
-        // Job 11: a colonist woken from a stasis capsule has the gl_stayalive goal, gets plans and carries out their actions.
+        // A colonist woken from a stasis capsule has the gl_stayalive goal, gets plans and carries out their actions.
         [Fact]
         public void WokenColonistPlansAndCarriesOutActions()
         {
@@ -28,7 +28,7 @@ namespace MercuryFallen.Tests
             Assert.NotEqual(start, colonist.ColonistEntity.Transform.Position);
         }
 
-        // Job 12: a colonist walks the facility's A* graph: every step on a walkable cell, a path to a cell behind a wall goes
+        // A colonist walks the facility's A* graph: every step on a walkable cell, a path to a cell behind a wall goes
         // around it, and the selected colonist shows its path as a line.
         [Fact]
         public void ColonistWalksAroundWallsAndShowsItsPath()
@@ -63,7 +63,7 @@ namespace MercuryFallen.Tests
             Assert.True(longestLine >= 2, "path line points: " + longestLine);
         }
 
-        // Job 13: colonists woken from capsules get their own names and looks, count against their group's cap on the HUD,
+        // Colonists woken from capsules get their own names and looks, count against their group's cap on the HUD,
         // get a portrait, and the next/previous colonist keys (. and ,) select them in turn.
         [Fact]
         public void WokenColonistsHaveNamesLooksCapAndCycleWithKeys()
@@ -88,7 +88,7 @@ namespace MercuryFallen.Tests
             Assert.Same(selected, ((EColonist)GM.SelectionMgr.SelectedEntity).ColonistData);
         }
 
-        // Job 15: a hungry colonist fetches food from the opened supply canister's items and eats it standing.
+        // A hungry colonist fetches food from the opened supply canister's items and eats it standing.
         [Fact]
         public void HungryColonistFetchesFoodAndEats()
         {
@@ -111,7 +111,7 @@ namespace MercuryFallen.Tests
             Assert.True(colonist.HasAttributeEffect("ae_eat_standing"));
         }
 
-        // Job 14: needs rise with game time (after the game's 32 s settling guard since the world loaded) and show on the
+        // Needs rise with game time (after the game's 32 s settling guard since the world loaded) and show on the
         // colonist window's Needs tab; high stress puts on the high_stress effect, which slows work.
         [Fact]
         public void NeedsRiseOverTimeAndStressSlowsWork()
@@ -134,7 +134,7 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain("\"Hunger 0%\"", hunger);
         }
 
-        // Job 16: a tired colonist with no bed sleeps on the floor (the Zzz over its head) and its fatigue falls.
+        // A tired colonist with no bed sleeps on the floor (the Zzz over its head) and its fatigue falls.
         [Fact]
         public void TiredColonistSleepsOnTheFloor()
         {
@@ -153,7 +153,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(colonist.ColonistEntity.FindComponent<CPrefabAttachment>());
         }
 
-        // Job 18: the colonist window's job button opens the job role chooser; the role picked becomes the colonist's
+        // The colonist window's job button opens the job role chooser; the role picked becomes the colonist's
         // primary job role and the window shows it.
         [Fact]
         public void JobRoleChooserSetsTheColonistsPrimaryRole()
@@ -173,7 +173,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(PathOf(window + "/TabContents/TabContent_tab_info/", "SectionItemButton(Clone)[0]: button \"" + pick + " ("));
         }
 
-        // Job 19: the HUD's Colonists button opens the management screen's colonists section: a card per colonist with
+        // The HUD's Colonists button opens the management screen's colonists section: a card per colonist with
         // its name, needs meters and job buttons; a card's job button changes that job role.
         [Fact]
         public void ColonistManagementScreenShowsCardsAndChangesJobs()
@@ -191,7 +191,7 @@ namespace MercuryFallen.Tests
             Assert.Equal("prof_technician", colonist.JobRolesController.AssignedJobRoles[1].Name);
         }
 
-        // Job 20: equipment lying in the facility is chosen for a colonist from its card (ui_equipmentchooserV2); the colonist
+        // Equipment lying in the facility is chosen for a colonist from its card (ui_equipmentchooserV2); the colonist
         // fetches it and installs it in its slot, which applies the equipment's effect. (The toolbelt is dropped in the
         // world for the test, as crafting it belongs to another group's job.)
         [Fact]
@@ -246,7 +246,7 @@ namespace MercuryFallen.Tests
             }
         }
 
-        // Job 11, planner rules: of two ways to a goal the cheaper one is planned even when it takes more actions, its
+        // Planner rules: of two ways to a goal the cheaper one is planned even when it takes more actions, its
         // actions come in the order they are performed; a goal no action brings about fails cleanly (the goal is told,
         // is left without a plan, and nothing waits in the planner's queue).
         [Fact]
@@ -284,7 +284,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(0, GM.GameMgr.GOAPMgr.GoalThreadQueueCount);
         }
 
-        // Job 17: a colonist relaxes on a lounge chair (RestfulSit, then Relax), which puts on ae_relaxed_satdown and lowers
+        // A colonist relaxes on a lounge chair (RestfulSit, then Relax), which puts on ae_relaxed_satdown and lowers
         // its stress rate.
         [Fact]
         public void ColonistRelaxesOnALoungeChair()
@@ -306,7 +306,7 @@ namespace MercuryFallen.Tests
             Assert.True(colonist.Stress.ChangeRate < stressRate, "stress rate " + colonist.Stress.ChangeRate);
         }
 
-        // Job 21: an inactive robot is switched on from its window (Activate): a robot colonist takes its place, counts in
+        // An inactive robot is switched on from its window (Activate): a robot colonist takes its place, counts in
         // the robots' group on the HUD and plans and acts like the others.
         [Fact]
         public void InactiveRobotIsActivatedAndActs()
@@ -329,9 +329,9 @@ namespace MercuryFallen.Tests
             Assert.NotEmpty(done);
         }
 
-        // Job 21: a robot assembler (a solar panel and a charge pad wired to it) is set to assemble a worker robot in its window;
+        // A robot assembler (a solar panel and a charge pad wired to it) is set to assemble a worker robot in its window;
         // the technician brings the materials and, once the sun powers the assembler, a robot colonist is built; low on
-        // power, the robot walks to the charge pad, recharges there (action_Recharge) and its power rises. Jobs 21 and 28: a
+        // power, the robot walks to the charge pad, recharges there (action_Recharge) and its power rises. Then a
         // robot marked for recycling in its window is taken apart by a robot recycler; the unmarked one is left alone.
         [Fact]
         public void TechnicianAssemblesARobotThatRechargesOnAChargePad()
@@ -386,7 +386,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(share, GM.WorldMgr.Entities.Values.OfType<EItemContainer>().Single(c => c.PrimaryCell == spot).Inventory.ItemInventory.ItemQuantity("res_steel"));
         }
 
-        // Job 24: the debug window's spawners tab lists the wild creature (a GOAP agent that is no colonist) and spawns it at
+        // The debug window's spawners tab lists the wild creature (a GOAP agent that is no colonist) and spawns it at
         // the built elevator; beside it a storage crate holds rations (spawned at the elevator, hauled in by a hauler): the
         // creature finds the food within 4 cells, goes there and eats one ration of the crate.
         [Fact]
@@ -424,7 +424,7 @@ namespace MercuryFallen.Tests
             Assert.True(Vector3.Distance(crate.WorldPosition, bug.Transform.Position) < 1.5f, "the creature stands at " + bug.Transform.Position);
         }
 
-        // Job 23: a building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
+        // A building's roster (here a research bench, for scientists) is filled from its window: Choose Colonists
         // opens the colonist selector, the colonist picked is on the roster and listed in the window.
         [Fact]
         public void BuildingRosterTakesTheChosenColonist()

@@ -5,13 +5,13 @@ using Xunit;
 
 namespace MercuryFallen.Tests
 {
-    // Jobs 45-54 (economy): inventory, storage, hauling, loot, crafting, stations, research, discoveries, currencies, facts.
+    // Economy: inventory, storage, hauling, loot, crafting, stations, research, discoveries, currencies, facts.
     public class EconomyTests
     {
         private const string HudInv = Eco.Hud + "Inventory/";
         private const string Groups = HudInv + "SectionContent/UISection(Clone)/Container/UISectionItemCollapseGroup(Clone)";
 
-        // Job 45: the supply canister's loot lands on the floor and the HUD inventory counts it by category; the sort and
+        // The supply canister's loot lands on the floor and the HUD inventory counts it by category; the sort and
         // list toggles reorder it; the bottom bar's storage button hides and shows it.
         [Fact]
         public void OpeningTheSupplyCanisterShowsItsItemsInTheHudInventory()
@@ -41,7 +41,7 @@ namespace MercuryFallen.Tests
         private const string Industry = Eco.Research + "Pages/ResearchGroups/Groups/GroupTemplate(Clone)[0]/Items/";
         private const string Points = Eco.Hud + "TopBar/Currencies/List/CurrencyTemplate(Clone)/Count";
 
-        // Job 51: research points bought a project in the research window (data recovery); a project whose prerequisite
+        // Research points bought a project in the research window (data recovery); a project whose prerequisite
         // is not done, or that costs more than the points held, offers no purchase.
         [Fact]
         public void ResearchIsBoughtWithPointsOnceItsPrerequisiteIsDone()
@@ -71,7 +71,7 @@ namespace MercuryFallen.Tests
 
         private const string Filter = Eco.Win + "ModalBackground(Clone)/ui_winitemfilterV2(Clone)/";
 
-        // Job 46: a new storage crate takes no items (its window warns, a hover icon shows) until resources are ticked in its
+        // A new storage crate takes no items (its window warns, a hover icon shows) until resources are ticked in its
         // allowed-items window; its priority is chosen in its window.
         [Fact]
         public void StorageCrateTakesTheItemsAndPriorityChosenInItsWindows()
@@ -100,7 +100,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(EInventoryPriority.HIGH, storage.Priority);
         }
 
-        // Job 47: a colonist made a hauler (only) carries the supply canister's loot from the floor into a storage crate that takes
+        // A colonist made a hauler (only) carries the supply canister's loot from the floor into a storage crate that takes
         // every item, until the crate's 100 places are full (the rest stays on the floor); items then disallowed in the crate
         // are taken out of it again.
         [Fact]
@@ -147,7 +147,7 @@ namespace MercuryFallen.Tests
         private const string DiscList = Eco.Win + "ui_facilitymanagement(Clone)/Mask/Sections/Discoveries/";
         private const string DiscGroup = DiscList + "DiscoveryList/SectionContent/UISectionListGroup(Clone)[0]/";  // with debug on, every group shows
 
-        // Jobs 48 and 52: tech canisters, dug out of the rock, roll their loot table (two rounds among items, research points and the facility
+        // Tech canisters, dug out of the rock, roll their loot table (two rounds among items, research points and the facility
         // records discovery group); the contents window lists what was rolled, which lands on the floor, in the research
         // points and in the discoveries. A discovery counts as new on the HUD until it is read in the discoveries window.
         [Fact]
@@ -210,7 +210,7 @@ namespace MercuryFallen.Tests
             Assert.True(MF.Core.GM.DiscoveryMgr.IsFound(found));
         }
 
-        // Job 53: research points stop at the starting cap (300), with a notice; a powered data server raises the cap by 200, and the
+        // Research points stop at the starting cap (300), with a notice; a powered data server raises the cap by 200, and the
         // HUD shows no more than the starting cap again once its power goes.
         [Fact]
         public void PoweredDataServerRaisesTheResearchPointCap()
@@ -240,7 +240,7 @@ namespace MercuryFallen.Tests
         private const string Tip = Eco.Win + "ui_tipwindow(Clone)/";
         private const string FacMgr = Eco.Win + "ui_facilitymanagement(Clone)/";
 
-        // Job 54: the tips shown and "Hide All" on a tip window are kept as global facts (as are the stories played), saved
+        // The tips shown and "Hide All" on a tip window are kept as global facts (as are the stories played), saved
         // with the game: loading a game brings back its facts and drops those set since.
         [Fact]
         public void LoadingAGameBringsBackItsTipFacts()
@@ -274,7 +274,7 @@ namespace MercuryFallen.Tests
         private const string Order = Eco.Win + "ModalBackground(Clone)/ui_winmanagecraftqueueitemV2(Clone)/";
         private const string OrderItems = Order + "SectionContent/UISectionV2(Clone)/Container/";
 
-        // Job 49: an order "craft until I have 1 repair kit" placed in a workbench's window is crafted by an engineer from
+        // An order "craft until I have 1 repair kit" placed in a workbench's window is crafted by an engineer from
         // the supply canister's steel and copper; with one kit in the facility the order stays queued and no more are made.
         // An order of an amount is crafted and then removed, with a notice.
         [Fact]
@@ -326,10 +326,10 @@ namespace MercuryFallen.Tests
 
         private const string Chooser = Eco.Win + "ModalBackground(Clone)[1]/ui_itemchooser(Clone)/";
 
-        // Jobs 50 and 49 (item chooser): each production station offers the recipes of its own group; the bio refiner's fish
+        // Each production station offers the recipes of its own group; the bio refiner's fish
         // food takes organic matter or biowaste, chosen in the item chooser. The bio refiner needs power to craft: unpowered, it
         // shows the no-power icon and its engineer leaves the order alone, while the smelter needs none; powered by a solar
-        // panel once the sun is up, it gets the order crafted, as does a tech printer on the panel (issue 20: by a colonist
+        // panel once the sun is up, it gets the order crafted, as does a tech printer on the panel (by a colonist
         // whose roles are Engineer, Hauler and Cook). The smelter smelts iron ore into steel.
         [Fact]
         public void ProductionStationsOfferTheirRecipesAndTheBioRefinerNeedsPower()
@@ -372,7 +372,7 @@ namespace MercuryFallen.Tests
             Assert.Equal("image res_fishfood", Value(queued + "OutputItemBtn/Icon"));
             Assert.Equal("image res_organics", Value(queued + "Ingredients/UISectionItemEntityItemQty(Clone)/Icon"));
 
-            // Issue 20: a tech printer south-east of the refiner with an order of tech (the canister's copper and resin), and an
+            // A tech printer south-east of the refiner with an order of tech (the canister's copper and resin), and an
             // order of that resin at the refiner, for a colonist whose roles are Engineer, Hauler and Cook.
             Planet.DebugOptions("Ignore Required Research");
             Cell at = refiner.PrimaryCell, panel = Utilities.Offset(at, -2, 0), printerAt = Utilities.Offset(at, 2, -1);

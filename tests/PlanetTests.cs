@@ -15,7 +15,7 @@ namespace MercuryFallen.Tests
             return mesh.colors[GM.PlanetMap.Renderer.TileToMeshIndex(tile) * 7];
         }
 
-        // Job 55: the planet map window shows the surface around the facility once it has an elevator; hovering tells
+        // The planet map window shows the surface around the facility once it has an elevator; hovering tells
         // what is under the mouse, a click selects it, the display modes recolour the hexes with a legend, the minimap
         // and the keys move the view.
         [Fact]
@@ -87,7 +87,7 @@ namespace MercuryFallen.Tests
             return GM.PlanetMap.TilesList.Where(match).OrderBy(t => t.DistanceTo(from)).First();
         }
 
-        // Job 56: the planet map's build menu places surface structures: not on water or mountains, a mining platform
+        // The planet map's build menu places surface structures: not on water or mountains, a mining platform
         // only where there is ore; a radar platform looks around its tile.
         [Fact]
         public void SurfaceStructuresArePlacedFromTheBuildMenuOnTilesThatAllowThem()
@@ -135,7 +135,7 @@ namespace MercuryFallen.Tests
             Assert.IsType<EMiningPlatform>(map.SurfaceOutposts.Values.Single(o => o.ActiveTile == ore.ActiveTile));
         }
 
-        // Job 57: the vehicle bay (built next to the facility) assembles vehicles: the chosen vehicle waits for a
+        // The vehicle bay (built next to the facility) assembles vehicles: the chosen vehicle waits for a
         // technician to bring its materials (or is called off); the debug build makes it at once; taking a docked
         // vehicle apart gives its materials back.
         [Fact]
@@ -201,7 +201,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(steel + 40, GM.InventoryMgr.ItemQuantityInWorld("res_steel"));
         }
 
-        // Job 57: a docked vehicle's equipment slot in the map's vehicle list opens the equipment chooser; the battery
+        // A docked vehicle's equipment slot in the map's vehicle list opens the equipment chooser; the battery
         // picked waits in the slot (the vehicle can't embark) until a technician, done with the start room's repairs,
         // brings it from the elevator and installs it, raising the power store; removing it gives the battery back.
         [Fact]
@@ -241,7 +241,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(item + "/Equipment/UISectionItemVehicleEquipmentSlot(Clone)[1]/IconContainer/Icon"));
         }
 
-        // Job 58: a docked vehicle embarks from the vehicle list: the expedition window takes its passenger and supplies,
+        // A docked vehicle embarks from the vehicle list: the expedition window takes its passenger and supplies,
         // the vehicle comes out beside the facility and the hauler boards it; docking brings both back.
         [Fact]
         public void VehicleEmbarksWithItsCrewAndDocksBack()
@@ -274,7 +274,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(item + "ActionInfo/Text: text \"Docked\""));
         }
 
-        // Jobs 59, 60 and 63: a crewed rover drives where the player clicks (Move), scans the biome there (Biome Scan:
+        // A crewed rover drives where the player clicks (Move), scans the biome there (Biome Scan:
         // the notice opens the results), then explores the point of interest the player picks (Explore: the tile
         // clicked, the right button ends the choice): it drives there, the POI's story plays with a risky choice whose
         // result (success or failure) is told, the POI is gone and the rover heads home.
@@ -294,7 +294,7 @@ namespace MercuryFallen.Tests
             for (int i = 0; i < 100 && vehicle.ActiveTile != target; i++) GameHost.Frames(30);
             Assert.Same(target, vehicle.ActiveTile);
 
-            // Job 60: the rover's Biome Scan tells the tile's biome (and finds one of its discoveries).
+            // The rover's Biome Scan tells the tile's biome (and finds one of its discoveries).
             Assert.True(target.Biome.AvailableToScan());
             Game.Do("click " + Build.IconOwner(actions, "IconScan"));
             Assert.IsType<CVehicleActionBiomeScan>(vehicle.CurrentAction);
@@ -304,7 +304,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(Planet.Win + "ui_wincanistercontents(Clone)/Header: text \"Scan Results: " + target.Biome.DisplayName + "\""));
             Game.Do("click " + Planet.Win + "ui_wincanistercontents(Clone)/OkButton");
 
-            // Job 63: the points of interest were spawned by their data: so many of each, on the biomes allowed (the
+            // The points of interest were spawned by their data: so many of each, on the biomes allowed (the
             // signal's Lua condition holds in a new game).
             var spawned = GM.WorldMgr.FindFacilityEntities<ESurfacePOI>().Select(p => new { p.FindComponent<CPOIData>().Data.Name, Biome = p.ActiveTile.Biome.Name }).ToList();
             Assert.Equal(new[] { "poi_cache", "poi_cache", "poi_signal", "poi_wreckage", "poi_wreckage", "poi_wreckage" }, spawned.Select(p => p.Name).OrderBy(n => n));
@@ -335,7 +335,7 @@ namespace MercuryFallen.Tests
             Assert.IsType<CVehicleActionDock>(vehicle.CurrentAction);
         }
 
-        // Jobs 59 and 61: an ore harvester mines the surface deposit the player clicks (Mine Tile): it drives there,
+        // An ore harvester mines the surface deposit the player clicks (Mine Tile): it drives there,
         // digs the deposit out down to the depth it reaches (the spent deposit is gone), then brings the ore home to the
         // facility through the bay.
         [Fact]
@@ -364,7 +364,7 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(ore, GM.WorldMgr.FindFacilityEntities<ESurfaceResource>());
         }
 
-        // Job 62: with a map table built, the planet map's Expeditions "+" puts together an expedition on foot: the
+        // With a map table built, the planet map's Expeditions "+" puts together an expedition on foot: the
         // points of interest picked on the map, a passenger and rations; the party packs, sets off and the POI's story
         // plays on arrival; leaving ends the visit and sends the party home.
         [Fact]
@@ -412,7 +412,7 @@ namespace MercuryFallen.Tests
             Assert.IsType<CVehicleActionDock>(party.CurrentAction);
         }
 
-        // Job 36: a surface power link built in the facility joins the power grid of a solar array placed next to the
+        // A surface power link built in the facility joins the power grid of a solar array placed next to the
         // facility on the surface: by day the array's power shows on the HUD's power meter.
         [Fact]
         public void SolarArrayOnTheSurfacePowersTheFacilityThroughTheLink()
@@ -449,7 +449,7 @@ namespace MercuryFallen.Tests
             Game.Do("mouseup 1");
         }
 
-        // Jobs 60 and 36: a comm station in the facility, powered by a solar array on the surface through the surface
+        // A comm station in the facility, powered by a solar array on the surface through the surface
         // power link and a conduit, with a scientist at it, scans the surface for sub-surface resources tile by tile
         // from the facility outwards; its window tells the scan.
         [Fact]
@@ -503,7 +503,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(section + "Container/SectionItemText(Clone)[3]: text \"Scanning " + scan.ActiveScanTile.GPSCoordinates + "\""));
         }
 
-        // Job 59, auto-explore: the rover's Explore Automatically scans the biome where it stands, then drives out to
+        // Auto-explore: the rover's Explore Automatically scans the biome where it stands, then drives out to
         // unexplored land on its own, which its sight uncovers, until the player clicks the action again.
         [Fact]
         public void RoverExploresOnItsOwn()
@@ -531,7 +531,7 @@ namespace MercuryFallen.Tests
             Assert.True(vehicle.ActiveTile.DistanceTo(stop) <= 1);
         }
 
-        // Job 59, investigate: a rover driven onto a point of interest (Move) investigates it there (Investigate): the
+        // Investigate: a rover driven onto a point of interest (Move) investigates it there (Investigate): the
         // POI's story plays at once.
         [Fact]
         public void RoverInvestigatesThePointOfInterestItStandsOn()

@@ -1,4 +1,4 @@
-// The shell jobs (jobs.md section 2, A, N, O, P, R): menus, load screen, intro, dialogs, saves, settings, mods,
+// The shell jobs: menus, load screen, intro, dialogs, saves, settings, mods,
 // Steam, feedback, language and units, driven as the player does through the host.
 using System.Globalization;
 using System.IO;
@@ -12,7 +12,7 @@ namespace MercuryFallen.Tests
 {
     public class ShellTests
     {
-        // Job 2: Esc opens the game menu, which pauses; resume restores the speed; its buttons open settings,
+        // Esc opens the game menu, which pauses; resume restores the speed; its buttons open settings,
         // save and load, the feedback link; quit asks, then returns to a main menu that starts a new game again.
         [Fact]
         public void GameMenuPausesResumesAndQuitsToAWorkingMainMenu()
@@ -48,7 +48,7 @@ namespace MercuryFallen.Tests
             Assert.Contains(MF.Core.GM.WorldMgr.GetFacility().CellsFlat, c => c.IsWalkable());
         }
 
-        // Job 79: a manual save asks for a name (a free one offered), an existing save is overwritten under the
+        // A manual save asks for a name (a free one offered), an existing save is overwritten under the
         // name typed, and every 10 minutes (the default setting) the game saves itself over three rotating files.
         [Fact]
         public void SaveGameAsksForANameOverwritesAndAutosaves()
@@ -87,7 +87,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(3, Directory.GetFiles(Path.Combine(userData, "Saves"), "_autosave*.sav").Length);
         }
 
-        // Job 80: after a save the main menu offers Continue, which loads the latest save; the load window
+        // After a save the main menu offers Continue, which loads the latest save; the load window
         // deletes a save after asking, and without saves Continue is gone.
         [Fact]
         public void ContinueLoadsTheLatestSaveAndTheLoadWindowDeletes()
@@ -146,7 +146,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(first.Element("data_rec").Element("data_rec").Attribute("active"));
         }
 
-        // Job 81: the settings window has a tab per group; each of the 18 settings, changed in its control,
+        // The settings window has a tab per group; each of the 18 settings, changed in its control,
         // applies on Apply and is saved to settings.cfg; the next start loads and applies them, and the cursor
         // setting is applied again when the game window gets the focus back.
         [Fact]
@@ -224,7 +224,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(UnityEngine.CursorLockMode.Confined, UnityEngine.Cursor.lockState);
         }
 
-        // Job 82: the mods in the user-data folder's UserMods load after Core when mods.cfg enables them, in the
+        // The mods in the user-data folder's UserMods load after Core when mods.cfg enables them, in the
         // order of its lines (a later mod's data wins); a disabled mod's data is not loaded.
         [Fact]
         public void UserModsLoadAsModsCfgEnablesAndOrdersThem()
@@ -242,7 +242,7 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("\"Welcome from ModB\"", Game.Line(Game.MainMenu + "WelcomeHeaderText"));
         }
 
-        // Job 83: the mod manager lists the user mods (mods.cfg order), shows a mod's details, enables it, reorders
+        // The mod manager lists the user mods (mods.cfg order), shows a mod's details, enables it, reorders
         // them by a drag of a row, and on closing saves mods.cfg, reloads the mods and returns to the main menu, which
         // shows the mods' data.
         [Fact]
@@ -305,7 +305,7 @@ namespace MercuryFallen.Tests
             return string.Format(CultureInfo.InvariantCulture, "{0} {1}", (corners[0].x + corners[2].x) / 2f, UnityEngine.Mathf.Lerp(corners[0].y, corners[2].y, up));
         }
 
-        // Job 84: Steam is not running, so the game behaves as for a player without Steam: no Workshop mods, no
+        // Steam is not running, so the game behaves as for a player without Steam: no Workshop mods, no
         // Workshop button, no upload or update button for a mod (uploading needs a Steam client).
         [Fact]
         public void WithoutSteamTheModManagerOffersNoWorkshop()
@@ -320,7 +320,7 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(Game.Screen(), l => l.Contains("Workshop") || l.Contains("Steam") || l.StartsWith(Shell.ModInfo + "UISectionItemHGroup(Clone)/"));
         }
 
-        // Job 3: starting a game shows the load screen, its progress bar filling while the world is built; it
+        // Starting a game shows the load screen, its progress bar filling while the world is built; it
         // goes away when the world is ready.
         [Fact]
         public void LoadScreenShowsProgressUntilTheWorldIsBuilt()
@@ -342,7 +342,7 @@ namespace MercuryFallen.Tests
             Assert.True(progress.Distinct().Count() > 5);
         }
 
-        // Job 4: a new game opens with the intro text; Next fades it out and plays the intro story (cs_intro_01),
+        // A new game opens with the intro text; Next fades it out and plays the intro story (cs_intro_01),
         // whose choices lead through its nodes to the end, after which the game runs.
         [Fact]
         public void IntroTextLeadsIntoTheIntroStory()
@@ -374,7 +374,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(EGameSpeedMode.Normal, MF.Core.GM.TimeMgr.GameSpeedMode);
         }
 
-        // Job 5: hover icons over entities show their own icons (and finished structures no "no walk path" one);
+        // Hover icons over entities show their own icons (and finished structures no "no walk path" one);
         // a tooltip shows while the pointer is on an item; a tip pops up the first time its window opens; a
         // colonist's new effect pops an icon over it; an OK/Cancel dialog is modal and Cancel closes it.
         [Fact]
@@ -420,7 +420,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
         }
 
-        // Job 86: the menus' Feedback buttons open the studio's contact page in the browser; the in-game mail form
+        // The menus' Feedback buttons open the studio's contact page in the browser; the in-game mail form
         // (UIWinFeedbackForm, SMTP to smtp.gmail.com) has no window id and no view, so nothing sends mail.
         [Fact]
         public void FeedbackOpensTheContactPageAndNoMailForm()
@@ -431,7 +431,7 @@ namespace MercuryFallen.Tests
             Assert.Empty(UnityEngine.Resources.LoadAll<UnityEngine.GameObject>("UI/Win").Where(w => w.GetComponentInChildren<UIWinFeedbackForm>(true) != null));
         }
 
-        // Job 88: a language added by a mod is offered in the settings (main menu only); choosing it translates
+        // A language added by a mod is offered in the settings (main menu only); choosing it translates
         // the menus at once, keys it lacks fall back to English, keys no language has show as the key; the choice
         // is kept for the next start.
         [Fact]
@@ -458,7 +458,7 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("\"Neues Spiel\"", Game.Line(Game.MainMenu + "NewGameBtn"));
         }
 
-        // Job 89: the planet map's tile info gives temperature and height in the units chosen in the settings
+        // The planet map's tile info gives temperature and height in the units chosen in the settings
         // (°C and metres by default; °F or K, feet).
         [Fact]
         public void PlanetTileInfoUsesTheChosenUnits()
@@ -532,7 +532,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(Shell.Hud));
         }
 
-        // Job 73: the HUD's speed toggles and the hot-keys (Space pauses and resumes, 1/2/3 normal/fast/hyper) set how
+        // The HUD's speed toggles and the hot-keys (Space pauses and resumes, 1/2/3 normal/fast/hyper) set how
         // fast game time runs; the pause border frames the screen while paused; the minimap's clock and day/night icon
         // follow the time of day (night until sunrise).
         [Fact]
@@ -572,7 +572,7 @@ namespace MercuryFallen.Tests
             Assert.Matches("text \"5:3\\d\"$", Game.Line(Shell.Hud + "Minimap/TimeText"));
         }
 
-        // Job 74: the facility camera moves (W), turns (E) and zooms out (mouse wheel); F6-F9 switch to the power, water,
+        // The facility camera moves (W), turns (E) and zooms out (mouse wheel); F6-F9 switch to the power, water,
         // decor and room overlays (their camera or layer shown, the HUD's overlay toggle on), the same key or F5 back to
         // the facility view; with object tracking on (the default), the camera follows the colonist selected; Home centres
         // it on the facility's elevator once one is built, and the planet map's camera on the facility's tile.
@@ -643,7 +643,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(home.WorldCoords3.z, cameras.PlanetCamController.ViewPosition.z, 2);
         }
 
-        // Job 75: the HUD's hover info names the entity under the mouse; in deconstruct mode a drag marks every wall in
+        // The HUD's hover info names the entity under the mouse; in deconstruct mode a drag marks every wall in
         // the dragged rectangle and a drag starting on a marked one unmarks it; a right-click leaves the mode, and
         // deselects and closes an entity window; Escape closes the newest window first (entity window, tip, management
         // screen), then opens the game menu.
@@ -698,7 +698,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Line(Shell.GameMenu + "ResumeGameBtn"));
         }
 
-        // Job 76: the HUD's meters start empty (no power, water or research); B opens the build menu and steps through its
+        // The HUD's meters start empty (no power, water or research); B opens the build menu and steps through its
         // categories, Z the deconstruct filter (again: its next layer), H the mining filter, the Mine button too; F2
         // hides the whole UI and shows it again; the FPS counter shows only in debug mode.
         [Fact]
@@ -741,7 +741,7 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("text \"FPS 60\"", Game.Line(Shell.Hud + "TopBar/FPSText"));
         }
 
-        // Job 77: a key remapped in the main menu's settings (the key button waits for the next key) is saved; at the next
+        // A key remapped in the main menu's settings (the key button waits for the next key) is saved; at the next
         // start the game takes it: the build preview's hint shows it and it rotates the object, the old key does nothing.
         [Fact]
         public void RemappedKeyIsSavedAndUsedAtTheNextStart()
@@ -769,7 +769,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(Enums.EFacingDirection.East, Shell.Field<Enums.EFacingDirection>(MF.Core.GM.ConstructionMgr, "_activeFacingDirection"));
         }
 
-        // Job 78: in the world the ambient music plays one of its tracks at the music volume; the audio manager plays the
+        // In the world the ambient music plays one of its tracks at the music volume; the audio manager plays the
         // UI one-shots of the player's actions (the management screen sliding open, a tutorial task done, selecting an
         // entity, a colonist's voice) at their volume times the UI and master volumes; a builder deconstructing a wall plays the looping
         // deconstruct sound on an effect audio object while it works, gone when the wall is.
@@ -823,7 +823,7 @@ namespace MercuryFallen.Tests
             Assert.Null(loop());
         }
 
-        // Job 22: a med bed powered by a solar panel (placed with the debug options' auto build) takes in a colonist who has
+        // A med bed powered by a solar panel (placed with the debug options' auto build) takes in a colonist who has
         // an ailment (a treatment's critical failure, dmg_critfail_patient, which hurts when it strikes) once the sun gives
         // power; the colonist made a doctor in its window treats the patient: the ailment is cured and the health restored.
         [Fact]

@@ -1,4 +1,4 @@
-// The story jobs (jobs.md section 2, L, 65-72): story player and editor, random facility events, missions, the
+// The story jobs: story player and editor, random facility events, missions, the
 // getting-started tasks, the guide, notifications and the facility management window, driven as the player does.
 using System;
 using System.Linq;
@@ -10,7 +10,7 @@ namespace MercuryFallen.Tests
 {
     public class StoryTests
     {
-        // Job 65: after the game-intro text a new world plays the intro story in the story player, which pauses the
+        // After the game-intro text a new world plays the intro story in the story player, which pauses the
         // game; "..." shows the node's next line, a choice enters its node, the last choice ends the story and closes the player.
         [Fact]
         public void IntroStoryPlaysAfterTheIntroTextToItsEnd()
@@ -48,7 +48,7 @@ namespace MercuryFallen.Tests
             "<result handler=\"SRH_LootTable\"><loot_table>ltable_story_salvage</loot_table></result><choice to=\"--end\">Leave</choice></comp>" +
             "</GDInfo>";
 
-        // Job 65, rules: a node's script sets a fact; a redirect goes where its Lua conditions (that fact, the intro story
+        // Rules: a node's script sets a fact; a redirect goes where its Lua conditions (that fact, the intro story
         // completed) hold, else to the next redirect; an action choice at full risk (job level 14 asked) fails, one with
         // none succeeds and shows its loot result.
         [Fact]
@@ -79,7 +79,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(Stories.Player));
         }
 
-        // Job 68: entering the world adds the two starting missions to the facility management window's mission log; a
+        // Entering the world adds the two starting missions to the facility management window's mission log; a
         // mission's info shows its objectives and tracks it in the HUD; opening the supply canister completes its mission,
         // which leaves the HUD and the active missions.
         [Fact]
@@ -103,7 +103,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(new[] { "msn_deconstructwalls" }, GM.MissionMgr.ActiveMissions.Select(m => m.Name));
         }
     
-        // Job 70: a section's help button opens the facility management window's guide at the section's topic; a topic
+        // A section's help button opens the facility management window's guide at the section's topic; a topic
         // picked in the guide's list shows its title and text; the HUD's guide button closes the guide again. The rock
         // beyond the start room's walls is dark until a cell next to it is dug out (Auto Mine), then it can be selected.
         [Fact]
@@ -134,7 +134,7 @@ namespace MercuryFallen.Tests
             Assert.Null(Game.Line(Stories.FacMgr));
         }
 
-        // Job 69: the HUD's "Getting Started" list ticks off its tasks as the player does them (open the supply canister,
+        // The HUD's "Getting Started" list ticks off its tasks as the player does them (open the supply canister,
         // clear a wall); a saved game brings the ticks back; its close button, confirmed, skips the whole tutorial.
         [Fact]
         public void GettingStartedTasksTickOffSurviveALoadAndCanBeSkipped()
@@ -168,7 +168,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(11, GM.GameMgr.TutorialController.CompletedTasks.Count);
         }
 
-        // Job 71: reaching the research cap pushes a notice naming the currency; while it shows, further pushes add none
+        // Reaching the research cap pushes a notice naming the currency; while it shows, further pushes add none
         // (unique); a right click dismisses it; it shows again only once its repeat time (3 s in this mod) has passed
         // since it last showed.
         [Fact]
@@ -194,7 +194,7 @@ namespace MercuryFallen.Tests
             Assert.Empty(Stories.Texts(Stories.Notices));
         }
 
-        // Job 71, rule: the food-low monitor counts food only: a canister of 4 rations and 40 steel, opened with one
+        // Rule: the food-low monitor counts food only: a canister of 4 rations and 40 steel, opened with one
         // colonist awake, leaves the "food low" notice on the HUD (it counted every item, the steel too).
         [Fact]
         public void FoodLowNoticeCountsOnlyFood()
@@ -210,7 +210,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(new[] { "Food stores are running low." }, Stories.Texts(Stories.Notices));
         }
 
-        // Job 66 (editor only: the debug window's Editor button exists only in the Unity editor, so the window is spawned
+        // Editor only (the debug window's Editor button exists only in the Unity editor, so the window is spawned
         // as that button does): a story picked in the story editor is drawn as its tree of nodes; a node clicked shows its
         // lines, choices and redirects.
         [Fact]
@@ -234,7 +234,7 @@ namespace MercuryFallen.Tests
             Assert.Contains("Choice 1: Look around -> intro_2", node);
         }
 
-        // Job 72: the HUD's left buttons open the facility management window at their section and close it when pressed
+        // The HUD's left buttons open the facility management window at their section and close it when pressed
         // again; its toggles switch sections; the management key (Tab) opens it at its first section and closes it.
         [Fact]
         public void FacilityManagementSwitchesSectionsFromTheHudTheTogglesAndTheKey()
@@ -282,7 +282,7 @@ namespace MercuryFallen.Tests
             return events;
         }
 
-        // Job 67: facility events roll every game hour: a colonist calmed by a story gets motivated, one a story has
+        // Facility events roll every game hour: a colonist calmed by a story gets motivated, one a story has
         // stressed gets depressed, each with a notice naming them that selects them when clicked.
         [Fact]
         public void HourlyEventsMotivateAndDepressAColonistWithNotices()
@@ -305,7 +305,7 @@ namespace MercuryFallen.Tests
             Assert.True(colonist.HasAttributeEffect("ge_depressed"));
         }
 
-        // Job 67, rules: in a second game of the session (whose intro story shows once) the events roll too: an event does
+        // Rules: in a second game of the session (whose intro story shows once) the events roll too: an event does
         // not fire before its minimum days, fires at its first hourly roll after them, then waits its reset time; the debug
         // window's Triggers fires one at once.
         [Fact]

@@ -1,4 +1,4 @@
-// Jobs 33-44 (utilities and farming): power, generators, resources, rooms, decor, zones, crops, fish, algae, traps,
+// Utilities and farming: power, generators, resources, rooms, decor, zones, crops, fish, algae, traps,
 // run through the HUD, the build menu and the mouse as a player does (objects are built at once with the debug
 // option "Auto Build", so no colonist is needed to build them).
 using System.Linq;
@@ -10,7 +10,7 @@ namespace MercuryFallen.Tests
 {
     public class UtilitiesTests
     {
-        // Job 33: conduits placed in a row form a network; taking one out of the middle splits it; the power overlay shows.
+        // Conduits placed in a row form a network; taking one out of the middle splits it; the power overlay shows.
         [Fact]
         public void PowerNetworkJoinsAndSplitsAsConduitsArePlacedAndRemoved()
         {
@@ -50,7 +50,7 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("toggle on", Game.Line(Hud + "Minimap/OverlayToggles/OverlayPower"));
         }
 
-        // Job 34: a geothermal generator on a thermal vent powers a lamp through a conduit; the HUD meter and the lamp's
+        // A geothermal generator on a thermal vent powers a lamp through a conduit; the HUD meter and the lamp's
         // window show the power; without the generator the lamp loses its power and shows the "no power" icon.
         [Fact]
         public void GeothermalGeneratorOnAVentPowersALampThroughAConduit()
@@ -81,7 +81,7 @@ namespace MercuryFallen.Tests
             Assert.Contains("\"0W / 0W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
         }
 
-        // Job 34: a coal generator placed while the technician repairs the start's damaged doors asks for coal at once; she
+        // A coal generator placed while the technician repairs the start's damaged doors asks for coal at once; she
         // brings it from the supply canister's coal once she is free and the generator powers up; a second coal generator
         // placed later is fuelled too.
         [Fact]
@@ -109,7 +109,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(300, other.OutputAmount());
         }
 
-        // Job 33, storage: a battery on the network stores what the generator makes beyond what is used, and keeps a
+        // Storage: a battery on the network stores what the generator makes beyond what is used, and keeps a
         // water pump running once the generator is gone, until it runs empty.
         [Fact]
         public void BatteryStoresSurplusPowerAndRunsTheNetworkWithoutAGenerator()
@@ -145,7 +145,7 @@ namespace MercuryFallen.Tests
             Assert.Contains("IconPower", HoverIcons(pumpCell.FindGameEntity("water_pump")));
         }
 
-        // Job 35: a powered water pump sends water along water conduits to an oxygen generator; the HUD meters show
+        // A powered water pump sends water along water conduits to an oxygen generator; the HUD meters show
         // the water made and used.
         [Fact]
         public void WaterPumpFeedsAnOxygenGeneratorThroughWaterConduits()
@@ -171,7 +171,7 @@ namespace MercuryFallen.Tests
             Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Using 50W of 50W\""));
         }
 
-        // Job 37: walls built around a floored patch make a room whose type comes from its floor; a wall across it
+        // Walls built around a floored patch make a room whose type comes from its floor; a wall across it
         // splits it in two; the room overlay shows the rooms and a click on the floor opens the room's window.
         [Fact]
         public void WallsAroundAFloorMakeARoomThatAWallAcrossSplits()
@@ -208,7 +208,7 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(room, GM.RoomMgr.Rooms);
         }
 
-        // Job 38: a lamp (a decor provider) in a plain room raises the room's decor; the decor overlay shows the mood
+        // A lamp (a decor provider) in a plain room raises the room's decor; the decor overlay shows the mood
         // layer.
         [Fact]
         public void ALampRaisesTheDecorOfItsRoom()
@@ -236,7 +236,7 @@ namespace MercuryFallen.Tests
             Assert.NotEqual(0, GM.FacilityCamera.MainCamera.cullingMask & (1 << moodVis));
         }
 
-        // Job 39: zones painted from the build menu: a room zone grows when cells next to it are painted and shrinks
+        // Zones painted from the build menu: a room zone grows when cells next to it are painted and shrinks
         // when cells are painted out with Ctrl held; filling a floored room with walls and a door (and a lamp), a click
         // on it opens its window with its size and room, decor, light and efficiency; a crop zone is a zone of its own,
         // its cells waiting for planting, and its window chooses its crop.
@@ -288,7 +288,7 @@ namespace MercuryFallen.Tests
             Assert.Equal("crop_potato", crops.FindComponent<CCropGrower>().CurrentCrop.Name);
         }
 
-        // Job 40: a crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
+        // A crop field chosen to grow potatoes in its window is planted by a botanist with a seed from the supply
         // canister; fertilized and grown to full (the debug button), it is harvested onto the floor, as its toggle asks, and starts over; a
         // decorative planter shows the plant chosen for it; a wild plant marked for harvest is picked.
         [Fact]
@@ -363,7 +363,7 @@ namespace MercuryFallen.Tests
             Assert.True(botanist.ColonistData.Inventory.ItemInventory.ItemQuantity("food_fungus") >= 2);
         }
 
-        // Job 41: a fish tank powered by a solar panel (once the sun is up) is stocked by a biologist with the tilapia eggs chosen
+        // A fish tank powered by a solar panel (once the sun is up) is stocked by a biologist with the tilapia eggs chosen
         // in its window (eggs spawned at a new elevator from the debug window); grown to full, it is harvested onto the floor.
         [Fact]
         public void BiologistStocksAndHarvestsASolarPoweredFishTank()
@@ -400,7 +400,7 @@ namespace MercuryFallen.Tests
             Assert.Contains(tank.BorderCells, c => GM.InventoryMgr.InventoriesOnGround.TryGetValue(c, out CInventory floor) && floor.ItemInventory.HasItem("food_fish"));
         }
 
-        // Job 42: an algae farm fed by a water pump and powered by solar panels grows the green algae chosen in its window from a
+        // An algae farm fed by a water pump and powered by solar panels grows the green algae chosen in its window from a
         // culture (spawned at a new elevator from the debug window), planted by a botanist; grown to full, it yields algae paste.
         [Fact]
         public void BotanistPlantsAndHarvestsAnAlgaeFarmWithWaterAndPower()
@@ -439,7 +439,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(3, GM.InventoryMgr.ItemQuantityInWorld("food_algae"));
         }
 
-        // Job 43: a crop bin offers only food and seeds in its allowed-items window; with all of them ticked, a hauler fills it
+        // A crop bin offers only food and seeds in its allowed-items window; with all of them ticked, a hauler fills it
         // with the supply canister's food and seeds (not its steel), and the bin's model shows it part filled.
         [Fact]
         public void HaulerFillsACropBinWithFoodAndSeedsOnly()
@@ -468,7 +468,7 @@ namespace MercuryFallen.Tests
             Assert.EndsWith("text \"28/80\"", Game.Line(Eco.EntitySection("Inventory") + "UISectionItemProgress2(Clone)/Slider/InnerText"));
         }
 
-        // Job 44: a water trap placed on the water of the facility (only there) catches from its loot table, which its window
+        // A water trap placed on the water of the facility (only there) catches from its loot table, which its window
         // shows; a biologist gathers the catch from it, and baits it.
         [Fact]
         public void BiologistGathersTheCatchOfAWaterTrap()

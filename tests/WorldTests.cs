@@ -10,7 +10,7 @@ namespace MercuryFallen.Tests
 {
     public class WorldTests
     {
-        // Job 6: the new-game window shows a random word as seed, a preview map with the start marker, and starts the
+        // The new-game window shows a random word as seed, a preview map with the start marker, and starts the
         // world with the size, scenario and seed the player picked.
         [Fact]
         public void NewGameWindowStartsTheWorldWithThePickedSizeScenarioAndSeed()
@@ -54,7 +54,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(points + ": text \"200\"", Game.Line(points));
         }
 
-        // Job 6 rule: the seed and the size alone make the facility: the same seed gives the same map again, another
+        // Rule: the seed and the size alone make the facility: the same seed gives the same map again, another
         // seed another map, each size its own; the seed's number is the same in every run of the program.
         [Fact]
         public void SameSeedGivesTheSameFacilityAndEachSizeItsOwn()
@@ -86,7 +86,7 @@ namespace MercuryFallen.Tests
         }
     
 
-        // Job 7: every facility generator of the data (the new-game window lists them with debug on) builds a facility
+        // Every facility generator of the data (the new-game window lists them with debug on) builds a facility
         // to play: every cell has its ground, and the start objects stand where the player can reach them: the
         // elevator (not Ruins3), the supply canister, the stasis capsules and inactive robots the scenario asks for
         // (Flat places none), the bio refiner, and the generator with its power conduits (Ruins and Ruins2).
@@ -124,7 +124,7 @@ namespace MercuryFallen.Tests
             Assert.True(GM.WorldMgr.IsExplored(canister.PrimaryCell));
         }
 
-        // Job 8: the facility is built cell by cell from the generator's map: each cell holds the map's entities, the
+        // The facility is built cell by cell from the generator's map: each cell holds the map's entities, the
         // explored ones shown by their models under the cell's object; the colonists' walk graph follows the cells'
         // walkability, also when a wall goes (debug auto deconstruct, through the HUD's deconstruct button).
         [Fact]
@@ -163,7 +163,7 @@ namespace MercuryFallen.Tests
             Assert.Equal(0, WorldHelpers.WalkGraphMismatches());
         }
 
-        // Job 9: the planet (300x160 hexes) is built from the seed with its biomes, rivers, resource deposits and points
+        // The planet (300x160 hexes) is built from the seed with its biomes, rivers, resource deposits and points
         // of interest, and the facility on a land tile, explored around it.
         [Fact]
         public void PlanetIsBuiltWithBiomesRiversResourcesAndPointsOfInterest()
@@ -191,7 +191,7 @@ namespace MercuryFallen.Tests
             Assert.All(home.Neighbors.Where(n => n != null), n => Assert.True(n.Explored));
         }
 
-        // Job 10: what the player starts with, in the explored start area: the supply canister opens to its contents,
+        // What the player starts with, in the explored start area: the supply canister opens to its contents,
         // a stasis capsule opens to its colonist, an inactive robot wakes to a robot.
         [Fact]
         public void SupplyCanisterOpensAndCapsulesAndRobotsWakeToColonists()
@@ -232,7 +232,7 @@ namespace MercuryFallen.Tests
             Assert.Equal("cgrp_robot", GM.ColonistMgr.Colonists[1].Group.Name);
         }
 
-        // Job 64: the fog of war hides the unexplored facility, on the HUD minimap too; what a colonist sees as it walks
+        // The fog of war hides the unexplored facility, on the HUD minimap too; what a colonist sees as it walks
         // is explored and cleared on both, and the colonist shows as a dot on the minimap; the planet minimap shows only
         // explored tiles; a click on the facility minimap moves the view there; debug "Explore All" clears everything.
         [Fact]
@@ -286,7 +286,7 @@ namespace MercuryFallen.Tests
             Assert.DoesNotContain(GColors.MinimapHidden, minimap.GetPixels());
         }
 
-        // Job 85: F3 opens the debug options (debug enabled in the main menu, a Ruins facility: the spawners need its
+        // F3 opens the debug options (debug enabled in the main menu, a Ruins facility: the spawners need its
         // elevator) on three tabs holding twelve sections, one tab shown at a time: its toggles set the debug flags, Spawn
         // Items drops items at the elevator, Currencies adds research points, Tile Info follows the mouse, and with debug on
         // the X key blows up what is under the mouse (once time runs); F3 closes the window; with auto build a placed wall
@@ -352,7 +352,7 @@ namespace MercuryFallen.Tests
             Assert.False(open.IsWalkable());
         }
 
-        // Job 87: Lua in the game's data runs (MoonSharp): the new planet's signal point of interest appears as its
+        // Lua in the game's data runs (MoonSharp): the new planet's signal point of interest appears as its
         // spawn condition holds; the intro story's script records that the intro was read, and its redirect reads that
         // fact: replaying the intro from the debug window opens it at its last page.
         [Fact]
@@ -372,7 +372,7 @@ namespace MercuryFallen.Tests
             Assert.NotNull(Game.Screen().FirstOrDefault(l => l.StartsWith("Canvas/UIWinContainer/ui_storyplayer2(Clone)/") && l.EndsWith("text \"Open the supply canister, find the stasis capsules and wake the survivors.\"")));
         }
 
-        // Job 87 rule: the Lua globals follow the game (facts, the story visit and completion counts, discoveries and
+        // Rule: the Lua globals follow the game (facts, the story visit and completion counts, discoveries and
         // their groups, research); a list of conditions holds only if each does; a condition that fails to run is false.
         [Fact]
         public void LuaConditionsFollowTheGameState()
@@ -396,7 +396,7 @@ namespace MercuryFallen.Tests
             Assert.False(lua.ConditionsTrue(new[] { "NoSuchFunction()" }));
         }
 
-        // Job 9 rule: a new game with the same seed gets the same planet again: the same biome, height, river and
+        // Rule: a new game with the same seed gets the same planet again: the same biome, height, river and
         // surface entity on every tile, the facility on the same tile.
         [Fact]
         public void SameSeedGivesTheSamePlanet()
