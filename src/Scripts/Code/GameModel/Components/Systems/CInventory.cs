@@ -104,8 +104,8 @@ public class CInventory : EntityComponent {
 	public void SetPriority( EInventoryPriority p ) { _priority = p; }
 	public string[] DisallowedItems {
 		get {
-			if ( _inventory.IOType == InventoryIOType.Output ) {
-				return _inventory.Items.Keys.ToArray();
+			if ( ItemInventory.IOType == InventoryIOType.Output ) {
+				return ItemInventory.Items.Keys.ToArray();
 			}
 			return _disAllowedItems;
 		}
@@ -122,11 +122,11 @@ public class CInventory : EntityComponent {
 		return ( _disAllowedItems.Length != MF.Core.GM.DB.GetAllOfType( typeof( GDItem ) ).Count );
 	}
 	public bool HasDisallowedItems() {
-		if ( _inventory.IOType == InventoryIOType.Output && !_inventory.Empty ) {
+		if ( ItemInventory.IOType == InventoryIOType.Output && !ItemInventory.Empty ) {
 			return true;
 		}
 		if ( _disAllowedItems == null ) return false;
-		foreach( string itemKey in _inventory.Items.Keys ) {
+		foreach( string itemKey in ItemInventory.Items.Keys ) {
 			foreach( string disAllowed in _disAllowedItems ) {
 				if ( itemKey == disAllowed ) return true;
 			}
