@@ -129,6 +129,7 @@ public class UISectionItemEquipmentSlot : UISectionItem
     {
         _equipmentItem = eItem;
         _waitingForInstall = true;
+        _equipmentComp.CBEquipmentInstalled -= OnEquipmentInstalled;
         _equipmentComp.CBEquipmentInstalled += OnEquipmentInstalled;
         _equipmentComp.CBEquipmentRemoved -= OnEquipmentRemoved;
         _equipmentComp.CBEquipmentRemoved += OnEquipmentRemoved;
