@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using MercuryFallen.Host;
@@ -102,7 +103,7 @@ namespace MercuryFallen.Tests
 
         // A colonist made a hauler (only) carries the supply canister's loot from the floor into a storage crate that takes
         // every item, until the crate's 100 places are full (the rest stays on the floor); items then disallowed in the crate
-        // are taken out of it again.
+        // are taken out of it again. Two piles side by side are planned into one trip once each.
         [Fact]
         public void HaulerCarriesFloorItemsIntoStorageUpToItsCapacity()
         {
@@ -116,12 +117,21 @@ namespace MercuryFallen.Tests
             Eco.WaitFor(Filter + "Buttons/ApplyButton");
             Game.Do("click " + Filter + "Buttons/SelectAllButton");
             Game.Do("click " + Filter + "Buttons/ApplyButton");
+
+            EColonist hauler = Eco.WakeColonist();
+            Eco.SetJobRoles("Hauler", "None", "None");
+            Cell pile = Enumerable.Range(1, 4).SelectMany(dx => Enumerable.Range(-2, 5).Select(dy => Utilities.Offset(hauler.PrimaryCell, dx, dy)))
+                .First(c => c.IsWalkable() && Utilities.Offset(c, 1, 0).IsWalkable());
+            MF.Core.GM.InventoryMgr.DropOnFloor(pile, "res_stone", 2);
+            MF.Core.GM.InventoryMgr.DropOnFloor(Utilities.Offset(pile, 1, 0), "res_stone", 2);
+            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
+            List<CInventory> planned = null;
+            for (int i = 0; i < 600 && planned == null; i++) { GameHost.Frames(1); planned = hauler.AIController.GOAPAgent.Blackboard.Get("ACTPickupItemsOnFloor_ItemsList") as List<CInventory>; }
+            Assert.Equal(new[] { pile, Utilities.Offset(pile, 1, 0) }, planned.Select(inv => inv.ParentAsEntity.PrimaryCell));
+            for (int i = 0; i < 40 && storage.ItemInventory.ItemQuantity("res_stone") < 4; i++) GameHost.Frames(30);
+
             Eco.OpenCanister(canister);
             Game.Do("click " + Eco.Win + "ui_wincanistercontents(Clone)/OkButton");
-
-            Eco.WakeColonist();
-            Eco.SetJobRoles("Hauler", "None", "None");
-            Game.Do("click " + Eco.Hud + "TopBar/GameSpeed/SpeedHyper");
             for (int i = 0; i < 40 && storage.ItemInventory.TotalNumItems < 100; i++) GameHost.Frames(30);
 
             Assert.Equal(100, storage.ItemInventory.TotalNumItems);

@@ -212,11 +212,16 @@ namespace MercuryFallen.Tests
 
         // Editor only (the debug window's Editor button exists only in the Unity editor, so the window is spawned
         // as that button does): a story picked in the story editor is drawn as its tree of nodes; a node clicked shows its
-        // lines, choices and redirects.
+        // lines, choices and redirects; a mod picked lists only its stories.
         [Fact]
         public void StoryEditorDrawsAStoryAndShowsTheClickedNode()
         {
-            Stories.NewWorld();
+            Func<string, string> story = name => "<GDInfo class=\"GDStory\" name=\"" + name + "\"><comp class=\"CProperties\"><scope type=\"enum:EStoryType\">World</scope></comp>" +
+                "<comp class=\"CStoryNode\" id=\"root\"><line>A moment.</line><choice to=\"--end\">Go</choice></comp></GDInfo>";
+            string userData = Stories.UserDataWithMod(story("cs_storytest"));
+            Shell.WriteMod(userData, "storytest2", "Story test 2", story("cs_storytest2"));
+            System.IO.File.AppendAllText(System.IO.Path.Combine(userData, "mods.cfg"), "storytest2=True\n");
+            Stories.NewWorld(userData);
             Stories.FinishIntro();
             GM.UIMgr.SpawnWindow("ui_winstoryeditorV2");
             GameHost.Frames(2);
@@ -232,6 +237,15 @@ namespace MercuryFallen.Tests
             Assert.Equal("Node: root", node[0]);
             Assert.StartsWith("Text 1: The lights flicker on.", node[1]);
             Assert.Contains("Choice 1: Look around -> intro_2", node);
+
+            string mods = sections + "UISectionV2(Clone)[0]/Container/SectionItemDropdown(Clone)/Dropdown";
+            foreach (int mod in new[] { 1, 0 })
+            {
+                Game.Do("choose " + mods + " " + mod);
+                string chosen = Game.Line(mods + ": ");
+                string modStory = chosen.Contains("dropdown \"Story test 2\"") ? "cs_storytest2" : "cs_storytest";
+                Assert.EndsWith(" of [-|" + modStory + "]", Game.Line(sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown: "));
+            }
         }
 
         // The HUD's left buttons open the facility management window at their section and close it when pressed

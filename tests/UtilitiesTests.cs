@@ -71,6 +71,15 @@ namespace MercuryFallen.Tests
             Assert.Contains("\"5W / 500W\"", Game.Line(Hud + "TopBar/Meters/PowerMeter/InnerText"));
             Click(next);
             Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Using 5W of 5W\""));
+            // the generator's window shows its output and lets go of the generator when closed
+            CElectricCreator generator = vent.FindGameEntity("geothermal_generator").FindComponent<CElectricCreator>();
+            Game.Do("key Escape");
+            Game.Do("frames 20");
+            Click(vent);
+            Assert.Contains(Game.Screen(), l => l.StartsWith(EntityWindow) && l.EndsWith("text \"Output: 500W\""));
+            Game.Do("key Escape");
+            Game.Do("frames 20");
+            Assert.Null(generator.CBOutputAmountChanged);
 
             Deconstruct("DeconStructure", vent, vent);
             Game.Do("frames 90");

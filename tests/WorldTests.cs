@@ -311,6 +311,17 @@ namespace MercuryFallen.Tests
                 Assert.Equal(tab.Length - 1, shown.Count(l => l.Contains("/Header: ")));
                 Assert.All(tab.Skip(1), text => Assert.Contains(shown, l => l.Contains("\"" + text)));
             }
+            // Resource Usage lists the recipes taking an item with their ingredients and adds up what they use:
+            // coal is one of the two ingredient slots of the iron, copper and glass recipes
+            string usage = WorldHelpers.DebugSection("options", "Resource Usage");
+            string items = Game.Line(usage + "SectionItemDropdown(Clone)/Dropdown: ");
+            int coal = System.Array.IndexOf(items.Substring(items.IndexOf(" of [") + 5).TrimEnd(']').Split('|'), GM.DB.FindDataByType<GDItem>("res_coalore").DisplayName);
+            Game.Do("choose " + usage + "SectionItemDropdown(Clone)/Dropdown " + coal);
+            List<string> used = Game.Screen().Where(l => l.StartsWith(usage + "SectionItem")).ToList();
+            Assert.Contains(used, l => l.EndsWith("text \"Total Used: 3\""));
+            Assert.Equal(3, used.Count(l => l.EndsWith("text \"x1 " + GM.DB.FindDataByType<GDItem>("res_coalore").DisplayName + "\"")));
+            Assert.Contains(used, l => l.EndsWith("text \"x2 " + GM.DB.FindDataByType<GDItem>("res_ironore").DisplayName + "\""));
+
             WorldHelpers.DebugTab("options");
             for (int i = 1; i < 6; i++)
                 Game.Do("click " + WorldHelpers.Debug + "UISectionV2(Clone)[0]/Container/UISectionItemToggle(Clone)[" + i + "]");

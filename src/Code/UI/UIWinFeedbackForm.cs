@@ -53,7 +53,7 @@ public class UIWinFeedbackForm : UIWindowPanel
         //send the mail.
         SmtpClient smtpClient = new SmtpClient("smtp.gmail.com");
         smtpClient.Port = 587;
-        smtpClient.Credentials = new NetworkCredential("feedback@studio.example", "SMTP_PASSWORD");
+        smtpClient.Credentials = new NetworkCredential(Environment.GetEnvironmentVariable("MF_FEEDBACK_SMTP_USER"), Environment.GetEnvironmentVariable("MF_FEEDBACK_SMTP_PASSWORD"));
         smtpClient.EnableSsl = true;
         ServicePointManager.ServerCertificateValidationCallback =
                 delegate (object s, X509Certificate certificate,

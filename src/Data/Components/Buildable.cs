@@ -514,12 +514,11 @@ public class CBuildable : EntityComponent
 			return;
 		}
 
-		Material mat = UnityEngine.Object.Instantiate(Singleton<GameManager>.Instance.ConstructionMgr.BuildMaterial);
-
 		foreach(KeyValuePair<Renderer, Material[]> kvp in e.GameObjectComp.Materials)
 		{
 			for (int i = 0; i < kvp.Value.Length; i++)
 			{
+				Material mat = UnityEngine.Object.Instantiate(Singleton<GameManager>.Instance.ConstructionMgr.BuildMaterial);
 				if (kvp.Value[i].HasProperty("_MainTex"))
 				{
 					mat.SetTexture("_MainTex", kvp.Value[i].GetTexture("_MainTex"));

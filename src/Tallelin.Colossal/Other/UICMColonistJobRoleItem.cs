@@ -124,6 +124,9 @@ public class UICMColonistJobRoleItem : UIElementBase
 	void OnToggleChanged( UICMJobRoleToggle t )
 	{
 Singleton<GameManager>.Instance.AudioMgr.PlayUIOneShot("Audio/UI/sfx_UIToggleClick", 1.0f, 1.0f);
+		// on: the first free job slot; off: the slot it holds
+		int index = t.toggle.isOn ? System.Array.IndexOf( _jrc.AssignedJobRoles, null ) : _jrc.AssignedJobIndex( t.CustomData );
+		_jrc.SetAssignedJobRole( t.toggle.isOn ? Singleton<GameManager>.Instance.GameDataDB.FindDataByType<GDJobRole>( t.CustomData, false ) : null, index );
 	}
 
 	void OnIncPriorityClicked( UICMJobRoleToggle t )

@@ -38,6 +38,7 @@ public class UIWinStoryEditor : UIWindowPanel
         var secModSelect = tabContent.TabContent.AddSection<UISectionModSelect>("Mod Select", string.Empty, null, "UI/UISectionV2");
         var secStorySelect = tabContent.TabContent.AddSection<UISectionStorySelect>("Stories", string.Empty, null, "UI/UISectionV2");
         secStorySelect.CBStorySelected += OnStorySelected;
+        secModSelect.CBModSelectionChange += secStorySelect.ShowStoriesOf;
         _selectedStorySection = tabContent.TabContent.AddSection<UISectionSelectedStoryNode>("Selected Node", string.Empty, null, "UI/UISectionV2");
     }
 

@@ -257,10 +257,10 @@ public class CLightSource : EntityComponent
 
                 // Change emmisive materials to light colour.
                 _matColorBlock.SetColor("_EmissionColor", color);
-            }
 
-            // Update block
-            ogIter.Key.SetPropertyBlock(_matColorBlock);
+                // Update block
+                ogIter.Key.SetPropertyBlock(_matColorBlock);
+            }
         }
     }
 

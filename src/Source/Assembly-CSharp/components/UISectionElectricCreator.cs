@@ -27,6 +27,15 @@ public class UISectionElectricCreator : UISectionContainer
 		UpdateOutputLabel();
 	}
 	//-------------------------------------------------------
+	public override void Destroy()
+	{
+		base.Destroy();
+		if (_creator != null)
+		{
+			_creator.CBOutputAmountChanged -= OnOutputAmountChanged;
+		}
+	}
+	//-------------------------------------------------------
 	void OnOutputAmountChanged(CElectricCreator creator, int amount)
 	{
 		UpdateOutputLabel();

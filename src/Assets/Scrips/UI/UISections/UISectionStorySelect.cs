@@ -4,7 +4,7 @@ using System.Linq;
 using MF.Core;
 
 /// <summary>
-/// Story editor: a dropdown of every story; choosing one calls CBStorySelected with it.
+/// Story editor: a dropdown of every story, or of the mod chosen in the mod select; choosing one calls CBStorySelected with it.
 /// </summary>
 public class UISectionStorySelect : UISectionContainer
 {
@@ -20,13 +20,20 @@ public class UISectionStorySelect : UISectionContainer
 
         _storyDropdown = _parentWin.AddItem(UISectionItemType.Dropdown, this) as UISectionItemDropdown;
         _storyDropdown.SetDescriptor("Story");
+        ShowStoriesOf(null);
+        _storyDropdown.DropDown.onValueChanged.AddListener(OnStoryDropdownChanged);
+    }
+
+    // Lists the stories of the mod with this id, or all of them for null.
+    public void ShowStoriesOf(string modId) {
+        _storyDropdown.ClearOptions();
         _storyDropdown.AddOption("-", null, string.Empty);
 
-        List<GDStory> stories = GM.DB.FindAllOfType<GDStory>().OrderBy(s => s.Name).ToList();
+        List<GDStory> stories = GM.DB.FindAllOfType<GDStory>().Where(s => modId == null || s.ModId == modId).OrderBy(s => s.Name).ToList();
         foreach (GDStory story in stories) {
             _storyDropdown.AddOption(story.Name, null, story.Name);
         }
-        _storyDropdown.DropDown.onValueChanged.AddListener(OnStoryDropdownChanged);
+        _storyDropdown.SetSelectedOption(0, true);
     }
 
     public override void Destroy() {

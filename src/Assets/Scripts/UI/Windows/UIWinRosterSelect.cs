@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public class UIWinRosterSelect : UISectionPanel {
 	private UISectionSelectColonists _selectList;
@@ -42,6 +43,10 @@ public class UIWinRosterSelect : UISectionPanel {
 	//	BUTTON CALLBACKS
 	//--------------------------------------------------------------------
 	public void OnApplyBtnClicked() {
+		if(CBApplyRosterClicked != null) {
+			CBApplyRosterClicked(this, _selectList.GetSelectedColonists().Select(c => c.ColonistEntity).ToList());
+		}
+
 		Destroy();
 	}
 

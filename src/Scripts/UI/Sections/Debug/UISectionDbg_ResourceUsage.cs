@@ -182,6 +182,21 @@ public class UISectionDbg_ResourceUsage : UISectionContainer
 		_recipeListItems.Add(wtgItem);
 
 		BuildIngredientItems(r.IngredientsInventory);	
+
+		//ingredient slot recipe: the selected item where a slot takes it, else the slot's first item
+		if(r.Ingredients != null && r.Ingredients.Slots != null)
+		{
+			Inventory slotItems = new Inventory();
+			foreach(var slot in r.Ingredients.Slots)
+			{
+				int qty = slot.SlotQuantity(_sourceItem);
+				if(qty > 0)
+					slotItems.IncrementItem(_sourceItemId, qty);
+				else if(slot.HasIDs)
+					slotItems.IncrementItem(slot.IDs.First().Key, slot.IDs.First().Value);
+			}
+			BuildIngredientItems(slotItems);
+		}
 	}
 
 	private void BuildBuildableItem(CBuildable b)

@@ -251,6 +251,7 @@ public class GPActionPickupItemsOnFloor : GDGOAPAction
             {
                 break;
             }
+            inventoryToMove = null;
         }
 
         // Didn't find any inventories on the neighbors, so try and search the range of items around the origin
@@ -272,6 +273,7 @@ public class GPActionPickupItemsOnFloor : GDGOAPAction
                 {
                     break;
                 }
+                inventoryToMove = null;
             }
         }
 

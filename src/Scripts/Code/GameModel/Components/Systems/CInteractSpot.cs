@@ -40,7 +40,7 @@ public class CInteractSpot : EntityComponent {
 		CBUnccupied = null;
 
 		if ( OldParent is GameEntity ) {
-			((GameEntity)OldParent).RegisterUpdateVisualsCallback( OnParentUpdateVisuals );
+			((GameEntity)OldParent).UnregisterUpdateVisualsCallback( OnParentUpdateVisuals );
 		}
 	}
 

@@ -39,6 +39,10 @@ public class MissionManager : IManager, IManagerSaveLoad {
 
             if (CBMissionAdded != null)
                 CBMissionAdded(m);
+
+            // objectives already met when the mission was created completed before anyone listened
+            if (m.MissionComplete)
+                OnMissionComplete(m);
         }
     }
 
