@@ -244,7 +244,7 @@ namespace MercuryFallen.Tests
                 Game.Do("choose " + mods + " " + mod);
                 string chosen = Game.Line(mods + ": ");
                 string modStory = chosen.Contains("dropdown \"Story test 2\"") ? "cs_storytest2" : "cs_storytest";
-                Assert.EndsWith(" of [-|" + modStory + "]", Game.Line(sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown: "));
+                Assert.Equal(new[] { "-", modStory }, Planet.Options(sections + "UISectionV2(Clone)[1]/Container/SectionItemDropdown(Clone)/Dropdown"));
             }
         }
 

@@ -314,8 +314,7 @@ namespace MercuryFallen.Tests
             // Resource Usage lists the recipes taking an item with their ingredients and adds up what they use:
             // coal is one of the two ingredient slots of the iron, copper and glass recipes
             string usage = WorldHelpers.DebugSection("options", "Resource Usage");
-            string items = Game.Line(usage + "SectionItemDropdown(Clone)/Dropdown: ");
-            int coal = System.Array.IndexOf(items.Substring(items.IndexOf(" of [") + 5).TrimEnd(']').Split('|'), GM.DB.FindDataByType<GDItem>("res_coalore").DisplayName);
+            int coal = Planet.Options(usage + "SectionItemDropdown(Clone)/Dropdown").IndexOf(GM.DB.FindDataByType<GDItem>("res_coalore").DisplayName);
             Game.Do("choose " + usage + "SectionItemDropdown(Clone)/Dropdown " + coal);
             List<string> used = Game.Screen().Where(l => l.StartsWith(usage + "SectionItem")).ToList();
             Assert.Contains(used, l => l.EndsWith("text \"Total Used: 3\""));
